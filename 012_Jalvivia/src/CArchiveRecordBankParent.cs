@@ -1,0 +1,44 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Jalvivia
+{
+	public abstract class CArchiveRecordBankParent : IDisposable
+	{
+		public abstract void Clear();
+
+		public abstract void ClearRecordNo(int No);
+
+		public abstract int IsRecordAvalible(int No);
+
+		public abstract unsafe TChrono* GetDate(TChrono* p0, int No);
+
+		public abstract unsafe void* GetPtrOnRecordNo(int No);
+
+		public CArchiveRecordBankParent()
+		{
+		}
+
+		private void dtr_rec()
+		{
+		}
+
+		protected virtual void Dispose(bool t)
+		{
+			if (t)
+			{
+				dtr_rec();
+			}
+		}
+
+		/// <summary>
+		/// Runs the releasing path and skips finalization. Derived banks override Dispose(bool) to
+		/// free their own memory first.
+		/// </summary>
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

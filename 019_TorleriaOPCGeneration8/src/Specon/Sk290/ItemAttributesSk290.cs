@@ -1,0 +1,54 @@
+namespace Torleria.OPC.Generation8.Specon.Sk290
+{
+	using CSpeconDevice;
+	using CSpeconDevice_SK_290;
+
+	/// <summary>
+	/// Per-item settings for one SK-290 item; the base class holds the driver item passed to the
+	/// constructor.
+	/// </summary>
+	internal class ItemAttributesSk290 : ItemAttributes
+	{
+		#region Internal members
+
+		// Тип данных
+		public int _ItemType;
+
+		// Номер канала для архивкых данных или идентификатор
+		public int _ItemNumber; 
+
+		// Номер файла в массиве справочника NS для архивных параметров
+		public int _ArchNsFileNum;
+
+		// Тип запрашиваемых архивных данных
+		public CSpeconDevice.SpeconDevice.ARCHIVE_TYPE _ArchType = CSpeconDevice.SpeconDevice.ARCHIVE_TYPE.TYPE_REG_CHANNEL;
+
+		// Имя источника для параметров
+		public SylaNo.BIG_SOURCE_NAME _bigSourceName = SylaNo.BIG_SOURCE_NAME.UNKNOWN;
+
+		// Возможность записи
+		public bool _WriteEnable;
+
+		// Если переменная записывается, то запись происходит один раз при старте 
+		public object _value;
+
+		#endregion
+
+		#region Constructor
+		public ItemAttributesSk290(DriverItem item) : base(item)
+		{
+		}
+		#endregion
+
+		#region Methods
+		/// <summary>
+		/// Copies only the driver item reference; type, channel, archive kind, source, write flag
+		/// and value on dest stay as they were.
+		/// </summary>
+		public void CopyTo(ItemAttributesSk290 dest)
+		{
+			dest._DriverItem = this._DriverItem;
+		}
+		#endregion
+	}
+}
