@@ -1,4 +1,3 @@
-using CGeneration;
 
 namespace Vkt8
 {
