@@ -144,14 +144,14 @@ namespace Torleria.OPC.Generation8
 			
 			switch (m_ProtocolType)
 			{
-				case TCommProtocolType.PROTOCOL_RUSS: //stay through
-				case TCommProtocolType.PROTOCOL_SK_264_STICKER:
+				case TCommProtocolType.COMM__MODBUS_RTU: //stay through
+				case TCommProtocolType.COMM__DDD:
 				{
 					System.Array.Copy(OutBuffer, 0, buffer, 0, PoketLength);
 					length = PoketLength;
 					break;
 				}
-				case TCommProtocolType.PROTOCOL_MODBUS:
+				case TCommProtocolType.COMM__ASCII:
 				{
 					// The last two bytes of OutBuffer are not sent. The checksum is worked out
 					// here over the first PoketLength - 2 bytes and sent as two ASCII characters.
@@ -215,7 +215,7 @@ namespace Torleria.OPC.Generation8
 						}
 						switch (m_ProtocolType)
 						{// осуществляем проверку CRC хвоста полученного массива данных
-							case TCommProtocolType.PROTOCOL_RUSS:
+							case TCommProtocolType.COMM__MODBUS_RTU:
 							{
 								// Crc16 covers all bytes but the last two. Those two are read as a
 								// little-endian UInt16.
@@ -224,7 +224,7 @@ namespace Torleria.OPC.Generation8
 								res = calcCrc1 == readCrc1 ? 1 : -1;
 								break;
 							}
-							case TCommProtocolType.PROTOCOL_MODBUS:
+							case TCommProtocolType.COMM__ASCII:
 							{
 								// The one-byte checksum covers all bytes but the last, and is
 								// compared with that last byte.
@@ -277,7 +277,7 @@ namespace Torleria.OPC.Generation8
 		/// <param name="ProtocolType">Тип протокола</param>
 		public int GetHardwareConnect (string portName, int baudRate, int HardwareTout, TCommProtocolType ProtocolType)
 		{
-			return GetHardwareConnect (portName, baudRate, HardwareTout, 8, TParity.NoParity, TStopBits.OneStopBit, ProtocolType);
+			return GetHardwareConnect (portName, baudRate, HardwareTout, 8, TParity.none, TStopBits.one, ProtocolType);
 		}
 		
 		/// <param name="portName"></param>
@@ -309,7 +309,7 @@ namespace Torleria.OPC.Generation8
 				// The port is closed before each check so that this object's own handle does not
 				// make it look busy.
 				this.Close();
-				if (this.IsPortAvailable() != TPortStatus.PORT_OK)
+				if (this.IsPortAvailable() != TPortStatus.available)
 				{
 					if (i == nRetCode-1)
 					{
@@ -472,7 +472,7 @@ namespace Torleria.OPC.Generation8
 				// Dialling can take much longer than init, so it waits 120 s.
 				var timeOut = _modemCommand == TModemCommand.INIT_MODEM ? tout : 120 * 1000;
 				// The AT dialogue always uses 8-N-1, whatever framing the device uses.
-				ControlFrameParams (8, TParity.NoParity, TStopBits.OneStopBit);
+				ControlFrameParams (8, TParity.none, TStopBits.one);
 				for (int i = 0; i < FrameLength ; i++)
 				{
 					op[i] = (byte)str_out[i];

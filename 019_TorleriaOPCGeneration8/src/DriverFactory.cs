@@ -16,10 +16,10 @@ namespace Torleria.OPC.Generation8
         string _appPath = "";
 		public DriverFactory()
 		{
-            // Keeps the executable's folder, for example C:\App\srv.exe gives C:\App; with no
-            // backslash the full path is kept.
+            // Keeps the executable's folder, for example C:\App\srv.exe gives C:\App (and
+            // /opt/app/srv.exe gives /opt/app); with no separator the full path is kept.
             _appPath = Application.ExecutablePath;
-            int i = _appPath.LastIndexOf("\\");
+            int i = _appPath.LastIndexOfAny(new char[] { '\\', '/' });
             if(i!=-1)
                 _appPath = _appPath.Substring(0, i);
 		}

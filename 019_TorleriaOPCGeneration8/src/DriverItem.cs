@@ -281,13 +281,13 @@ namespace Torleria.OPC.Generation8
             {
                 if (_commPort != null)
                 {
-                    // A serial line with no modem carrier reports a failed connection, even if
-                    // _connectionStatus still holds an old positive value. Ethernet and Wi-Fi skip
-                    // this check.
-                    if ((_commPort.m_ConnectType != CGeneration8Common.CCommPort.TConnectType.ETHERNET) &&
-                        (_commPort.m_ConnectType != CGeneration8Common.CCommPort.TConnectType.WIFI))
+                    // A modem link with no carrier reports a failed connection, even if
+                    // _connectionStatus still holds an old positive value. IP links skip this
+                    // check.
+                    if ((_commPort.m_ConnectType != CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectUDP) &&
+                        (_commPort.m_ConnectType != CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectTCP))
                     {
-                        if ((_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.COMPORT) && (_commPort.m_ModemConnected == 0))
+                        if ((_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.ModemConnect) && (_commPort.m_ModemConnected == 0))
                         {
                             return new OpcValue(0, OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
                         }
@@ -304,13 +304,13 @@ namespace Torleria.OPC.Generation8
                 }
             }
             
-            // Modem state means something only on a plain COM port; other link types report a
+            // Modem state means something only on a modem link; other link types report a
             // configuration error instead of a value.
             if (item._options.Kind == "ModemConnected")
             {
                 if (_commPort != null)
                 {
-                    if (_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.COMPORT)
+                    if (_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.ModemConnect)
                     {
                         return new OpcValue(_object_connected, OpcQuality.GOOD, DateTime.Now);
                     }
@@ -343,7 +343,7 @@ namespace Torleria.OPC.Generation8
             {
                 if (_commPort != null)
                 {
-                    if (_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.COMPORT)
+                    if (_commPort.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.ModemConnect)
                     {
                         if (_object_connected)
                         {
@@ -762,11 +762,11 @@ namespace Torleria.OPC.Generation8
                 if (ret == -1)
                 {
                     bool DoAddMessage = true;
-                    // With a COM port and no modem carrier, a checksum failure is expected noise,
+                    // With a modem link and no carrier, a checksum failure is expected noise,
                     // so it is not logged.
                     if (_commPort != null)
                     {
-                        if (_commPort.m_ConnectType == CCommPort.TConnectType.COMPORT)
+                        if (_commPort.m_ConnectType == CCommPort.TConnectType.ModemConnect)
                         {
                             if (_commPort.m_ModemConnected == 0)
                             {
@@ -882,22 +882,22 @@ namespace Torleria.OPC.Generation8
             switch (_ParityType)
             {
                 case CModbusManager.TParityType.NONE:
-                    ParityPar = CCommPort.TParity.NONE;
+                    ParityPar = CCommPort.TParity.none;
                     break;
                 case CModbusManager.TParityType.ODD:
-                    ParityPar = CCommPort.TParity.ODD;
+                    ParityPar = CCommPort.TParity.odd;
                     break;
                 case CModbusManager.TParityType.EVEN:
-                    ParityPar = CCommPort.TParity.EVEN;
+                    ParityPar = CCommPort.TParity.even;
                     break;
                 case CModbusManager.TParityType.MARK:
-                    ParityPar = CCommPort.TParity.MARK;
+                    ParityPar = CCommPort.TParity.mark;
                     break;
                 case CModbusManager.TParityType.SPACE:
-                    ParityPar = CCommPort.TParity.SPACE;
+                    ParityPar = CCommPort.TParity.space;
                     break;
                 default:
-                    ParityPar = CCommPort.TParity.NONE;
+                    ParityPar = CCommPort.TParity.none;
                     break;
             }
 
@@ -906,17 +906,17 @@ namespace Torleria.OPC.Generation8
             switch (_StopbitsType)
             {
                 case CModbusManager.TStopbitsType.STOPBITSTYPE_1:
-                    StopBitsPar = CCommPort.TStopBits.STOPBITSTYPE_1;
+                    StopBitsPar = CCommPort.TStopBits.one;
                     break;
                 case CModbusManager.TStopbitsType.STOPBITSTYPE_1_5:
-                    StopBitsPar = CCommPort.TStopBits.STOPBITSTYPE_1_5;
+                    StopBitsPar = CCommPort.TStopBits.onePointFive;
                     break;
                 case CModbusManager.TStopbitsType.STOPBITSTYPE_2:
-                    StopBitsPar = CCommPort.TStopBits.STOPBITSTYPE_2;
+                    StopBitsPar = CCommPort.TStopBits.two;
                     break;
                 default:
                     {
-                        StopBitsPar = CCommPort.TStopBits.STOPBITSTYPE_1;
+                        StopBitsPar = CCommPort.TStopBits.one;
                         break;
                     }
             }
@@ -926,15 +926,15 @@ namespace Torleria.OPC.Generation8
             // the link is Ethernet, Wi-Fi or shared memory.
             switch (_commPort.m_ConnectType)
             {
-                case CGeneration8Common.CCommPort.TConnectType.COMPORT:
-                case CGeneration8Common.CCommPort.TConnectType.GSM:
+                case CGeneration8Common.CCommPort.TConnectType.ModemConnect:
+                case CGeneration8Common.CCommPort.TConnectType.DirectConnect:
                     switch (_ProtocolType)
                     {
                         case CModbusManager.TProtocolType.MODBUS_RTU:
-                            _commPort.m_ProtocolType = CGeneration8Common.CCommPort.TCommProtocolType.MODBUS_RTU;
+                            _commPort.m_ProtocolType = CGeneration8Common.CCommPort.TCommProtocolType.COMM__MODBUS_RTU;
                             break;
                         case CModbusManager.TProtocolType.MODBUS_ASCII:
-                            _commPort.m_ProtocolType = CGeneration8Common.CCommPort.TCommProtocolType.MODBUS_ASCII;
+                            _commPort.m_ProtocolType = CGeneration8Common.CCommPort.TCommProtocolType.COMM__ASCII;
                             break;
                         default:
                             throw new UserException("Ошибка выполнения TransmitBuffer!", _Services);
@@ -943,8 +943,8 @@ namespace Torleria.OPC.Generation8
                     // _nBytesRead once this returns.
                     retCode = TransmitByCommPort(_outBuffer, _poketLength.m_Value, _inBuffer, ref _nBytesRead.m_Value, _RepeatTout, _RepeatCnt, true, DataBitsPar, ParityPar, StopBitsPar);
                     break;
-                case CGeneration8Common.CCommPort.TConnectType.ETHERNET:
-                case CGeneration8Common.CCommPort.TConnectType.WIFI:
+                case CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectUDP:
+                case CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectTCP:
                     switch (_ProtocolType)
                     {
                         case CModbusManager.TProtocolType.MODBUS_RTU:
@@ -958,14 +958,14 @@ namespace Torleria.OPC.Generation8
                     }
                     retCode = TransmitByIpNetwork(_outBuffer, _poketLength.m_Value, _inBuffer, ref _nBytesRead.m_Value);
                     break;
-                case CGeneration8Common.CCommPort.TConnectType.SHARED_MEMORY:
+                case CGeneration8Common.CCommPort.TConnectType.MapFileConnect:
                     switch (_ProtocolType)
                     {
                         case CModbusManager.TProtocolType.MODBUS_RTU:
-                            _MapFile.m_ProtocolType = CMapFile.TMapProtocolType.SERIAL;
+                            _MapFile.m_ProtocolType = CMapFile.TMapProtocolType.MAP__MODBUS_RTU;
                             break;
                         case CModbusManager.TProtocolType.MODBUS_ASCII:
-                            _MapFile.m_ProtocolType = CMapFile.TMapProtocolType.ASCII;
+                            _MapFile.m_ProtocolType = CMapFile.TMapProtocolType.MAP__ASCII;
                             break;
                         default:
                             throw new UserException("Ошибка выполнения TransmitBuffer!", _Services);

@@ -86,7 +86,7 @@ namespace Torleria.OPC.Generation8
 			this._RepeatTout = 0;
 			this._RepeatCnt = 0;
 			this._IPPortSource = 0;
-			this._ProtocolType = Globals.CModbusManager.TProtocolType.ptASCII;
+			this._ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_ASCII;
 		}
 
 		/// <summary>

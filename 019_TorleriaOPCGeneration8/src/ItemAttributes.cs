@@ -1,6 +1,4 @@
 using InSAT.OPC;			// OPC-сервер
-using Torleria.OPC.Generation8.Vkt8Device;
-using Torleria.OPC.Generation8.Specon.Sk264;
 
 namespace Torleria.OPC.Generation8
 {

@@ -91,12 +91,12 @@ namespace Torleria.OPC.Generation8
 				_Thread = null;
 			}
 			_CommPortEx.Close();
-			if (_CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.NETUDP ||
-				_CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.NETTCP) 
+			if (_CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectUDP ||
+				_CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.IPNetworkConnectTCP) 
 			{
 				_Socket.CloseSocket();
 			}
-			if ( _CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.ENULATOR ) 
+			if ( _CommPortEx.m_ConnectType == CGeneration8Common.CCommPort.TConnectType.MapFileConnect ) 
 			{
 				_MapFile.UnInitEnulatorMapFile();
 			}
@@ -114,19 +114,19 @@ namespace Torleria.OPC.Generation8
 			DeviceCommSettings loc_devSettings = (DeviceCommSettings)_DevArray.GetAt(0)._DevCommSettings[0];
 			if ( loc_devSettings._ConnectType == "Непосредственное" ) 
 			{ 
-				_CommPortEx.m_ConnectType = CCommPort.TConnectType.REAL;
+				_CommPortEx.m_ConnectType = CCommPort.TConnectType.DirectConnect;
 			}
 			else if ( loc_devSettings._ConnectType == "Модемное" ) 
 			{ 
-				_CommPortEx.m_ConnectType = CCommPort.TConnectType.MODEM;
+				_CommPortEx.m_ConnectType = CCommPort.TConnectType.ModemConnect;
 			}
 			else if ( loc_devSettings._ConnectType == "IP network (UDP)" ) 
 			{ 
-				_CommPortEx.m_ConnectType = CCommPort.TConnectType.NETUDP;
+				_CommPortEx.m_ConnectType = CCommPort.TConnectType.IPNetworkConnectUDP;
 			}
 			else if ( loc_devSettings._ConnectType == "IP network (TCP)" ) 
 			{ 
-				_CommPortEx.m_ConnectType = CCommPort.TConnectType.NETTCP;
+				_CommPortEx.m_ConnectType = CCommPort.TConnectType.IPNetworkConnectTCP;
 			}
 			else
 			{
@@ -143,7 +143,7 @@ namespace Torleria.OPC.Generation8
 			_CommPortEx._PhoneNumber = loc_devSettings._PhoneNumber;
 			_CommPortEx._ModemInitStr = loc_devSettings._InitStr;
 
-			if (_CommPortEx.m_ConnectType != CCommPort.TConnectType.MODEM) 
+			if (_CommPortEx.m_ConnectType != CCommPort.TConnectType.ModemConnect) 
 			{
 				MainThreadByCommon(loc_devSettings);
 			}
@@ -189,16 +189,16 @@ namespace Torleria.OPC.Generation8
 			DateTime lastDateTime = System.DateTime.Now;
 			try 
 			{
-				if ( _CommPortEx.m_ConnectType != CCommPort.TConnectType.NETUDP &&
-					_CommPortEx.m_ConnectType != CCommPort.TConnectType.NETTCP ) 
+				if ( _CommPortEx.m_ConnectType != CCommPort.TConnectType.IPNetworkConnectUDP &&
+					_CommPortEx.m_ConnectType != CCommPort.TConnectType.IPNetworkConnectTCP ) 
 				{
-					if ( _CommPortEx.m_ConnectType == CCommPort.TConnectType.ENULATOR ) 
+					if ( _CommPortEx.m_ConnectType == CCommPort.TConnectType.MapFileConnect ) 
 					{
-						n_status = _MapFile.InitMap( "VKT_X_Simulator_COM2", Globals.CMapFile.TMapProtocolType.IVK ); 
+						n_status = _MapFile.InitMap( "VKT_X_Simulator_COM2", Globals.CMapFile.TMapProtocolType.MAP__DDD ); 
 					}
 					else
 					{
-						n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.NOPARIPX );
+						n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.COMM__MODEM );
 					}
 				}
 				else 
@@ -208,7 +208,7 @@ namespace Torleria.OPC.Generation8
 						for (;;)
 						{
 						n_status = _Socket.InitSocket( loc_devSettings._IPAddress, loc_devSettings._IPPort, loc_devSettings._RepeatTout, loc_devSettings._RepeatCnt, 
-							(_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETTCP), 
+							(_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectTCP), 
 							loc_devSettings._IPPortSource);
 						if (n_status != 0) break;
 						System.Threading.Thread.Sleep(10000);
@@ -248,8 +248,8 @@ namespace Torleria.OPC.Generation8
 						continue;
 					}
 					bool need_init = false;
-					if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETUDP ||
-						_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETTCP ) 
+					if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectUDP ||
+						_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectTCP ) 
 					{
 						// The first pass only arms the flag. On later passes the socket is
 						// reopened only when no device is in WORK.
@@ -268,16 +268,16 @@ namespace Torleria.OPC.Generation8
 					}
 					if ( need_init ) 
 					{
-						if ( _CommPortEx.m_ConnectType != CCommPort.TConnectType.NETUDP &&
-							_CommPortEx.m_ConnectType != CCommPort.TConnectType.NETTCP ) 
+						if ( _CommPortEx.m_ConnectType != CCommPort.TConnectType.IPNetworkConnectUDP &&
+							_CommPortEx.m_ConnectType != CCommPort.TConnectType.IPNetworkConnectTCP ) 
 						{
-							n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.NOPARIPX );
+							n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.COMM__MODEM );
 						}
 						else 
 						{
 							_Socket.CloseSocket();
 							n_status = _Socket.InitSocket( loc_devSettings._IPAddress, loc_devSettings._IPPort, loc_devSettings._RepeatTout, loc_devSettings._RepeatCnt, 
-								(_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETTCP), 
+								(_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectTCP), 
 								loc_devSettings._IPPortSource);
 						}
 
@@ -302,15 +302,15 @@ namespace Torleria.OPC.Generation8
 						case BasicDevice.Status.UNKNOWN :
 							if ( device.GetConnect() < 1 ) 
 							{
-								if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETUDP ||
-									_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETTCP ) 
+								if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectUDP ||
+									_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectTCP ) 
 								{
 									// The long pause applies only to a single-device thread, which
 									// keeps it from hammering the link; with several devices it
 									// moves straight to the next one.
 									if (_DevArray.GetCount() == 1) { Thread.Sleep(30000); }
 								}
-								else if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.REAL ) 
+								else if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.DirectConnect ) 
 								{
 									if (_DevArray.GetCount() == 1) { Thread.Sleep(15000); }
 								}
@@ -320,12 +320,12 @@ namespace Torleria.OPC.Generation8
 						case BasicDevice.Status.WORK :
 							if ( device.WorkLoop() < 1 ) 
 							{
-								if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETUDP ||
-									_CommPortEx.m_ConnectType == CCommPort.TConnectType.NETTCP ) 
+								if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectUDP ||
+									_CommPortEx.m_ConnectType == CCommPort.TConnectType.IPNetworkConnectTCP ) 
 								{
 									if (_DevArray.GetCount() == 1) { Thread.Sleep(30000); }
 								}
-								else if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.REAL ) 
+								else if (_CommPortEx.m_ConnectType == CCommPort.TConnectType.DirectConnect ) 
 								{
 									if (_DevArray.GetCount() == 1) { Thread.Sleep(15000); }
 								}
@@ -503,7 +503,7 @@ namespace Torleria.OPC.Generation8
 						{
 							try 
 							{
-								n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.NOPARIPX );
+								n_status = _CommPortEx.GetHardwareConnect( loc_devSettings._CommName, loc_devSettings._BaudRate, loc_devSettings._HardwareTout, CCommPort.TCommProtocolType.COMM__MODEM );
 								// A failed port open counts as one of the _call_try_cnt attempts.
 								if (n_status == 0) {continue;}
 								n_status = _CommPortEx.WaitModemConnect(loc_devSettings);

@@ -4,15 +4,9 @@ using InSAT.Library.Interop.MasterOPC;
 using InSAT.MasterOpc.Common;
 using System.Threading;
 using Torleria.OPC.Generation8.Common;
-using Torleria.OPC.Generation8.Specon.Dictionaries8;
 using Globals;
-using Torleria.OPC.Generation8.Specon.Profiles;
-using Descriptor;
 using Interop = InSAT.Library.Interop.MasterOPC;
 using CGeneration8Common;
-using Globals.DataBase;
-using MainDriver.Specon.Devices;
-using Torleria.OPC.Generation8.Common.WrapperTCP;
 using Torleria.OPC.Generation8.Specon;
 
 

@@ -1,0 +1,264 @@
+using System;
+using System.Collections;
+using System.Threading;
+using InSAT.MasterOpc.Common;
+
+namespace Torleria.OPC.Generation8
+{
+    /// <summary>
+    /// The driver's root element: creates a device for each top-level element by its Kind, groups the
+    /// devices by channel and runs a MultyDevicesReader per channel, and ticks every device.
+    /// </summary>
+    internal class MainDriver : IDriver, IDisposable
+    {
+        /// <summary>One program type per device class, in the order of KindDevices.</summary>
+        public enum ProgTypes
+        {
+            IM, Vkt8, SK360, SK224, SK601, SK321, SK124, SK244, SK290, SK295, SK296, SK601_RD, SK264, SK411, SK321RTP, SK244BKZ
+        }
+
+        public static readonly int ProgTypesCount = Enum.GetValues(typeof(ProgTypes)).Length;
+
+        /// <summary>1 for each program type that has a device.</summary>
+        public int[] _ExistentTypes = new int[ProgTypesCount];
+
+        /// <summary>
+        /// Above 0 for each program type that is not registered: its devices are not polled. No
+        /// registration exists here, so every type starts unregistered.
+        /// </summary>
+        public int[] _DriverUnregged = new int[ProgTypesCount];
+
+        public const int TickPeriod = 100;
+
+        private IServices _Services;
+        private ArrayList _devices = new ArrayList();
+        private SameCommDeviceArray _channels = new SameCommDeviceArray();
+        private ArrayList _readers = new ArrayList();
+        private ArrayList _changedChannels = new ArrayList();
+        private Timer _timer;
+        private int _channelNumber = 0;
+
+        public MainDriver(IServices Services)
+        {
+            _Services = Services;
+            for (int i = 0; i < ProgTypesCount; i++)
+            {
+                _DriverUnregged[i] = 1;
+            }
+            _timer = new Timer(OnTimer, null, TickPeriod, TickPeriod);
+        }
+
+        public IDriverElement AddChild(IElementOptions options, IItemCallback callback)
+        {
+            BasicDevice device;
+            switch (options.Kind)
+            {
+                default:
+                    throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
+            }
+            lock (_devices)
+            {
+                _devices.Add(device);
+            }
+            return device;
+        }
+
+        public void RemoveChild(IDriverElement element)
+        {
+            BasicDevice device = element as BasicDevice;
+            lock (_devices)
+            {
+                _devices.Remove(device);
+                DeviceArray channel = ChannelOf(device);
+                if (channel != null)
+                {
+                    channel.Remove(device);
+                    MarkChanged(channel);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each tick joins the devices whose Connection item has come to their channel, restarts the
+        /// reader of every channel whose devices changed, and ticks every device (its items poll
+        /// and answer the client's queued requests). A tick that comes while the last one still runs
+        /// is skipped.
+        /// </summary>
+        public void OnTimer(object state)
+        {
+            if (!Monitor.TryEnter(_timer))
+            {
+                return;
+            }
+            try
+            {
+                BasicDevice[] devices;
+                lock (_devices)
+                {
+                    foreach (BasicDevice device in _devices)
+                    {
+                        if (device._DevCommSettings.Count == 1 && ChannelOf(device) == null)
+                        {
+                            JoinChannel(device);
+                        }
+                    }
+                    foreach (DeviceArray channel in _changedChannels)
+                    {
+                        RestartReader(channel);
+                    }
+                    _changedChannels.Clear();
+                    devices = (BasicDevice[])_devices.ToArray(typeof(BasicDevice));
+                }
+                foreach (BasicDevice device in devices)
+                {
+                    try
+                    {
+                        device.OnTimer();
+                    }
+                    catch (Exception e)
+                    {
+                        _Services.Logger.AddMessage(e.Message);
+                    }
+                }
+            }
+            finally
+            {
+                Monitor.Exit(_timer);
+            }
+        }
+
+        /// <summary>The devices of one channel share its reader, so they share its link.</summary>
+        private static string ChannelKey(DeviceCommSettings s)
+        {
+            if (s._ConnectType == DeviceCommSettings.TConnectTypes.IPNetworkUDP || s._ConnectType == DeviceCommSettings.TConnectTypes.IPNetworkTCP)
+            {
+                return s._ConnectType + "|" + s._IPAddress + ":" + s._IPPort;
+            }
+            return s._ConnectType + "|" + s._CommName;
+        }
+
+        private DeviceArray ChannelOf(BasicDevice device)
+        {
+            for (int c = 0; c < _channels.GetCount(); c++)
+            {
+                DeviceArray channel = _channels.GetAt(c);
+                for (int d = 0; d < channel.GetCount(); d++)
+                {
+                    if (channel.GetAt(d) == device)
+                    {
+                        return channel;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private void JoinChannel(BasicDevice device)
+        {
+            string key = ChannelKey((DeviceCommSettings)device._DevCommSettings[0]);
+            for (int c = 0; c < _channels.GetCount(); c++)
+            {
+                DeviceArray channel = _channels.GetAt(c);
+                if (channel.GetCount() > 0 && ChannelKey((DeviceCommSettings)channel.GetAt(0)._DevCommSettings[0]) == key)
+                {
+                    channel.Add(device);
+                    MarkChanged(channel);
+                    return;
+                }
+            }
+            DeviceArray newChannel = new DeviceArray();
+            newChannel.Add(device);
+            _channels.Add(newChannel);
+            _readers.Add(null);
+            MarkChanged(newChannel);
+        }
+
+        private void MarkChanged(DeviceArray channel)
+        {
+            if (!_changedChannels.Contains(channel))
+            {
+                _changedChannels.Add(channel);
+            }
+        }
+
+        /// <summary>
+        /// Stops the channel's reader and starts a new one for its devices, after the checks its
+        /// thread rests on; a channel that fails them stays unpolled.
+        /// </summary>
+        private void RestartReader(DeviceArray channel)
+        {
+            int c = 0;
+            while (_channels.GetAt(c) != channel)
+            {
+                c++;
+            }
+            if (_readers[c] != null)
+            {
+                ((MultyDevicesReader)_readers[c]).StopAll();
+                _readers[c] = null;
+            }
+            if (channel.GetCount() == 0)
+            {
+                _channels.Remove(channel);
+                _readers.RemoveAt(c);
+                return;
+            }
+            try
+            {
+                CheckChannel(channel);
+                _readers[c] = new MultyDevicesReader(channel, "Channel " + (++_channelNumber), _Services);
+            }
+            catch (Exception e)
+            {
+                _Services.Logger.AddMessage(e.Message);
+            }
+        }
+
+        private void CheckChannel(DeviceArray channel)
+        {
+            DeviceCommSettings first = (DeviceCommSettings)channel.GetAt(0)._DevCommSettings[0];
+            switch (first._ConnectType)
+            {
+                case DeviceCommSettings.TConnectTypes.Direct:
+                case DeviceCommSettings.TConnectTypes.IPNetworkUDP:
+                case DeviceCommSettings.TConnectTypes.IPNetworkTCP:
+                    return;
+                case DeviceCommSettings.TConnectTypes.Modem:
+                    break;
+                default:
+                    throw new UserException(String.Format("Неподдерживаемый тип связи '{0}'!", first._ConnectType), _Services);
+            }
+            for (int d = 0; d < channel.GetCount(); d++)
+            {
+                BasicDevice device = channel.GetAt(d);
+                device.CheckBeforeModemConnect();
+                for (int o = 0; o < d; o++)
+                {
+                    BasicDevice other = channel.GetAt(o);
+                    if (((DeviceCommSettings)other._DevCommSettings[0])._PhoneNumber == ((DeviceCommSettings)device._DevCommSettings[0])._PhoneNumber &&
+                        (other._call_time != device._call_time || other._call_enable_interval != device._call_enable_interval))
+                    {
+                        throw new UserException("Для устройств, использующих один СОМ-порт и телефон время дозвона и разрешенный интервал дозвона должны быть заданы одинаковыми!", _Services);
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+            lock (_devices)
+            {
+                foreach (MultyDevicesReader reader in _readers)
+                {
+                    if (reader != null)
+                    {
+                        reader.StopAll();
+                    }
+                }
+                _readers.Clear();
+                _channels.Clear();
+            }
+        }
+    }
+}
