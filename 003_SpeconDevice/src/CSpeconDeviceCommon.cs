@@ -2,10 +2,11 @@ using System;
 using InSAT.OPC;
 
 using Globals;
+using PeripheryModule;
 
 namespace SpeconDevice
 {
-    public class CSpeconDeviceCommon : IDisposable
+    public abstract partial class CSpeconDeviceCommon : IDisposable
     {
         public delegate OpcValue CalcOpcValue(CCalcOpcValueParam pParam);
 

@@ -18,6 +18,24 @@ namespace GarbeRio
         public CArchiveAdminEventRecordBank m_pArchiveAdminEvent;
         public CArchiveRecordBank[] m_pArchiveNsArray;
 
+        /// <summary>
+        /// Each bank holds as many records as the device's archive window (CGarbeRio.s_Map); the
+        /// current record starts zeroed.
+        /// </summary>
+        public unsafe CArchiveManager()
+        {
+            this.m_pCurrentRecord = (TModbusDataRecord_SK264*)Module1.memset(Module1.@new(0x5e8), 0, 0x5e8);
+            this.m_pCurrentArchive = new CArchiveRecordBank(CGarbeRio.s_Map.m_RecordCnt);
+            this.m_pArchiveRegister = new CArchiveRecordBank(CGarbeRio.s_Map.m_RecordCnt);
+            this.m_pArchiveChangeBd = new CArchiveChangeBdRecordBank(CGarbeRio.s_Map.m_EventCnt);
+            this.m_pArchiveAdminEvent = new CArchiveAdminEventRecordBank(CGarbeRio.s_Map.m_EventCnt);
+            this.m_pArchiveNsArray = new CArchiveRecordBank[10];
+            for (int i = 0; i < 10; i++)
+            {
+                this.m_pArchiveNsArray[i] = new CArchiveRecordBank(CGarbeRio.s_Map.m_RecordCnt);
+            }
+        }
+
         private unsafe void ReleaseArchives()
         {
             Module1.delete(this.m_pCurrentRecord);

@@ -9,7 +9,7 @@ namespace GarbeRio
     /// Base class for archive banks. Dispose(true) calls ReleaseResources, which does nothing here,
     /// so derived classes free their own buffers.
     /// </summary>
-    public abstract class CArchiveRecordBankParent : IDisposable
+    public abstract class CArchiveRecordBankParent : IDisposable, SpeconDevice.IArchiveRecordBank
     {
         public CArchiveRecordBankParent()
         {
@@ -20,6 +20,7 @@ namespace GarbeRio
         public abstract int IsRecordAvalible(int No);
         public abstract unsafe TChrono* GetDate(TChrono* p0, int No);
         public abstract unsafe void* GetPtrOnRecordNo(int No);
+        public abstract unsafe void SetRecordAvalible(int No, TChrono* pDate);
         private void ReleaseResources()
         {
         }
@@ -197,6 +198,18 @@ namespace GarbeRio
                 return null;
             }
             return (void*) ((byte*) this.m_pRecord + No * 0x5e8);
+        }
+
+        public override unsafe TChrono* GetDate(TChrono* p0, int No)
+        {
+            *p0 = m_pDate[No];
+            return p0;
+        }
+
+        public override unsafe void SetRecordAvalible(int No, TChrono* pDate)
+        {
+            m_pIsAvalible[No] = 1;
+            m_pDate[No] = *pDate;
         }
 
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool IsDisposing)

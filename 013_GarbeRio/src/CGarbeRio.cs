@@ -8,6 +8,7 @@ namespace GarbeRio
     using System.Runtime.InteropServices;
     using System;
     using SpeconDevice;
+    using PeripheryModule;
 
     public partial class CGarbeRio : CSpeconDeviceCommon
     {
@@ -17,8 +18,6 @@ namespace GarbeRio
         public COPCValuesCollection m_pOPCValuesCollection;
         public CArchiveManager m_pArchiveManager;
         public unsafe TArchAllInfoModbus_SK264* m_pPrevArchInfo;
-        public int m_IsCrcExtDevListGood;
-        public int m_IsCrcPhysMeansGood;
 
         /// <summary>
         /// Order matters here. ClearData(1) at the end uses the value collection, both register

@@ -1,4 +1,4 @@
-using CMitetroDevice;
+using SpeconDevice;
 using System.Runtime.InteropServices;
 
 namespace GarbeRio
@@ -96,6 +96,18 @@ namespace GarbeRio
 
             return (byte *)m_pRecord + No * 92;
 
+        }
+
+        public override unsafe TChrono* GetDate(TChrono* p0, int No)
+        {
+            *p0 = m_pDate[No];
+            return p0;
+        }
+
+        public override unsafe void SetRecordAvalible(int No, TChrono* pDate)
+        {
+            m_pIsAvalible[No] = 1;
+            m_pDate[No] = *pDate;
         }
 
         unsafe void ReleaseBuffers()
@@ -202,6 +214,18 @@ namespace GarbeRio
 
             return (byte*)m_pRecord + No * 92;
 
+        }
+
+        public override unsafe TChrono* GetDate(TChrono* p0, int No)
+        {
+            *p0 = m_pDate[No];
+            return p0;
+        }
+
+        public override unsafe void SetRecordAvalible(int No, TChrono* pDate)
+        {
+            m_pIsAvalible[No] = 1;
+            m_pDate[No] = *pDate;
         }
 
         unsafe void ReleaseBuffers()

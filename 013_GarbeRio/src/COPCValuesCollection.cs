@@ -6,6 +6,7 @@ namespace GarbeRio
     using InSAT.OPC;
     using InSAT.MasterOpc.Common;
     using SpeconDevice;
+    using PeripheryModule;
 
     /// <summary>
     /// Holds cached OPC values in item groups: six device-info groups and twelve current-record

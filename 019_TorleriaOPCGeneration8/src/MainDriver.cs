@@ -53,6 +53,9 @@ namespace Torleria.OPC.Generation8
             BasicDevice device;
             switch (options.Kind)
             {
+                case KindDevices.KindSK264_Device:
+                    device = new Specon.Sk264.Generation8_Sk264_Device(options, this, callback, _Services, ProgTypes.SK264);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

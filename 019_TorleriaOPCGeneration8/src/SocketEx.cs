@@ -136,8 +136,9 @@ namespace Torleria.OPC.Generation8
             {
                 if (_isTCP)
                 {
-                    // Shutdown comes before Close so the TCP peer sees an orderly disconnect.
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    // Shutdown comes before Close so the TCP peer sees an orderly disconnect; on a
+                    // connection the peer has already closed it throws (Mono), and is skipped.
+                    try { _Socket.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
                     Thread.Sleep(10);
                 }
                 _Socket.Close();

@@ -248,16 +248,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
 
             switch (iAttr._bigSourceName)
             {
-                case GarbeRio.BIG_SOURCE_NAME.DeviceInfo:
+                case GarbeRio.BIG_SOURCE_NAME.DEVICE_INFO:
                     return this.GetOpcValueByItem4DeviceInfo(iAttr);
-                case GarbeRio.BIG_SOURCE_NAME.CurrentRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveNs:
+                case GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     return this.GetOpcValueByItem4Record(iAttr);
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveChangeBdRecord:
+                case GarbeRio.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     return this.GetOpcValueByItem4ChangeBdRecord(iAttr);
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveAdminEventRecord:
+                case GarbeRio.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     return this.GetOpcValueByItem4AdminEventRecord(iAttr);
             }
 
@@ -280,7 +280,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             this._io.m_NetNum = (byte)this._NetAddress;
             // The protocol is fixed to Specon here. GetConnect later overwrites it from
             // _ProtocolType.
-            this._io.m_ProtocolType = CModbusManager.TProtocolType.Specon;
+            this._io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_RTU;
             this._io.m_ModbusType = this._ModbusType;
             this._io.m_pService = this._Services;
             this._io.m_pSendQueryTo = new CModbusManager.SendQueryTo(this.TransmitBuffer);
@@ -320,13 +320,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             switch (type)
             {
                 // Reading is skipped for this group, and the result counts as success.
-                case GarbeRio.BIG_SOURCE_NAME.NoSourceNecessary: //над простыми параметрами не нужно запрашивать информацию - это атрибуты сами по себе
+                case GarbeRio.BIG_SOURCE_NAME.CONNECTION_PARAMS: //над простыми параметрами не нужно запрашивать информацию - это атрибуты сами по себе
                     res = 1; //no error
                     break;
-                case GarbeRio.BIG_SOURCE_NAME.DeviceInfo:
+                case GarbeRio.BIG_SOURCE_NAME.DEVICE_INFO:
                     res = this.ReadVersionInfo();
                     break;
-                case GarbeRio.BIG_SOURCE_NAME.CurrentRecord:
+                case GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD:
                     res = this.ReadCurrentRecordClassicModbus();
                     break;
                 default:
@@ -359,7 +359,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                         int res = 1;
                         // Only CurrentRecord causes a device read. For other groups, res stays 1
                         // and only the timer is advanced.
-                        if (i == (int)GarbeRio.BIG_SOURCE_NAME.CurrentRecord) //над простыми параметрами не нужно запрашивать информацию - это атрибуты сами по себе
+                        if (i == (int)GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD) //над простыми параметрами не нужно запрашивать информацию - это атрибуты сами по себе
                         {
                             res = this.ReReadDataGroupByType((GarbeRio.BIG_SOURCE_NAME)i); //Внутри данное событие может быть обработано немедленно, после выполнения реальной работы
                         }
@@ -602,22 +602,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                     else
                         this._NetAddress = (Int32)propF0_01.Value;
                     iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
-                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.NoSourceNecessary;
+                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 0;
                     break;
                 case "ModemConnected":
                     iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
-                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.NoSourceNecessary;
+                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 1;
                     break;
                 case "Ready4Disconnect":
                     iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
-                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.NoSourceNecessary;
+                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 1;
                     break;
                 case "CanDisconnect":
                     iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
-                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.NoSourceNecessary;
+                    iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 3;
                     break;
                 default:
@@ -641,48 +641,48 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                             GarbeRio.BIG_SOURCE_NAME SourceType;
 
                             ArchType = SpeconDevice.ARCHIVE_TYPE.Unknown;
-                            SourceType = GarbeRio.BIG_SOURCE_NAME.Unknown;
+                            SourceType = GarbeRio.BIG_SOURCE_NAME.SIZE;
 
                             kind = kind.Replace("AllVariables.Record.", "");
                             if (kind.StartsWith("Current."))
                             {
                                 ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
-                                SourceType = GarbeRio.BIG_SOURCE_NAME.CurrentRecord;
+                                SourceType = GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD;
                                 kind = kind.Replace("Current.", "");
                             }
                             else
                                 if (kind.StartsWith("ArchiveCurrent."))
                                 {
                                     ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
-                                    SourceType = GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord;
+                                    SourceType = GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                                     kind = kind.Replace("ArchiveCurrent.", "");
                                 }
                                 else
                                     if (kind.StartsWith("ArchiveRegister."))
                                     {
                                         ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
-                                        SourceType = GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord;
+                                        SourceType = GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD;
                                         kind = kind.Replace("ArchiveRegister.", "");
                                     }
                                     else
                                         if (kind.StartsWith("ArchiveChangeBD."))
                                         {
                                             ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
-                                            SourceType = GarbeRio.BIG_SOURCE_NAME.ArchiveChangeBdRecord;
+                                            SourceType = GarbeRio.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                                             kind = kind.Replace("ArchiveChangeBD.", "");
                                         }
                                         else
                                             if (kind.StartsWith("ArchiveAdminEvent."))
                                             {
                                                 ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
-                                                SourceType = GarbeRio.BIG_SOURCE_NAME.ArchiveAdminEventRecord;
+                                                SourceType = GarbeRio.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                                                 kind = kind.Replace("ArchiveAdminEvent.", "");
                                             }
                                             else
                                                 if (kind.StartsWith("ArchiveNs."))
                                                 {
                                                     ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
-                                                    SourceType = GarbeRio.BIG_SOURCE_NAME.ArchiveNs;
+                                                    SourceType = GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                                                     kind = kind.Replace("ArchiveNs.", "");
                                                     int file_dot = kind.IndexOf(".");
                                                     if (file_dot == -1)
@@ -699,16 +699,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                                                     throw new UserException(String.Format("Необрабатываемый тип для ({0})", item._options.Kind), this._Services);
                             switch (SourceType)
                             {
-                                case GarbeRio.BIG_SOURCE_NAME.CurrentRecord:
-                                case GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                                case GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord:
-                                case GarbeRio.BIG_SOURCE_NAME.ArchiveNs:
+                                case GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD:
+                                case GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                                case GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD:
+                                case GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                                     this.ParseRecord(item, iAttr, kind, ArchType, SourceType);
                                     break;
-                                case GarbeRio.BIG_SOURCE_NAME.ArchiveChangeBdRecord:
+                                case GarbeRio.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                                     this.ParseChangeBdRecord(item, iAttr, kind, ArchType, SourceType);
                                     break;
-                                case GarbeRio.BIG_SOURCE_NAME.ArchiveAdminEventRecord:
+                                case GarbeRio.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                                     this.ParseAdminEventRecord(item, iAttr, kind, ArchType, SourceType);
                                     break;
                                 default:
@@ -759,7 +759,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
         public void ParseDeviceInfo(DriverItem item, ItemAttributesSk264 iAttr, String kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.DeviceInfo;
+            iAttr._bigSourceName = GarbeRio.BIG_SOURCE_NAME.DEVICE_INFO;
 
             IProperty prop1;
             prop1 = item._options.Properties.Find("Interval");
@@ -815,7 +815,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             for (i = 0, j = arrayAll.GetCount(); i < j; i++)
             {
                 ItemAttributesSk264 iAttr = arrayAll.GetAt(i);
-                if (iAttr._bigSourceName != GarbeRio.BIG_SOURCE_NAME.Unknown)
+                if (iAttr._bigSourceName != GarbeRio.BIG_SOURCE_NAME.SIZE)
                 {
                     ItemAttributesSK264Command[(int)iAttr._bigSourceName]._AttributesArray.Add(iAttr);
 
@@ -893,12 +893,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             iAttr._bigSourceName = RecType;
             switch (RecType)
             {
-                case GarbeRio.BIG_SOURCE_NAME.CurrentRecord:
+                case GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD:
                     iAttr._IsArchiveItem = 0;
                     break;
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveNs:
+                case GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     iAttr._IsArchiveItem = 1;
                     break;
             }
@@ -1081,11 +1081,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
         {
             switch (iAttr._bigSourceName)
             {
-                case GarbeRio.BIG_SOURCE_NAME.CurrentRecord:
+                case GarbeRio.BIG_SOURCE_NAME.CURRENT_RECORD:
                     return this._Sk264.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveNs:
+                case GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     return new OpcValue((object)"Use OPC HDA server", OpcQuality.BadOutOfService, DateTime.Now);
             }
 
@@ -1208,13 +1208,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             
             switch (iAttr._bigSourceName)
             {
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveRegisterRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveChangeBdRecord:
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveAdminEventRecord:
+                case GarbeRio.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+                case GarbeRio.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     hda_params.m_FileNo = 0;
                     break;
-                case GarbeRio.BIG_SOURCE_NAME.ArchiveNs:
+                case GarbeRio.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     hda_params.m_FileNo = (ushort)iAttr._ArchNsFileNum;
                     break;
                 default:
@@ -1306,7 +1306,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
 
             if (kind == "Text")
             {
-                iAttr._ItemType = (int)GarbeRio.CHANGE_BD_RECORD.ChangeBDText;
+                iAttr._ItemType = (int)GarbeRio.CHANGE_BD_RECORD.TEXT;
                 iAttr._ItemNumber = 0;
             }
             else
@@ -1319,7 +1319,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             GarbeRio.CHANGE_BD_RECORD chngRecVal = (GarbeRio.CHANGE_BD_RECORD)iAttr._ItemType;
             switch (chngRecVal)
             {
-                case GarbeRio.CHANGE_BD_RECORD.ChangeBDText:
+                case GarbeRio.CHANGE_BD_RECORD.TEXT:
                     return new OpcValue((object)"Use OPC HDA server", OpcQuality.BadOutOfService, DateTime.Now);
             }
 
@@ -1344,7 +1344,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
 
             if (kind == "Text")
             {
-                iAttr._ItemType = (int)GarbeRio.ADMIN_RECORD.AdminText;
+                iAttr._ItemType = (int)GarbeRio.ADMIN_RECORD.TEXT;
                 iAttr._ItemNumber = 0;
             }
             else
@@ -1357,7 +1357,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             GarbeRio.ADMIN_RECORD admRecVal = (GarbeRio.ADMIN_RECORD)iAttr._ItemType;
             switch (admRecVal)
             {
-                case GarbeRio.ADMIN_RECORD.AdminText:
+                case GarbeRio.ADMIN_RECORD.TEXT:
                     return new OpcValue((object)"Use OPC HDA server", OpcQuality.BadOutOfService, DateTime.Now);
             }
 

@@ -16,7 +16,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
 		public object _value;
 
 		public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
-		public GarbeRio.BIG_SOURCE_NAME _bigSourceName = GarbeRio.BIG_SOURCE_NAME.BIG_SOURCE_VALUE;
+		public GarbeRio.BIG_SOURCE_NAME _bigSourceName = GarbeRio.BIG_SOURCE_NAME.SIZE;
 
 		public int _ArchNsFileNum;
 

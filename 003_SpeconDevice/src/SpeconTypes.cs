@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// A date and time as the Specon devices keep it (6 bytes): day, month, year - 2000, hour,
+/// minute, second.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+public struct TChrono
+{
+    public byte m_Day, m_Month, m_Year, m_Hour, m_Min, m_Sec;
+}
+
+namespace SpeconDevice
+{
+    /// <summary>
+    /// How an item's values are got: Bounds = current values, Chrono = time-stamped archive records
+    /// (history only). Arch_3600 is an item's value before its kind is parsed.
+    /// </summary>
+    public enum ARCHIVE_TYPE { Bounds, Chrono, Arch_3600, Unknown }
+
+    /// <summary>
+    /// One historical request on an archive item, as the driver hands it to the device class and
+    /// gets it back: which record to read next, or the values found.
+    /// </summary>
+    public class THDAParams
+    {
+        public byte m_IsMustRead;
+        public byte m_IsMustUpdate;
+        public ArrayList m_pOPCValues;
+        public DateTime m_StartTime;
+        public DateTime m_EndTime;
+        /// <summary>The item's BIG_SOURCE_NAME: 3..7 (archive records, register, settings changes, admin events, Ns).</summary>
+        public ushort m_ArchType;
+        public ushort m_FileNo;
+        public ushort m_RecNo;
+        public int m_iType;
+        public int m_ItemNumber;
+        public string m_pKind;
+        public byte m_IsAdvise;
+        public byte m_IsHDAMandatoryFinished;
+        public byte m_IsAdvisingNow;
+        public int m_LastHDAIdxOfRec;
+        public DateTime m_LastHDATime;
+    }
+
+    /// <summary>
+    /// What the shared archive code uses of a device's archive bank (the banks' parent class of
+    /// each device implements it).
+    /// </summary>
+    public unsafe interface IArchiveRecordBank
+    {
+        void ClearRecordNo(int No);
+        int IsRecordAvalible(int No);
+        TChrono* GetDate(TChrono* p0, int No);
+        void* GetPtrOnRecordNo(int No);
+        /// <summary>Marks record No as read, dated *pDate.</summary>
+        void SetRecordAvalible(int No, TChrono* pDate);
+    }
+
+    /// <summary>
+    /// Where a Specon device keeps its data (README, "Specon register layout"). The memory image
+    /// TAllModbusDataSlave_* is read from register 0 (register N = bytes 2N, 2N+1). A block is
+    /// { byte offset in the image, byte size, then per run of numbers: offset in the block, width
+    /// 2 or 4, count }; bytes outside the runs are kept as they come. Past the image lie the
+    /// archive windows, in archive order (CSpeconDeviceCommon.GetArchiveNo); record i of an
+    /// archive starts i record sizes into its window. Every record starts with its TChrono.
+    /// </summary>
+    public class TSpeconMap
+    {
+        public int m_AllSize;
+        public int[] m_Header, m_CheckSums, m_ExtDevices, m_PhysMeans, m_ArchInfo, m_CurrentRecord;
+        /// <summary>A settings-change or admin-event record (its offset is not used).</summary>
+        public int[] m_EventRecord;
+        /// <summary>Records in the window of each data archive, and of each event archive.</summary>
+        public int m_RecordCnt, m_EventCnt;
+    }
+}
