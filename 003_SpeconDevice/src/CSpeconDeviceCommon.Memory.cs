@@ -89,7 +89,8 @@ namespace SpeconDevice
         /// range (an advise, once its range is done, for those after the last one sent). A record
         /// not read yet is asked for in m_RecNo (m_IsMustRead); records are in time order, so the
         /// first one before the range ends the search. The values found go to m_pOPCValues, oldest
-        /// first (m_IsMustUpdate); the first pass always answers, and finishes the asked range.
+        /// first (m_IsMustUpdate); the first pass always answers (a source that is no archive: with
+        /// no values), and finishes the asked range.
         /// </summary>
         public void GetItemRequiredOperation(THDAParams p)
         {
@@ -97,10 +98,11 @@ namespace SpeconDevice
             p.m_IsMustUpdate = 0;
             int a = GetArchiveNo(p);
             bool follow = p.m_IsHDAMandatoryFinished != 0;
-            if (a < 0 || (follow && p.m_IsAdvise == 0))
+            if (follow && p.m_IsAdvise == 0)
                 return;
-            int max, cnt, next;
-            GetArchiveState(a, out max, out cnt, out next);
+            int max = 0, cnt = 0, next = 0;
+            if (a >= 0)
+                GetArchiveState(a, out max, out cnt, out next);
             ArrayList found = new ArrayList();
             TChrono date;
             for (int k = 1; k <= cnt; k++)
