@@ -34,7 +34,7 @@ namespace Torleria.OPC.Generation8
         private ArrayList _devices = new ArrayList();
         private SameCommDeviceArray _channels = new SameCommDeviceArray();
         private ArrayList _readers = new ArrayList();
-        private ArrayList _changedChannels = new ArrayList();
+        private ArrayList _refused = new ArrayList();
         private Timer _timer;
         private int _channelNumber = 0;
 
@@ -72,8 +72,8 @@ namespace Torleria.OPC.Generation8
                 DeviceArray channel = ChannelOf(device);
                 if (channel != null)
                 {
+                    StopReader(channel);
                     channel.Remove(device);
-                    MarkChanged(channel);
                 }
             }
         }
@@ -102,11 +102,13 @@ namespace Torleria.OPC.Generation8
                             JoinChannel(device);
                         }
                     }
-                    foreach (DeviceArray channel in _changedChannels)
+                    for (int c = _channels.GetCount() - 1; c >= 0; c--)
                     {
-                        RestartReader(channel);
+                        if (_readers[c] == null && !_refused.Contains(_channels.GetAt(c)))
+                        {
+                            StartReader(c);
+                        }
                     }
-                    _changedChannels.Clear();
                     devices = (BasicDevice[])_devices.ToArray(typeof(BasicDevice));
                 }
                 foreach (BasicDevice device in devices)
@@ -161,8 +163,8 @@ namespace Torleria.OPC.Generation8
                 DeviceArray channel = _channels.GetAt(c);
                 if (channel.GetCount() > 0 && ChannelKey((DeviceCommSettings)channel.GetAt(0)._DevCommSettings[0]) == key)
                 {
+                    StopReader(channel);
                     channel.Add(device);
-                    MarkChanged(channel);
                     return;
                 }
             }
@@ -170,33 +172,40 @@ namespace Torleria.OPC.Generation8
             newChannel.Add(device);
             _channels.Add(newChannel);
             _readers.Add(null);
-            MarkChanged(newChannel);
-        }
-
-        private void MarkChanged(DeviceArray channel)
-        {
-            if (!_changedChannels.Contains(channel))
-            {
-                _changedChannels.Add(channel);
-            }
         }
 
         /// <summary>
-        /// Stops the channel's reader and starts a new one for its devices, after the checks its
-        /// thread rests on; a channel that fails them stays unpolled.
+        /// A running reader never sees changes to its devices, so it is stopped before they change
+        /// and a new one is started on the next tick.
         /// </summary>
-        private void RestartReader(DeviceArray channel)
+        private void StopReader(DeviceArray channel)
+        {
+            _refused.Remove(channel);
+            int c = IndexOf(channel);
+            if (_readers[c] != null)
+            {
+                ((MultyDevicesReader)_readers[c]).StopAll();
+                _readers[c] = null;
+            }
+        }
+
+        private int IndexOf(DeviceArray channel)
         {
             int c = 0;
             while (_channels.GetAt(c) != channel)
             {
                 c++;
             }
-            if (_readers[c] != null)
-            {
-                ((MultyDevicesReader)_readers[c]).StopAll();
-                _readers[c] = null;
-            }
+            return c;
+        }
+
+        /// <summary>
+        /// Starts a reader for a channel that has none, on a copy of its devices, after the checks its
+        /// thread rests on; a channel that fails them stays unpolled. An empty channel goes.
+        /// </summary>
+        private void StartReader(int c)
+        {
+            DeviceArray channel = _channels.GetAt(c);
             if (channel.GetCount() == 0)
             {
                 _channels.Remove(channel);
@@ -206,10 +215,16 @@ namespace Torleria.OPC.Generation8
             try
             {
                 CheckChannel(channel);
-                _readers[c] = new MultyDevicesReader(channel, "Channel " + (++_channelNumber), _Services);
+                DeviceArray devices = new DeviceArray();
+                for (int d = 0; d < channel.GetCount(); d++)
+                {
+                    devices.Add(channel.GetAt(d));
+                }
+                _readers[c] = new MultyDevicesReader(devices, "Channel " + (++_channelNumber), _Services);
             }
             catch (Exception e)
             {
+                _refused.Add(channel);
                 _Services.Logger.AddMessage(e.Message);
             }
         }
