@@ -9,12 +9,12 @@ namespace Torleria.OPC.Generation8
     /// </summary>
     class CommPortException : ApplicationException
     {
-        public CommPortException(string desc)
+        public CommPortException(string desc) : base(desc)
         {
             new ApplicationException("Receive Thread Exception");
         }
 
-        public CommPortException(Exception e)
+        public CommPortException(Exception e) : base("Receive Thread Exception", e)
         {
             new ApplicationException("Receive Thread Exception", e);
         }
