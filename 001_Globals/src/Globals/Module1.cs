@@ -91,6 +91,11 @@ internal static unsafe partial class Module1
         return Event(handle).Set() ? 1 : 0;
     }
 
+    public static int ResetEvent(void* handle)
+    {
+        return Event(handle).Reset() ? 1 : 0;
+    }
+
     /// <summary>WAIT_OBJECT_0 (0) when signalled, WAIT_TIMEOUT (0x102) otherwise.</summary>
     public static uint WaitForSingleObject(void* handle, uint milliseconds)
     {
