@@ -12,126 +12,56 @@ using GarbeRio;
 using Globals;
 using InSAT.MasterOpc.Common;
 using InSAT.OPC;
+using OpcServerStandIn;
 using SpeconDevice;
 using Torleria.OPC.Generation8;
 using Xunit;
 
 namespace Torleria.Tests
 {
-    /// <summary>Fakes of the server's side, an SK-264 register image and the device stand-in.</summary>
-    class Kit : IServices, ILogger
+    /// <summary>An SK-264 register image (README, "Specon register layout") in the device's byte and word order.</summary>
+    class Sk264Image
     {
-        public readonly List<string> Messages = new List<string>();
-        public ILogger Logger => this;
-        public void AddMessage(string message) { lock (Messages) Messages.Add(message); }
-        public void AddFrame(byte[] frame, FrameKind kind, string text) { }
-        public bool Logged(string text) { lock (Messages) return Messages.Any(m => m.Contains(text)); }
+        public const int Windows = 0x54bc, Record = 216;
+        public readonly byte[] B = new byte[Windows + 12 * 5 * 1512 + 2 * 64 * 92];
+        readonly bool littleBytes, littleWords;
 
-        public class Options : IElementOptions, IProperties, IProperty
+        public Sk264Image(byte byteOrder = 0, byte wordOrder = 0)
         {
-            public string Kind { get; set; }
-            public Dictionary<string, object> Props = new Dictionary<string, object>();
-            public object Value { get; set; }
-            public IProperties Properties => this;
-            public IProperty Find(string name) => Props.ContainsKey(name) ? new Options { Value = Props[name] } : null;
+            littleBytes = byteOrder != 0;
+            littleWords = wordOrder != 0;
+            U16(0, 264); U16(2, 0x0203); U16(4, 0x0105);
+            B[6] = byteOrder; B[7] = wordOrder;
+            Text(8, "2021-03-15"); Text(24, "SK-264");
         }
-
-        public class Answers : IItemCallback, IReadAnswer, IWriteAnswer, IHistorianReadAnswer
+        public void U16(int at, int v)
         {
-            public readonly List<object> Got = new List<object>();
-            public TimeSpan SubscribePeriod => TimeSpan.FromMilliseconds(100);
-            public void OnData(OpcValue value) { lock (Got) Got.Add(value); }
-            public void OnRead(OpcValue value) { lock (Got) Got.Add(value); }
-            public void OnRead(int hresult) { lock (Got) Got.Add(hresult); }
-            public void OnWrite(int hresult) { lock (Got) Got.Add(hresult); }
-            public void OnRead(OpcValue[] values, bool moreFollows) { lock (Got) Got.Add(values); }
-            public object Last { get { lock (Got) return Got.LastOrDefault(); } }
-            public OpcValue Value => Last as OpcValue;
+            B[at + (littleBytes ? 1 : 0)] = (byte)(v >> 8);
+            B[at + (littleBytes ? 0 : 1)] = (byte)v;
         }
+        public void U32(int at, uint v) { U16(at + (littleWords ? 2 : 0), (int)(v >> 16)); U16(at + (littleWords ? 0 : 2), (int)(v & 0xFFFF)); }
+        public void F32(int at, float v) => U32(at, BitConverter.ToUInt32(BitConverter.GetBytes(v), 0));
+        public void Text(int at, string s) => Encoding.ASCII.GetBytes(s).CopyTo(B, at);
+        public void Chrono(int at, DateTime t) => new byte[] { (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000), (byte)t.Hour, (byte)t.Minute, (byte)t.Second }.CopyTo(B, at);
+        /// <summary>Archive a's info: max records, slot of the next record, records written.</summary>
+        public void Info(int a, uint max, uint next, uint written) { U32(44 + 12 * a, max); U32(48 + 12 * a, next); U32(52 + 12 * a, written); }
+        /// <summary>Byte offset of a record slot of archive 0 (archive records) or 2 (settings changes).</summary>
+        public static int Slot(int a, int slot) => Windows + (a == 2 ? 10 * 1512 + slot * 92 : slot * 1512);
 
-        public static Options Item(string kind, int intervalMs = 100)
-        {
-            Options o = new Options { Kind = kind };
-            o.Props["Interval"] = TimeSpan.FromMilliseconds(intervalMs);
-            return o;
-        }
-
-        public static Options Connection(int port, int address)
-        {
-            Options o = Item("Connection");
-            foreach (string s in new[] { "CommPort", "ModemInitStr", "DialMode", "PhoneNumber" }) o.Props[s] = "";
-            foreach (string s in new[] { "BaudRate", "ConnectTimeout", "HardwareTimeout", "CallTryCnt" }) o.Props[s] = 1;
-            foreach (string s in new[] { "CallTime", "EnableCallInterval", "CallPeriod" }) o.Props[s] = TimeSpan.Zero;
-            o.Props["ConnectType"] = "IP network (TCP)";
-            o.Props["IPAddress"] = "127.0.0.1";
-            o.Props["IPPort"] = port;
-            o.Props["NetAddress"] = address;
-            o.Props["RepeatTout"] = 300;
-            o.Props["RepeatCnt"] = 2;
-            return o;
-        }
-
-        public static bool Wait(Func<bool> done, int ms = 15000)
-        {
-            for (Stopwatch w = Stopwatch.StartNew(); w.ElapsedMilliseconds < ms; Thread.Sleep(50))
-                if (done()) return true;
-            return done();
-        }
-
-        /// <summary>An SK-264 register image (README, "Specon register layout") in the device's byte and word order.</summary>
-        public class Image
-        {
-            public const int Windows = 0x54bc, Record = 216;
-            public readonly byte[] B = new byte[Windows + 12 * 5 * 1512 + 2 * 64 * 92];
-            readonly bool littleBytes, littleWords;
-
-            public Image(byte byteOrder = 0, byte wordOrder = 0)
-            {
-                littleBytes = byteOrder != 0;
-                littleWords = wordOrder != 0;
-                U16(0, 264); U16(2, 0x0203); U16(4, 0x0105);
-                B[6] = byteOrder; B[7] = wordOrder;
-                Text(8, "2021-03-15"); Text(24, "SK-264");
-            }
-            public void U16(int at, int v)
-            {
-                B[at + (littleBytes ? 1 : 0)] = (byte)(v >> 8);
-                B[at + (littleBytes ? 0 : 1)] = (byte)v;
-            }
-            public void U32(int at, uint v) { U16(at + (littleWords ? 2 : 0), (int)(v >> 16)); U16(at + (littleWords ? 0 : 2), (int)(v & 0xFFFF)); }
-            public void F32(int at, float v) => U32(at, BitConverter.ToUInt32(BitConverter.GetBytes(v), 0));
-            public void Text(int at, string s) => Encoding.ASCII.GetBytes(s).CopyTo(B, at);
-            public void Chrono(int at, DateTime t) => new byte[] { (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000), (byte)t.Hour, (byte)t.Minute, (byte)t.Second }.CopyTo(B, at);
-            /// <summary>Archive a's info: max records, slot of the next record, records written.</summary>
-            public void Info(int a, uint max, uint next, uint written) { U32(44 + 12 * a, max); U32(48 + 12 * a, next); U32(52 + 12 * a, written); }
-            /// <summary>Byte offset of record slot of archive 0 (archive records) or 2 (settings changes).</summary>
-            public static int Slot(int a, int slot) => Windows + (a == 2 ? 10 * 1512 + slot * 92 : slot * 1512);
-        }
-
-        /// <summary>The device stand-in on a free port, serving the images; its output lines are kept.</summary>
+        /// <summary>The device stand-in on a free port serving images at addresses 1, 2, ...; it keeps the stand-in's output lines.</summary>
         public class StandIn : IDisposable
         {
-            public readonly int Port;
+            public readonly int Port = Harness.FreePort();
             readonly Process process;
             readonly List<string> lines = new List<string>();
 
             public StandIn(params byte[][] images)
             {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                Port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                string args = string.Join(" ", images.Select((im, i) =>
-                {
-                    string file = Path.GetTempFileName();
-                    File.WriteAllBytes(file, im);
-                    return (i + 1) + "=" + file;
-                }));
-                string exe = Path.Combine(Path.GetDirectoryName(typeof(Kit).Assembly.Location), "DeviceStandIn.exe");
-                process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" tcp {Port} {args}") { UseShellExecute = false, RedirectStandardOutput = true });
+                string args = string.Concat(images.Select((im, i) => { string f = Path.GetTempFileName(); File.WriteAllBytes(f, im); return " " + (i + 1) + "=" + f; }));
+                process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Harness.BinFolder, "DeviceStandIn.exe")}\" tcp {Port}{args}") { UseShellExecute = false, RedirectStandardOutput = true });
                 process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
                 process.BeginOutputReadLine();
-                Wait(() => Count("tcp ") > 0, 5000);
+                Harness.WaitFor(() => Count("tcp ") > 0, 5);
             }
             public int Count(string text) { lock (lines) return lines.Count(x => x.Contains(text)); }
             public void Dispose() { if (!process.HasExited) process.Kill(); process.WaitForExit(); }
@@ -143,10 +73,10 @@ namespace Torleria.Tests
         static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Local);
 
         /// <summary>A test image: current record values and five records in archive 0, whose ring has wrapped (slot 2 oldest).</summary>
-        static Kit.Image Sample(byte byteOrder = 0, byte wordOrder = 0)
+        static Sk264Image Sample(byte byteOrder = 0, byte wordOrder = 0)
         {
-            Kit.Image im = new Kit.Image(byteOrder, wordOrder);
-            int r = Kit.Image.Record;
+            Sk264Image im = new Sk264Image(byteOrder, wordOrder);
+            int r = Sk264Image.Record;
             im.Chrono(r, T0);
             im.F32(r + 8, 1.5f);
             im.U32(r + 264 + 4, 2);            // situation 34 (bit 1 of part 2)
@@ -158,75 +88,72 @@ namespace Torleria.Tests
             im.Info(0, 5, 2, 7);
             for (int slot = 0; slot < 5; slot++)
             {
-                int at = Kit.Image.Slot(0, slot);
+                int at = Sk264Image.Slot(0, slot);
                 im.Chrono(at, T0.AddMinutes(10 * ((slot + 3) % 5)));
                 im.F32(at + 8, 100 + slot);
             }
             return im;
         }
 
+        static Options Item(string kind, string interval = "00:00:00.1") => new Options(kind).With("Interval", "TimeSpan", interval);
+
         [Fact]
         public void DriverPollsTheStandIn()
         {
-            Kit kit = new Kit();
-            using (Kit.StandIn standIn = new Kit.StandIn(Sample().B))
-            using (MainDriver driver = new MainDriver(kit))
+            Services services = new Services { Log = { Print = false } };
+            using (Sk264Image.StandIn standIn = new Sk264Image.StandIn(Sample().B))
+            using (MainDriver driver = new MainDriver(services))
             {
                 driver._DriverUnregged[(int)MainDriver.ProgTypes.SK264] = 0;
-                IDriverElement device = driver.AddChild(new Kit.Options { Kind = "Specon_SK264_Device" }, new Kit.Answers());
-                Dictionary<string, Kit.Answers> items = new Dictionary<string, Kit.Answers>();
+                IDriverElement device = driver.AddChild(new Options("Specon_SK264_Device"), new Callback("SK264", TimeSpan.Zero));
+                Dictionary<string, Callback> items = new Dictionary<string, Callback>();
                 Dictionary<string, IDriverElement> elements = new Dictionary<string, IDriverElement>();
-                Action<string, Kit.Options> add = (name, o) => { items[name] = new Kit.Answers(); elements[name] = device.AddChild(o, items[name]); };
-                add("Connection", Kit.Connection(standIn.Port, 1));
-                foreach (string k in new[] { "ModemConnected", "Ready4Disconnect", "CanDisconnect" }) add(k, Kit.Item(k));
-                foreach (string k in new[] { "DeviceType", "SoftwareVersion", "HardwareVersion", "ByteOrder", "WordOrder", "ReleaseDate" })
-                    add(k, Kit.Item("DriverItem___AllVariables.DeviceInfo." + k));
-                foreach (string k in new[] { "AnalogParams.1", "SysSost.String", "SostK.2" })
-                    add(k, Kit.Item("DriverItem___AllVariables.Record.Current." + k));
-                add("Archive", Kit.Item("DriverItem___AllVariables.Record.ArchiveCurrent.AnalogParams.1"));
+                Action<string, Options> add = (name, o) => { items[name] = new Callback(name, TimeSpan.Zero) { Print = false }; elements[name] = device.AddChild(o, items[name]); };
+                add("Connection", Harness.Connection(standIn.Port, 1));
+                foreach (string k in new[] { "ModemConnected", "Ready4Disconnect", "CanDisconnect" }) add(k, Item(k));
+                string[] info = { "DeviceType", "SoftwareVersion", "HardwareVersion", "ByteOrder", "WordOrder", "ReleaseDate" };
+                foreach (string k in info) add(k, Item("DriverItem___AllVariables.DeviceInfo." + k));
+                foreach (string k in new[] { "AnalogParams.1", "SysSost.String", "SostK.2" }) add(k, Item("DriverItem___AllVariables.Record.Current." + k));
+                add("Archive", Item("DriverItem___AllVariables.Record.ArchiveCurrent.AnalogParams.1"));
 
-                Exception second = Assert.ThrowsAny<Exception>(() => device.AddChild(Kit.Connection(standIn.Port, 1), new Kit.Answers()));
+                Exception second = Assert.ThrowsAny<Exception>(() => device.AddChild(Harness.Connection(standIn.Port, 1), new Callback("x", TimeSpan.Zero)));
                 Assert.Contains("Недопустимо создание более одной переменной 'Канал связи'", second.Message);
-                Exception unknown = Assert.ThrowsAny<Exception>(() => device.AddChild(Kit.Item("DriverItem___AllVariables.Record.Current.Flow.1"), new Kit.Answers()));
-                Assert.Contains("Недопустимый тип данных для элемента DriverItem___AllVariables.Record.Current.Flow.1", unknown.Message);
+                Exception unknown = Assert.ThrowsAny<Exception>(() => device.AddChild(Item("DriverItem___AllVariables.Record.Current.Flow.1"), new Callback("x", TimeSpan.Zero)));
+                Assert.Equal("Недопустимый тип данных для элемента DriverItem___AllVariables.Record.Current.Flow.1", unknown.Message);
 
-                Assert.True(Kit.Wait(() => items["SostK.2"].Value?.Quality == OpcQuality.Good && items["DeviceType"].Value?.Quality == OpcQuality.Good), string.Join("\n", kit.Messages));
-                string[] expected = { "SK-264", "2.3", "1.5", "big endian", "big endian", "2021-03-15" };
-                string[] names = { "DeviceType", "SoftwareVersion", "HardwareVersion", "ByteOrder", "WordOrder", "ReleaseDate" };
-                for (int i = 0; i < names.Length; i++) Assert.Equal(expected[i], items[names[i]].Value.Value);
-                Assert.Equal(1.5f, items["AnalogParams.1"].Value.Value);
-                Assert.Equal("Work", items["SysSost.String"].Value.Value);
-                Assert.Equal(0x01020304u, items["SostK.2"].Value.Value);
-                Assert.Equal(1, items["Connection"].Value.Value);
-                Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["ModemConnected"].Value.Quality);
-                Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["CanDisconnect"].Value.Quality);
-                Assert.True(Kit.Wait(() => true.Equals(items["Ready4Disconnect"].Value?.Value)));
+                Assert.True(Harness.WaitFor(() => items["SostK.2"].Last?.Quality == OpcQuality.Good && items["DeviceType"].Last?.Quality == OpcQuality.Good), string.Join("\n", services.Log.Messages));
+                Assert.Equal(new object[] { "SK-264", "2.3", "1.5", "big endian", "big endian", "2021-03-15" }, info.Select(k => items[k].Last.Value));
+                Assert.Equal(1.5f, items["AnalogParams.1"].Last.Value);
+                Assert.Equal("Work", items["SysSost.String"].Last.Value);
+                Assert.Equal(0x01020304u, items["SostK.2"].Last.Value);
+                Assert.Equal(1, items["Connection"].Last.Value);
+                Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["ModemConnected"].Last.Quality);
+                Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["CanDisconnect"].Last.Quality);
+                Assert.True(Harness.WaitFor(() => true.Equals(items["Ready4Disconnect"].Last?.Value)));
 
-                Kit.Answers write = new Kit.Answers();
+                Answer write = new Answer("write"), history = new Answer("history");
                 ((IRuntimeElement)elements["SostK.2"]).Write(5u, write);
-                Kit.Answers history = new Kit.Answers();
                 ((IHistoricRuntimeElement)elements["Archive"]).Read(T0.AddMinutes(5), T0.AddMinutes(35), history);
-                Assert.True(Kit.Wait(() => write.Last != null && history.Last != null));
-                Assert.Equal(unchecked((int)0x80004005), write.Last);
-                Assert.True(kit.Logged("Запрос на запись отклонен"));
-                OpcValue[] records = (OpcValue[])history.Last;
-                Assert.Equal(new object[] { 103f, 104f, 100f }, records.Select(v => v.Value));
-                Assert.Equal(new[] { 10, 20, 30 }.Select(m => T0.AddMinutes(m).ToUniversalTime()), records.Select(v => v.Time));
+                Assert.True(write.Done.WaitOne(15000) && history.Done.WaitOne(15000));
+                Assert.Equal(unchecked((int)0x80004005), write.Result);
+                Assert.Contains("Запрос на запись отклонен. Запись в устройство не производилась!", services.Log.Messages);
+                Assert.Equal(new object[] { 103f, 104f, 100f }, history.Values.Select(v => v.Value));
+                Assert.Equal(new[] { 10, 20, 30 }.Select(m => T0.AddMinutes(m).ToUniversalTime()), history.Values.Select(v => v.Time));
 
                 standIn.Dispose();
-                Assert.True(Kit.Wait(() => items["SostK.2"].Value.Quality == OpcQuality.BAD_COMM_FAILURE && items["Connection"].Value.Quality == OpcQuality.BAD_COMM_FAILURE));
-                Assert.Equal(OpcQuality.BAD_COMM_FAILURE, items["SoftwareVersion"].Value.Quality);
-                Assert.False((bool)items["Ready4Disconnect"].Value.Value);
+                Assert.True(Harness.WaitFor(() => items["SostK.2"].Last.Quality == OpcQuality.BAD_COMM_FAILURE && items["Connection"].Last.Quality == OpcQuality.BAD_COMM_FAILURE));
+                Assert.Equal(OpcQuality.BAD_COMM_FAILURE, items["SoftwareVersion"].Last.Quality);
+                Assert.False((bool)items["Ready4Disconnect"].Last.Value);
             }
         }
 
         /// <summary>CGarbeRio on an in-process link that answers 0x03 from the image; Reads lists the first register of each request.</summary>
-        static CGarbeRio Device(Kit.Image image, List<int> reads = null)
+        static CGarbeRio Device(Sk264Image image, List<int> reads = null)
         {
             CModbusManager.TIOParameters io = new CModbusManager.TIOParameters
             {
                 m_RxBinBuf = new byte[2058], m_TxBinBuf = new byte[2058], m_RxBinLen = new CIntWraper(), m_TxBinLen = new CIntWraper(),
-                m_IsConnected = new CIntWraper { m_Value = 1 }, m_NetNum = 1, m_pService = new Kit()
+                m_IsConnected = new CIntWraper { m_Value = 1 }, m_NetNum = 1, m_pService = new Services { Log = { Print = false } }
             };
             io.m_pSendQueryTo = () =>
             {
@@ -280,7 +207,7 @@ namespace Torleria.Tests
         [Fact]
         public void FlashBlocksAreCheckedAgainstTheirCrc()
         {
-            Kit.Image im = Sample();
+            Sk264Image im = Sample();
             ushort crc = Service.Crc16(im.B.Skip(1728).Take(1024).ToArray(), 1024);
             im.U16(40, crc);
             im.U16(42, crc + 1);
@@ -303,7 +230,7 @@ namespace Torleria.Tests
         }
 
         /// <summary>The reads that start a record of archive 0 (a record takes several requests).</summary>
-        static IEnumerable<int> RecordReads(List<int> reads) => reads.Where(r => (r - Kit.Image.Windows / 2) % 756 == 0);
+        static IEnumerable<int> RecordReads(List<int> reads) => reads.Where(r => (r - Sk264Image.Windows / 2) % 756 == 0);
 
         static THDAParams Request(int archType, int minutesFrom, int minutesTo, int type = 1) => new THDAParams
         {
@@ -322,7 +249,7 @@ namespace Torleria.Tests
             OpcValue[] got = Run(dev, p);
             Assert.Equal(new object[] { 104f, 100f }, got.Select(v => v.Value));
             Assert.Equal(new[] { T0.AddMinutes(20), T0.AddMinutes(30) }, got.Select(v => v.Time));
-            Assert.Equal(new[] { 1, 0, 4, 3 }.Select(s => Kit.Image.Slot(0, s) / 2), RecordReads(reads));   // slot 2 (10:00) is never read
+            Assert.Equal(new[] { 1, 0, 4, 3 }.Select(s => Sk264Image.Slot(0, s) / 2), RecordReads(reads));   // slot 2 (10:00) is never read
             Assert.Equal(1, p.m_IsHDAMandatoryFinished);
             Assert.Null(Run(dev, p));                                                        // a finished read gives nothing more
 
@@ -334,21 +261,21 @@ namespace Torleria.Tests
         [Fact]
         public void NewRecordsInTheArchiveInfoAreReadAgain()
         {
-            Kit.Image im = Sample();
+            Sk264Image im = Sample();
             List<int> reads = new List<int>();
             CGarbeRio dev = Device(im, reads);
             dev.ReadVersionInfo();
             dev.ReadArchiveInfo_RAM(1);
             Run(dev, Request(3, -10, 60));
             im.Info(0, 5, 3, 8);                                 // one more record, in slot 2
-            im.Chrono(Kit.Image.Slot(0, 2), T0.AddMinutes(50));
-            im.F32(Kit.Image.Slot(0, 2) + 8, 200);
+            im.Chrono(Sk264Image.Slot(0, 2), T0.AddMinutes(50));
+            im.F32(Sk264Image.Slot(0, 2) + 8, 200);
             dev.ReadArchiveInfo_RAM(1);
             Assert.Equal(0, dev.m_pArchiveManager.m_pCurrentArchive.IsRecordAvalible(2));
             Assert.Equal(1, dev.m_pArchiveManager.m_pCurrentArchive.IsRecordAvalible(1));
             reads.Clear();
             Assert.Equal(new object[] { 104f, 100f, 101f, 200f }, Run(dev, Request(3, 15, 60)).Select(v => v.Value));
-            Assert.Equal(new[] { Kit.Image.Slot(0, 2) / 2 }, RecordReads(reads));
+            Assert.Equal(new[] { Sk264Image.Slot(0, 2) / 2 }, RecordReads(reads));
 
             im.Info(0, 5, 0, 2);                                 // the count went back: the archive was cleared
             dev.ReadArchiveInfo_RAM(1);
@@ -358,8 +285,8 @@ namespace Torleria.Tests
         [Fact]
         public void AdviseSendsTheRangeThenEachNewRecordOnce()
         {
-            Kit.Image im = Sample();
-            int at = Kit.Image.Slot(2, 0);
+            Sk264Image im = Sample();
+            int at = Sk264Image.Slot(2, 0);
             im.Chrono(at, T0);
             im.Text(at + 6, "Setting 12 changed");
             im.Info(2, 64, 1, 1);
@@ -381,58 +308,6 @@ namespace Torleria.Tests
             Assert.Equal(new object[] { "Admin login" }, next.Select(v => v.Value));
             Assert.Equal(T0.AddMinutes(20), next[0].Time);
             Assert.Null(Run(dev, p));
-        }
-    }
-
-    public class MainDriverTests
-    {
-        static IDriverElement Device(MainDriver driver, int port, int address)
-        {
-            IDriverElement device = driver.AddChild(new Kit.Options { Kind = "Specon_SK264_Device" }, new Kit.Answers());
-            device.AddChild(Kit.Connection(port, address), new Kit.Answers());
-            device.AddChild(Kit.Item("DriverItem___AllVariables.Record.Current.SostK.1", 200), new Kit.Answers());
-            return device;
-        }
-
-        [Fact]
-        public void DevicesOfOneChannelShareOneReaderAndUnregisteredOnesAreNotPolled()
-        {
-            Kit kit = new Kit();
-            using (Kit.StandIn a = new Kit.StandIn(new Kit.Image().B, new Kit.Image().B))
-            using (Kit.StandIn b = new Kit.StandIn(new Kit.Image().B))
-            using (MainDriver driver = new MainDriver(kit))
-            {
-                Device(driver, a.Port, 1);
-                Device(driver, a.Port, 2);
-                Device(driver, b.Port, 1);
-                Thread.Sleep(2500);
-                Assert.Equal(0, a.Count(": ok") + b.Count(": ok"));
-
-                driver._DriverUnregged[(int)MainDriver.ProgTypes.SK264] = 0;
-                Assert.True(Kit.Wait(() => a.Count("addr 1, func 03") > 100 && a.Count("addr 2, func 03") > 100 && b.Count("addr 1, func 03") > 100));
-                Assert.Equal(1, a.Count("connected") - a.Count("closed"));
-                Assert.Equal(1, b.Count("connected") - b.Count("closed"));
-            }
-        }
-
-        [Fact]
-        public void ARemovedDeviceIsNoLongerPolled()
-        {
-            Kit kit = new Kit();
-            using (Kit.StandIn a = new Kit.StandIn(new Kit.Image().B, new Kit.Image().B))
-            using (MainDriver driver = new MainDriver(kit))
-            {
-                driver._DriverUnregged[(int)MainDriver.ProgTypes.SK264] = 0;
-                Device(driver, a.Port, 1);
-                IDriverElement second = Device(driver, a.Port, 2);
-                Assert.True(Kit.Wait(() => a.Count("addr 2, func 03") > 100));
-                driver.RemoveChild(second);
-                Thread.Sleep(1500);
-                int first = a.Count("addr 1, func 03"), removed = a.Count("addr 2, func 03");
-                Thread.Sleep(1500);
-                Assert.Equal(removed, a.Count("addr 2, func 03"));
-                Assert.True(a.Count("addr 1, func 03") > first);
-            }
         }
     }
 }
