@@ -239,7 +239,7 @@ namespace PeripheryModule
             }
             switch (tuneType)
             {
-                case ANALOG_PART_TUNE_TYPE.UseMode:
+                case ANALOG_PART_TUNE_TYPE.TYPE:
                     // Items 0x20 and above get empty text with Bad_CommFailure even while the
                     // device is connected.
                     if (bIsCorrectDevice && (pParam.m_ItemNumber < 0x20))
@@ -687,7 +687,7 @@ namespace PeripheryModule
             bool bIsCorrectDevice = true;
             string moduleId = null;
             // The type index is matched against WATCH_DOG_TYPE; only the index of
-            // WATCH_DOG_From_PC_Timeout yields the module ID.
+            // TIMEOUT_STARTUP yields the module ID.
             WATCH_DOG_TYPE identType = (WATCH_DOG_TYPE) pParam.m_iType;
             item = 0;
             quality = OpcQuality.Bad_CommFailure;
@@ -701,7 +701,7 @@ namespace PeripheryModule
             }
             switch (identType)
             {
-                case WATCH_DOG_TYPE.WATCH_DOG_From_PC_Timeout:
+                case WATCH_DOG_TYPE.TIMEOUT_STARTUP:
                     if (bIsCorrectDevice && (pParam.m_ItemNumber >= 0))
                     {
                         // Null-terminated string at 0x2fc, the same 16-byte area
@@ -1095,7 +1095,7 @@ namespace PeripheryModule
             }
             switch (nsType)
             {
-                case ANALOG_PART_NS_TYPE.VALUE_NS:
+                case ANALOG_PART_NS_TYPE.VALUE_NS_IR:
                     if (bIsCorrectDevice && (pParam.m_ItemNumber < 0x18))
                     {
                         oldChannel = this.FromPhysEnumAltToPhysEnumOld((byte) pParam.m_ItemNumber);
@@ -1349,7 +1349,7 @@ namespace PeripheryModule
             }
             switch (tuneType)
             {
-                case DISCRETE_PART_TUNE_TYPE.Kind:
+                case DISCRETE_PART_TUNE_TYPE.TYPE:
                     if (bIsCorrectDevice && (pParam.m_ItemNumber < 0x24))
                     {
                         string name = "";
@@ -1470,15 +1470,15 @@ namespace PeripheryModule
             }
             switch (timeoutType)
             {
-                case DISCRETE_PART_TIMEOUTS_TYPE.Task:
+                case DISCRETE_PART_TIMEOUTS_TYPE.K_MUL:
                 case DISCRETE_PART_TIMEOUTS_TYPE.N_MUL:
-                    // ItemNumber is not limited here. Task and N_MUL are single ushorts at 0xc4
+                    // ItemNumber is not limited here. K_MUL and N_MUL are single ushorts at 0xc4
                     // and 0xc6 shared by every item.
                     if (bIsCorrectDevice)
                     {
                         switch (timeoutType)
                         {
-                            case DISCRETE_PART_TIMEOUTS_TYPE.Task:
+                            case DISCRETE_PART_TIMEOUTS_TYPE.K_MUL:
                                 item = *((ushort*) ((byte*) this.m_pModbusMeasModule + 0xc4));
                                 quality = OpcQuality.Good;
                                 break;
@@ -1709,7 +1709,7 @@ namespace PeripheryModule
                                 isSecondGroup = 0;
                                 // Input numbers are stored 0-based, with 0xff meaning none, and
                                 // shown 1-based with 0xff unchanged. Stored 0 shows as 1.
-                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 0x24));
+                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 3));
                                 if (inputNo != 0xff)
                                 {
                                     inputNo = (byte) (inputNo + 1);
@@ -1726,7 +1726,7 @@ namespace PeripheryModule
 
                             case DISCRETE_PART_VALUES_WRITE_STRUCT_TYPE.INPUT_NO_2:
                                 isSecondGroup = 0;
-                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 0x24) + 1);
+                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 3) + 1);
                                 if (inputNo != 0xff)
                                 {
                                     inputNo = (byte) (inputNo + 1);
@@ -1743,7 +1743,7 @@ namespace PeripheryModule
 
                             case DISCRETE_PART_VALUES_WRITE_STRUCT_TYPE.INPUT_NO_3:
                                 isSecondGroup = 0;
-                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 0x24) + 2);
+                                inputNo = *(writeModule + 0x1da + (pParam.m_ItemNumber * 3) + 2);
                                 if (inputNo != 0xff)
                                 {
                                     inputNo = (byte) (inputNo + 1);
@@ -1865,10 +1865,10 @@ namespace PeripheryModule
             }
             switch (shimType)
             {
-                case DISCRETE_PART_SHIM_TYPE.Value_current_AO:
+                case DISCRETE_PART_SHIM_TYPE.CURRENT:
                     if (bIsCorrectDevice && (pParam.m_ItemNumber < 4))
                     {
-                        if (shimType != DISCRETE_PART_SHIM_TYPE.Value_current_AO)
+                        if (shimType != DISCRETE_PART_SHIM_TYPE.CURRENT)
                         {
                             CGlobals.AddErrorLogMessage("Необрабатываемый тип данных для (элемент " + pParam.m_pKind + ")", this.m_pIoParameters.m_pService);
                             item = 0f;
@@ -2125,7 +2125,7 @@ namespace PeripheryModule
             {
                 switch (timeoutType)
                 {
-                    case DISCRETE_PART_TIMEOUTS_TYPE.Task:
+                    case DISCRETE_PART_TIMEOUTS_TYPE.K_MUL:
                         if (*((ushort*) ((byte*) this.m_pModbusMeasModule4Write + 0x70)) <= 0)
                         {
                             result = 0;
@@ -2255,7 +2255,7 @@ namespace PeripheryModule
                                 {
                                     value--;
                                 }
-                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 0x24))) = (sbyte) value;
+                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 3))) = (sbyte) value;
                                 result = -1;
                             }
                             else
@@ -2292,7 +2292,7 @@ namespace PeripheryModule
                                 {
                                     value--;
                                 }
-                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 0x24) + 1)) = (sbyte) value;
+                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 3) + 1)) = (sbyte) value;
                                 result = -1;
                             }
                             else
@@ -2329,7 +2329,7 @@ namespace PeripheryModule
                                 {
                                     value--;
                                 }
-                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 0x24) + 2)) = (sbyte) value;
+                                *((sbyte*) (writeModule + 0x1da + (ItemNumber * 3) + 2)) = (sbyte) value;
                                 result = -1;
                             }
                             else
@@ -2485,7 +2485,7 @@ namespace PeripheryModule
             DISCRETE_PART_SHIM_TYPE shimType = (DISCRETE_PART_SHIM_TYPE) iType;
             try
             {
-                if (shimType == DISCRETE_PART_SHIM_TYPE.Value_current_AO)
+                if (shimType == DISCRETE_PART_SHIM_TYPE.CURRENT)
                 {
                     if (*((ushort*) ((byte*) this.m_pModbusMeasModule4Write + 0x72)) <= 0)
                     {
@@ -2534,7 +2534,7 @@ namespace PeripheryModule
             WATCH_DOG_TYPE watchDogType = (WATCH_DOG_TYPE) iType;
             try
             {
-                if (watchDogType == WATCH_DOG_TYPE.WATCH_DOG_From_PC_Timeout)
+                if (watchDogType == WATCH_DOG_TYPE.TIMEOUT_STARTUP)
                 {
                     *((ushort*) ((byte*) this.m_pModbusMeasModule4Write + 0x40)) = Convert.ToUInt16(write_value);
                 }
@@ -2595,7 +2595,7 @@ namespace PeripheryModule
             IDENTIFICATION_TYPE identType = (IDENTIFICATION_TYPE) iType;
             try
             {
-                if (identType == IDENTIFICATION_TYPE.ModuleID)
+                if (identType == IDENTIFICATION_TYPE.NAME)
                 {
                     moduleId = Convert.ToString(write_value);
                     Module1.memset((void*) ((byte*) this.m_pModbusMeasModule4Write + 0x2fc), 0, 0x10);

@@ -53,6 +53,9 @@ namespace Torleria.OPC.Generation8
             BasicDevice device;
             switch (options.Kind)
             {
+                case KindDevices.KindIM_Device:
+                    device = new IM.Generation8_IM_Device(options, this, callback, _Services, ProgTypes.IM);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -19,7 +19,7 @@ namespace Torleria.OPC.Generation8.IM
             // IntervalStr and the field in KindStr, the reverse of the other section parsers, but
             // the split is the same.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TunePhysMeans;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TUNES;
 
             // A present Interval replaces the zero period set by ParseItemAttributes. The property
             // value must be a TimeSpan, or the cast throws.
@@ -61,7 +61,7 @@ namespace Torleria.OPC.Generation8.IM
             // field maps to 5. This source is polled when the item has an Interval, but it has no
             // write path.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TechValues;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -112,81 +112,81 @@ namespace Torleria.OPC.Generation8.IM
                 // DeviceInfo has no case in ReadSubscribeValues, so these fields refresh only
                 // through client reads.
                 case "DeviceType":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 0;  
                     break;
                 case "SoftwareVersion":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 1;
                     break;
                 case "HardwareVersion":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 2;
                     break;
                 case "ByteOrder":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 3;
                     break;
                 case "WordOrder":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 4;
                     break;
                 case "ReleaseDate":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO;
                     iAttr._ItemType = 5;
                     break;
                     //статусы
                 case "CalibrEnable":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 0;
                     break;
                 case "JumperAccessEnable":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 1;
                     break;
                 case "TuneAccessEnable":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 2;
                     break;
                 case "TangoTuneAccessEnable":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 3;
                     break;
                 case "JamperConfigOk":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 4;
                     break;
                 case "FlashWriteStatus":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 5;
                     break;
                 case "DataSegmentError":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 6;
                     break;
                 case "StartupStatus":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 7;
                     break;
                 case "StartupErrorStatus":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 8;
                     break;
                 // This is the only writable field in the section, and its write goes through
                 // WriteModbusCommandStartup_IM. Its type number 10 is out of listing order
                 // (StatusRegister is 9), so each number must be kept exactly as it is.
                 case "ResetStartupStatus":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 10;
                     iAttr._WriteEnable = true;
                     break;
                 case "StatusRegister":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 9;
                     break;
                 // Unknown fields map to Status_module_reg with type 11.
                 default:
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS;
                     iAttr._ItemType = 11;
                     break;
             }

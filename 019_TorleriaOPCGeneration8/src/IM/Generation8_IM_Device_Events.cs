@@ -22,7 +22,7 @@ namespace Torleria.OPC.Generation8.IM
             // For example, "1.Value" gives _ItemNumber 0 and _ItemType 1, and an unknown field
             // maps to 4. The group is polled with enable_update 0 and has no write path.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_SecondValues;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -65,7 +65,7 @@ namespace Torleria.OPC.Generation8.IM
             // For example, "2.ValueNS_FN" gives _ItemNumber 1 and _ItemType 1, and an unknown
             // field maps to 5; types 2 to 4 are not produced by this parser.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_NsState;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_NS;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -126,7 +126,7 @@ namespace Torleria.OPC.Generation8.IM
                 iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)Interval.Value;
 
             iAttr._ItemNumber = 0;      //На языке PeripheryModule "Сторожевой таймер" ввиду отсутствия нумеркции - ItemNumber=0;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_WatchdogControl;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.WATCH_DOG;
             switch (kind)
             {
                 case "StartupTimeout":
@@ -158,7 +158,7 @@ namespace Torleria.OPC.Generation8.IM
                 iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)Interval.Value;
  
             iAttr._ItemNumber = 0;      //На языке PeripheryModule "Идентификация" ввиду отсутствия нумеркции - ItemNumber=0;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Identification;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.IDENTIFICATION;
             switch (kind)
             {
                 case "Name":

@@ -334,72 +334,72 @@ namespace Torleria.OPC.Generation8.IM
                 if (kind.StartsWith("AllVariables.DeviceInfo."))
                 {
                     kind = kind.Replace("AllVariables.DeviceInfo.", "");
-                    ParseDeviceInfo(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDeviceInfo(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.WatchDog."))
                 {
                     kind = kind.Replace("AllVariables.WatchDog.", "");
-                    ParseWatchDog(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseWatchDog(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.Identification."))
                 {
                     kind = kind.Replace("AllVariables.Identification.", "");
-                    ParseIdentification(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseIdentification(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.CommPort."))
                 {
                     kind = kind.Replace("AllVariables.CommPort.", "");
-                    ParseCommPort(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseCommPort(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.AnalogPart.Tunes."))
                 {
                     kind = kind.Replace("AllVariables.AnalogPart.Tunes.", "");
-                    ParseAnalogPartTunes(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseAnalogPartTunes(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.AnalogPart.TechValues."))
                 {
                     kind = kind.Replace("AllVariables.AnalogPart.TechValues.", "");
-                    ParseAnalogPartTechValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseAnalogPartTechValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.AnalogPart.FirstValues."))
                 {
                     kind = kind.Replace("AllVariables.AnalogPart.FirstValues.", "");
-                    ParseAnalogPartFirstValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseAnalogPartFirstValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.AnalogPart.Ns."))
                 {
                     kind = kind.Replace("AllVariables.AnalogPart.Ns.", "");
-                    ParseAnalogPartNs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseAnalogPartNs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.AnalogPart.SecondValues."))
                 {
                     kind = kind.Replace("AllVariables.AnalogPart.SecondValues.", "");
-                    ParseAnalogPartSecondValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseAnalogPartSecondValues(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.DiscretePart.Tunes."))
                 {
                     kind = kind.Replace("AllVariables.DiscretePart.Tunes.", "");
-                    ParseDiscretePartTunes(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDiscretePartTunes(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.DiscretePart.TimeOuts."))
                 {
                     kind = kind.Replace("AllVariables.DiscretePart.TimeOuts.", "");
-                    ParseDiscretePartTimeOuts(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDiscretePartTimeOuts(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.DiscretePart.Values.Inputs."))
                 {
                     kind = kind.Replace("AllVariables.DiscretePart.Values.Inputs.", "");
-                    ParseDiscretePartInputs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDiscretePartInputs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.DiscretePart.Values.Outputs."))
                 {
                     kind = kind.Replace("AllVariables.DiscretePart.Values.Outputs.", "");
-                    ParseDiscretePartOutputs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDiscretePartOutputs(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else if (kind.StartsWith("AllVariables.DiscretePart.Values.Shim."))
                 {
                     kind = kind.Replace("AllVariables.DiscretePart.Values.Shim.", "");
-                    ParseDiscretePartShim(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.DISABLE);
+                    ParseDiscretePartShim(item, iAttr, kind, PeripheryModule.ARCHIVE_TYPE.CURRENT);
                 }
                 else 
                 { 
@@ -440,35 +440,35 @@ namespace Torleria.OPC.Generation8.IM
             // default quality and the current time.
             switch (iAttr._bigSourceName)
             {
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo://инфо об устройстве
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO://инфо об устройстве
                     return GetOpcValueByItem4DeviceInfo(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CommPort_status_reg://регистр состояния СОМ-порта
+                case PeripheryModule.BIG_SOURCE_NAME.COMM_PORT://регистр состояния СОМ-порта
                     return GetOpcValueByItem4CommPort(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg://регистры состояния модуля
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS://регистры состояния модуля
                     return GetOpcValueByItem4DeviceStatus(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_WatchdogControl://регистры состояния модуля
+                case PeripheryModule.BIG_SOURCE_NAME.WATCH_DOG://регистры состояния модуля
                     return GetOpcValueByItem4WatchDog(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Identification://идентификация
+                case PeripheryModule.BIG_SOURCE_NAME.IDENTIFICATION://идентификация
                     return GetOpcValueByItem4Identification(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TunePhysMeans://конфигурация аналовых
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TUNES://конфигурация аналовых
                     return GetOpcValueByItem4AnalogPartTunes(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TechValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES:
                     return GetOpcValueByItem4AnalogPartTechValues(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_FirstValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES:
                     return GetOpcValueByItem4AnalogPartFirstValues(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_NsState:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_NS:
                     return GetOpcValueByItem4AnalogPartNs(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_SecondValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES:
                     return GetOpcValueByItem4AnalogPartSecondValues(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Config://конфигурация конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TUNES://конфигурация конечных команд
                     return GetOpcValueByItem4DiscretePartTune(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Timeouts://множители тайм-аутов
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TIMEOUTS://множители тайм-аутов
                     return GetOpcValueByItem4DiscretePartTimeouts(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo://состояние конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT://состояние конечных команд
                     return GetOpcValueByItem4DiscretePartReadStruct(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo://управление конечными командами
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT://управление конечными командами
                     return GetOpcValueByItem4DiscretePartWriteStruct(iAttr);
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim://значения ШИМ конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM://значения ШИМ конечных команд
                     return GetOpcValueByItem4DiscretePartShim(iAttr);
                 default:
                     return new OpcValue(0, default(OpcQuality), DateTime.Now);
@@ -486,7 +486,7 @@ namespace Torleria.OPC.Generation8.IM
             // Archive items are refused with 0. Every section parser in this class is called with
             // DISABLE, so items parsed here always pass this check.
             ItemAttributesIM iAttr = (ItemAttributesIM)item._iAttr;
-            if (iAttr._ArchType != PeripheryModule.ARCHIVE_TYPE.DISABLE)
+            if (iAttr._ArchType != PeripheryModule.ARCHIVE_TYPE.CURRENT)
             {//если переменная является архивной -> чтение => нет
                 return 0;
             }

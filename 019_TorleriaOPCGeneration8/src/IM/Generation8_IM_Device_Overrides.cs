@@ -28,7 +28,7 @@ namespace Torleria.OPC.Generation8.IM
 
             // Set to RTU at construction. GetConnect overwrites this with _ProtocolType before the
             // first exchange.
-            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.PT_MODBUS_RTU;
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType        = _ModbusType;
             _io.m_pService = _Services;
             _io.m_pSendQueryTo = new Globals.CModbusManager.SendQueryTo(TransmitBuffer);
@@ -118,7 +118,7 @@ namespace Torleria.OPC.Generation8.IM
                 ItemAttributesIM iAttr = arrayAll.GetAt(j);
 
                 // Client-command items are kept out of the polling buckets.
-                if (iAttr._bigSourceName != PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CLIENT_COMMAND)
+                if (iAttr._bigSourceName != PeripheryModule.BIG_SOURCE_NAME.SIZE)
                 {
                     // Indexing by the enum value throws IndexOutOfRangeException for any value at
                     // or above the array length.
@@ -155,7 +155,7 @@ namespace Torleria.OPC.Generation8.IM
             // maps to 5. The number part is parsed as in the other section parsers and throws on
             // non-numeric text.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_FirstValues;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -216,7 +216,7 @@ namespace Torleria.OPC.Generation8.IM
             // ProtocolType map to types 0 to 3, and any other field to 4. The group is written
             // through WriteSerialTune_IM.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CommPort_status_reg;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.COMM_PORT;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -263,62 +263,62 @@ namespace Torleria.OPC.Generation8.IM
             switch (type)
             {
                 //IM_Device/AllVariables/DeviceInfo			
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo:
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO:
                     ret = ReadVersionInfo();                    //информация об устройстве
                     break;
                 //IM_Device/AllVariables/CommPort
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CommPort_status_reg:
+                case PeripheryModule.BIG_SOURCE_NAME.COMM_PORT:
                     ret = ReadSerialTune_IM();              //регистр состояния СОМ-порта
                     break;
                 //IM_Device/AllVariables/WatchDog
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg:
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS:
                     ret = ReadDeviceStatus_IM();              //регистр состояния модуля
                     break;
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_WatchdogControl:
+                case PeripheryModule.BIG_SOURCE_NAME.WATCH_DOG:
                     ret = ReadWatchDogCtrl_IM();              //регистр состояния модуля
                     break;
                 //IM_Device/AllVariables/Identification
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Identification:
+                case PeripheryModule.BIG_SOURCE_NAME.IDENTIFICATION:
                     ret = ReadIdentification_IM();          //идентификация
                     break;
                 //IM_Device/AllVariables/AnalogPart/TunePhysMeans
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TunePhysMeans:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TUNES:
                     ret = ReadPhysMeans_IM_RAM();           //конфигурация аналовых
                     break;
                 //IM_Device/AllVariables/TechValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TechValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES:
                     ret = ReadTechValues();                 //технологические параметры
                     break;
                 //IM_Device/AllVariables/AnalogPart/FirstValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_FirstValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES:
                     ret = ReadFirstValues();                //первичные величины
                     break;
                 //IM_Device/AllVariables/AnalogPart/NsState/...
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_NsState:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_NS:
                     ret = ReadNs_IM();  
                     break;
                 //IM_Device/AllVariables/DiscretePart/Tunes
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Config:
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TUNES:
                     ret = ReadConfig_IM_Extention();        //конфигурация конечных команд
                     break;
                 //IM_Device/AllVariables/DiscretePart/TimeOuts
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Timeouts:
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TIMEOUTS:
                     ret = ReadTimeouts_IM_Extention();      //множители тайм-аутов
                     break;
                 //IM_Device/AllVariables/DiscretePart/Values/Inputs
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo://состояние конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT://состояние конечных команд
                     ret = ReadReadInfo_IM_Extention();      
                     break;
                 //IM_Device/AllVariables/DiscretePart/Values/Outputs
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo://управление конечными командами
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT://управление конечными командами
                     ret = ReadWriteInfo_IM_Extention();     
                     break;
                 //IM_Device/AllVariables/DiscretePart/Values/Shim
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim://значения ШИМ конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM://значения ШИМ конечных команд
                     ret = ReadShim_IM_Extention();
                     break;
                 //IM_Device/AllVariables/AnalogPart/SecondValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_SecondValues://вторичные величины
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES://вторичные величины
                     // Second values are read with enable_update 0 when polled and 1 on a client
                     // request.
                     ret = ReadSecondVals_IM(isSubscribe ? 0 : 1);
@@ -361,45 +361,45 @@ namespace Torleria.OPC.Generation8.IM
                         switch ((PeripheryModule.BIG_SOURCE_NAME)i)
                         {
                             //IM_Device/AllVariables/CommPort
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CommPort_status_reg:
+                            case PeripheryModule.BIG_SOURCE_NAME.COMM_PORT:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);
                                 break; 
    
 
                             //IM_Device/AllVariables/WatchDog
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg:
+                            case PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);              //регистр состояния модуля
                                 break;
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_WatchdogControl:
+                            case PeripheryModule.BIG_SOURCE_NAME.WATCH_DOG:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);              //регистр состояния модуля
                                 break;
                             //IM_Device/AllVariables/Identification
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Identification:
+                            case PeripheryModule.BIG_SOURCE_NAME.IDENTIFICATION:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);
                                 break;
                             //IM_Device/AllVariables/TechValues
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TechValues:
+                            case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);                //технологические параметры
                                 break;
                             //IM_Device/AllVariables/AnalogPart/FirstValues
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_FirstValues:
+                            case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);                //первичные величины
                                 break;
                             //IM_Device/AllVariables/AnalogPart/NsState/...
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_NsState:
+                            case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_NS:
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);
                                 break;
 
                             //IM_Device/AllVariables/AnalogPart/SecondValues
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_SecondValues://вторичные величины
+                            case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES://вторичные величины
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);
                                 break;
                             //IM_Device/AllVariables/DiscretePart/Values/Inputs
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo://состояние конечных команд
+                            case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT://состояние конечных команд
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);      
                                 break;
                             //IM_Device/AllVariables/DiscretePart/Values/Shim
-                            case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim://значения ШИМ конечных команд
+                            case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM://значения ШИМ конечных команд
                                 iRet = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, true);
                                 break;
                         }
@@ -582,47 +582,47 @@ namespace Torleria.OPC.Generation8.IM
             switch (type)
             {
                 //IM_Device/AllVariables/CommPort
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_CommPort_status_reg:
+                case PeripheryModule.BIG_SOURCE_NAME.COMM_PORT:
                     ret = WriteSerialTune_IM();              //конфигурация СОМ-порта
                     break;
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Status_module_reg:
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_STATUS:
                     ret = WriteModbusCommandStartup_IM();              //запись служебной команды
                     break;
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_WatchdogControl:
+                case PeripheryModule.BIG_SOURCE_NAME.WATCH_DOG:
                     ret = WriteWatchdogTout_IM();              //запись тайм-аута перезапуска
                     break;
                 //IM_Device/AllVariables/Identification
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_Identification:
+                case PeripheryModule.BIG_SOURCE_NAME.IDENTIFICATION:
                     ret = WriteIdentification_IM();          //идентификация
                     break;
                 //IM_Device/AllVariables/DiscretePart/TimeOuts
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Timeouts:
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TIMEOUTS:
                     ret = WriteTimeouts_IM_Extention();      //множители тайм-аутов
                     break;
                 //IM_Device/AllVariables/DiscretePart/Values/Outputs
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo://управление конечными командами
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT://управление конечными командами
                     ret = WriteControl_IM_Extention();      
                     break;
                 //IM_Device/AllVariables/DiscretePart/Values/Shim
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim://значения ШИМ конечных команд
+                case PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM://значения ШИМ конечных команд
                     ret = WriteShim_IM_Extention();
                     break;
                 //IM_Device/AllVariables/DeviceInfo			
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DeviceInfo:
+                case PeripheryModule.BIG_SOURCE_NAME.DEVICE_INFO:
                     // DeviceInfo, analog tunes, technological, first and second values have no
                     // write path and return 0.
                     break;                    //регистры
                 //IM_Device/AllVariables/AnalogPart/TunePhysMeans
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TunePhysMeans:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TUNES:
                     break;                 //конфигурация аналовых
                 //IM_Device/AllVariables/TechValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_TechValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES:
                     break;                 //технологические параметры
                 //IM_Device/AllVariables/AnalogPart/FirstValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_FirstValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES:
                     break;                //первичные величины
                 //IM_Device/AllVariables/AnalogPart/SecondValues
-                case PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_SecondValues:
+                case PeripheryModule.BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES:
                     break;
                 
                 default:

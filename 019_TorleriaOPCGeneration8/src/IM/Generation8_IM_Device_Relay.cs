@@ -18,7 +18,7 @@ namespace Torleria.OPC.Generation8.IM
             // 1. This source has no case in ReadSubscribeValues or WriteDataGroupByType, so it is
             // read at connect and on client reads only.
             iAttr._ArchType = archType;
-            iAttr._bigSourceName    = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Config;
+            iAttr._bigSourceName    = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TUNES;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -50,7 +50,7 @@ namespace Torleria.OPC.Generation8.IM
             // For example, "2.N" gives _ItemNumber 1 and _ItemType 1, "K" maps to 0 and anything
             // else to 2. The group is written through WriteTimeouts_IM_Extention but is not
             // polled.
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Timeouts;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_TIMEOUTS;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -139,23 +139,23 @@ namespace Torleria.OPC.Generation8.IM
             switch (IntervalStr)
             {
                 case "State":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT;
                     iAttr._ItemType = 0;
                     break;
                 case "Trigger":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 11;
                     break;
                 case "ResetTrigger":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 12;
                     break;
                 case "TimeoutBounce":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 13;
                     break;
                 default:
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT;
                     iAttr._ItemType = 3;
                     break;
             }
@@ -216,63 +216,63 @@ namespace Torleria.OPC.Generation8.IM
                 // WriteInfo fields refresh only on client reads or after a write, because
                 // ReadSubscribeValues has no WriteInfo case.
                 case "CurrentState":  
-                    iAttr._bigSourceName    = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo;
+                    iAttr._bigSourceName    = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT;
                     iAttr._ItemType         = 1;
                     break;
                 case "WorkState":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 0;
                     break;
                 case "WorkTimeout":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 1;
                     break;
                 case "InputNo_1":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 4;
                     break;
                 case "InputState_1":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 5;
                     break;
                 case "InputNo_2":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 6;
                     break;
                 case "InputState_2":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 7;
                     break;
                 case "InputNo_3":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 8;
                     break;
                 case "InputState_3":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 9;
                     break;
                 case "Rule":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 3;
                     break;
                 case "TimeoutAux":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 2;
                     break;
                 case "Maska":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 10;
                     break;
                 case "RudimentTimeout":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT;
                     iAttr._ItemType = 2;
                     break;
                 case "CommandToWrite":
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_WriteInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT;
                     iAttr._ItemType = 14;
                     break;
                 default:
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_ReadInfo;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_VALUES_READ_STRUCT;
                     iAttr._ItemType = 3;
                     break;
             }
@@ -290,7 +290,7 @@ namespace Torleria.OPC.Generation8.IM
         public void ParseDiscretePartShim(DriverItem item, ItemAttributesIM iAttr, string kind, PeripheryModule.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim;
+            iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM;
 
             IProperty Interval = item._options.Properties.Find("Interval");
             if (Interval != null)
@@ -311,7 +311,7 @@ namespace Torleria.OPC.Generation8.IM
                     iAttr._ItemType = 0;
                     break;
                 default:
-                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.BIG_SOURCE_DiscretePart_Shim;
+                    iAttr._bigSourceName = PeripheryModule.BIG_SOURCE_NAME.DISCRETE_PART_SHIM;
                     iAttr._ItemType = 1;
                     break;
             }

@@ -15,9 +15,9 @@ namespace Torleria.OPC.Generation8.IM
         public enum SOURCE_NAME { VALUES, TUNES };
 
         public int _ItemType;
-        public PeripheryModule.ARCHIVE_TYPE _ArchType = PeripheryModule.ARCHIVE_TYPE.VALUES;
+        public PeripheryModule.ARCHIVE_TYPE _ArchType = PeripheryModule.ARCHIVE_TYPE.SIZE;
         public int _ItemNumber;
-        public PeripheryModule.BIG_SOURCE_NAME _bigSourceName = PeripheryModule.BIG_SOURCE_NAME.SPECIAL;
+        public PeripheryModule.BIG_SOURCE_NAME _bigSourceName = PeripheryModule.BIG_SOURCE_NAME.SIZE;
         public bool _WriteEnable;
         public object _value;
 
