@@ -44,7 +44,7 @@ namespace Torleria.Tests
             }
             Process p = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
             p.StandardOutput.ReadLine();
-            p.BeginOutputReadLine();
+            new Thread(() => p.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
             return p;
         }
 

@@ -29,20 +29,19 @@ namespace DeviceStandIn
                     Images[byte.Parse(args[i].Substring(0, eq))] = File.ReadAllBytes(args[i].Substring(eq + 1));
                 }
                 IPEndPoint ep = new IPEndPoint(IPAddress.Loopback, int.Parse(args[1]));
+                TcpListener listener = new TcpListener(ep);
+                Socket udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                if (args[0] == "tcp") listener.Start(); else udp.Bind(ep);
                 Console.WriteLine("{0} {1}, addresses {2}", args[0], ep,
                     string.Join(", ", Images.Select(im => im.Key + " (" + im.Value.Length / 2 + " registers)")));
                 if (args[0] == "tcp")
                 {
-                    TcpListener listener = new TcpListener(ep);
-                    listener.Start();
                     while (true)
                     {
                         Socket client = listener.AcceptSocket();
                         new Thread(() => Serve(client)) { IsBackground = true }.Start();
                     }
                 }
-                Socket udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                udp.Bind(ep);
                 byte[] datagram = new byte[3000];
                 while (true)
                 {
