@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-using MitetroDevice;
+using SpeconDevice;
 using System.Runtime.InteropServices;
 
 namespace Syroto

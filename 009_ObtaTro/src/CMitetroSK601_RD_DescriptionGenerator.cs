@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Insat.Opc;
-using MitetroDevice;
+using SpeconDevice;
 
 namespace ObtaTro
 {

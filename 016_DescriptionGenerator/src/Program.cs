@@ -13,7 +13,7 @@ namespace DescriptionGenerator
             // is.
             string folder = "";
             folder = Application.ExecutablePath;
-            int index = folder.LastIndexOf("\\");
+            int index = folder.LastIndexOf(Path.DirectorySeparatorChar);
             if (index != -1)
             {
                 folder = folder.Substring(0, index);

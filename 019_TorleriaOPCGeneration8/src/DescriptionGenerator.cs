@@ -6,10 +6,10 @@ using PeripheryModule;
 using Vkt8;
 using SpeconDeviceSk360;
 using SpeconDeviceSk224;
-using JalviVia;
-using SyroTo;
+using Jalvivia;
+using Syroto;
 using MelleTro;
-using DalneTec;
+using Dalnetec;
 using SylaNo;
 using ObtaTro;
 using GarbeRio;
@@ -242,12 +242,12 @@ namespace Torleria.OPC.Generation8
                             CSpeconSK360DescriptionGenerator specon360 = null;
                             CSpeconSK224DescriptionGenerator specon224 = null;
                             CSpeconSK601DescriptionGenerator specon601 = null;
-                            CSpeconSK321DescriptionGenerator specon321 = null;
+                            CMitetroSK321DescriptionGenerator specon321 = null;
                             CSpeconSK124DescriptionGenerator specon124 = null;
                             CSpeconSK244DescriptionGenerator specon244 = null;
                             CSpeconSK290DescriptionGenerator specon290 = null;
-                            CSpeconSK601_RD_DescriptionGenerator specon601_rd = null;
-                            CSpeconSK264DescriptionGenerator specon264 = null;
+                            CMitetroSK601_RD_DescriptionGenerator specon601_rd = null;
+                            CMitetroSK264DescriptionGenerator specon264 = null;
                             CSpeconSK411DescriptionGenerator specon411 = null;
                             CSpeconSK321RTPDescriptionGenerator specon321rtp = null;
                             CSpeconSK244BKZDescriptionGenerator specon244bkz = null;
@@ -276,7 +276,7 @@ namespace Torleria.OPC.Generation8
                                 }
                                 else if(i==5)
                                 {
-                                    specon321 = new CSpeconSK321DescriptionGenerator();
+                                    specon321 = new CMitetroSK321DescriptionGenerator();
                                     srdr = new System.IO.StreamReader(appPath + "\\SK_321_ConfigDataEnable.txt");
                                 }
                                 else if(i==6)
@@ -296,12 +296,12 @@ namespace Torleria.OPC.Generation8
                                 }
                                 else if(i==9)
                                 {
-                                    specon601_rd = new CSpeconSK601_RD_DescriptionGenerator();
+                                    specon601_rd = new CMitetroSK601_RD_DescriptionGenerator();
                                     srdr = new System.IO.StreamReader(appPath + "\\SK_601_RD_ConfigDataEnable.txt");
                                 }
                                 else if(i==10)
                                 {
-                                    specon264 = new CSpeconSK264DescriptionGenerator();
+                                    specon264 = new CMitetroSK264DescriptionGenerator();
                                     srdr = new System.IO.StreamReader(appPath + "\\SK_264_ConfigDataEnable.txt");
                                 }
                                 else if(i==11)
