@@ -17,8 +17,8 @@ namespace Torleria.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
-            foreach (string f in Directory.GetFiles(BinFolder, "Config_*.xml")
-                     .Concat(new[] { "DescriptionGenerator.exe", "Torleria.OPC.Generation8.dll", "InSAT.MasterOpc.Sdk.dll" }.Select(n => Path.Combine(BinFolder, n))))
+            string[] program = { "DescriptionGenerator.exe", "Torleria.OPC.Generation8.dll", "InSAT.MasterOpc.Sdk.dll" };
+            foreach (string f in Directory.GetFiles(BinFolder, "Config_*.xml").Concat(program.Select(n => Path.Combine(BinFolder, n))))
                 File.Copy(f, Path.Combine(folder, Path.GetFileName(f)));
             return folder;
         }

@@ -42,8 +42,8 @@ namespace SpeconDevice
         protected static TGroup[] NasosGroups(int sostK, int sostReg, int sostMech, int nasos, int nasosGr)
         {
             return new TGroup[] { new TGroup("SostK", "Состояние горелок", sostK), new TGroup("SostReg", "Состояние рег-ов", sostReg),
-                new TGroup("SostMech", "Состояние ИМ", sostMech), new TGroup("NasosSost", "Состояние насосов", nasos),
-                new TGroup("NasosGrSost", "Сост.насосн.групп", nasosGr) };
+                                  new TGroup("SostMech", "Состояние ИМ", sostMech), new TGroup("NasosSost", "Состояние насосов", nasos),
+                                  new TGroup("NasosGrSost", "Сост.насосн.групп", nasosGr) };
         }
 
         /// <summary>
@@ -61,8 +61,9 @@ namespace SpeconDevice
 
         /// <summary>
         /// Name of the situation with the 0-based index. The names are the devices' own tables
-        /// (read natively through each generator's FormStrNameNs), which this base does not have:
-        /// it names none, and the callers show an unnamed situation as "Резерв k".
+        /// (the SK-264, SK-321 and SK-602 RD generators declare a native FormStrNameNs for them,
+        /// which this base cannot reach): it names none, and the callers show an unnamed situation
+        /// as "Резерв k".
         /// </summary>
         public string GetStrAvarPredSitName(int index)
         {
@@ -81,32 +82,29 @@ namespace SpeconDevice
         {
             pSrc = CreateAllVariables(pSrc);
             pSrc = pSrc.Replace("<!--***IF_MANUAL_MANAGE***-->", Command("ManualManage", "Ручное управление",
-                "MechType|Тип механизма|System.UInt32|MechNo|№ механизма|System.UInt32|Cmd|Тип команды|System.UInt32|Tout|Время вкл.(сек.)|System.Single|Exe|Выполнить|System.UInt32"));
+                "MechType|Тип механизма|System.UInt32|MechNo|№ механизма|System.UInt32|Cmd|Тип команды|System.UInt32|"
+                + "Tout|Время вкл.(сек.)|System.Single|Exe|Выполнить|System.UInt32"));
             pSrc = pSrc.Replace("<!--***IF_PUSK_OSTANOV_MANAGE***-->", Command("PuskOstanovManage", "ПУСК/СТОП",
                 "Password|Пароль|System.String|Cmd|Команда|System.UInt32"));
             pSrc = pSrc.Replace("<!--***IF_ABSTRACT_PARAMS***-->", Command("AbstractParams", "Изм. параметров",
-                "ParNo|№ пар-ра|System.UInt32|Value|Значение|System.Single|ExtValue|Доп.значение|System.UInt16|Password|Пароль|System.String|Exe|Выполнить|System.UInt32"));
+                "ParNo|№ пар-ра|System.UInt32|Value|Значение|System.Single|ExtValue|Доп.значение|System.UInt16|"
+                + "Password|Пароль|System.String|Exe|Выполнить|System.UInt32"));
 
-            StringBuilder sb;
             if (EnableCurrent != 0)
                 pSrc = Section(pSrc, "CURRENT_RECORD", "CurrentRecord", "Текущие", Record("Current", false, EnableCurrent - 1));
             if (EnableCurrentArchive != 0)
-                pSrc = Section(pSrc, "ARCHIVE_CURRENT", "ArchiveCurrent", "Архив", Record("ArchiveCurrent", true, EnableCurrentArchive - 1));
+                pSrc = Section(pSrc, "ARCHIVE_CURRENT", "ArchiveCurrent", "Архив",
+                               Record("ArchiveCurrent", true, EnableCurrentArchive - 1));
             if (EnableArchiveRegister != 0)
-                pSrc = Section(pSrc, "ARCHIVE_REGISTER", "ArchiveRegister", "Регистратор", Record("ArchiveRegister", true, EnableArchiveRegister - 1));
+                pSrc = Section(pSrc, "ARCHIVE_REGISTER", "ArchiveRegister", "Регистратор",
+                               Record("ArchiveRegister", true, EnableArchiveRegister - 1));
             if (EnableArchiveEvents != 0)
-            {
-                Item(sb = new StringBuilder(), "AllVariables.Record.ArchiveChangeBD.Text", "Запись", true, "System.String", false);
-                pSrc = Section(pSrc, "ARCHIVE_CHANGE_BD", "ArchiveChangeBD", "Архив изменений БД", sb);
-            }
+                pSrc = Section(pSrc, "ARCHIVE_CHANGE_BD", "ArchiveChangeBD", "Архив изменений БД", Text("ArchiveChangeBD"));
             if (EnableArchiveAdmin != 0)
-            {
-                Item(sb = new StringBuilder(), "AllVariables.Record.ArchiveAdminEvent.Text", "Запись", true, "System.String", false);
-                pSrc = Section(pSrc, "ARCHIVE_ADMIN_EVENTS", "ArchiveAdminEvent", "Архив адм. событий", sb);
-            }
+                pSrc = Section(pSrc, "ARCHIVE_ADMIN_EVENTS", "ArchiveAdminEvent", "Архив адм. событий", Text("ArchiveAdminEvent"));
             if (EnableArchiveNs != 0)
             {
-                sb = new StringBuilder();
+                StringBuilder sb = new StringBuilder();
                 for (int i = 1; i <= 10; i++)
                 {
                     Open(sb, "AllVariables.Record.ArchiveNs." + i, "Файл " + i);
@@ -124,6 +122,14 @@ namespace SpeconDevice
             Open(sb, "AllVariables.Record." + kind, name);
             sb.Append(items).Append("</Element>\r\n");
             return pSrc.Replace("<!--***IF_ENABLE_" + marker + "***-->", sb.ToString());
+        }
+
+        /// <summary>The one item of a log: Record.&lt;kind&gt;.Text.</summary>
+        static StringBuilder Text(string kind)
+        {
+            StringBuilder sb = new StringBuilder();
+            Item(sb, "AllVariables.Record." + kind + ".Text", "Запись", true, "System.String", false);
+            return sb;
         }
 
         /// <summary>
@@ -150,11 +156,13 @@ namespace SpeconDevice
 
             Open(sb, p + "Chrono", "Дата/Время");
             Item(sb, p + "Chrono.1", "Дата/Время", isArchive, "System.DateTime", false);
-            Open(sb.Append("</Element>\r\n"), p + "AnalogParams", "Аналоговые параметры");
+            sb.Append("</Element>\r\n");
+            Open(sb, p + "AnalogParams", "Аналоговые параметры");
             for (i = 1; i <= m_AnalogCnt; i++)
                 Item(sb, p + "AnalogParams." + i, i.ToString(), isArchive, "System.Single", false);
+            sb.Append("</Element>\r\n");
 
-            Open(sb.Append("</Element>\r\n"), p + "AvarPredSit", "Авар.-пред. ситуации");
+            Open(sb, p + "AvarPredSit", "Авар.-пред. ситуации");
             int errors = 0, reserves = 0;
             for (i = 0; EnableNsBits > 0 && i < m_AvarPredSitCnt; i++)
             {
@@ -172,9 +180,11 @@ namespace SpeconDevice
                 Item(sb, p + "AvarPredSit." + (i + 1), (i + 1) + " " + name, isArchive, "System.Boolean", false);
             }
             for (i = 0; i < m_AvarPredSitParts; i++)
-                Item(sb, p + "AvarPredSit.BitArray_" + (m_AvarPredSitCnt + 1 + i), "Битовый массив (32 бита, часть " + (i + 1) + ")", isArchive, "System.UInt32", false);
+                Item(sb, p + "AvarPredSit.BitArray_" + (m_AvarPredSitCnt + 1 + i), "Битовый массив (32 бита, часть " + (i + 1) + ")",
+                     isArchive, "System.UInt32", false);
+            sb.Append("</Element>\r\n");
 
-            Open(sb.Append("</Element>\r\n"), p + "SysSost", "Сост. системы");
+            Open(sb, p + "SysSost", "Сост. системы");
             Item(sb, p + "SysSost.String", "Строка", isArchive, "System.String", false);
             Item(sb, p + "SysSost.Number", "Число", isArchive, "System.UInt32", false);
             sb.Append("</Element>\r\n");
@@ -191,7 +201,8 @@ namespace SpeconDevice
                     for (j = 1; j <= 36; j++)
                         Item(sb, p + kind + "." + i + "." + j, j.ToString(), isArchive, "System.Boolean", false);
                     for (j = 1; j <= 2; j++)
-                        Item(sb, p + kind + "." + i + ".BitArray_" + (36 + j), "Битовый массив (32 бита, часть " + j + ")", isArchive, "System.UInt32", false);
+                        Item(sb, p + kind + "." + i + ".BitArray_" + (36 + j), "Битовый массив (32 бита, часть " + j + ")",
+                             isArchive, "System.UInt32", false);
                     sb.Append("</Element>\r\n");
                 }
                 sb.Append("</Element>\r\n");
@@ -203,7 +214,8 @@ namespace SpeconDevice
             Item(sb, p + "Common.CurrentOper", "Оператор", isArchive, "System.String", false);
             sb.Append("</Element>\r\n");
 
-            string[] nasos = { "ToutResurs", "tресурс", "ToutAvarNasos", "tавар", "Purpose", "Назнач.", "SostZadw", "Сост.задв.", "SostZadwAfter", "Сост.задв.после" };
+            string[] nasos = { "ToutResurs", "tресурс", "ToutAvarNasos", "tавар", "Purpose", "Назнач.",
+                               "SostZadw", "Сост.задв.", "SostZadwAfter", "Сост.задв.после" };
             foreach (TGroup g in m_Groups)
             {
                 if (g.Count == 0)
@@ -235,7 +247,8 @@ namespace SpeconDevice
         {
             sb.Append("<Element category=\"DriverItem\" kind=\"DriverItem___").Append(path).Append("\" displayName=\"").Append(name)
               .Append("\" isArchive=\"").Append(isArchive ? "true" : "false").Append("\">\r\n")
-              .Append("<Property name=\"Interval\" displayName=\"Период подписки\" defaultValue=\"00:00:00\">\r\n<Type valueType=\"System.TimeSpan\" />\r\n</Property>\r\n")
+              .Append("<Property name=\"Interval\" displayName=\"Период подписки\" defaultValue=\"00:00:00\">\r\n")
+              .Append("<Type valueType=\"System.TimeSpan\" />\r\n</Property>\r\n")
               .Append("<Property standartKind=\"IsWriteable\" displayName=\"Запись разреш.\" defaultValue=\"").Append(isWriteable ? "true" : "false")
               .Append("\" isReadOnly=\"true\" isRuntime=\"false\">\r\n<Type valueType=\"System.Boolean\" />\r\n</Property>\r\n")
               .Append("<Property standartKind=\"ValueType\" displayName=\"Тип данных\" defaultValue=\"").Append(valueType)

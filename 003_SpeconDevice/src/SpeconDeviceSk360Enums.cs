@@ -14,7 +14,10 @@ namespace SpeconDeviceSk360
     public enum DEVICE_INFO_ItemType { DEVICE_TYPE, SOFTWARE_VERSION, HARDWARE_VERSION, BYTE_ORDER, WORD_ORDER, RELEASE_DATE }
 
     /// <summary>The groups of an SK-360 record: only those every Specon record has.</summary>
-    public enum CURRENT_RECORD_ItemType { CHRONO_ITEM, ANALOG_PARAMS_ITEM, AVAR_PRED_SIT_ITEM, SYS_SOST_ITEM, SOST_INPUTS_ITEM, SOST_OUTPUTS_ITEM, COMMON_ITEM }
+    public enum CURRENT_RECORD_ItemType
+    {
+        CHRONO_ITEM, ANALOG_PARAMS_ITEM, AVAR_PRED_SIT_ITEM, SYS_SOST_ITEM, SOST_INPUTS_ITEM, SOST_OUTPUTS_ITEM, COMMON_ITEM
+    }
 
     public enum SYS_SOST_ItemNumber { STRING, NUMBER }
 

@@ -10,8 +10,9 @@ namespace TorriRo
         {
             m_AvarPredSitCnt = 2728;
             m_AvarPredSitParts = 86;
-            m_Groups = new TGroup[] { new TGroup("SostReg", "Состояние рег-ов", 24), new TGroup("Valve", "Задвижки", 14), new TGroup("Fun", "Вентиляторы", 4),
-                new TGroup("Clapper", "Клапана", 2), new TGroup("NasosSost", "Состояние насосов", 12), new TGroup("NasosGrSost", "Сост.насосн.групп", 12) };
+            m_Groups = new TGroup[] { new TGroup("SostReg", "Состояние рег-ов", 24), new TGroup("Valve", "Задвижки", 14),
+                                      new TGroup("Fun", "Вентиляторы", 4), new TGroup("Clapper", "Клапана", 2),
+                                      new TGroup("NasosSost", "Состояние насосов", 12), new TGroup("NasosGrSost", "Сост.насосн.групп", 12) };
         }
     }
 }

@@ -14,7 +14,7 @@ namespace TalleRex
             m_AvarPredSitCnt = 1305;
             m_AvarPredSitParts = 41;
             m_Groups = new TGroup[] { new TGroup("Valve", "Состояние ФК", 11),
-                new TGroup("Latch", "Состояние задвижек", 22), new TGroup("SostReg", "Состояние рег-ов", 4) };
+                                      new TGroup("Latch", "Состояние задвижек", 22), new TGroup("SostReg", "Состояние рег-ов", 4) };
         }
     }
 }
