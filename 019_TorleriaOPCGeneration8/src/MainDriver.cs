@@ -53,6 +53,9 @@ namespace Torleria.OPC.Generation8
             BasicDevice device;
             switch (options.Kind)
             {
+                case KindDevices.KindVkt8_Device:
+                    device = new Vkt8Device.Generation8_Vkt8_Device(options, this, callback, _Services, ProgTypes.Vkt8);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -134,9 +134,10 @@ namespace Torleria.OPC.Generation8
         {// закрывает сокет
             if (_WasInited > 0)
             {
-                if (_isTCP)
+                if (_isTCP && _Socket.Connected)
                 {
-                    // Shutdown comes before Close so the TCP peer sees an orderly disconnect.
+                    // Shutdown comes before Close so the TCP peer sees an orderly disconnect; a
+                    // socket the peer has dropped is only closed (Shutdown would throw).
                     _Socket.Shutdown(SocketShutdown.Both);
                     Thread.Sleep(10);
                 }

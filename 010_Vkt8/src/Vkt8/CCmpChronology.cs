@@ -235,6 +235,18 @@ namespace Vkt8
             return result;
         }
 
+        /// <summary>
+        /// Year is the offset from 2000; as in DaysInDate, every fourth year from 0 is a leap year.
+        /// </summary>
+        public static byte DaysInMonth(byte Mon, ushort Year)
+        {
+            if (Mon == 2)
+            {
+                return (byte)(Year % 4 == 0 ? 29 : 28);
+            }
+            return (byte)(Mon == 4 || Mon == 6 || Mon == 9 || Mon == 11 ? 30 : 31);
+        }
+
         public unsafe static void BrowseMin(byte Direct, TChrono* pDat)
         {
             switch (Direct)

@@ -278,9 +278,9 @@ namespace Vkt8
             {
                 isMaster = 0;
             }
-            // The warm variant passes the current warm record and 0 in place of the gas record;
+            // The warm variant passes the current warm record and null in place of the gas record;
             // the gas variant below does the reverse.
-            return CalcOpcValueByItem4ExtPar(pParam, m_pArchiveManager.m_pCurrentRecordW, 0, isMaster, 0, true);
+            return CalcOpcValueByItem4ExtPar(pParam, m_pArchiveManager.m_pCurrentRecordW, null, isMaster, 0, true);
         }
 
         public unsafe OpcValue CalcOpcValueByItem4ExtParG(CCalcOpcValueParam pParam)
@@ -290,7 +290,7 @@ namespace Vkt8
             {
                 isMaster = 0;
             }
-            return CalcOpcValueByItem4ExtPar(pParam, 0, m_pArchiveManager.m_pCurrentRecordG, isMaster, 0, false);
+            return CalcOpcValueByItem4ExtPar(pParam, null, m_pArchiveManager.m_pCurrentRecordG, isMaster, 0, false);
         }
 
         public OpcValue GetOpcValueByItem4PipeG(int iType, int ItemNumber, string pKind)
@@ -409,7 +409,7 @@ namespace Vkt8
                 isValid = 0;
             }
             COMMON selectedType = commonType;
-            if (selectedType != COMMON.STR_SYS_TIME)
+            if (selectedType != COMMON.CURRENT_DATE_TIME)
             {
                 CGlobals.AddErrorLogMessage(string.Format("Необрабатываемый тип данных для (элемент {0})", pParam.m_pKind), m_pIoParameters.m_pService);
                 value = "";

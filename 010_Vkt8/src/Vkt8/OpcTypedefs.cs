@@ -261,6 +261,8 @@ namespace Vkt8
         private int m_CurRecCnt;
 
         private unsafe TModbusDataRecord_WarmExt* m_pCollection;
+        // The date each record was read for.
+        private unsafe TChrono* m_pDate;
         public unsafe CRecordCollectionWarm(int MaxRecCnt)
         {
             m_CurRecCnt = 0;
@@ -282,6 +284,39 @@ namespace Vkt8
                 num = uint.MaxValue;
             }
             this.m_pCollection = (TModbusDataRecord_WarmExt*)Module1.@new(num);
+            this.m_pDate = (TChrono*)Module1.@new((uint)MaxRecCnt * 6);
+        }
+
+        /// <summary>
+        /// The record read for pDate, or null if there is none.
+        /// </summary>
+        public unsafe TModbusDataRecord_WarmExt* GetRecordByDate(TChrono* pDate)
+        {
+            for (int i = 0; i < m_CurRecCnt; i++)
+            {
+                if (Module1.memcmp(m_pDate + i, pDate, 6) == 0)
+                {
+                    return m_pCollection + i;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The place for the next record, which AddRecord then counts; a full collection is cleared.
+        /// </summary>
+        public unsafe TModbusDataRecord_WarmExt* GetFreeRecord()
+        {
+            if (m_CurRecCnt >= m_MaxRecCnt)
+            {
+                Clear();
+            }
+            return m_pCollection + m_CurRecCnt;
+        }
+
+        public unsafe void AddRecord(TChrono* pDate)
+        {
+            m_pDate[m_CurRecCnt++] = *pDate;
         }
 
         private unsafe void FreeCollection()
@@ -293,6 +328,7 @@ namespace Vkt8
                 Module1.delete(m_pCollection);
                 m_pCollection = null;
                 m_CurRecCnt = 0;
+                Module1.delete(m_pDate);
             }
         }
 
@@ -338,6 +374,8 @@ namespace Vkt8
         private int m_MaxRecCnt;
         private int m_CurRecCnt;
         private unsafe TModbusDataRecord_GasExt* m_pCollection;
+        // The date each record was read for.
+        private unsafe TChrono* m_pDate;
 
         public unsafe CRecordCollectionGas(int MaxRecCnt)
         {
@@ -355,6 +393,39 @@ namespace Vkt8
                 num = uint.MaxValue;
             }
             this.m_pCollection = (TModbusDataRecord_GasExt*)Module1.@new(num);
+            this.m_pDate = (TChrono*)Module1.@new((uint)MaxRecCnt * 6);
+        }
+
+        /// <summary>
+        /// The record read for pDate, or null if there is none.
+        /// </summary>
+        public unsafe TModbusDataRecord_GasExt* GetRecordByDate(TChrono* pDate)
+        {
+            for (int i = 0; i < m_CurRecCnt; i++)
+            {
+                if (Module1.memcmp(m_pDate + i, pDate, 6) == 0)
+                {
+                    return m_pCollection + i;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The place for the next record, which AddRecord then counts; a full collection is cleared.
+        /// </summary>
+        public unsafe TModbusDataRecord_GasExt* GetFreeRecord()
+        {
+            if (m_CurRecCnt >= m_MaxRecCnt)
+            {
+                Clear();
+            }
+            return m_pCollection + m_CurRecCnt;
+        }
+
+        public unsafe void AddRecord(TChrono* pDate)
+        {
+            m_pDate[m_CurRecCnt++] = *pDate;
         }
         private unsafe void FreeCollection()
         {
@@ -363,6 +434,7 @@ namespace Vkt8
                 Module1.delete(m_pCollection);
                 m_pCollection = null;
                 m_CurRecCnt = 0;
+                Module1.delete(m_pDate);
             }
         }
 
@@ -584,6 +656,15 @@ namespace Vkt8
             // gives byte offset 3 * 76 = 228.
             return (byte*)this.m_pRecord + No * 0x4C;
         }
+        public override unsafe TChrono* GetDate(TChrono* p0, int No)
+        {
+            if (this.m_pDate == null || No >= this.m_MaxRecCnt)
+            {
+                return null;
+            }
+            *p0 = *(this.m_pDate + No);
+            return p0;
+        }
         private unsafe void FreeRecords()
         {
             if (this.m_pRecord != null)
@@ -756,6 +837,15 @@ namespace Vkt8
             }
             return (byte*)this.m_pRecord + No * 0x4C;
         }
+        public override unsafe TChrono* GetDate(TChrono* p0, int No)
+        {
+            if (this.m_pDate == null || No >= this.m_MaxRecCnt)
+            {
+                return null;
+            }
+            *p0 = *(this.m_pDate + No);
+            return p0;
+        }
         private unsafe void FreeRecords()
         {
             if (this.m_pRecord != null)
@@ -812,6 +902,28 @@ namespace Vkt8
         public CRecordCollectionGas m_pRegisterArchRecordG;
         public CArchiveChangeBdRecordBank m_pArchiveChangeBd;
         public CArchiveAdminEventRecordBank m_pArchiveAdminEvent;
+
+        /// <summary>
+        /// Every archive keeps up to RecCnt records it has read, each log up to LogCnt entries.
+        /// </summary>
+        public unsafe CArchiveManager(int RecCnt, int LogCnt)
+        {
+            this.m_pCurrentRecordW = (TModbusDataRecord_WarmExt*)Module1.@new(0x1228u);
+            this.m_pCurrentRecordG = (TModbusDataRecord_GasExt*)Module1.@new(0x888u);
+            this.m_pHourArchRecordW = new CRecordCollectionWarm(RecCnt);
+            this.m_pHourArchRecordG = new CRecordCollectionGas(RecCnt);
+            this.m_pDailyArchRecordW = new CRecordCollectionWarm(RecCnt);
+            this.m_pDailyArchRecordG = new CRecordCollectionGas(RecCnt);
+            this.m_pMonthArchRecordW = new CRecordCollectionWarm(RecCnt);
+            this.m_pMonthArchRecordG = new CRecordCollectionGas(RecCnt);
+            this.m_pDecArchRecordW = new CRecordCollectionWarm(RecCnt);
+            this.m_pDecArchRecordG = new CRecordCollectionGas(RecCnt);
+            this.m_pRegisterArchRecordW = new CRecordCollectionWarm(RecCnt);
+            this.m_pRegisterArchRecordG = new CRecordCollectionGas(RecCnt);
+            this.m_pArchiveChangeBd = new CArchiveChangeBdRecordBank(LogCnt);
+            this.m_pArchiveAdminEvent = new CArchiveAdminEventRecordBank(LogCnt);
+            this.Clear();
+        }
 
         /// <summary>
         /// Clear runs first, so the current records and every archive buffer are zeroed before the

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using InSAT.OPC;
 using InSAT.MasterOpc.Common;
+using InSAT.WinApi;
 using Torleria.OPC.Generation8.Common;
 using Vkt8;
 
@@ -64,16 +65,16 @@ namespace Torleria.OPC.Generation8.Vkt8Device
         public ItemAttributesVkt8Array _attributesArrayAll_Current = new ItemAttributesVkt8Array(); //{0.0.1.5}
 
         /// <summary/>
-        public ItemAttributesVkt8Command[] _ItemAttributesVkt8Command_Current = new ItemAttributesVkt8Command[(int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST]; //{0.0.1.6}
+        public ItemAttributesVkt8Command[] _ItemAttributesVkt8Command_Current = new ItemAttributesVkt8Command[(int)Vkt8.BIG_SOURCE_NAME.SIZE]; //{0.0.1.6}
 
         /// <summary/>
         public ItemAttributesVkt8Array _attributesArrayAll_Archive = new ItemAttributesVkt8Array(); //{0.0.1.7}
 
         /// <summary/>
-        public ItemAttributesVkt8Command[] _ItemAttributesVkt8Command_Archive = new ItemAttributesVkt8Command[(int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST]; //{0.0.1.8}
+        public ItemAttributesVkt8Command[] _ItemAttributesVkt8Command_Archive = new ItemAttributesVkt8Command[(int)Vkt8.BIG_SOURCE_NAME.SIZE]; //{0.0.1.8}
 
         /// <summary/>
-        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST]; //{0.0.1.9}
+        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)Vkt8.BIG_SOURCE_NAME.SIZE]; //{0.0.1.9}
 
         /// <summary>
         /// Разрешение выполнения DA-команд клиентов
@@ -116,7 +117,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             int i2 = 0; //{14.0.4.1}
             // Every slot of the three per-source arrays gets an object, so the regrouping and
             // command loops can Clear and Add by source index without null checks. The arrays are
-            // sized by SOURCE_LAST, which is also the bound of every loop over sources here.
+            // sized by SIZE, which is also the bound of every loop over sources here.
             for(int i3 = _ItemAttributesVkt8Command_Current.Length; i2 < i3; i2 = i2 + 1) //{14.0.4.2}
                 {
                     _ItemAttributesVkt8Command_Current[i2] = new ItemAttributesVkt8Command(); //{14.0.4.3}
@@ -149,7 +150,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
         public void InitVkt8Driver()
         {
             // Binds the base class buffers, connection status and services to the I/O parameters
-            // and creates the device component on them. The protocol set here is ModBase;
+            // and creates the device component on them. The protocol set here is MODBUS_RTU;
             // GetConnect replaces it with _ProtocolType and refreshes the net number before every
             // connection attempt.
             _io = new Globals.CModbusManager.TIOParameters(); //{1.0.1.0}
@@ -159,7 +160,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             _io.m_TxBinLen = _poketLength; //{5.0.1.4}
             _io.m_IsConnected = _connectionStatus; //{6.0.1.5}
             _io.m_NetNum = (byte)_NetAddress; //{7.0.1.6}
-            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.ModBase; //{11.0.1.7}
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU; //{11.0.1.7}
             _io.m_ModbusType = _ModbusType; //{12.0.1.8}
             _io.m_pService = _Services; //{13.0.1.9}
             // TransmitBuffer is the send routine handed to the device component.
@@ -278,8 +279,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             if (prop_net_addr != null) //{17.0.1.6}
                                 {
                                     _NetAddress = (int)prop_net_addr.Value; //{19.0.1.7}
-                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{22.0.1.8}
-                                    iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.NET_STATE; //{25.0.1.9}
+                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{22.0.1.8}
+                                    iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS; //{25.0.1.9}
                                     iAttr._ItemType = 0; //28.0.1.10
                                 }//if
                             else //{29.0.1.11}
@@ -287,28 +288,28 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                     new UserException(string.Format("Некорректное значение свойства 'Сетевой адрес' переменной 'Канал связи'!"), _Services); //{32.0.1.12}
                                     // Without that property the item is still registered as a
                                     // net-state item, and _NetAddress keeps its earlier value.
-                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{37.0.1.13}
-                                    iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.NET_STATE; //{40.0.1.14}
+                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{37.0.1.13}
+                                    iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS; //{40.0.1.14}
                                     iAttr._ItemType = 0; //43.0.1.15
                                 }//else
                             break; //{44.0.1.16}
                         }//StatusNetAddr
-                    // The modem kinds are net-state items with ARCHIVE_LAST. They therefore land
+                    // The modem kinds are net-state items with CURRENT. They therefore land
                     // in _attributesArrayAll_Current, which is the only array
                     // CheckBeforeModemConnect searches.
                     case "ModemConnected": //{45.0.1.17}
-                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{48.0.1.18}
-                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.NET_STATE; //{51.0.1.19}
+                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{48.0.1.18}
+                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS; //{51.0.1.19}
                             iAttr._ItemType = 1; //54.0.1.20
                             break; //{55.0.1.21}
                     case "Ready4Disconnect": //{56.0.1.22}
-                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{59.0.1.23}
-                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.NET_STATE; //{62.0.1.24}
+                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{59.0.1.23}
+                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS; //{62.0.1.24}
                             iAttr._ItemType = 1; //65.0.1.25
                             break; //{66.0.1.26}
                     case "CanDisconnect": //{67.0.1.27}
-                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{70.0.1.28}
-                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.NET_STATE; //{73.0.1.29}
+                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{70.0.1.28}
+                            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS; //{73.0.1.29}
                             iAttr._ItemType = 3; //76.0.1.30
                             break; //{77.0.1.31}
                     default: //{78.0.1.32}
@@ -325,20 +326,20 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             if (iKind.StartsWith("AllVariables.DeviceInfo."))
                                 {
                                     iKind = iKind.Replace("AllVariables.DeviceInfo.", ""); //{120.0.1.33}
-                                    ParseDeviceInfo(item, iAttr, iKind, Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST); //{123.0.1.34}
+                                    ParseDeviceInfo(item, iAttr, iKind, Vkt8.ARCHIVE_TYPE.CURRENT); //{123.0.1.34}
                                 }//if
                             else if (iKind.StartsWith("AllVariables.Common."))
                                     {
                                     iKind = iKind.Replace("AllVariables.Common.", ""); //{127.0.1.35}
-                                    ParseCommon(item, iAttr, iKind, Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST); //{130.0.1.36}
+                                    ParseCommon(item, iAttr, iKind, Vkt8.ARCHIVE_TYPE.CURRENT); //{130.0.1.36}
                                 }//if
                             else if (iKind.StartsWith("AllVariables.Warm.") || iKind.StartsWith("AllVariables.Gas."))
                                     {
                                     // Warm and gas items share one layout:
                                     // 'AllVariables.Warm|Gas.<archive>.<rest>'. Example:
                                     // 'DriverItem___AllVariables.Warm.ArchDaily.Pipe_2.T' gives
-                                    // _IsWarm 1 and ARCHIVE_EX_DAILY. ParseWarm then receives
-                                    // 'Pipe_2.T', which ends as source PIPE_LINE_1_4, item number
+                                    // _IsWarm 1 and ARCHIVE_DAILY. ParseWarm then receives
+                                    // 'Pipe_2.T', which ends as source PIPE_W, item number
                                     // 1 and item type 2.
                                     if (iKind.StartsWith("AllVariables.Warm."))
                                             {
@@ -350,47 +351,47 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                             iKind = iKind.Replace("AllVariables.Gas.", ""); //{156.0.1.39}
                                             iAttr._IsWarm = 0; //{159.0.1.40}
                                         }//else
-                                    // The archive segment picks ARCHIVE_LAST for 'Current.' or one
+                                    // The archive segment picks CURRENT for 'Current.' or one
                                     // of the archive types. Archive items also get _IsArchiveItem
                                     // 1. An unknown segment throws before any source is set.
                                     if (iKind.StartsWith("Current."))
                                             {
                                             iKind = iKind.Replace("Current.", ""); //{164.0.1.41}
-                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //{167.0.1.42}
+                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.CURRENT; //{167.0.1.42}
                                         }//if
                                     else if (iKind.StartsWith("ArchHour."))
                                             {
                                                     {//{171.0.1.43}
                                                         iKind = iKind.Replace("ArchHour.", ""); //{174.0.1.44}
-                                                        iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY; //{177.0.1.45}
+                                                        iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR; //{177.0.1.45}
                                                         iAttr._IsArchiveItem = 1; //{180.0.1.46}
                                                     }
                                                     }//if
                                             else if (iKind.StartsWith("ArchDaily.")) {//{182.0.1.47}
                                                         {//{185.0.1.48}
                                                             iKind = iKind.Replace("ArchDaily.", ""); //{188.0.1.49}
-                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY; //{191.0.1.50}
+                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY; //{191.0.1.50}
                                                             iAttr._IsArchiveItem = 1; //{194.0.1.51}
                                                         }
                                                         }//if
                                             else if (iKind.StartsWith("ArchMonth.")) {//{196.0.1.52}
                                                         {//{199.0.1.53}
                                                             iKind = iKind.Replace("ArchMonth.", ""); //{202.0.1.54}
-                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY; //{205.0.1.55}
+                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH; //{205.0.1.55}
                                                             iAttr._IsArchiveItem = 1; //{208.0.1.56}
                                                         }
                                                         }//if
                                             else if (iKind.StartsWith("ArchDec.")) {//{210.0.1.57}
                                                         {//{213.0.1.58}
                                                             iKind = iKind.Replace("ArchDec.", ""); //{216.0.1.59}
-                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY; //{219.0.1.60}
+                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC; //{219.0.1.60}
                                                             iAttr._IsArchiveItem = 1; //{222.0.1.61}
                                                         }
                                                         }//if
                                             else if (iKind.StartsWith("ArchRegister.")) {//{224.0.1.62}
                                                         {//{227.0.1.63}
                                                             iKind = iKind.Replace("ArchRegister.", ""); //{230.0.1.64}
-                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS; //{233.0.1.65}
+                                                            iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER; //{233.0.1.65}
                                                             iAttr._IsArchiveItem = 1; //{236.0.1.66}
                                                         }
                                                         }//if
@@ -420,7 +421,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                     // source of their own. The rest of the kind is not parsed, and
                                     // _ItemType is always 0.
                                     iKind = iKind.Replace("AllVariables.ArchiveChangeBD.", ""); //{261.0.1.77}
-                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO; //{264.0.1.78}
+                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD; //{264.0.1.78}
                                     iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD; //{267.0.1.79}
                                     iAttr._IsArchiveItem = 1; //{270.0.1.80}
                                     iAttr._ItemType = 0; //273.0.1.81
@@ -433,7 +434,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             else if (iKind.StartsWith("AllVariables.ArchiveAdminEvents."))
                                     {
                                     iKind = iKind.Replace("AllVariables.ArchiveAdminEvents.", ""); //{285.0.1.85}
-                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO; //{288.0.1.86}
+                                    iAttr._ArchType = Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS; //{288.0.1.86}
                                     iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENTS; //{291.0.1.87}
                                     iAttr._IsArchiveItem = 1; //{294.0.1.88}
                                     iAttr._ItemType = 0; //297.0.1.89
@@ -450,23 +451,23 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             break; //{308.0.1.94}
                         }//DriverItem
                 }//switch
-            // The archive type chooses the path. ARCHIVE_LAST items go to
+            // The archive type chooses the path. CURRENT items go to
             // _attributesArrayAll_Current and are served by DA reads, writes and subscriptions.
             // All archive and log types go to _attributesArrayAll_Archive and are served only
             // through HDA commands. Each call adds the item to exactly one array, which
             // RemoveChildByDevice relies on.
             switch (iAttr._ArchType) //{312.0.1.95}
                 {
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST: //{314.0.1.96}
+                    case Vkt8.ARCHIVE_TYPE.CURRENT: //{314.0.1.96}
                             _attributesArrayAll_Current.Add(iAttr); //{316.0.1.97}
                             break; //{317.0.1.98}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{318.0.1.99}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{320.0.1.100}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{322.0.1.101}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{324.0.1.102}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{326.0.1.103}
-                    case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{328.0.1.104}
-                    case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{330.0.1.105}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{318.0.1.99}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{320.0.1.100}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{322.0.1.101}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{324.0.1.102}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{326.0.1.103}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{328.0.1.104}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{330.0.1.105}
                             _attributesArrayAll_Archive.Add(iAttr); //{332.0.1.106}
                             break; //{333.0.1.107}
                     default: //{334.0.1.108}
@@ -702,12 +703,12 @@ namespace Torleria.OPC.Generation8.Vkt8Device
         /// <param name="CheckSubscribePeriod">Нужно ли производить контроль периода подписки параметра</param>
         public void SortItemAttributesByCommand(ItemAttributesVkt8Array arrayAll, ItemAttributesVkt8Command[] ItemAttributesVkt8Command, int CheckSubscribePeriod) {
             // Rebuilds the per-source groups from scratch: every slot is cleared, then each
-            // attribute is added to the slot of its source. Attributes still marked SOURCE_LAST
+            // attribute is added to the slot of its source. Attributes still marked SIZE
             // belong to no group and are never polled. With CheckSubscribePeriod above 0, the
             // subscribed count is recounted and each slot gets the shortest nonzero period among
             // its items.
             int ii = 0; //{0.0.3.0}
-            int iz = (int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST; //{1.0.3.1}
+            int iz = (int)Vkt8.BIG_SOURCE_NAME.SIZE; //{1.0.3.1}
             ii = 0; //{2.0.3.2}
             for (; ii < iz; ii++) //{4.0.3.3}
                 {
@@ -721,7 +722,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             for (; ii < arrayAll.GetCount(); ii++) //{20.0.3.9}
                 {
                 ItemAttributesVkt8 iAttr = arrayAll.GetAt(ii); //{23.0.3.10}
-                if (iAttr._bigSourceName != Vkt8.BIG_SOURCE_NAME.SOURCE_LAST) //{26.0.3.11}
+                if (iAttr._bigSourceName != Vkt8.BIG_SOURCE_NAME.SIZE) //{26.0.3.11}
                     {//{27.0.3.12}
                     ItemAttributesVkt8Command[(int)(iAttr._bigSourceName)]._AttributesArray.Add(iAttr); //{30.0.3.13}
                     if (CheckSubscribePeriod > 0 && iAttr._DriverItem._ParentSubscribePeriod != TimeSpan.Zero) //{33.0.3.14}
@@ -772,13 +773,13 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     case Vkt8.BIG_SOURCE_NAME.COMMON: //{28.0.1.14}
                         v_out = GetOpcValueByItem4Common(iAttr); //{30.0.1.15}
                         break; //{32.0.1.16}
-                    case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_1_4: //{33.0.1.17}
+                    case Vkt8.BIG_SOURCE_NAME.PIPE_W: //{33.0.1.17}
                         v_out = GetOpcValueByItem4PipeW(iAttr); //{35.0.1.18}
                         break; //{37.0.1.19}
-                    case Vkt8.BIG_SOURCE_NAME.WARM_INPUT: //{38.0.1.20}
+                    case Vkt8.BIG_SOURCE_NAME.WARM_INPUT_W: //{38.0.1.20}
                         v_out = GetOpcValueByItem4WarmInput(iAttr); //{40.0.1.21}
                         break; //{42.0.1.22}
-                    case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_5_8: //{43.0.1.23}
+                    case Vkt8.BIG_SOURCE_NAME.PIPE_G: //{43.0.1.23}
                         v_out = GetOpcValueByItem4PipeG(iAttr); //{45.0.1.24}
                         break; //{47.0.1.25}
                     case Vkt8.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD: //{48.0.1.26}
@@ -787,10 +788,10 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     case Vkt8.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENTS: //{53.0.1.29}
                         v_out = GetOpcValueByItem4ArchAdminEvents(iAttr); //{55.0.1.30}
                         break; //{57.0.1.31}
-                    case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_WARM: //{58.0.1.32}
+                    case Vkt8.BIG_SOURCE_NAME.EXT_PAR_W: //{58.0.1.32}
                         v_out = GetOpcValueByItem4ExtPar(iAttr, true); //{60.0.1.33}
                         break; //{62.0.1.34}
-                    case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_GAS: //{64.0.1.35}
+                    case Vkt8.BIG_SOURCE_NAME.EXT_PAR_G: //{64.0.1.35}
                         v_out = GetOpcValueByItem4ExtPar(iAttr, false); //{66.0.1.36}
                         break; //{68.0.1.37}
                     default: //{69.0.1.38}
@@ -922,7 +923,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             _need_read_hda_cmd_immediatelly_cnt = 0; //{3.0.1.2}
             _hda_cmd_cnt = 0; //{4.0.1.3}
 
-            for (int ii = 0; ii < (int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST; ii++) {//{5.0.1.4}
+            for (int ii = 0; ii < (int)Vkt8.BIG_SOURCE_NAME.SIZE; ii++) {//{5.0.1.4}
                 _cmd_array_hda[ii].Clear(); //{8.0.1.5}
                 for (int j = 0; j < _ItemAttributesVkt8Command_Archive[ii]._AttributesArray.GetCount(); j++) {
                     ItemAttributesVkt8 iAttr = _ItemAttributesVkt8Command_Archive[ii]._AttributesArray.GetAt(j); //{13.0.3.6}
@@ -984,7 +985,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     return 1; //{5.0.1.2}
                 }
 
-                for (int ii = 0; ii < (int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST; ii++) //{12.0.1.3}
+                for (int ii = 0; ii < (int)Vkt8.BIG_SOURCE_NAME.SIZE; ii++) //{12.0.1.3}
                     {//{15.0.1.4}
                         // Fresh lists for each source, so each source group is written and re-read
                         // on its own.
@@ -1033,22 +1034,22 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             {//{66.0.1.14}
                                     ClientCommand cmd = ArrayWriteItems.GetAt(i); //{69.0.1.15}
                                     iPrepRes = PrepareAndControlWriteItem(ArrayWriteAtribs.GetAt(i), cmd._writing_value); //{72.0.1.16}
-                                // A result of 0 answers the command E_FAIL at once, and -1 answers
-                                // S_OK without writing. A result of 1 leaves the command pending
+                                // A result of 0 answers the command (int)OPCError.E_FAIL at once, and -1 answers
+                                // (int)OPCError.S_OK without writing. A result of 1 leaves the command pending
                                 // and counts it in j for the group write. Any other value also
                                 // leaves it pending; if no command reached 1, it stays unanswered
                                 // until a later cycle.
                                 switch (iPrepRes) //{73.0.1.17}
                                     {//{74.0.1.18}
                                         case (int)0: //{75.0.1.19}
-                                            ArrayWriteItems.GetAt(i)._result_code = E_FAIL; //{77.0.1.20}
+                                            ArrayWriteItems.GetAt(i)._result_code = (int)OPCError.E_FAIL; //{77.0.1.20}
                                             ArrayWriteItems.GetAt(i)._is_ready = true; //{78.0.1.21}
                                             break; //{79.0.1.22}
                                         case (int)1: //{80.0.1.23}
                                             j = j + 1; //{83.0.1.24}
                                             break; //{84.0.1.25}
                                         case (int)(-1): //{86.0.1.26}
-                                            ArrayWriteItems.GetAt(i)._result_code = S_OK; //{88.0.1.27}
+                                            ArrayWriteItems.GetAt(i)._result_code = (int)OPCError.S_OK; //{88.0.1.27}
                                             ArrayWriteItems.GetAt(i)._is_ready = true; //{89.0.1.28}
                                             break; //{90.0.1.29}
                                         default: //{91.0.1.30}
@@ -1062,7 +1063,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                         iRes = 1; //{99.0.1.34}
                                         // The group is re-read and copied into the driver
                                         // structures only after a successful write. The final code
-                                        // then comes from the re-read, so S_OK requires both steps
+                                        // then comes from the re-read, so (int)OPCError.S_OK requires both steps
                                         // to succeed. One code answers every still pending command
                                         // of the group.
                                         iRes = WriteDataGroupByType((Vkt8.BIG_SOURCE_NAME)ii); //{101.0.1.35}
@@ -1071,7 +1072,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                         CopyStructsByType((Vkt8.BIG_SOURCE_NAME)ii);
                                     }
                                         //устанавливаем ответ для записываемых значений
-                                iOpcWriteResult = iRes > 0 ? S_OK : E_FAIL;
+                                iOpcWriteResult = iRes > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
                                         for (int i2 = 0; i2 < ArrayWriteItems.GetCount(); i2 = i2 + 1) { //{108.0.1.39}
                                             ClientCommand cmd = ArrayWriteItems.GetAt(i2); //{111.0.1.40}
                                         if (cmd._is_ready == false) { //{114.0.1.41}
@@ -1091,7 +1092,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                 // One re-read per source answers every pending DirectRead of that
                                 // source with the same code.
                                 iRes = ReReadDataGroupByType((Vkt8.BIG_SOURCE_NAME) ii);
-                                iOpcReadResult = iRes > 0 ? S_OK : E_FAIL;
+                                iOpcReadResult = iRes > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
                             //устанавливаем ответ для всех значений
                             for (int i = 0; i < ArrayReadItems.GetCount(); i = i + 1) { //{129.0.1.54}
                                 ClientCommand cmd = ArrayReadItems.GetAt(i); //{132.0.1.55}
@@ -1124,7 +1125,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             int iRes = 1; //{2.0.1.0}
             switch (type) { //{7.0.3.2}
                     // Net-state items are not read from the device.
-                    case Vkt8.BIG_SOURCE_NAME.NET_STATE: //{9.0.3.3}
+                    case Vkt8.BIG_SOURCE_NAME.CONNECTION_PARAMS: //{9.0.3.3}
                         iRes = 1; //{11.0.3.4}
                         break; //{12.0.3.5}
                     case Vkt8.BIG_SOURCE_NAME.DEVICE_INFO: //{13.0.3.6}
@@ -1136,9 +1137,9 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                         // Execute_HDA_ClientCommand.
                         iRes = ReadAllArchiveInfo(1);
                         break; //{20.0.3.10}
-                    case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_1_4: //{21.0.3.11}
-                    case Vkt8.BIG_SOURCE_NAME.WARM_INPUT: //{29.0.3.14}
-                    case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_WARM: //{41.0.3.17}
+                    case Vkt8.BIG_SOURCE_NAME.PIPE_W: //{21.0.3.11}
+                    case Vkt8.BIG_SOURCE_NAME.WARM_INPUT_W: //{29.0.3.14}
+                    case Vkt8.BIG_SOURCE_NAME.EXT_PAR_W: //{41.0.3.17}
                         // Pipelines 1-4, warm inputs and warm extra parameters share the warm
                         // current record. Only the first of them in a work cycle reads it. Later
                         // ones report 1 without reading, whatever the first read returned.
@@ -1147,8 +1148,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             _CurrentRecordWasRead_W++;
                         } else iRes = 1;
                         break; //{19.0.3.12}
-                    case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_5_8: //{37.0.3.15}
-                    case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_GAS: //{49.0.3.18}
+                    case Vkt8.BIG_SOURCE_NAME.PIPE_G: //{37.0.3.15}
+                    case Vkt8.BIG_SOURCE_NAME.EXT_PAR_G: //{49.0.3.18}
                         // Pipelines 5-8 and gas extra parameters share the gas current record in
                         // the same way.
                         if (_CurrentRecordWasRead_G == 0) {
@@ -1169,8 +1170,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
         /// <param name="iAttr"></param>
         /// <param name="write_value"></param>
         /// <returns>
-        ///    -1   : // запись не допустима - результат работы установить в DONE (S_OK)
-        ///    0    : // код возврата - ошибка работы установить тру, и результат работы установить FAIL (E_FAIL)
+        ///    -1   : // запись не допустима - результат работы установить в DONE ((int)OPCError.S_OK)
+        ///    0    : // код возврата - ошибка работы установить тру, и результат работы установить FAIL ((int)OPCError.E_FAIL)
         ///    1    : // запись допустима - надо писать в устройство
         /// </returns>
         public Int32 PrepareAndControlWriteItem(ItemAttributesVkt8 iAttr, Object write_value) { //{0.0.1.0}
@@ -1217,17 +1218,17 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // The request starts with no read asked for and is replaced by the first command that
             // needs a device read. Only that one record is read in this cycle, and other commands
             // that need reads wait for later cycles. Value updates are applied to every command.
-            // ARCHIVE_LAST is never dispatched below; it only fills the request until a command
+            // CURRENT is never dispatched below; it only fills the request until a command
             // replaces it.
             THDAParams hda_params = new THDAParams();
             hda_params.m_IsMustRead = 0; //{21.0.1.9}
             hda_params.m_IsMustUpdate = 0; //{22.0.1.10}
-            hda_params.m_ArchType = (UInt16)Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST; //27.0.1.11
+            hda_params.m_ArchType = (UInt16)Vkt8.ARCHIVE_TYPE.CURRENT; //27.0.1.11
             hda_params.m_FileNo = 0; //28.0.1.12
             hda_params.m_RecNo = 0; //29.0.1.13
             hda_params.m_Date4Write = new DateTime(); //{30.0.1.14}
 
-            for (i = 0; i < (int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST; i++)
+            for (i = 0; i < (int)Vkt8.BIG_SOURCE_NAME.SIZE; i++)
                 {//{34.0.1.15}
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                             {//{35.0.1.16}
@@ -1236,15 +1237,15 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     Vkt8.ARCHIVE_TYPE arch_type = ((ItemAttributesVkt8)cmd._iAttr)._ArchType; //{41.0.1.19}
                                                                                                     switch (arch_type)
                     {//{42.0.1.20}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{44.0.1.21}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{46.0.1.22}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{48.0.1.23}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{50.0.1.24}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{52.0.1.25}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{44.0.1.21}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{46.0.1.22}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{48.0.1.23}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{50.0.1.24}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{52.0.1.25}
                             hda_params_temp = GetItemRequiredOperation4RegularArchive(cmd); //{53.0.1.26}
                             break; //{54.0.1.27}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{55.0.1.28}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{57.0.1.29}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{55.0.1.28}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{57.0.1.29}
                             hda_params_temp = GetItemRequiredOperation(cmd); //{58.0.1.30}
                             break; //{59.0.1.31}
                         default: //{60.0.1.32}
@@ -1274,18 +1275,18 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                 // read, leaves the status at WORK.
                 switch ((Vkt8.ARCHIVE_TYPE)hda_params.m_ArchType) //{75.0.1.44}
                                 {//{76.0.1.45}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{78.0.1.46}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{80.0.1.47}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{78.0.1.46}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{80.0.1.47}
                             if (ReadAsyncArchiveRecord(hda_params) < 1)  //читаем архивную запись асинхронно //{82.0.1.48}
                             {//{83.0.1.49}
                                 return 0; //{86.0.1.50}
                                 }
                                             break; //{87.0.1.51}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{88.0.1.52}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{90.0.1.53}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{92.0.1.54}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{94.0.1.55}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{96.0.1.56}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{88.0.1.52}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{90.0.1.53}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{92.0.1.54}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{94.0.1.55}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{96.0.1.56}
                                 if (ReadArchiveRecord(hda_params) < 1)  //читаем запись синхронно //{98.0.1.57}
                                 {//{99.0.1.58}
                                 return 0; //{102.0.1.59}
@@ -1421,7 +1422,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // that interval has passed since its last successful read. Example: _MinInterval 5 s
             // and last read at 12:00:00: at 12:00:04 nothing happens, at 12:00:05 the group is
             // re-read.
-            for (int i = 0; i < (int)Vkt8.BIG_SOURCE_NAME.SOURCE_LAST; i++) //{5.0.1.3}
+            for (int i = 0; i < (int)Vkt8.BIG_SOURCE_NAME.SIZE; i++) //{5.0.1.3}
                     {//{6.0.1.4}
                 if (_ItemAttributesVkt8Command_Current[i]._MinInterval != TimeSpan.Zero && _ItemAttributesVkt8Command_Current[i]._AttributesArray.GetCount() > 0) //{8.0.1.5}
                             {//{9.0.1.6}
@@ -1435,11 +1436,11 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                         switch ((Vkt8.BIG_SOURCE_NAME)i) //{19.0.1.12}
                                             {//{20.0.1.13}
                                 case Vkt8.BIG_SOURCE_NAME.COMMON: //{21.0.1.14}
-                                case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_1_4: //{23.0.1.15}
-                                case Vkt8.BIG_SOURCE_NAME.WARM_INPUT: //{25.0.1.16}
-                                case Vkt8.BIG_SOURCE_NAME.PIPE_LINE_5_8: //{27.0.1.17}
-                                case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_WARM: //{29.0.1.18}
-                                case Vkt8.BIG_SOURCE_NAME.EXT_PARAM_GAS: //{31.0.1.19}
+                                case Vkt8.BIG_SOURCE_NAME.PIPE_W: //{23.0.1.15}
+                                case Vkt8.BIG_SOURCE_NAME.WARM_INPUT_W: //{25.0.1.16}
+                                case Vkt8.BIG_SOURCE_NAME.PIPE_G: //{27.0.1.17}
+                                case Vkt8.BIG_SOURCE_NAME.EXT_PAR_W: //{29.0.1.18}
+                                case Vkt8.BIG_SOURCE_NAME.EXT_PAR_G: //{31.0.1.19}
                                     iRes = ReReadDataGroupByType((Vkt8.BIG_SOURCE_NAME)i); //{33.0.1.20}
                                     break; //{34.0.1.21}
                         }//switch
@@ -1470,15 +1471,15 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // delivered through HDA queries. Any other archive type gives 0 with Bad quality.
             switch (iAttr._ArchType) //{2.0.1.2}
                     {//{3.0.1.3}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST: //{5.0.1.4}
+                        case Vkt8.ARCHIVE_TYPE.CURRENT: //{5.0.1.4}
                             return _Vkt8.GetOpcValueByItem4PipeW((int)(iAttr._ItemType), iAttr._ItemNumber, iAttr._DriverItem._options.Kind); //{21.0.1.5}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{23.0.1.6}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{25.0.1.7}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{27.0.1.8}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{29.0.1.9}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{31.0.1.10}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{33.0.1.11}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{35.0.1.12}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{23.0.1.6}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{25.0.1.7}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{27.0.1.8}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{29.0.1.9}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{31.0.1.10}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{33.0.1.11}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{35.0.1.12}
                             return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, System.DateTime.Now); //{37.0.1.13}
                         default: //{39.0.1.14}
                             return new OpcValue(0, OpcQuality.Bad, System.DateTime.Now); //{41.0.1.15}
@@ -1492,15 +1493,15 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // Same rules as GetOpcValueByItem4PipeW, for pipelines 5-8.
             switch (iAttr._ArchType) //{2.0.1.2}
                     {//{3.0.1.3}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST: //{5.0.1.4}
+                        case Vkt8.ARCHIVE_TYPE.CURRENT: //{5.0.1.4}
                             return _Vkt8.GetOpcValueByItem4PipeG((int)(iAttr._ItemType), iAttr._ItemNumber, iAttr._DriverItem._options.Kind); //{21.0.1.5}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{23.0.1.6}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{25.0.1.7}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{27.0.1.8}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{29.0.1.9}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{31.0.1.10}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{33.0.1.11}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{35.0.1.12}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{23.0.1.6}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{25.0.1.7}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{27.0.1.8}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{29.0.1.9}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{31.0.1.10}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{33.0.1.11}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{35.0.1.12}
                             return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, System.DateTime.Now); //{37.0.1.13}
                         default: //{39.0.1.14}
                             return new OpcValue(0, OpcQuality.Bad, System.DateTime.Now); //{41.0.1.15}
@@ -1623,8 +1624,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             if (kind == "DateTime") //{2.0.1.1}
                 {
                 iAttr._ItemNumber = 0; //{5.0.1.2}
-                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_LINE_1_4; //{8.0.1.3}
-                iAttr._UnitType = UNIT_TYPE.U_WARM_PIPELINE; //{11.0.1.4}
+                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_W; //{8.0.1.3}
+                iAttr._UnitType = UNIT_TYPE.UNIT_WARM_PIPE; //{11.0.1.4}
                 iAttr._ItemType = 0; //14.0.1.5
                 }//if
             else if (kind.StartsWith("Pipe_")) //{16.0.1.6}
@@ -1658,8 +1659,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             if (kind == "DateTime") //{2.0.1.1}
                 {
                 iAttr._ItemNumber = 0; //{5.0.1.2}
-                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_LINE_5_8; //{8.0.1.3}
-                iAttr._UnitType = UNIT_TYPE.U_GAS_PIPELINE; //{11.0.1.4}
+                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_G; //{8.0.1.3}
+                iAttr._UnitType = UNIT_TYPE.UNIT_GAS_PIPE; //{11.0.1.4}
                 iAttr._ItemType = 0; //14.0.1.5
                 }//if
             else if (kind.StartsWith("Pipe_")) //{16.0.1.6}
@@ -1686,8 +1687,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // 2 and type 11. Without a dot, Substring throws ArgumentOutOfRangeException, and a
             // non-numeric number throws FormatException. The number is not range-checked here.
             int iIndex = kind.IndexOf("."); //{1.0.1.1}
-            iAttr._UnitType = UNIT_TYPE.U_WARM_PIPELINE; //{3.0.1.2}
-            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_LINE_1_4; //{6.0.1.3}
+            iAttr._UnitType = UNIT_TYPE.UNIT_WARM_PIPE; //{3.0.1.2}
+            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_W; //{6.0.1.3}
             string strNumber = kind.Substring(0, iIndex); //{9.0.1.4}
             kind = kind.Remove(0, iIndex + 1); //{10.0.1.5}
             iAttr._ItemNumber = int.Parse(strNumber) - 1; //{13.0.1.6}
@@ -1765,8 +1766,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // The same '<number>.<name>' rules as ParseWarm_OnePipe apply. Example: '1.Vr' gives
             // item number 0 and type 9.
             int iIndex = kind.IndexOf("."); //{1.0.1.1}
-            iAttr._UnitType = UNIT_TYPE.U_GAS_PIPELINE; //{3.0.1.2}
-            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_LINE_5_8; //{6.0.1.3}
+            iAttr._UnitType = UNIT_TYPE.UNIT_GAS_PIPE; //{3.0.1.2}
+            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.PIPE_G; //{6.0.1.3}
             string strNumber = kind.Substring(0, iIndex); //{9.0.1.4}
             kind = kind.Remove(0, iIndex + 1); //{10.0.1.5}
             iAttr._ItemNumber = int.Parse(strNumber) - 1; //{13.0.1.6}
@@ -1864,8 +1865,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // Warm input kinds follow the same '<number>.<name>' rules. Example: '2.Q' gives item
             // number 1 and type 2.
             int iIndex = kind.IndexOf("."); //{1.0.1.1}
-            iAttr._UnitType = UNIT_TYPE.U_WARM_INPUT; //{3.0.1.2}
-            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.WARM_INPUT; //{6.0.1.3}
+            iAttr._UnitType = UNIT_TYPE.UNIT_WARM_INPUT; //{3.0.1.2}
+            iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.WARM_INPUT_W; //{6.0.1.3}
             string strNumber = kind.Substring(0, iIndex); //{9.0.1.4}
             kind = kind.Remove(0, iIndex + 1); //{10.0.1.5}
             iAttr._ItemNumber = int.Parse(strNumber) - 1; //{13.0.1.6}
@@ -1912,15 +1913,15 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             // Same rules as GetOpcValueByItem4PipeW, for warm inputs.
             switch (iAttr._ArchType) //{1.0.1.1}
                     {
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST: //{4.0.1.2}
+                        case Vkt8.ARCHIVE_TYPE.CURRENT: //{4.0.1.2}
                             return _Vkt8.GetOpcValueByItem4WarmInput((int)(iAttr._ItemType), iAttr._ItemNumber, iAttr._DriverItem._options.Kind); //{20.0.1.3}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY: //{22.0.1.4}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY: //{24.0.1.5}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY: //{26.0.1.6}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY: //{28.0.1.7}
-                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS: //{30.0.1.8}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO: //{32.0.1.9}
-                        case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO: //{34.0.1.10}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{22.0.1.4}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY: //{24.0.1.5}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH: //{26.0.1.6}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC: //{28.0.1.7}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER: //{30.0.1.8}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD: //{32.0.1.9}
+                        case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS: //{34.0.1.10}
                             return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, System.DateTime.Now); //{36.0.1.11}
                         default: //{38.0.1.12}
                             return new OpcValue(0, OpcQuality.Bad, System.DateTime.Now); //{40.0.1.13}
@@ -1941,13 +1942,13 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             int iIndex = kind.IndexOf("."); //{1.0.1.1}
             if (IsWarm) //{3.0.1.2}
                     {
-                iAttr._UnitType = UNIT_TYPE.U_WARM_EXT_PARAM; //{5.0.1.3}
-                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.EXT_PARAM_WARM; //{8.0.1.4}
+                iAttr._UnitType = UNIT_TYPE.UNIT_EXT_PARAM_WARM; //{5.0.1.3}
+                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.EXT_PAR_W; //{8.0.1.4}
                 }//if
                     else //{9.0.1.5}
                     {
-                iAttr._UnitType = UNIT_TYPE.U_GAS_EXT_PARAM; //{11.0.1.6}
-                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.EXT_PARAM_GAS; //{14.0.1.7}
+                iAttr._UnitType = UNIT_TYPE.UNIT_EXT_PARAM_GAS; //{11.0.1.6}
+                iAttr._bigSourceName = Vkt8.BIG_SOURCE_NAME.EXT_PAR_G; //{14.0.1.7}
                 }//else
             string strNumber = kind.Substring(0, iIndex); //{15.0.1.8}
             kind = kind.Remove(0, iIndex + 1); //{16.0.1.9}
@@ -1978,15 +1979,15 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                 // parameters.
                 switch (iAttr._ArchType) //{2.0.1.2}
                 {//3.0.1.3}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_LAST://{5.0.1.4}
+                    case Vkt8.ARCHIVE_TYPE.CURRENT://{5.0.1.4}
                         return _Vkt8.GetOpcValueByItem4ExtPar((int)(iAttr._ItemType), iAttr._ItemNumber, iAttr._DriverItem._options.Kind, IsWarm); //{21.0.1.5}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_HOURLY://{23.0.1.6}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_DAILY://{25.0.1.7}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_MONTHLY://{27.0.1.8}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_EX_TEN_DAILY://{29.0.1.9}
-                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_STRING_FORMATS://{31.0.1.10}
-                    case Vkt8.ARCHIVE_TYPE.SYS_HDV8_CHANGE_LOGGING_INFO://{33.0.1.11}
-                    case Vkt8.ARCHIVE_TYPE.SYS_HDV8_ADMINISTRATOR_LOGGING_INFO://{35.0.1.12}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR://{23.0.1.6}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_DAILY://{25.0.1.7}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_MONTH://{27.0.1.8}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_DEC://{29.0.1.9}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_REGISTER://{31.0.1.10}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_CHANGE_BD://{33.0.1.11}
+                    case Vkt8.ARCHIVE_TYPE.ARCHIVE_ADMIN_EVENTS://{35.0.1.12}
                         return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, System.DateTime.Now); //{37.0.1.13}
                     default://{39.0.1.14}
                         return new OpcValue(0, OpcQuality.Bad, System.DateTime.Now); //{41.0.1.15}

@@ -17,13 +17,13 @@ namespace Torleria.OPC.Generation8.Vkt8Device
 
 		public object _value;
 
-		public Vkt8.ARCHIVE_TYPE _ArchType = Vkt8.ARCHIVE_TYPE.Arch_8;
+		public Vkt8.ARCHIVE_TYPE _ArchType = Vkt8.ARCHIVE_TYPE.SIZE;
 
-		public Vkt8.BIG_SOURCE_NAME _bigSourceName = Vkt8.BIG_SOURCE_NAME.BIG_SOURCE_VALUE;
+		public Vkt8.BIG_SOURCE_NAME _bigSourceName = Vkt8.BIG_SOURCE_NAME.SIZE;
 
-		public int _IsWarm = Vkt8.TRUE;
+		public int _IsWarm = 1;
 
-		public Vkt8.UNIT_TYPE _UnitType = Vkt8.UNIT_TYPE.UNIT_INVALID;
+		public Vkt8.UNIT_TYPE _UnitType = Vkt8.UNIT_TYPE.UNIT_SIZE;
 
 		public int _ArchNsFileNum;
 
