@@ -297,6 +297,7 @@ namespace Torleria.Tests
             free.Stop();
             Process standIn = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" tcp {1} 1=\"{2}\"",
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe"), port, file)) { UseShellExecute = false, RedirectStandardOutput = true });
+            standIn.BeginOutputReadLine();
             Log log = new Log();
             try
             {

@@ -31,7 +31,8 @@ namespace Vkt8
             m_pIoParameters = pIoParameters;
             m_ModbusManager = new CModbusManager(pIoParameters);
             m_pOPCValuesCollection = new COPCValuesCollection();
-            m_pArchiveManager = new CArchiveManager(64, 64);
+            // A log has at most as many entries as fit below register 0x10000.
+            m_pArchiveManager = new CArchiveManager(64, (0x10000 - RegArchives) / 38);
             m_pAll = (TAllModbusDataSlave*)Module1.@new(0xcb34);
             m_pAll4Write = (TAllModbusDataSlave*)Module1.@new(0xcb34);
             m_pAllPrev = (TAllModbusDataSlave*)Module1.@new(0xcb34);

@@ -1034,8 +1034,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                             {//{66.0.1.14}
                                     ClientCommand cmd = ArrayWriteItems.GetAt(i); //{69.0.1.15}
                                     iPrepRes = PrepareAndControlWriteItem(ArrayWriteAtribs.GetAt(i), cmd._writing_value); //{72.0.1.16}
-                                // A result of 0 answers the command (int)OPCError.E_FAIL at once, and -1 answers
-                                // (int)OPCError.S_OK without writing. A result of 1 leaves the command pending
+                                // A result of 0 answers the command E_FAIL at once, and -1 answers
+                                // S_OK without writing. A result of 1 leaves the command pending
                                 // and counts it in j for the group write. Any other value also
                                 // leaves it pending; if no command reached 1, it stays unanswered
                                 // until a later cycle.
@@ -1063,7 +1063,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                                         iRes = 1; //{99.0.1.34}
                                         // The group is re-read and copied into the driver
                                         // structures only after a successful write. The final code
-                                        // then comes from the re-read, so (int)OPCError.S_OK requires both steps
+                                        // then comes from the re-read, so S_OK requires both steps
                                         // to succeed. One code answers every still pending command
                                         // of the group.
                                         iRes = WriteDataGroupByType((Vkt8.BIG_SOURCE_NAME)ii); //{101.0.1.35}
@@ -1170,8 +1170,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
         /// <param name="iAttr"></param>
         /// <param name="write_value"></param>
         /// <returns>
-        ///    -1   : // запись не допустима - результат работы установить в DONE ((int)OPCError.S_OK)
-        ///    0    : // код возврата - ошибка работы установить тру, и результат работы установить FAIL ((int)OPCError.E_FAIL)
+        ///    -1   : // запись не допустима - результат работы установить в DONE (S_OK)
+        ///    0    : // код возврата - ошибка работы установить тру, и результат работы установить FAIL (E_FAIL)
         ///    1    : // запись допустима - надо писать в устройство
         /// </returns>
         public Int32 PrepareAndControlWriteItem(ItemAttributesVkt8 iAttr, Object write_value) { //{0.0.1.0}
