@@ -314,7 +314,7 @@ namespace Torleria.Tests
                     var expected = new Dictionary<string, object> {
                         { "DeviceInfo.SoftwareVersion", "2.3" }, { "DeviceInfo.DeviceType", "VKT-8" }, { "Common.CurrentDateTime", Clock },
                         { "Warm.Current.Pipe_1.T", 71.5f }, { "Warm.Current.WarmInput_1.dT", 20.25f }, { "Gas.Current.Pipe_1.T", 15.5f },
-                        { "Warm.Current.ExtParam_1.Value", 3.5f } };
+                        { "Warm.Current.ExtParam_1.Value", 3.5f }, { "Gas.Current.ExtParam_1.Value", 1.25f } };
                     var items = expected.Keys.ToDictionary(k => k, k => new Answers());
                     var elements = items.ToDictionary(i => i.Key, i => device.AddChild(new Options("DriverItem___AllVariables." + i.Key), i.Value));
                     WaitFor(() => items.Values.All(a => a.Last != null && a.Last.Quality == OpcQuality.Good));

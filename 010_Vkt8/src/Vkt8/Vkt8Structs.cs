@@ -62,7 +62,8 @@ namespace Vkt8
     }
 
     /// <summary>
-    /// One TArchRange for each unit type, unit (32) and archive type (6).
+    /// One TArchRange (16 bytes) for each unit type (5), unit (32) and archive type up to the
+    /// register archive (6).
     /// </summary>
-    public unsafe struct TArchRangeStruct { public fixed byte Data[(int)UNIT_TYPE.UNIT_SIZE * 32 * (int)ARCHIVE_TYPE.ARCHIVE_CHANGE_BD * 16]; }
+    public unsafe struct TArchRangeStruct { public fixed byte Data[5 * 32 * 6 * 16]; }
 }
