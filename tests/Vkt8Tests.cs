@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using Globals;
 using InSAT.MasterOpc.Common;
+using OpcServerStandIn;
 using InSAT.OPC;
 using InSAT.WinApi;
 using Torleria.OPC.Generation8;
@@ -250,99 +251,50 @@ namespace Torleria.Tests
             Assert.Equal(new DateTime(2024, 5, 17, 13, 45, 0), CCmpChronology.TChronoToDateTime(&d));
         }
 
-        class Log : ILogger, IServices
-        {
-            public List<string> Messages = new List<string>();
-            public ILogger Logger { get { return this; } }
-            public void AddMessage(string message) { lock (Messages) Messages.Add(message); }
-            public void AddFrame(byte[] frame, FrameKind kind, string text) { }
-        }
-
-        class Options : IElementOptions, IProperties
-        {
-            readonly Dictionary<string, object> _props;
-            public Options(string kind, Dictionary<string, object> props = null) { Kind = kind; _props = props ?? new Dictionary<string, object> { { "Interval", TimeSpan.FromMilliseconds(300) } }; }
-            public string Kind { get; }
-            public IProperties Properties { get { return this; } }
-            public IProperty Find(string name) { return _props.ContainsKey(name) ? new Property { Value = _props[name] } : null; }
-            class Property : IProperty { public object Value { get; set; } }
-        }
-
-        class Answers : IItemCallback, IHistorianReadAnswer, IWriteAnswer
-        {
-            public volatile OpcValue Last;
-            public List<OpcValue> History = new List<OpcValue>();
-            public int? Result;
-            public TimeSpan SubscribePeriod { get { return TimeSpan.FromMilliseconds(300); } }
-            public void OnData(OpcValue value) { Last = value; }
-            public void OnRead(OpcValue[] values, bool moreFollows) { lock (History) { History.AddRange(values); if (!moreFollows) Result = 0; } }
-            public void OnRead(int hresult) { Result = hresult; }
-            public void OnWrite(int hresult) { Result = hresult; }
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
-            Assert.True(done());
-        }
-
         [Fact]
         public void DriverPollsTheVkt8StandIn()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, new Image().B);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            Process standIn = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" tcp {1} 1=\"{2}\"",
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe"), port, file)) { UseShellExecute = false, RedirectStandardOutput = true });
-            standIn.BeginOutputReadLine();
-            Log log = new Log();
+            int port = Harness.FreePort();
+            Process standIn = Harness.StartDevice(port, (1, new Image().B));
             try
             {
-                using (MainDriver driver = new MainDriver(log))
+                using (MainDriver driver = new MainDriver(new Services { Log = { Print = false } }))
                 {
                     driver._DriverUnregged[(int)MainDriver.ProgTypes.Vkt8] = 0;
-                    Answers none = new Answers();
+                    Callback none = new Callback("", TimeSpan.Zero) { Print = false };
                     IDriverElement device = driver.AddChild(new Options(KindDevices.KindVkt8_Device), none);
-                    device.AddChild(new Options("Connection", new Dictionary<string, object> {
-                        { "ConnectType", "IP network (TCP)" }, { "CommPort", "COM1" }, { "BaudRate", 9600 }, { "ModemInitStr", "" },
-                        { "DialMode", "Тоновый" }, { "PhoneNumber", "" }, { "NetAddress", 1 }, { "ConnectTimeout", 1000 },
-                        { "IPAddress", "127.0.0.1" }, { "IPPort", port }, { "HardwareTimeout", 300 }, { "RepeatTout", 300 }, { "RepeatCnt", 2 },
-                        { "CallTime", TimeSpan.Zero }, { "EnableCallInterval", TimeSpan.Zero }, { "CallPeriod", TimeSpan.Zero }, { "CallTryCnt", 1 } }), none);
+                    device.AddChild(Harness.Connection(port, 1), none);
                     var expected = new Dictionary<string, object> {
                         { "DeviceInfo.SoftwareVersion", "2.3" }, { "DeviceInfo.DeviceType", "VKT-8" }, { "Common.CurrentDateTime", Clock },
                         { "Warm.Current.Pipe_1.T", 71.5f }, { "Warm.Current.WarmInput_1.dT", 20.25f }, { "Gas.Current.Pipe_1.T", 15.5f },
                         { "Warm.Current.ExtParam_1.Value", 3.5f }, { "Gas.Current.ExtParam_1.Value", 1.25f } };
-                    var items = expected.Keys.ToDictionary(k => k, k => new Answers());
-                    var elements = items.ToDictionary(i => i.Key, i => device.AddChild(new Options("DriverItem___AllVariables." + i.Key), i.Value));
-                    WaitFor(() => items.Values.All(a => a.Last != null && a.Last.Quality == OpcQuality.Good));
+                    var items = expected.Keys.ToDictionary(k => k, k => new Callback(k, TimeSpan.FromMilliseconds(300)) { Print = false });
+                    var elements = items.ToDictionary(i => i.Key, i => device.AddChild(new Options("DriverItem___AllVariables." + i.Key).With("Interval", "TimeSpan", "00:00:00.3"), i.Value));
+                    Assert.True(Harness.WaitFor(() => items.Values.All(a => a.Last != null && a.Last.Quality == OpcQuality.Good)));
                     Assert.Equal(expected.Values, items.Values.Select(a => a.Last.Value));
 
-                    Answers history = new Answers();
-                    IHistoricRuntimeElement archive = (IHistoricRuntimeElement)device.AddChild(new Options("DriverItem___AllVariables.Warm.ArchHour.Pipe_1.T"), none);
+                    Answer history = new Answer("history");
+                    IHistoricRuntimeElement archive = (IHistoricRuntimeElement)device.AddChild(new Options("DriverItem___AllVariables.Warm.ArchHour.Pipe_1.T").With("Interval", "TimeSpan", "00:00:00.3"), none);
                     archive.Read(Clock.Date.AddHours(9.5), Clock.Date.AddHours(11), history);
-                    WaitFor(() => history.Result != null);
-                    Assert.Equal(new object[] { 61f, 62f }, history.History.Select(v => v.Value));
-                    Assert.Equal(new[] { Clock.Date.AddHours(10), Clock.Date.AddHours(11) }, history.History.Select(v => v.Time.ToLocalTime()));
+                    Assert.True(history.Done.WaitOne(20000));
+                    Assert.Equal(new object[] { 61f, 62f }, history.Values.Select(v => v.Value));
+                    Assert.Equal(new[] { Clock.Date.AddHours(10), Clock.Date.AddHours(11) }, history.Values.Select(v => v.Time.ToLocalTime()));
 
-                    Answers write = new Answers();
+                    Answer write = new Answer("write");
                     ((IRuntimeElement)elements["Warm.Current.Pipe_1.T"]).Write(1.0f, write);
-                    WaitFor(() => write.Result != null);
+                    Assert.True(write.Done.WaitOne(20000));
                     Assert.Equal((int)OPCError.E_FAIL, write.Result);
 
                     Exception refused = Assert.ThrowsAny<Exception>(() => device.AddChild(new Options("DriverItem___AllVariables.Heat.Current.Pipe_1.T"), none));
                     Assert.Equal("Создание типа, не относящегося к узлу 'Все переменные' (DriverItem___AllVariables.Heat.Current.Pipe_1.T)", refused.Message);
 
                     standIn.Kill();
-                    WaitFor(() => items.Values.All(a => a.Last.Quality != OpcQuality.Good));
+                    Assert.True(Harness.WaitFor(() => items.Values.All(a => a.Last.Quality != OpcQuality.Good), 40));
                 }
             }
             finally
             {
                 if (!standIn.HasExited) standIn.Kill();
-                File.Delete(file);
             }
         }
     }
