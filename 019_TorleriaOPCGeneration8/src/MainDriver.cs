@@ -56,6 +56,9 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindIM_Device:
                     device = new IM.Generation8_IM_Device(options, this, callback, _Services, ProgTypes.IM);
                     break;
+                case KindDevices.KindVkt8_Device:
+                    device = new Vkt8Device.Generation8_Vkt8_Device(options, this, callback, _Services, ProgTypes.Vkt8);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }
