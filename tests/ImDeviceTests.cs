@@ -151,5 +151,102 @@ namespace Torleria.Tests
                 if (!device.HasExited) device.Kill();
             }
         }
+
+        [Fact]
+        public void KindsOutsideTheParsersAreRefused()
+        {
+            using (MainDriver driver = new MainDriver(new Services { Log = { Print = false } }))
+            {
+                IDriverElement im = driver.AddChild(new Options("IM_Device"), new Callback("IM", TimeSpan.Zero));
+                string Refusal(string kind) => Assert.ThrowsAny<Exception>(() => im.AddChild(new Options(kind), new Callback(kind, TimeSpan.Zero))).Message;
+                Assert.Equal("Создание типа, не относящегося к узлу 'Все переменные' (DriverItem___AllVariables.Relays.1.State)", Refusal("DriverItem___AllVariables.Relays.1.State"));
+                Assert.Equal("Несоответствие категорий! Неизвестное kind==Relay", Refusal("Relay"));
+                Assert.Equal("Несоответствие категорий! Недопустимо создание переменной 'Устройство' не на верхнем уровне!", Refusal("IM_Device"));
+            }
+        }
+
+        /// <summary>The module over an in-process Modbus slave serving image (0x03 and 0x10).</summary>
+        static CPeripheryModule Module(byte[] image)
+        {
+            CModbusManager.TIOParameters io = new CModbusManager.TIOParameters
+            {
+                m_RxBinBuf = new byte[300], m_TxBinBuf = new byte[300], m_RxBinLen = new CIntWraper(), m_TxBinLen = new CIntWraper(),
+                m_IsConnected = new CIntWraper { m_Value = 1 }, m_NetNum = 1, m_pService = new Services { Log = { Print = false } }
+            };
+            io.m_pSendQueryTo = () =>
+            {
+                byte[] tx = io.m_TxBinBuf, rx = io.m_RxBinBuf;
+                int start = tx[2] << 8 | tx[3], n = tx[4] << 8 | tx[5];
+                Array.Copy(tx, rx, 6);
+                if (tx[1] == 0x10) Array.Copy(tx, 7, image, 2 * start, 2 * n);
+                else Array.Copy(image, 2 * start, rx, 3, rx[2] = (byte)(2 * n));
+                io.m_RxBinLen.m_Value = tx[1] == 0x10 ? 8 : 5 + 2 * n;
+                return 1;
+            };
+            CPeripheryModule module = new CPeripheryModule(io);
+            Assert.Equal(1, module.ReadVersionInfo());
+            return module;
+        }
+
+        [Fact]
+        public void LittleEndianWordOrderDecodesAlike()
+        {
+            CPeripheryModule m = Module(Image(littleEndianWords: true));
+            m.ReadPhysMeans_IM_RAM();
+            m.ReadTechParams_IM();
+            m.ReadLogicConfig_IM();
+            m.ReadSecondVals_IM(0);
+            Assert.Equal("little endian", m.GetOpcValueByItem4DeviceInfo((int)DEVICE_INFO_TYPE.STR_WORD_ORDER, 0, "").Value);
+            Assert.Equal("2.3", m.GetOpcValueByItem4DeviceInfo((int)DEVICE_INFO_TYPE.STR_SOFTWARE_VERSION, 0, "").Value);
+            Assert.Equal(12345u, m.GetOpcValueByItem4AnalogPartTechValues((int)ANALOG_PART_TECH_VALUE_TYPE.VALUE_ADC, 0, "").Value);
+            Assert.Equal(50.5f, m.GetOpcValueByItem4AnalogPartTechValues((int)ANALOG_PART_TECH_VALUE_TYPE.VALUE_F, 0, "").Value);
+            Assert.Equal(1234.5, m.GetOpcValueByItem4AnalogPartSecondValues((int)ANALOG_PART_SECOND_VALUE_TYPE.V, 0, "").Value);
+        }
+
+        [Fact]
+        public void ChannelModesAndPinCountsDecideTheValues()
+        {
+            CPeripheryModule m = Module(Image());
+            m.ReadPhysMeans_IM_RAM();
+            m.ReadTechParams_IM();
+            m.ReadNs_IM();
+            m.ReadConfig_IM_Extention();
+            m.ReadReadInfo_IM_Extention();
+            // Item 9 is channel 0 in mode 3 (R(2)): its ADC and NS are configuration errors; item 2 is unused.
+            Assert.Equal("R(2)", m.GetOpcValueByItem4AnalogPartTunes(0, 8, "").Value);
+            Assert.Equal("Не исп.", m.GetOpcValueByItem4AnalogPartTunes(0, 1, "").Value);
+            OpcValue adc = m.GetOpcValueByItem4AnalogPartTechValues((int)ANALOG_PART_TECH_VALUE_TYPE.VALUE_ADC, 8, "");
+            Assert.Equal((0u, OpcQuality.Bad_ConfigurationError), ((uint)adc.Value, adc.Quality));
+            Assert.Equal(OpcQuality.Bad_ConfigurationError, m.GetOpcValueByItem4AnalogPartNs((int)ANALOG_PART_NS_TYPE.VALUE_NS_IR, 8, "").Quality);
+            // Frequency 2 is not in mode 4: its value is shown, flagged as a configuration error.
+            Assert.Equal(OpcQuality.Bad_ConfigurationError, m.GetOpcValueByItem4AnalogPartTechValues((int)ANALOG_PART_TECH_VALUE_TYPE.VALUE_F, 1, "").Quality);
+            // Pins are named by their place in the output or input table; inputs past the count (2) are errors.
+            Assert.Equal("Выход 02", m.GetOpcValueByItem4DiscretePartTune(0, 1, "").Value);
+            Assert.Equal("__Вход 01", m.GetOpcValueByItem4DiscretePartTune(0, 2, "").Value);
+            Assert.Equal("Не исп.", m.GetOpcValueByItem4DiscretePartTune(0, 4, "").Value);
+            Assert.Equal(OpcQuality.Good, m.GetOpcValueByItem4DiscretePartReadStruct((int)DISCRETE_PART_VALUES_READ_STRUCT_TYPE.INPUT_STATE, 1, "").Quality);
+            Assert.Equal(OpcQuality.Bad_ConfigurationError, m.GetOpcValueByItem4DiscretePartReadStruct((int)DISCRETE_PART_VALUES_READ_STRUCT_TYPE.INPUT_STATE, 2, "").Quality);
+        }
+
+        [Fact]
+        public void StagedFieldsLandInTheirRegisters()
+        {
+            byte[] image = Image();
+            CPeripheryModule m = Module(image);
+            m.ReadConfig_IM_Extention();
+            m.ReadDeviceStatus_IM();
+            m.CopyModbusMeasModule();
+            // Output 11's three input numbers follow output 10's (3 bytes each), stored 0-based.
+            Assert.Equal(-1, m.PrepareAndControlWriteItem(5, BIG_SOURCE_NAME.DISCRETE_PART_VALUES_WRITE_STRUCT, (int)DISCRETE_PART_VALUES_WRITE_STRUCT_TYPE.INPUT_NO_2, 10, ""));
+            Assert.Equal(1, m.WriteControl_IM_Extention());
+            Assert.Equal(4, image[0x1da + 10 * 3 + 1]);
+            // The startup-cause reset writes 0 to that word alone.
+            image[0x4a + 1] = 9;
+            Assert.Equal(1, m.PrepareAndControlWriteItem(true, BIG_SOURCE_NAME.DEVICE_STATUS, (int)DEVICE_STATUS_TYPE.RESET_STATUS_STARTUP, 0, ""));
+            Assert.Equal(1, m.WriteModbusCommandStartup_IM());
+            Assert.Equal(1, m.ReadDeviceStatus_IM());
+            Assert.Equal((ushort)0, m.GetOpcValueByItem4DeviceStatus((int)DEVICE_STATUS_TYPE.STATUS_STARTUP, 0, "").Value);
+            Assert.Equal((ushort)9, m.GetOpcValueByItem4DeviceStatus((int)DEVICE_STATUS_TYPE.DATA_SEGMENT_ERROR, 0, "").Value);
+        }
     }
 }
