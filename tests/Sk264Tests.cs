@@ -121,15 +121,14 @@ namespace Torleria.Tests
                 Exception unknown = Assert.ThrowsAny<Exception>(() => device.AddChild(Item("DriverItem___AllVariables.Record.Current.Flow.1"), new Callback("x", TimeSpan.Zero)));
                 Assert.Equal("Недопустимый тип данных для элемента DriverItem___AllVariables.Record.Current.Flow.1", unknown.Message);
 
-                Assert.True(Harness.WaitFor(() => items["SostK.2"].Last?.Quality == OpcQuality.Good && items["DeviceType"].Last?.Quality == OpcQuality.Good), string.Join("\n", services.Log.Messages));
+                Assert.True(Harness.WaitFor(() => items["SostK.2"].Last?.Quality == OpcQuality.Good && items["DeviceType"].Last?.Quality == OpcQuality.Good
+                    && 1.Equals(items["Connection"].Last?.Value) && true.Equals(items["Ready4Disconnect"].Last?.Value)), string.Join("\n", services.Log.Messages));
                 Assert.Equal(new object[] { "SK-264", "2.3", "1.5", "big endian", "big endian", "2021-03-15" }, info.Select(k => items[k].Last.Value));
                 Assert.Equal(1.5f, items["AnalogParams.1"].Last.Value);
                 Assert.Equal("Work", items["SysSost.String"].Last.Value);
                 Assert.Equal(0x01020304u, items["SostK.2"].Last.Value);
-                Assert.Equal(1, items["Connection"].Last.Value);
                 Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["ModemConnected"].Last.Quality);
                 Assert.Equal(OpcQuality.BAD_CONFIG_ERROR, items["CanDisconnect"].Last.Quality);
-                Assert.True(Harness.WaitFor(() => true.Equals(items["Ready4Disconnect"].Last?.Value)));
 
                 Answer write = new Answer("write"), history = new Answer("history");
                 ((IRuntimeElement)elements["SostK.2"]).Write(5u, write);
@@ -141,9 +140,8 @@ namespace Torleria.Tests
                 Assert.Equal(new[] { 10, 20, 30 }.Select(m => T0.AddMinutes(m).ToUniversalTime()), history.Values.Select(v => v.Time));
 
                 standIn.Dispose();
-                Assert.True(Harness.WaitFor(() => items["SostK.2"].Last.Quality == OpcQuality.BAD_COMM_FAILURE && items["Connection"].Last.Quality == OpcQuality.BAD_COMM_FAILURE));
-                Assert.Equal(OpcQuality.BAD_COMM_FAILURE, items["SoftwareVersion"].Last.Quality);
-                Assert.False((bool)items["Ready4Disconnect"].Last.Value);
+                Assert.True(Harness.WaitFor(() => new[] { "SostK.2", "Connection", "SoftwareVersion" }.All(k => items[k].Last.Quality == OpcQuality.BAD_COMM_FAILURE)
+                    && false.Equals(items["Ready4Disconnect"].Last.Value)));
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using InSAT.OPC;
 using PeripheryModule;
+using TChrono = Vkt8.TChrono;
 
 namespace SpeconDevice
 {
@@ -161,11 +162,12 @@ namespace SpeconDevice
             return (p.m_ArchType >= 3 && p.m_ArchType <= 6) ? p.m_ArchType - 3 : -1;
         }
 
+        /// <summary>A record's date; one that is no date gives new DateTime(0), as all zeros do.</summary>
         public static DateTime ChronoToDateTime(TChrono* p)
         {
             try
             {
-                return new DateTime(2000 + p->m_Year, p->m_Month, p->m_Day, p->m_Hour, p->m_Min, p->m_Sec);
+                return Vkt8.CCmpChronology.TChronoToDateTime(p);
             }
             catch (ArgumentOutOfRangeException)
             {

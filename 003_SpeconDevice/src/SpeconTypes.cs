@@ -1,16 +1,6 @@
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
-
-/// <summary>
-/// A date and time as the Specon devices keep it (6 bytes): day, month, year - 2000, hour,
-/// minute, second.
-/// </summary>
-[StructLayout(LayoutKind.Sequential, Pack = 1)]
-public struct TChrono
-{
-    public byte m_Day, m_Month, m_Year, m_Hour, m_Min, m_Sec;
-}
+using TChrono = Vkt8.TChrono;
 
 namespace SpeconDevice
 {

@@ -3,6 +3,7 @@
 namespace GarbeRio
 {
     using System.Runtime.InteropServices;
+    using TChrono = Vkt8.TChrono;
     using System;
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using TChrono = Vkt8.TChrono;
 
 /// <summary>
 /// The SK-264's memory image (register N = bytes 2N, 2N+1; CGarbeRio.s_Map): header (device

@@ -1,4 +1,4 @@
-using SpeconDevice;
+using TChrono = Vkt8.TChrono;
 using System.Runtime.InteropServices;
 
 namespace GarbeRio

@@ -53,6 +53,12 @@ namespace Torleria.OPC.Generation8
             BasicDevice device;
             switch (options.Kind)
             {
+                case KindDevices.KindIM_Device:
+                    device = new IM.Generation8_IM_Device(options, this, callback, _Services, ProgTypes.IM);
+                    break;
+                case KindDevices.KindVkt8_Device:
+                    device = new Vkt8Device.Generation8_Vkt8_Device(options, this, callback, _Services, ProgTypes.Vkt8);
+                    break;
                 case KindDevices.KindSK264_Device:
                     device = new Specon.Sk264.Generation8_Sk264_Device(options, this, callback, _Services, ProgTypes.SK264);
                     break;
