@@ -177,11 +177,12 @@ namespace SpeconDevice
 
         /// <summary>
         /// Turns a block's numbers from wire order to host order, by the image's byte order (byte 6)
-        /// and word order (byte 7); 0 = big endian.
+        /// and word order (byte 7), those of the block itself when it is the header; 0 = big endian.
         /// </summary>
         public void ToHostOrder(byte* pBlock, int[] Block)
         {
-            bool bigBytes = All[6] == 0, bigWords = All[7] == 0;
+            byte* flags = (Block == Map.m_Header) ? pBlock : All;
+            bool bigBytes = flags[6] == 0, bigWords = flags[7] == 0;
             for (int r = 2; r < Block.Length; r += 3)
             {
                 for (byte* p = pBlock + Block[r]; p < pBlock + Block[r] + Block[r + 1] * Block[r + 2]; p += Block[r + 1])
@@ -214,11 +215,20 @@ namespace SpeconDevice
             return pInfo[2];
         }
 
+        /// <summary>
+        /// Reads a block into a scratch copy and turns it into host order there before it takes its
+        /// place in the image, so the values got on the timer thread never see it half turned.
+        /// </summary>
         private int ReadBlock(int[] Block)
         {
-            if (m_ModbusManager.ReadRegisters((ushort)(Block[0] / 2), Block[1] / 2, All + Block[0]) == 0)
-                return 0;
-            ToHostOrder(All + Block[0], Block);
+            byte[] scratch = new byte[Block[1]];
+            fixed (byte* p = scratch)
+            {
+                if (m_ModbusManager.ReadRegisters((ushort)(Block[0] / 2), Block[1] / 2, p) == 0)
+                    return 0;
+                ToHostOrder(p, Block);
+                Module1.memcpy(All + Block[0], p, (uint)Block[1]);
+            }
             return 1;
         }
 

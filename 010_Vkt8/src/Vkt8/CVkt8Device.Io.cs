@@ -116,12 +116,10 @@ namespace Vkt8
 
         public unsafe int ReadCurrentRecordWarm()
         {
-            byte* rec = (byte*)m_pArchiveManager.m_pCurrentRecordW;
-            if (m_ModbusManager.ReadRegisters(OfsCurrentW / 2, 2322, rec) == 0)
+            if (ReadRecord(OfsCurrentW / 2, 2322, (byte*)m_pArchiveManager.m_pCurrentRecordW, 1) == 0)
             {
                 return 0;
             }
-            RecordToHost(rec, 1);
             SetKnown(m_pOPCValuesCollection.m_pCurrentRecordPipeW);
             SetKnown(m_pOPCValuesCollection.m_pCurrentRecordWarmInput);
             SetKnown(m_pOPCValuesCollection.m_pCurrentRecordExtParW);
@@ -130,12 +128,10 @@ namespace Vkt8
 
         public unsafe int ReadCurrentRecordGas()
         {
-            byte* rec = (byte*)m_pArchiveManager.m_pCurrentRecordG;
-            if (m_ModbusManager.ReadRegisters(OfsCurrentG / 2, 1090, rec) == 0)
+            if (ReadRecord(OfsCurrentG / 2, 1090, (byte*)m_pArchiveManager.m_pCurrentRecordG, 0) == 0)
             {
                 return 0;
             }
-            RecordToHost(rec, 0);
             SetKnown(m_pOPCValuesCollection.m_pCurrentRecordPipeG);
             SetKnown(m_pOPCValuesCollection.m_pCurrentRecordExtParG);
             return 1;
@@ -522,6 +518,25 @@ namespace Vkt8
                     CGlobals.SwapWords(p, (byte)(Size / 2));
                 }
             }
+        }
+
+        /// <summary>
+        /// Reads a record into a scratch copy and turns it into host order there before it takes
+        /// the place of the one the item values are got from on the timer thread.
+        /// </summary>
+        private unsafe int ReadRecord(int Reg, int Regs, byte* pRecord, int IsWarm)
+        {
+            byte[] scratch = new byte[Regs * 2];
+            fixed (byte* p = scratch)
+            {
+                if (m_ModbusManager.ReadRegisters((ushort)Reg, Regs, p) == 0)
+                {
+                    return 0;
+                }
+                RecordToHost(p, IsWarm);
+                Module1.memcpy(pRecord, p, (uint)scratch.Length);
+            }
+            return 1;
         }
 
         private unsafe void RecordToHost(byte* pRecord, int IsWarm)
