@@ -62,6 +62,12 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK264_Device:
                     device = new Specon.Sk264.Generation8_Sk264_Device(options, this, callback, _Services, ProgTypes.SK264);
                     break;
+                case KindDevices.KindSK224_Device:
+                    device = new Specon.Sk224.Generation8_Sk224_Device(options, this, callback, _Services, ProgTypes.SK224);
+                    break;
+                case KindDevices.KindSK295_Device:
+                    device = new Specon.Sk295.Generation8_Sk295_Device(options, this, callback, _Services, ProgTypes.SK295);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

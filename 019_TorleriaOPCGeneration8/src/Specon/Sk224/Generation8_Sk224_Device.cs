@@ -6,7 +6,7 @@ using InSAT.MasterOpc.Common;
 using InSAT.OPC;
 
 using Torleria.OPC.Generation8.Common;
-using Torleria.OPC.Generation8.Globals;
+using Globals;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -236,7 +236,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
             _io.m_TxBinLen = _poketLength;
             _io.m_IsConnected = _connectionStatus;
             _io.m_NetNum = (byte)_NetAddress;
-            _io.m_ProtocolType = CModbusManager.TProtocolType.CLASSIC;
+            _io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
             _io.m_pService = _Services;
             _io.m_pSendQueryTo = TransmitBuffer;
@@ -521,13 +521,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                             // it into _io.
                             _NetAddress = (int)property.Value;
                         }
-                        itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.BASIC;
+                        itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                         itemAttributesSk._bigSourceName = SpeconDeviceSk224.BIG_SOURCE_NAME.BigNone;
                         itemAttributesSk._ItemType = 0;
                         break;
                     }
                 case "ModemConnected":
-                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.BASIC;
+                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     itemAttributesSk._bigSourceName = SpeconDeviceSk224.BIG_SOURCE_NAME.BigNone;
                     // ModemConnected and Ready4Disconnect share item type 1, and CanDisconnect
                     // uses 3. All three go into the current list, which is where
@@ -535,12 +535,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                     itemAttributesSk._ItemType = 1;
                     break;
                 case "Ready4Disconnect":
-                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.BASIC;
+                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     itemAttributesSk._bigSourceName = SpeconDeviceSk224.BIG_SOURCE_NAME.BigNone;
                     itemAttributesSk._ItemType = 1;
                     break;
                 case "CanDisconnect":
-                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.BASIC;
+                    itemAttributesSk._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     itemAttributesSk._bigSourceName = SpeconDeviceSk224.BIG_SOURCE_NAME.BigNone;
                     itemAttributesSk._ItemType = 3;
                     break;
@@ -561,7 +561,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                         if (kind.StartsWith("AllVariables.DeviceInfo."))
                         {
                             kind = kind.Replace("AllVariables.DeviceInfo.", "");
-                            ParseDeviceInfo(item, itemAttributesSk, kind, SpeconDevice.ARCHIVE_TYPE.BASIC);
+                            ParseDeviceInfo(item, itemAttributesSk, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                         }
                         else
                         {
@@ -571,12 +571,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                             }
                             // These defaults hold only until one of the prefixes below matches. A
                             // kind that matches none of them throws.
-                            SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.PROGRAM;
+                            SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Unknown;
                             SpeconDeviceSk224.BIG_SOURCE_NAME rType = SpeconDeviceSk224.BIG_SOURCE_NAME.BigLast;
                             kind = kind.Replace("AllVariables.Record.", "");
                             if (kind.StartsWith("Current."))
                             {
-                                archType = SpeconDevice.ARCHIVE_TYPE.BASIC;
+                                archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                                 rType = SpeconDeviceSk224.BIG_SOURCE_NAME.Current;
                                 kind = kind.Replace("Current.", "");
                             }
@@ -584,7 +584,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                             {
                                 if (kind.StartsWith("ArchiveCurrent."))
                                 {
-                                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
+                                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                     rType = SpeconDeviceSk224.BIG_SOURCE_NAME.ArchiveCurrent;
                                     kind = kind.Replace("ArchiveCurrent.", "");
                                 }
@@ -592,7 +592,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                                 {
                                     if (kind.StartsWith("ArchiveRegister."))
                                     {
-                                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
+                                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                         rType = SpeconDeviceSk224.BIG_SOURCE_NAME.ArchiveRegister;
                                         kind = kind.Replace("ArchiveRegister.", "");
                                     }
@@ -600,7 +600,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                                     {
                                         if (kind.StartsWith("ArchiveChangeBD."))
                                         {
-                                            archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
+                                            archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                             rType = SpeconDeviceSk224.BIG_SOURCE_NAME.ChangeBD;
                                             kind = kind.Replace("ArchiveChangeBD.", "");
                                         }
@@ -608,7 +608,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                                         {
                                             if (kind.StartsWith("ArchiveAdminEvent."))
                                             {
-                                                archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
+                                                archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                                 rType = SpeconDeviceSk224.BIG_SOURCE_NAME.AdminEvent;
                                                 kind = kind.Replace("ArchiveAdminEvent.", "");
                                             }
@@ -618,7 +618,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                                                 {
                                                     throw new UserException($"Необрабатываемый тип для ({item._options.Kind})", _Services);
                                                 }
-                                                archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
+                                                archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                                 rType = SpeconDeviceSk224.BIG_SOURCE_NAME.Ns;
                                                 kind = kind.Replace("ArchiveNs.", "");
                                                 // ArchiveNs kinds carry a file number before the
@@ -662,7 +662,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
             }
             // Only ARCHIVE items go to the archive list. BASIC items, including DeviceInfo and
             // connection items, go to the current list.
-            if (itemAttributesSk._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCHIVE)
+            if (itemAttributesSk._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
             {
                 _attributesArrayAll_Archive.Add(itemAttributesSk);
             }
@@ -679,7 +679,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
         {
             ItemAttributesSk224 itemAttributesSk = (ItemAttributesSk224)item._iAttr;
             // Only BASIC items return 1 here.
-            if (itemAttributesSk._ArchType != SpeconDevice.ARCHIVE_TYPE.BASIC)
+            if (itemAttributesSk._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
             {
                 return 0;
             }

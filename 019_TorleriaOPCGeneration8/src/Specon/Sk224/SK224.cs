@@ -18,9 +18,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
         public SpeconDeviceSk224.BIG_SOURCE_NAME _bigSourceName = SpeconDeviceSk224.BIG_SOURCE_NAME.BIG_NONE;
         public int _ArchNsFileNum;
         /// <summary>
-        /// Default archive type is monthly.
+        /// Default archive type until the item's kind is parsed.
         /// </summary>
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.ATMONTH;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public bool _WriteEnable;
         public object _value;
 

@@ -271,7 +271,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
       _io.m_TxBinLen = _poketLength;
       _io.m_IsConnected = _connectionStatus;
       _io.m_NetNum = (byte)_NetAddress;
-      _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.OV2;
+      _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
       _io.m_ModbusType = _ModbusType;
       _io.m_pService = _Services;
       _io.m_pSendQueryTo = new Globals.CModbusManager.SendQueryTo(TransmitBuffer);
@@ -559,7 +559,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
         throw new UserException("Недопустимый аргумент в SetItemAttributese", _Services);
 
       KindOfItem kindOfItem = GetKindOfItem(item._options);
-      if (kindOfItem == KindOfItem.UNDEFINED)
+      if (kindOfItem == KindOfItem.UNKNOWN)
         throw new UserException(string.Format("Несоответствие категорий! Неизвестное kind=={0}", item._options.Kind), _Services);
 
       if (kindOfItem == KindOfItem.GROUP)
@@ -600,7 +600,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
               new UserException(string.Format("Некорректное значение свойства 'Сетевой адрес' переменной 'Канал связи'!"), _Services);
             }
 
-            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NOT;
+            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
             iAttr._bigSourceName = SpeconDeviceSk295.BIG_SOURCE_NAME.CONNECTION;
             iAttr._ItemType = 0;
 
@@ -609,7 +609,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
         case "ModemConnected":
           {
-            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NOT;
+            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
             iAttr._bigSourceName = SpeconDeviceSk295.BIG_SOURCE_NAME.CONNECTION;
             iAttr._ItemType = 1;
             break;
@@ -617,7 +617,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
         case "Ready4Disconnect":
           {
-            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NOT;
+            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
             iAttr._bigSourceName = SpeconDeviceSk295.BIG_SOURCE_NAME.CONNECTION;
             iAttr._ItemType = 1;
             break;
@@ -625,7 +625,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
         case "CanDisconnect":
           {
-            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NOT;
+            iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
             iAttr._bigSourceName = SpeconDeviceSk295.BIG_SOURCE_NAME.CONNECTION;
             iAttr._ItemType = 3;
             break;
@@ -645,49 +645,49 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
             if (kind.StartsWith("AllVariables.DeviceInfo."))
             {
               kind = kind.Replace("AllVariables.DeviceInfo.", "");
-              ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.NOT);
+              ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
             }
             else if (kind.StartsWith("AllVariables.Record."))
             {
               // тип архива
-              SpeconDevice.ARCHIVE_TYPE arch_type = SpeconDevice.ARCHIVE_TYPE.CURRENT;
+              SpeconDevice.ARCHIVE_TYPE arch_type = SpeconDevice.ARCHIVE_TYPE.Unknown;
               SpeconDeviceSk295.BIG_SOURCE_NAME rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.UNDEFINED;
 
               kind = kind.Replace("AllVariables.Record.", "");
 
               if (kind.StartsWith("Current."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.NOT;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Bounds;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.CURRENT_RECORD;
                 kind = kind.Replace("Current.", "");
               }
               else if (kind.StartsWith("ArchiveCurrent."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.HISTORY;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.ARCHIVE_CURRENT;
                 kind = kind.Replace("ArchiveCurrent.", "");
               }
               else if (kind.StartsWith("ArchiveRegister."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.HISTORY;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                 kind = kind.Replace("ArchiveRegister.", "");
               }
               else if (kind.StartsWith("ArchiveChangeBD."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.HISTORY;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD;
                 kind = kind.Replace("ArchiveChangeBD.", "");
               }
               else if (kind.StartsWith("ArchiveAdminEvent."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.HISTORY;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT;
                 kind = kind.Replace("ArchiveAdminEvent.", "");
               }
               else if (kind.StartsWith("ArchiveNs."))
               {
-                arch_type = SpeconDevice.ARCHIVE_TYPE.HISTORY;
+                arch_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
                 rec_type = SpeconDeviceSk295.BIG_SOURCE_NAME.ARCHIVE_NS;
                 kind = kind.Replace("ArchiveNs.", "");
 
@@ -745,7 +745,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
       // History items go to the archive list, everything else (including connection items) to the
       // current list.
-      if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.HISTORY)
+      if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
         _attributesArrayAll_Archive.Add(iAttr);
       else
         _attributesArrayAll_Current.Add(iAttr);
@@ -761,7 +761,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
       ItemAttributesSk295 iAttr = (ItemAttributesSk295)item._iAttr;
 
       // Only non-archive items can be read directly.
-      if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.NOT)
+      if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
       {
         return 0;
       }

@@ -13,7 +13,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
         /// <summary>
         /// Archive type defaults to hourly until it is set.
         /// </summary>
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.AT_HOUR;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public int _ItemType;
         public int _ItemNumber;
         public SpeconDeviceSk295.BIG_SOURCE_NAME _bigSourceName = SpeconDeviceSk295.BIG_SOURCE_NAME.SN_Sk295;
@@ -125,4 +125,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
             _LastTime = new DateTime(0);
         }
     }
+}
+
+namespace Torleria.OPC.Generation8.Specon.Sk295
+{
+    /// <summary>The values the driver puts in _connectionStatus.m_Value (above 0 is connected).</summary>
+    internal enum enumConnectionStatus { NOTCONNECTED = 0, CONNECTED = 1 }
 }
