@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
+using System.Text;
 using InSAT.OPC;
 using PeripheryModule;
 using TChrono = Vkt8.TChrono;
@@ -234,8 +235,80 @@ namespace SpeconDevice
             return 1;
         }
 
-        /// <summary>After a good read the group's values are known and due to be worked out again.</summary>
-        private static int Known(int res, COPCValueArray[] Values)
+        /// <summary>
+        /// Writes a command (manual manage, start/stop, parameter) to its window in the image
+        /// (TSpeconMap.m_ManualManage, m_PuskStop, m_AbstractParams: { byte offset, byte size }).
+        /// Fields go from the window's start, packed in the given order: uint and float as 32-bit,
+        /// ushort as 16-bit numbers in the image's byte and word order, a string as 16 bytes of
+        /// NUL-padded text. They go out in one write (from All4Write); then the whole window is
+        /// read back into All, and Result gets the device's answer, the NUL-terminated text in the
+        /// window's last 32 bytes. Returns 1 when both went through, else 0 (Result unchanged).
+        /// </summary>
+        protected int WriteCommandBlock(int[] Window, ref string Result, params object[] Fields)
+        {
+            byte* p = All4Write + Window[0];
+            int[] runs = new int[2 + 3 * Fields.Length];
+            int at = 0, r = 2;
+            foreach (object f in Fields)
+            {
+                if (f is string)
+                {
+                    byte[] text = Encoding.Default.GetBytes((string)f);
+                    Module1.memset(p + at, 0, 16);
+                    Marshal.Copy(text, 0, (IntPtr)(p + at), Math.Min(text.Length, 16));
+                    at += 16;
+                    continue;
+                }
+                runs[r++] = at;
+                runs[r++] = (f is ushort) ? 2 : 4;
+                runs[r++] = 1;
+                if (f is ushort)
+                    *(ushort*)(p + at) = (ushort)f;
+                else if (f is float)
+                    *(float*)(p + at) = (float)f;
+                else
+                    *(uint*)(p + at) = (uint)f;
+                at += runs[r - 2];
+            }
+            ToHostOrder(p, runs);   // the order change is its own inverse: here host to wire
+            if (m_ModbusManager.WriteRegisters((ushort)(Window[0] / 2), at / 2, p) == 0
+                || m_ModbusManager.ReadRegisters((ushort)(Window[0] / 2), Window[1] / 2, All + Window[0]) == 0)
+                return 0;
+            ToHostOrder(All + Window[0], runs);
+            Result = Text((sbyte*)All + Window[0] + Window[1] - 32, 32);
+            return 1;
+        }
+
+        /// <summary>Item n of a group of BitCnt bits in 32-bit parts: bit n, or past the bits the part n - BitCnt.</summary>
+        protected static object BitOrPart(uint* pParts, int n, int BitCnt)
+        {
+            if (n < BitCnt)
+                return ((pParts[n / 32] >> (n % 32)) & 1) != 0;
+            return pParts[n - BitCnt];
+        }
+
+        /// <summary>A NUL-terminated string of at most Max characters.</summary>
+        protected static string Text(sbyte* p, int Max)
+        {
+            int len = 0;
+            while (len < Max && p[len] != 0)
+                len++;
+            return new string(p, 0, len);
+        }
+
+        /// <summary>
+        /// A record item's value: GOOD, or without allowConvert empty (0, false, "") and
+        /// BAD_COMM_FAILURE.
+        /// </summary>
+        protected static OpcValue RecordValue(object value, bool allowConvert)
+        {
+            if (!allowConvert)
+                value = (value is string) ? "" : Activator.CreateInstance(value.GetType());
+            return new OpcValue(value, allowConvert ? OpcQuality.GOOD : OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
+        }
+
+        /// <summary>After a good read (or write) the group's values are known and due to be worked out again.</summary>
+        protected static int Known(int res, COPCValueArray[] Values)
         {
             for (int i = 0; res != 0 && i < Values.Length; i++)
             {

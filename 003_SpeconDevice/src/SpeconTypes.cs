@@ -65,5 +65,10 @@ namespace SpeconDevice
         public int[] m_EventRecord;
         /// <summary>Records in the window of each data archive, and of each event archive.</summary>
         public int m_RecordCnt, m_EventCnt;
+        /// <summary>
+        /// Command windows in the image, { byte offset, byte size }, of the devices that have the
+        /// commands: 64 bytes each at the image's end, in this order (CSpeconDeviceCommon.WriteCommandBlock).
+        /// </summary>
+        public int[] m_ManualManage, m_PuskStop, m_AbstractParams;
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
-using MitetroDevice;
+using SpeconDevice;
+using PeripheryModule;
+using TChrono = Vkt8.TChrono;
+using CArchiveChangeBdRecordBank = GarbeRio.CArchiveChangeBdRecordBank;
+using CArchiveAdminEventRecordBank = GarbeRio.CArchiveAdminEventRecordBank;
 
 namespace Syroto
 {
@@ -8,7 +12,7 @@ namespace Syroto
     /// Base for archive banks addressed by record number. Dispose(true) runs adr, which does
     /// nothing here, so subclasses free their own memory by overriding Dispose(bool).
     /// </summary>
-    public abstract class CArchiveRecordBankParent : IDisposable
+    public abstract class CArchiveRecordBankParent : IDisposable, IArchiveRecordBank
     {
         /*pure virtual function*/
         public abstract void Clear();
@@ -16,6 +20,7 @@ namespace Syroto
         public abstract Int32 IsRecordAvalible(Int32 No);
         public abstract unsafe TChrono* GetDate(TChrono* p0, Int32 No);
         public abstract unsafe void* GetPtrOnRecordNo(Int32 No);
+        public abstract unsafe void SetRecordAvalible(Int32 No, TChrono* pDate);
 
         public CArchiveRecordBankParent() { }
 
@@ -164,6 +169,16 @@ namespace Syroto
             // the byte offsets in ClearRecordNo only when that size equals RecordSize.
             return m_pRecord + No;
         }
+        public override unsafe TChrono* GetDate(TChrono* p0, Int32 No)
+        {
+            *p0 = m_pDate[No];
+            return p0;
+        }
+        public override unsafe void SetRecordAvalible(Int32 No, TChrono* pDate)
+        {
+            m_pIsAvalible[No] = 1;
+            m_pDate[No] = *pDate;
+        }
         /// <summary>
         /// ads runs inside try so the base Dispose still runs if freeing throws.
         /// </summary>
@@ -193,6 +208,23 @@ namespace Syroto
         public CArchiveAdminEventRecordBank m_pArchiveAdminEvent = null;
 
         public CArchiveRecordBank[] m_pArchiveNsArray = null;
+
+        /// <summary>
+        /// Each bank holds as many records as the device's archive window (CSyroto.s_Map); the
+        /// settings-change and admin-event banks are the SK-264's (date and 86-byte text); the
+        /// current record starts zeroed.
+        /// </summary>
+        public unsafe CArchiveManager()
+        {
+            m_pCurrentRecord = (TModbusDataRecord_SK321*)Module1.memset(Module1.@new(1708), 0, 1708);
+            m_pCurrentArchive = new CArchiveRecordBank(CSyroto.s_Map.m_RecordCnt);
+            m_pArchiveRegister = new CArchiveRecordBank(CSyroto.s_Map.m_RecordCnt);
+            m_pArchiveChangeBd = new CArchiveChangeBdRecordBank(CSyroto.s_Map.m_EventCnt);
+            m_pArchiveAdminEvent = new CArchiveAdminEventRecordBank(CSyroto.s_Map.m_EventCnt);
+            m_pArchiveNsArray = new CArchiveRecordBank[10];
+            for (int i = 0; i < 10; i++)
+                m_pArchiveNsArray[i] = new CArchiveRecordBank(CSyroto.s_Map.m_RecordCnt);
+        }
 
         /// <summary>
         /// Frees the current-record buffer, then clears the first ten banks of m_pArchiveNsArray

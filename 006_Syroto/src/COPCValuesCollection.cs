@@ -1,7 +1,8 @@
 using System;
-using MitetroDevice;
+using SpeconDevice;
+using PeripheryModule;
 
-using OpcValues = MitetroDevice.COPCValueArray ;
+using OpcValues = PeripheryModule.COPCValueArray ;
 
 namespace Syroto
 {

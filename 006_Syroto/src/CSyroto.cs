@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using MitetroDevice;
+using SpeconDevice;
+using PeripheryModule;
 using InSAT.OPC;
 using Microsoft.VisualC;
 using Globals;
@@ -10,7 +11,7 @@ namespace Syroto
 	///<summary>
 	/// Класс, описывающий устройство СК-321
 	///</summary>
-	public partial class CSyroto : CMitetroDeviceCommon //Дополнения к этому модулю находятся в других частичных классах
+	public partial class CSyroto : CSpeconDeviceCommon //Дополнения к этому модулю находятся в других частичных классах
 	{
 		/// <summary>
 		/// This quality is given to every value produced while the link is down or the item is
@@ -34,8 +35,6 @@ namespace Syroto
 		///  структура для обмена(менеджер обмена в потоке)
 		/// </summary>
 		public unsafe TArchAllInfoModbus_SK321* m_pPrevArchInfo = null;
-		public int m_IsCrcExtDevListGood;
-		public int m_IsCrcPhysMeansGood;
 		public static int m_MaxInOutItemsCnt = 38;
 
 		///<summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
+using CArchiveChangeBdRecordBank = GarbeRio.CArchiveChangeBdRecordBank;
+using CArchiveAdminEventRecordBank = GarbeRio.CArchiveAdminEventRecordBank;
 
 namespace Jalvivia
 {
@@ -16,6 +18,25 @@ namespace Jalvivia
 		public CArchiveAdminEventRecordBank m_pArchiveAdminEvent;
 
 		public CArchiveRecordBank[] m_pArchiveNsArray;
+
+		/// <summary>
+		/// Each bank holds as many records as the device's archive window (CJalvivia.s_Map); the
+		/// settings-change and admin-event banks are the SK-264's (date and 86-byte text); the
+		/// current record starts zeroed.
+		/// </summary>
+		public unsafe CArchiveManager()
+		{
+			m_pCurrentRecord = (TModbusDataRecord_SK601*)Module1.memset(Module1.@new(1428), 0, 1428);
+			m_pCurrentArchive = new CArchiveRecordBank(CJalvivia.s_Map.m_RecordCnt);
+			m_pArchiveRegister = new CArchiveRecordBank(CJalvivia.s_Map.m_RecordCnt);
+			m_pArchiveChangeBd = new CArchiveChangeBdRecordBank(CJalvivia.s_Map.m_EventCnt);
+			m_pArchiveAdminEvent = new CArchiveAdminEventRecordBank(CJalvivia.s_Map.m_EventCnt);
+			m_pArchiveNsArray = new CArchiveRecordBank[10];
+			for (int i = 0; i < 10; i++)
+			{
+				m_pArchiveNsArray[i] = new CArchiveRecordBank(CJalvivia.s_Map.m_RecordCnt);
+			}
+		}
 
 		private unsafe void dtr_rec()
 		{

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using TChrono = Vkt8.TChrono;
 
 namespace Jalvivia
 {
@@ -129,6 +130,18 @@ namespace Jalvivia
 				return null;
 			}
 			return (void*)(m_pRecord + No);
+		}
+
+		public override unsafe TChrono* GetDate(TChrono* p0, int No)
+		{
+			*p0 = m_pDate[No];
+			return p0;
+		}
+
+		public override unsafe void SetRecordAvalible(int No, TChrono* pDate)
+		{
+			m_pIsAvalible[No] = 1;
+			m_pDate[No] = *pDate;
 		}
 
 		protected override void Dispose(bool t)

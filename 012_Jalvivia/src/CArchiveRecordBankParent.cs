@@ -1,9 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
+using TChrono = Vkt8.TChrono;
 
 namespace Jalvivia
 {
-	public abstract class CArchiveRecordBankParent : IDisposable
+	public abstract class CArchiveRecordBankParent : IDisposable, SpeconDevice.IArchiveRecordBank
 	{
 		public abstract void Clear();
 
@@ -14,6 +15,8 @@ namespace Jalvivia
 		public abstract unsafe TChrono* GetDate(TChrono* p0, int No);
 
 		public abstract unsafe void* GetPtrOnRecordNo(int No);
+
+		public abstract unsafe void SetRecordAvalible(int No, TChrono* pDate);
 
 		public CArchiveRecordBankParent()
 		{

@@ -1,16 +1,18 @@
 using System;
 
 using System.Runtime.InteropServices;
-using MitetroDevice;
+using SpeconDevice;
+using ObtaTro;
+using CCalcOpcValueParam = PeripheryModule.CCalcOpcValueParam;
+using COPCValueArray = PeripheryModule.COPCValueArray;
 using InSAT.OPC;
 using Globals;
-using GetStructLib;
 using CGeneration8Common;
 
 
 namespace Jalvivia
 {
-    public partial class CJalvivia:CMitetroDeviceCommon
+    public partial class CJalvivia:CSpeconDeviceCommon
     {
         /// <summary>
         /// The new modifier hides the base field. Code that reads m_MaxInOutItemsCnt through the
@@ -35,9 +37,6 @@ namespace Jalvivia
         /// </summary>
         public unsafe TArchAllInfoModbus_SK601* m_pPrevArchInfo = null;
 
-        public int m_IsCrcExtDevListGood = 0;
-        public int m_IsCrcPhysMeansGood = 0;
-
         unsafe public CJalvivia(CModbusManager.TIOParameters pIo)
             : base(pIo)
         {
@@ -52,9 +51,9 @@ namespace Jalvivia
                 m_pAbstractParams = new CAbstractParams();
                 m_pOPCValuesCollection = new COPCValuesCollection();
 
-                m_pAll = (TAllModbusDataSlave_SK601*)GetMemoryNew((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
-                m_pAll4Write = (TAllModbusDataSlave_SK601*)GetMemoryNew((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
-                m_pPrevArchInfo = (TArchAllInfoModbus_SK601*)GetMemoryNew((UInt32)Marshal.SizeOf(typeof(TArchAllInfoModbus_SK601)));
+                m_pAll = (TAllModbusDataSlave_SK601*)Module1.@new((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
+                m_pAll4Write = (TAllModbusDataSlave_SK601*)Module1.@new((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
+                m_pPrevArchInfo = (TArchAllInfoModbus_SK601*)Module1.@new((UInt32)Marshal.SizeOf(typeof(TArchAllInfoModbus_SK601)));
                 m_pArchiveManager = new CArchiveManager();
 
                 // Must stay after every allocation above. ClearData zeroes m_pAll and
@@ -83,17 +82,17 @@ namespace Jalvivia
         {
             if (m_pAll != null)
             {
-                delete_new(m_pAll);
+                Module1.delete(m_pAll);
                 m_pAll = null;
             }
             if (m_pAll4Write != null)
             {
-                delete_new(m_pAll4Write);
+                Module1.delete(m_pAll4Write);
                 m_pAll4Write = null;
             }
             if (m_pPrevArchInfo != null)
             {
-                delete_new(m_pPrevArchInfo);
+                Module1.delete(m_pPrevArchInfo);
                 m_pPrevArchInfo = null;
             }
         }
@@ -104,8 +103,8 @@ namespace Jalvivia
             m_IsCrcPhysMeansGood = 0;
 
             // Both device images are zeroed together. m_pPrevArchInfo is not touched here.
-            memset(m_pAll, 0, (UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
-            memset(m_pAll4Write, 0, (UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
+            Module1.memset(m_pAll, 0, (UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
+            Module1.memset(m_pAll4Write, 0, (UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
             m_pOPCValuesCollection.Clear();
 
             // With 0, the archive keeps its records while the live data and the item caches are
@@ -819,7 +818,7 @@ namespace Jalvivia
                     {
                         // The length is counted by strlen up to the first terminator. The raw text
                         // is then passed, together with uchDeviceType, to GetStrDeviceName.
-                        str_pValue = new String(m_pAll->infoDevice.strDeviceType, 0, (int)strlen(m_pAll->infoDevice.strDeviceType));
+                        str_pValue = new String(m_pAll->infoDevice.strDeviceType, 0, (int)Module1.strlen(m_pAll->infoDevice.strDeviceType));
                         str_pValue = m_ModbusManager.GetStrDeviceName(m_pAll->infoDevice.uchDeviceType, str_pValue);
                         pValue = str_pValue;
                         Quality = (OpcQuality)((Int32)OpcQualityStatus.Good + (Int32)OpcLimit.None);
@@ -896,7 +895,7 @@ namespace Jalvivia
                 case DEVICE_INFO_TYPE.STR_RELEASE_DATE:
                     if ((IsConnected) && (pParam.m_ItemNumber >= 0))
                     {
-                        str_pValue = new String(m_pAll->infoDevice.strDateCreate, 0, (int)strlen(m_pAll->infoDevice.strDateCreate));
+                        str_pValue = new String(m_pAll->infoDevice.strDateCreate, 0, (int)Module1.strlen(m_pAll->infoDevice.strDateCreate));
                         pValue = str_pValue;
                         Quality = (OpcQuality)((Int32)OpcQualityStatus.Good + (Int32)OpcLimit.None);
                     }

@@ -1,4 +1,4 @@
-using MitetroDevice;
+using PeripheryModule;
 
 namespace Jalvivia
 {

@@ -141,25 +141,7 @@ namespace GarbeRio
                     CGlobals.AddErrorLogMessage($"Необрабатываемый тип данных для (элемент {pParam.m_pKind})", this.m_pIoParameters.m_pService);
                     return new OpcValue("", OpcQuality.BAD, DateTime.Now);
             }
-            if (!allowConvert)
-                value = (value is string) ? "" : Activator.CreateInstance(value.GetType());
-            return new OpcValue(value, allowConvert ? OpcQuality.GOOD : OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
-        }
-
-        private static unsafe object BitOrPart(uint* pParts, int n, int BitCnt)
-        {
-            if (n < BitCnt)
-                return ((pParts[n / 32] >> (n % 32)) & 1) != 0;
-            return pParts[n - BitCnt];
-        }
-
-        /// <summary>A NUL-terminated string of at most Max characters.</summary>
-        private static unsafe string Text(sbyte* p, int Max)
-        {
-            int len = 0;
-            while (len < Max && p[len] != 0)
-                len++;
-            return new string(p, 0, len);
+            return RecordValue(value, allowConvert);
         }
     }
 }

@@ -62,6 +62,12 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK264_Device:
                     device = new Specon.Sk264.Generation8_Sk264_Device(options, this, callback, _Services, ProgTypes.SK264);
                     break;
+                case KindDevices.KindSK321_Device:
+                    device = new Specon.Sk321.Generation8_Sk321_Device(options, this, callback, _Services, ProgTypes.SK321);
+                    break;
+                case KindDevices.KindSK601_Device:
+                    device = new Specon.Sk601.Generation8_Sk601_Device(options, this, callback, _Services, ProgTypes.SK601);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -84,7 +84,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		private const int E_FAIL = unchecked((int)0x80004005);
 		private const int BigSourceCount = 9;
 
-		public CSyroTo _Sk321;
+		public Syroto.CSyroto _Sk321;
 		int _SuccessConnectCnt;
 
 		public UInt64 _need_read_hda_cmd_immediatelly_cnt;
@@ -301,22 +301,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 			switch (iAttr._bigSourceName)
 			{
-				case SyroTo.BIG_SOURCE_NAME.DEVICE_INFO:
+				case Syroto.BIG_SOURCE_NAME.DEVICE_INFO:
 					return GetOpcValueByItem4DeviceInfo(iAttr);
 
-				case SyroTo.BIG_SOURCE_NAME.MANUAL_MANAGE:
+				case Syroto.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					return GetOpcValueByItem4ManualManage(iAttr);
 
-				case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS:
+				case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
+				case Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case Syroto.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					return GetOpcValueByItem4Record(iAttr);
 
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CHANGE_BD:
+				case Syroto.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 					return GetOpcValueByItem4ChangeBdRecord(iAttr);
 
-				case SyroTo.BIG_SOURCE_NAME.RECORD_ADMIN_EVENT:
+				case Syroto.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					return GetOpcValueByItem4AdminEventRecord(iAttr);
 
 				default:
@@ -340,11 +340,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			_io.m_TxBinLen = _poketLength;
 			_io.m_IsConnected = _connectionStatus;
 			_io.m_NetNum = (byte)_NetAddress;
-			_io.m_ProtocolType = CModbusManager.TProtocolType.Modbus_ASCII;
+			_io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_ASCII;
 			_io.m_ModbusType = _ModbusType;
 			_io.m_pService = _Services;
 			_io.m_pSendQueryTo = new CModbusManager.SendQueryTo(TransmitBuffer);
-			_Sk321 = new CSyroTo(_io);
+			_Sk321 = new Syroto.CSyroto(_io);
 		}
 
 		public int ReadVersionInfo()
@@ -357,22 +357,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			return _Sk321.GetOpcValueByItem4DeviceInfo(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);  
 		}
 
-		public int ReReadDataGroupByType(SyroTo.BIG_SOURCE_NAME type)
+		public int ReReadDataGroupByType(Syroto.BIG_SOURCE_NAME type)
 		{
-			SyroTo.BIG_SOURCE_NAME tp = type;
+			Syroto.BIG_SOURCE_NAME tp = type;
 			int RetVal = 1;
 			switch (tp)
 			{
-				case SyroTo.BIG_SOURCE_NAME.UNDEFINED:
+				case Syroto.BIG_SOURCE_NAME.CONNECTION_PARAMS:
 					RetVal = 1;
 					break;
-				case SyroTo.BIG_SOURCE_NAME.MANUAL_MANAGE:
+				case Syroto.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					RetVal = 1;
 					break;
-				case SyroTo.BIG_SOURCE_NAME.DEVICE_INFO:
+				case Syroto.BIG_SOURCE_NAME.DEVICE_INFO:
 					RetVal = ReadVersionInfo();
 					break;
-				case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
+				case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
 					RetVal = ReadCurrentRecordClassicModbus();
 					break;
 				default:
@@ -399,12 +399,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 					if ( rd_tm >=  _ItemAttributesSK321Command_Current[i]._MinInterval)
 					{
-						SyroTo.BIG_SOURCE_NAME type = (SyroTo.BIG_SOURCE_NAME)i;
+						Syroto.BIG_SOURCE_NAME type = (Syroto.BIG_SOURCE_NAME)i;
 						int RetVal = 1;
 
 						switch (type)
 						{
-							case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
+							case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
 								RetVal = ReReadDataGroupByType(type);
 								break;
 							default:
@@ -514,12 +514,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 					{
 						int result_code_to_write = 0;
 						RetVal = 1;
-						RetVal = WriteDataGroupByType((SyroTo.BIG_SOURCE_NAME)i);
+						RetVal = WriteDataGroupByType((Syroto.BIG_SOURCE_NAME)i);
 
 						if (RetVal > 0)
 						{
-							RetVal = ReReadDataGroupByType((SyroTo.BIG_SOURCE_NAME)i);
-							CopyStructsByType((SyroTo.BIG_SOURCE_NAME)i);
+							RetVal = ReReadDataGroupByType((Syroto.BIG_SOURCE_NAME)i);
+							CopyStructsByType((Syroto.BIG_SOURCE_NAME)i);
 						}
 
 						result_code_to_write = (RetVal > 0) ? 0 : E_FAIL;
@@ -544,7 +544,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 					int result_code;
 					//Попытка прочитать
 					RetVal = 1;
-					SyroTo.BIG_SOURCE_NAME type = (SyroTo.BIG_SOURCE_NAME)i;
+					Syroto.BIG_SOURCE_NAME type = (Syroto.BIG_SOURCE_NAME)i;
 
 					RetVal = ReReadDataGroupByType(type);
 					result_code = (RetVal > 0) ? 0 : E_FAIL;
@@ -567,11 +567,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		{
 			return _Sk321.PrepareAndControlWriteItem(write_value, iAttr._bigSourceName, iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
 		}
-		public int WriteDataGroupByType(SyroTo.BIG_SOURCE_NAME type)
+		public int WriteDataGroupByType(Syroto.BIG_SOURCE_NAME type)
 		{
 			int RetVal = 0;
-			SyroTo.BIG_SOURCE_NAME tp = type;
-			if (tp == SyroTo.BIG_SOURCE_NAME.MANUAL_MANAGE)
+			Syroto.BIG_SOURCE_NAME tp = type;
+			if (tp == Syroto.BIG_SOURCE_NAME.MANUAL_MANAGE)
 			{
 				RetVal = WriteManualManage();
 			}
@@ -584,7 +584,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			return RetVal;
 		}
 
-		public int CopyStructsByType(SyroTo.BIG_SOURCE_NAME type)
+		public int CopyStructsByType(Syroto.BIG_SOURCE_NAME type)
 		{
 			return _Sk321.CopyStructsByType(type);
 		}
@@ -635,23 +635,23 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 						_NetAddress = (int)prop.Value;
 					}
 						
-					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-					IAttr._bigSourceName = SyroTo.BIG_SOURCE_NAME.UNDEFINED;
+					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+					IAttr._bigSourceName = Syroto.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					IAttr._ItemType = 0;
 					break;
 				case "ModemConnected":
-					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-					IAttr._bigSourceName = SyroTo.BIG_SOURCE_NAME.UNDEFINED;
+					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+					IAttr._bigSourceName = Syroto.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					IAttr._ItemType = 1;
 					break;
 				case "Ready4Disconnect":
-					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-					IAttr._bigSourceName = SyroTo.BIG_SOURCE_NAME.UNDEFINED;
+					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+					IAttr._bigSourceName = Syroto.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					IAttr._ItemType = 1;
 					break;
 				case "CanDisconnect":
-					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-					IAttr._bigSourceName = SyroTo.BIG_SOURCE_NAME.UNDEFINED;
+					IAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+					IAttr._bigSourceName = Syroto.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					IAttr._ItemType = 3;
 					break;					
 				default:
@@ -671,67 +671,67 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 					if ( Kind.StartsWith("AllVariables.DeviceInfo."))
 					{
 						Kind = Kind.Replace("AllVariables.DeviceInfo.", "");
-						ParseDeviceInfo(item, IAttr, Kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+						ParseDeviceInfo(item, IAttr, Kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 					}
 					//Ручное управление
 					else if (Kind.StartsWith("AllVariables.ManualManage."))
 					{
 						Kind = Kind.Replace("AllVariables.ManualManage.", "");
-						ParseManualManage(item, IAttr, Kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+						ParseManualManage(item, IAttr, Kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 					}
 					//Записи
 					else if (Kind.StartsWith("AllVariables.Record."))
 					{
 						SpeconDevice.ARCHIVE_TYPE ArchT;
-						SyroTo.BIG_SOURCE_NAME RecType;
+						Syroto.BIG_SOURCE_NAME RecType;
 
 						Kind = Kind.Replace("AllVariables.Record.", "");
 
 						//Текущая запись
 						if (Kind.StartsWith("Current."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-							RecType = SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Bounds;
+							RecType = Syroto.BIG_SOURCE_NAME.CURRENT_RECORD;
 							Kind = Kind.Replace("Current.", "");
 						}
 
 						//Архив последних циклических значений
 						else if (Kind.StartsWith("ArchiveCurrent."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES;
-							RecType = SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Chrono;
+							RecType = Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD;
 							Kind = Kind.Replace("ArchiveCurrent.", "");
 						}
 
 						//Архив записей регистраций
 						else if (Kind.StartsWith("ArchiveRegister."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES;
-							RecType = SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Chrono;
+							RecType = Syroto.BIG_SOURCE_NAME.REGISTER_RECORD;
 							Kind = Kind.Replace("ArchiveRegister.", "");
 						}
 
 						//Архив смен базы данных
 						else if (Kind.StartsWith("ArchiveChangeBD."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES;
-							RecType = SyroTo.BIG_SOURCE_NAME.RECORD_CHANGE_BD;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Chrono;
+							RecType = Syroto.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
 							Kind = Kind.Replace("ArchiveChangeBD.", "");
 						}
 
 						//Архив событий администратора
 						else if (Kind.StartsWith("ArchiveAdminEvent."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES;
-							RecType = SyroTo.BIG_SOURCE_NAME.RECORD_ADMIN_EVENT;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Chrono;
+							RecType = Syroto.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
 							Kind = Kind.Replace("ArchiveAdminEvent.", "");
 						}
 
 						//Архив НС
 						else if (Kind.StartsWith("ArchiveNs."))
 						{
-							ArchT = SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES;
-							RecType = SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS;
+							ArchT = SpeconDevice.ARCHIVE_TYPE.Chrono;
+							RecType = Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD;
 							Kind = Kind.Replace("ArchiveNs.", "");
 							int KindLen = Kind.IndexOf(".");
 							if (KindLen == -1)
@@ -749,16 +749,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 						switch (RecType)
 						{
-							case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
-							case SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD:
-							case SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD:
-							case SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS:
+							case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
+							case Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+							case Syroto.BIG_SOURCE_NAME.REGISTER_RECORD:
+							case Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 								ParseRecord(item, IAttr, Kind, ArchT, RecType);
 								break;
-							case SyroTo.BIG_SOURCE_NAME.RECORD_CHANGE_BD:
+							case Syroto.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 								ParseChangeBdRecord(item, IAttr, Kind, ArchT, RecType);
 								break;
-							case SyroTo.BIG_SOURCE_NAME.RECORD_ADMIN_EVENT:
+							case Syroto.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 								ParseAdminEventRecord(item, IAttr, Kind, ArchT, RecType);
 								break;
 							default:
@@ -775,7 +775,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 			//
 			// Add IAttr
-			if (IAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCH_LAST_VALUES)
+			if (IAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
 			{
 				_attributesArrayAll_Archive.Add(IAttr);
 			}
@@ -797,7 +797,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		{
 			ItemAttributesSk321 IAttr = (ItemAttributesSk321)item._iAttr;
 
-			if (IAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.CURRENT)
+			if (IAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
 			{
 				//Переменные архива, прочтутся в главном потоке
 				return 0;
@@ -820,7 +820,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 		public void ParseDeviceInfo(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
-			SyroTo.BIG_SOURCE_NAME RecType = SyroTo.BIG_SOURCE_NAME.DEVICE_INFO;
+			Syroto.BIG_SOURCE_NAME RecType = Syroto.BIG_SOURCE_NAME.DEVICE_INFO;
 			iAttr._ArchType = archType;
 			iAttr._bigSourceName = RecType;
 
@@ -962,7 +962,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			AddLogString(string.Format("Чтение текущей рабочей записи (тип 1)...({0} №{1})", _StrDeviceTypeName, _NetAddress));
 			return _Sk321.ReadCurrentRecordClassicModbus(); 
 		}
-		public void ParseRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, SyroTo.BIG_SOURCE_NAME RecType)
+		public void ParseRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Syroto.BIG_SOURCE_NAME RecType)
 		{
 			int recordKind = 0;
 			int i = 0;
@@ -971,13 +971,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			iAttr._bigSourceName = RecType;
 			switch (RecType)
 			{
-				case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
+				case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
 						iAttr._IsArchiveItem = 0;
 					break;
 
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS:
+				case Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case Syroto.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 						iAttr._IsArchiveItem = 1;
 					break;
 			}
@@ -1073,7 +1073,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 				InputsNum = int.Parse(Kind1) - 1;
 				ItemNum = int.Parse(Kind2) - 1;
 
-				iAttr._ItemNumber = InputsNum * CSyroTo.m_MaxInOutItemsCnt + ItemNum;
+				iAttr._ItemNumber = InputsNum * Syroto.CSyroto.m_MaxInOutItemsCnt + ItemNum;
 
 			}
 			else if (kind.StartsWith("Common."))
@@ -1169,11 +1169,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		{
 			switch (iAttr._bigSourceName)
 			{
-				case SyroTo.BIG_SOURCE_NAME.DA_CURR_RECORD:
+				case Syroto.BIG_SOURCE_NAME.CURRENT_RECORD:
 					return _Sk321.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind); 
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS:
+				case Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case Syroto.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					return new OpcValue("Use OPC HDA server", OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
 				default:
 					break;
@@ -1281,13 +1281,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 			switch (iAttr._bigSourceName)
 			{
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_CYCLIC_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.DA_ARCH_REGULAR_RECORD:
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CHANGE_BD:
-				case SyroTo.BIG_SOURCE_NAME.RECORD_ADMIN_EVENT:
+				case Syroto.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case Syroto.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case Syroto.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+				case Syroto.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					hda_params.m_FileNo = 0;
 					break;
-				case SyroTo.BIG_SOURCE_NAME.RECORD_CLASSIC_MODBUS_ARCH_NS:
+				case Syroto.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					hda_params.m_FileNo = (ushort)iAttr._ArchNsFileNum;
 					break;
 				default:
@@ -1341,9 +1341,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			AddLogString(string.Format("Чтение архива (тип {0}, файл {1}, запись {2})...({3} №{4})", hda_params.m_ArchType, hda_params.m_FileNo, hda_params.m_RecNo, _StrDeviceTypeName, _NetAddress));
 			return _Sk321.ReadArchiveRecordClassicModbus(hda_params); 
 		}
-		public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, SyroTo.BIG_SOURCE_NAME RecType)
+		public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Syroto.BIG_SOURCE_NAME RecType)
 		{
-			SyroTo.CHANGE_BD_RECORD kind_int;
+			Syroto.CHANGE_BD_RECORD kind_int;
 			iAttr._ArchType = archType;
 			iAttr._bigSourceName = RecType;
 			iAttr._IsArchiveItem = 1;
@@ -1358,7 +1358,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 			if (kind == "Text")
 			{
-				kind_int = SyroTo.CHANGE_BD_RECORD.STRING;
+				kind_int = Syroto.CHANGE_BD_RECORD.TEXT;
 			}
 			else
 			{
@@ -1370,10 +1370,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		}
 		public OpcValue GetOpcValueByItem4ChangeBdRecord(ItemAttributesSk321 iAttr)
 		{
-			SyroTo.CHANGE_BD_RECORD kind_int = (SyroTo.CHANGE_BD_RECORD)iAttr._ItemType;
+			Syroto.CHANGE_BD_RECORD kind_int = (Syroto.CHANGE_BD_RECORD)iAttr._ItemType;
 			switch (kind_int)
 			{
-				case SyroTo.CHANGE_BD_RECORD.STRING:
+				case Syroto.CHANGE_BD_RECORD.TEXT:
 					return new OpcValue("Use OPC HDA server", OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
 				default:
 					break;
@@ -1381,9 +1381,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			return new OpcValue(0, OpcQuality.BAD, DateTime.Now);
 		}
 
-		public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, SyroTo.BIG_SOURCE_NAME RecType)
+		public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Syroto.BIG_SOURCE_NAME RecType)
 		{
-			SyroTo.ADMIN_RECORD kind_int;
+			Syroto.ADMIN_RECORD kind_int;
 			iAttr._ArchType = archType;
 			iAttr._bigSourceName = RecType;
 			iAttr._IsArchiveItem = 1;
@@ -1398,7 +1398,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 			if (kind == "Text")
 			{
-				kind_int = SyroTo.ADMIN_RECORD.STRING;
+				kind_int = Syroto.ADMIN_RECORD.TEXT;
 			}
 			else
 			{
@@ -1410,10 +1410,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		}
 		public OpcValue GetOpcValueByItem4AdminEventRecord(ItemAttributesSk321 iAttr)
 		{
-			SyroTo.ADMIN_RECORD kind_int = (SyroTo.ADMIN_RECORD)iAttr._ItemType;
+			Syroto.ADMIN_RECORD kind_int = (Syroto.ADMIN_RECORD)iAttr._ItemType;
 			switch (kind_int)
 			{
-				case SyroTo.ADMIN_RECORD.STRING:
+				case Syroto.ADMIN_RECORD.TEXT:
 					return new OpcValue("Use OPC HDA server", OpcQuality.BAD_COMM_FAILURE, DateTime.Now);
 				default:
 					break;
@@ -1520,7 +1520,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 
 		public void ParseManualManage(DriverItem item, ItemAttributesSk321 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
-			SyroTo.BIG_SOURCE_NAME RecType = SyroTo.BIG_SOURCE_NAME.MANUAL_MANAGE;
+			Syroto.BIG_SOURCE_NAME RecType = Syroto.BIG_SOURCE_NAME.MANUAL_MANAGE;
 			iAttr._ArchType = archType;
 			iAttr._bigSourceName = RecType;
 

@@ -1,7 +1,5 @@
 namespace Torleria.OPC.Generation8.Specon.Sk321
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_321;
 	using InSAT.OPC;
 	using System;
 

@@ -1,7 +1,5 @@
 namespace Torleria.OPC.Generation8.Specon.Sk321
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_321;
 
 	/// <summary>
 	/// Per-item settings for one SK-321 item; the base class holds the driver item passed to the
@@ -21,10 +19,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 		public int _ArchNsFileNum;
 
 		// Тип запрашиваемых архивных данных
-		public CSpeconDevice.SpeconDevice.ARCHIVE_TYPE _ArchType = CSpeconDevice.SpeconDevice.ARCHIVE_TYPE.TYPE_REG_CHANNEL;
+		public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
 
 		// Имя источника для параметров
-		public SyroTo.BIG_SOURCE_NAME _bigSourceName = SyroTo.BIG_SOURCE_NAME.UNKNOWN;
+		public Syroto.BIG_SOURCE_NAME _bigSourceName = Syroto.BIG_SOURCE_NAME.SIZE;
 
 		// Возможность записи
 		public bool _WriteEnable;

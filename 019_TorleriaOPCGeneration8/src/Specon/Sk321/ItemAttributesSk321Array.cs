@@ -2,8 +2,6 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 {
 	using System.Collections;
 	using InSAT.OPC;
-	using CSpeconDevice;
-	using CSpeconDevice_SK_321;
 
 	///<summary> Класс для работы с массивом атрибутов параметров. </summary>
 	internal class ItemAttributesSk321Array

@@ -5,8 +5,6 @@ using Torleria.OPC;
 using Globals;
 using System.Collections.Generic;
 using Torleria.OPC.Generation8.Common;
-using Torleria.DevDrv.CSpecon501DriverBaseNameSpace;
-using Torleria.OPC.Generation8.MBRS.v2;
 
 namespace Torleria.OPC.Generation8.Specon.Sk601
 {
@@ -14,18 +12,18 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
     {
         #region Поля класса
 
-        public JalviVia.CJalviVia _Sk601;
+        public Jalvivia.CJalvivia _Sk601;
         public ItemAttributesSk601Array _attributesArrayAll_Current = new ItemAttributesSk601Array();
-        public ItemAttributesSK601Command[] _ItemAttributesSK601Command_Current = new ItemAttributesSK601Command[(int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL];
+        public ItemAttributesSK601Command[] _ItemAttributesSK601Command_Current = new ItemAttributesSK601Command[(int)ObtaTro.BIG_SOURCE_NAME.SIZE];
         public ItemAttributesSk601Array _attributesArrayAll_Archive = new ItemAttributesSk601Array();
-        public ItemAttributesSK601Command[] _ItemAttributesSK601Command_Archive = new ItemAttributesSK601Command[(int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL];
+        public ItemAttributesSK601Command[] _ItemAttributesSK601Command_Archive = new ItemAttributesSK601Command[(int)ObtaTro.BIG_SOURCE_NAME.SIZE];
         private int _SuccessConnectCnt;    // этот счётчик используется только в GetConnect()
         // _need_read_hda_cmd_immediatelly_cnt предусматривает HistRead, Advise, а также завершающий прогон после, когда в массиве ничего нет
         public ulong _need_read_hda_cmd_immediatelly_cnt;// общий счётчик команд по всем типам HDA, которым нужно чтение с прибора без условий
         public ulong _hda_cmd_cnt;          // общий счётчик команд по всем типам HDA (_need_read_immediatelly_cnt <= _hda_cmd_cnt)
         public ulong _HDACommandsInUse;     // Число elements, в ожидании обработки по всем _cmd_array_hda[] (но только тех, у которых IsHDAMandatoryFinished=0)
         public ulong _subscribed_da_cnt;
-        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL];
+        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)ObtaTro.BIG_SOURCE_NAME.SIZE];
         private int _DAProcessingEnabled = 1;
         private int _HDAProcessingEnabled = 1;
         private int _SubscribeProcessingEnabled = 1;
@@ -223,26 +221,26 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             switch (iAttr._bigSourceName)
             {
-                case JalviVia.BIG_SOURCE_NAME.DEVICES_INFO:
+                case ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO:
                    return GetOpcValueByItem4DeviceInfo(iAttr);
 
                    //переменные 6196 - new
-                case JalviVia.BIG_SOURCE_NAME.MANUAL_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     return GetOpcValueByItem4ManualManage(iAttr);
-                case JalviVia.BIG_SOURCE_NAME.PUSK_OSTANOV_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
                     return GetOpcValueByItem4PuskOstanovManage(iAttr);
-                case JalviVia.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
+                case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
                     return GetOpcValueByItem4AbstractParams(iAttr);
                 
                 // переменные архива
-                case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS:
+                case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                    return GetOpcValueByItem4Record(iAttr);
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
+                case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     return GetOpcValueByItem4ChangeBdRecord(iAttr);
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT:
+                case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     return GetOpcValueByItem4AdminEventRecord(iAttr);
                 default:
                     return null;
@@ -266,14 +264,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             _io.m_IsConnected = _connectionStatus;
 
             _io.m_NetNum = (Byte)_NetAddress;
-            // The protocol starts as binary; GetConnect later replaces it with the configured
+            // The protocol starts as Modbus RTU; GetConnect later replaces it with the configured
             // _ProtocolType.
-            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.binary;
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
             _io.m_pService = _Services;
             _io.m_pSendQueryTo = TransmitBuffer;
 
-            _Sk601 = new JalviVia.CJalviVia(_io);
+            _Sk601 = new Jalvivia.CJalvivia(_io);
         }
 
         #endregion
@@ -293,7 +291,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         }
 
         //new
-        public int ReReadDataGroupByType(JalviVia.BIG_SOURCE_NAME type)
+        public int ReReadDataGroupByType(ObtaTro.BIG_SOURCE_NAME type)
         {
             // Control and command groups cannot be re-read and report success, so a write to them
             // is not failed by the read-back that follows.
@@ -301,22 +299,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             switch (type)
             {
-                case JalviVia.BIG_SOURCE_NAME.SPECON_CONTROL:
+                case ObtaTro.BIG_SOURCE_NAME.CONNECTION_PARAMS:
                     lResult = 1;
                     break;
-                case JalviVia.BIG_SOURCE_NAME.MANUAL_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     lResult = 1;
                     break;
-                case JalviVia.BIG_SOURCE_NAME.PUSK_OSTANOV_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
                     lResult = 1;
                     break;
-                case JalviVia.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
+                case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
                     lResult = 1;
                     break;
-                case JalviVia.BIG_SOURCE_NAME.DEVICES_INFO:
+                case ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO:
                     lResult = ReadVersionInfo();
                     break;
-                case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                     lResult = ReadCurrentRecordClassicModbus();
                     break;
                    
@@ -340,7 +338,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             // A group is polled only when it has items and a non-zero minimum interval, which
             // SortItemAttributesByCommand sets from subscriptions.
-            for (i = 0; i < (int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL; i++)
+            for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
                 if (_ItemAttributesSK601Command_Current[i]._MinInterval != TimeSpan.Zero && _ItemAttributesSK601Command_Current[i]._AttributesArray.GetCount() > 0)
                 {
                     TimeSpan time = DateTime.Now - _ItemAttributesSK601Command_Current[i]._LastTime;
@@ -351,10 +349,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                         int lResult = 1;
                         // Only the current record is actually read here; other subscribed groups
                         // just have their time stamp advanced.
-                        switch ((JalviVia.BIG_SOURCE_NAME)i)
+                        switch ((ObtaTro.BIG_SOURCE_NAME)i)
                         {
-                            case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
-                                lResult = ReReadDataGroupByType((JalviVia.BIG_SOURCE_NAME)i);
+                            case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+                                lResult = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
                                 break;
 
                             default:
@@ -390,7 +388,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             
             // Each group is handled by itself: all pending writes for it go out together, then all
             // pending reads.
-            for (i = 0; i < (int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL; i++)
+            for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
             {
                 ClientCommandArray read_cmd_array = new ClientCommandArray();
                 ClientCommandArray write_cmd_array = new ClientCommandArray();
@@ -465,14 +463,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                     if (val_to_write_ok_cnt > 0)
                     {
                         lResult = 1;
-                        lResult = WriteDataGroupByType((JalviVia.BIG_SOURCE_NAME)i);
+                        lResult = WriteDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
                         if (lResult > 0)
                         {
                             // After a write the group is read back and copied to the published
                             // structures, so clients see the device state; a failed read-back also
                             // fails the write.
-                            lResult = ReReadDataGroupByType((JalviVia.BIG_SOURCE_NAME)i);
-                            CopyStructsByType((JalviVia.BIG_SOURCE_NAME)i);
+                            lResult = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
+                            CopyStructsByType((ObtaTro.BIG_SOURCE_NAME)i);
                         }
 
                         // Every staged command in the group gets one shared result from the group
@@ -494,7 +492,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                 {
                     int my_result_code;
                     lResult = 1;
-                    lResult = ReReadDataGroupByType((JalviVia.BIG_SOURCE_NAME)i);
+                    lResult = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
                     // One device read answers every pending read command of the group with the
                     // same result.
                     my_result_code = lResult > 0 ? 0 : unchecked((int)0x80004005);
@@ -519,7 +517,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         }
 
 
-        public int WriteDataGroupByType(JalviVia.BIG_SOURCE_NAME type)
+        public int WriteDataGroupByType(ObtaTro.BIG_SOURCE_NAME type)
         {
             // Only the three command groups can be written; any other group is logged and fails.
             int lResult = 0;
@@ -527,13 +525,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             switch (type)
             {
                 
-                case JalviVia.BIG_SOURCE_NAME.MANUAL_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     lResult = WriteManualManage();
                     break;
-                case JalviVia.BIG_SOURCE_NAME.PUSK_OSTANOV_MANAGE:
+                case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
                     lResult = WritePuskOstanovManage();
                     break;
-                case JalviVia.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
+                case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
                     lResult = WriteAbstractParams();
                     break;
                 default:
@@ -544,7 +542,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             return lResult;
         }
 
-        public int CopyStructsByType(JalviVia.BIG_SOURCE_NAME type)
+        public int CopyStructsByType(ObtaTro.BIG_SOURCE_NAME type)
         {
             return _Sk601.CopyStructsByType(type);
         }
@@ -595,23 +593,23 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                     else
                         _NetAddress = (int)prop.Value;
 
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.SPECON_CONTROL;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 0;
                     break;
                 case "ModemConnected":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.SPECON_CONTROL;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 1;
                     break; // 2 - если связь установлена через модем
                 case "Ready4Disconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.SPECON_CONTROL;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 1;
                     break;
                 case "CanDisconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.SPECON_CONTROL;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 3;
                     break;
                 default: // Проверка существования переменной в сервере: не имеет смысла, т.к. заранее известен верный вариант iTagIdentification == OPC.IAttr.AD_ATTR   
@@ -627,69 +625,69 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                     if (str.StartsWith("AllVariables.DeviceInfo."))
                     {
                         str = str.Replace("AllVariables.DeviceInfo.", "");
-                        ParseDeviceInfo(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                        ParseDeviceInfo(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.Bounds);
                     }
                     //переменные 6196 - new
                     else if (str.StartsWith("AllVariables.ManualManage."))
                     {
                         str = str.Replace("AllVariables.ManualManage.", "");
-                        ParseManualManage(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                        ParseManualManage(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.Bounds);
                     }
                     else if (str.StartsWith("AllVariables.PuskOstanovManage."))
                     {
                         str = str.Replace("AllVariables.PuskOstanovManage.", "");
-                        ParsePuskOstanovManage(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                        ParsePuskOstanovManage(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.Bounds);
                     }
                     else if (str.StartsWith("AllVariables.AbstractParams."))
                     {
                         str = str.Replace("AllVariables.AbstractParams.", "");
-                        ParseAbstractParams(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                        ParseAbstractParams(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.Bounds);
                     }
                     // Архивные переменные
                     else if (str.StartsWith("AllVariables.Record."))
                     {
                         // Defaults get overwritten by every branch that does not throw.
-                        SpeconDevice.ARCHIVE_TYPE ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
+                        SpeconDevice.ARCHIVE_TYPE ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 
-                        JalviVia.BIG_SOURCE_NAME RecType = JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL;
+                        ObtaTro.BIG_SOURCE_NAME RecType = ObtaTro.BIG_SOURCE_NAME.SIZE;
 
                         str = str.Replace("AllVariables.Record.", "");
 
                        if (str.StartsWith("Current."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                            RecType = JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD;
                             str = str.Replace("Current.", "");
                         }             
                         else if (str.StartsWith("ArchiveCurrent."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
-                            RecType = JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                             str = str.Replace("ArchiveCurrent.", "");
                         }    
 
                         else if (str.StartsWith("ArchiveRegister."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
-                            RecType = JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD;
                             str = str.Replace("ArchiveRegister.", "");
                         }
                         else if (str.StartsWith("ArchiveChangeBD."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
-                            RecType = JalviVia.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                             str = str.Replace("ArchiveChangeBD.", "");
                         }
                         else if (str.StartsWith("ArchiveAdminEvent."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
-                            RecType = JalviVia.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                             str = str.Replace("ArchiveAdminEvent.", "");
                         }
                         else if (str.StartsWith("ArchiveNs."))
                         {
-                            ArchType = SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER;
-                            RecType = JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS;
+                            ArchType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                            RecType = ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                             str = str.Replace("ArchiveNs.", "");
 
                             int idx = str.IndexOf(".");
@@ -711,16 +709,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
                         switch (RecType)
                         {
-                            case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
-                            case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                            case JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                            case JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS:
+                            case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+                            case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                            case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                            case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                                 ParseRecord(item, iAttr, str, ArchType, RecType);
                                 break;
-                            case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
+                            case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                                 ParseChangeBdRecord(item, iAttr, str, ArchType, RecType);
                                 break;
-                            case JalviVia.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT:
+                            case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                                 ParseAdminEventRecord(item, iAttr, str, ArchType, RecType);
                                 break;
                             default:
@@ -734,7 +732,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             // Items are split by archive type: ARCH_REGISTER items go to the HDA set, all others
             // to the current set.
-            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCH_REGISTER)
+            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
                 _attributesArrayAll_Archive.Add(iAttr);
             else
                 _attributesArrayAll_Current.Add(iAttr);
@@ -754,7 +752,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             ItemAttributesSk601 iAttr = (ItemAttributesSk601)item._iAttr;
 
             // Only current-type items can be read directly; archive items are served through HDA.
-            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.CURRENT)
+            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
                 return 0;
 
             return 1;
@@ -780,7 +778,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         {
             // Все переменные, читаемые здесь - постоянные
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.DEVICES_INFO;
+            iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO;
 
             IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)
@@ -818,7 +816,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         public void SortItemAttributesByCommand(ItemAttributesSk601Array arrayAll, ItemAttributesSK601Command[] ItemAttributesSK601Command, int CheckSubscribePeriod)
         {
             int i;
-            int count = (int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL;
+            int count = (int)ObtaTro.BIG_SOURCE_NAME.SIZE;
 
             for (i = 0; i < count; i++)
                 ItemAttributesSK601Command[i].Clear();
@@ -833,7 +831,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                 ItemAttributesSk601 iAttr = arrayAll.GetAt(i);
                 // MAX_INDEX_VAL means an item with no group; it is left out, which also keeps the
                 // index inside the array.
-                if (iAttr._bigSourceName != JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL)
+                if (iAttr._bigSourceName != ObtaTro.BIG_SOURCE_NAME.SIZE)
                 {
                     ItemAttributesSK601Command[(int)iAttr._bigSourceName]._AttributesArray.Add(iAttr);
                     if (CheckSubscribePeriod > 0 && iAttr._DriverItem._ParentSubscribePeriod != TimeSpan.Zero)
@@ -888,7 +886,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         }
 
         //новый 
-        public void ParseRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, JalviVia.BIG_SOURCE_NAME RecType)
+        public void ParseRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, ObtaTro.BIG_SOURCE_NAME RecType)
         {
             
             iAttr._ArchType = archType;
@@ -896,13 +894,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             switch (RecType)
             {
-                case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                     iAttr._IsArchiveItem = 0;
                     break;
 
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS:
+                case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     iAttr._IsArchiveItem = 1;
                     break;
             };
@@ -985,7 +983,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                 BitNum = Int32.Parse(InBitNumber) - 1;
                 // Inputs and outputs are flattened into one index: with m_MaxInOutItemsCnt = 16,
                 // file 2 bit 3 gives 1*16 + 2 = 18.
-                iAttr._ItemNumber = InFileNum * JalviVia.CJalviVia.m_MaxInOutItemsCnt + BitNum;
+                iAttr._ItemNumber = InFileNum * Jalvivia.CJalvivia.m_MaxInOutItemsCnt + BitNum;
 
             }
 
@@ -1051,11 +1049,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         {
             switch (iAttr._bigSourceName)
             {
-                case JalviVia.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                     return _Sk601.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS: // Это и есть "PassiveValue". "USE_OPC_HDA_SERVER" передаётся в ret_val.m_Value
+                case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD: // Это и есть "PassiveValue". "USE_OPC_HDA_SERVER" передаётся в ret_val.m_Value
                     // The Good | Uncertain_LastUsableValue quality goes with a marker string; the
                     // real data comes from the HDA interface.
                     return new OpcValue("Use OPC HDA server", OpcQuality.Good | OpcQuality.Uncertain_LastUsableValue, DateTime.Now);
@@ -1123,7 +1121,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             HDAParamsResult.m_FileNo = 0;
             HDAParamsResult.m_RecNo = 0;
 
-            for (i = 0; i < (int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL; i++)
+            for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
             {
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                 {
@@ -1185,13 +1183,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
             switch (iAttr._bigSourceName)
             {
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT:
+                case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+                case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     HDAParams.m_FileNo = 0; // Главный циклический буфер
                     break;
-                case JalviVia.BIG_SOURCE_NAME.ARCHIVE_NS:
+                case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     HDAParams.m_FileNo = (UInt16)iAttr._ArchNsFileNum;
                     break;
                 // Any group that is not an archive needs no read and no update.
@@ -1266,7 +1264,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         }
 
 
-        public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, JalviVia.BIG_SOURCE_NAME RecType)
+        public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, ObtaTro.BIG_SOURCE_NAME RecType)
         {
             // Все переменные, читаемые здесь - архивные
             iAttr._ArchType = archType;
@@ -1288,8 +1286,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
         public OpcValue GetOpcValueByItem4ChangeBdRecord(ItemAttributesSk601 iAttr)
         {
-            JalviVia.CHANGE_BD_RECORD type = (JalviVia.CHANGE_BD_RECORD)iAttr._ItemType;
-            if (type == JalviVia.CHANGE_BD_RECORD.CBR_TEXT)
+            ObtaTro.CHANGE_BD_RECORD type = (ObtaTro.CHANGE_BD_RECORD)iAttr._ItemType;
+            if (type == ObtaTro.CHANGE_BD_RECORD.TEXT)
             {
                 return new OpcValue("Use OPC HDA server", OpcQuality.Good | OpcQuality.Uncertain_LastUsableValue, DateTime.Now);
             }
@@ -1297,7 +1295,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                 return new OpcValue(0, OpcQuality.Bad, DateTime.Now);
         }
 
-        public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, JalviVia.BIG_SOURCE_NAME RecType)
+        public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk601 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, ObtaTro.BIG_SOURCE_NAME RecType)
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
@@ -1318,8 +1316,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
         public OpcValue GetOpcValueByItem4AdminEventRecord(ItemAttributesSk601 iAttr)
         {
-            JalviVia.ADMIN_RECORD type = (JalviVia.ADMIN_RECORD)iAttr._ItemType;
-            if (type == JalviVia.ADMIN_RECORD.AR_TEXT)
+            ObtaTro.ADMIN_RECORD type = (ObtaTro.ADMIN_RECORD)iAttr._ItemType;
+            if (type == ObtaTro.ADMIN_RECORD.TEXT)
             {
                 return new OpcValue("Use OPC HDA server", OpcQuality.Good | OpcQuality.Uncertain_LastUsableValue, DateTime.Now);
             }
@@ -1340,7 +1338,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             _hda_cmd_cnt = 0;
 
 
-            for (i = 0; i < (int)JalviVia.BIG_SOURCE_NAME.MAX_INDEX_VAL; i++)
+            for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
             {
                 _cmd_array_hda[i].Clear();
                 for (j = 0; j < _ItemAttributesSK601Command_Archive[i]._AttributesArray.GetCount(); j++)
@@ -1433,7 +1431,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         {
             // Все переменные, читаемые здесь - постоянные
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.MANUAL_MANAGE;
+            iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE;
 
             IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)
@@ -1483,7 +1481,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         {
             // Все переменные, читаемые здесь - постоянные
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.PUSK_OSTANOV_MANAGE;
+            iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE;
 
             IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)
@@ -1528,7 +1526,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
         {
             // Все переменные, читаемые здесь - постоянные
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = JalviVia.BIG_SOURCE_NAME.ABSTRACT_PARAMS;
+            iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS;
 
             IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)

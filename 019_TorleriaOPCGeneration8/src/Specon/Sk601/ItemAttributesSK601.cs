@@ -11,10 +11,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 	/// </summary>
 	internal class ItemAttributesSk601 : ItemAttributes
 	{
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.AT_HOUR;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public int    _ItemType;
         public int    _ItemNumber;
-        public JalviVia.BIG_SOURCE_NAME _bigSourceName = (JalviVia.BIG_SOURCE_NAME)0xB;
+        public ObtaTro.BIG_SOURCE_NAME _bigSourceName = (ObtaTro.BIG_SOURCE_NAME)0xB;
 		public int    _ArchNsFileNum;			// Номер расходного файла для опроса текущего буфера или для прочтения сети
 		public bool   _WriteEnable;
 		public object _value;
