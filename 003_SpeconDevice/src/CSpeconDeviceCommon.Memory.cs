@@ -9,7 +9,7 @@ namespace SpeconDevice
 {
     /// <summary>
     /// The reads and archive handling every Specon device shares. What differs between the devices
-    /// (their TSpeconMap, buffers, value groups, banks and record decoding) comes from the derived
+    /// (their TSpeconMap, buffers, value groups and banks) comes from the derived
     /// class. Each Read* returns 1 when done and 0 when the device gave no valid answer.
     /// </summary>
     public abstract unsafe partial class CSpeconDeviceCommon
@@ -26,8 +26,6 @@ namespace SpeconDevice
         protected abstract COPCValueArray[] DeviceInfoValues { get; }
         protected abstract COPCValueArray[] CurrentRecordValues { get; }
         protected abstract IArchiveRecordBank GetBank(int ArchiveNo);
-        /// <summary>The value of the request's item in an archive record.</summary>
-        protected abstract OpcValue CalcOpcValueByItem4Archive(THDAParams p, byte* pRecord);
 
         public void CopyAllData()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.InteropServices;
 using TChrono = Vkt8.TChrono;
 
 namespace SpeconDevice
@@ -65,5 +66,24 @@ namespace SpeconDevice
         public int[] m_EventRecord;
         /// <summary>Records in the window of each data archive, and of each event archive.</summary>
         public int m_RecordCnt, m_EventCnt;
+        /// <summary>Item counts of the record's own u32 groups (RECORD after COMMON), back to back from byte 868.</summary>
+        public int[] m_Groups;
+    }
+
+    /// <summary>The groups every Specon record starts with (RECORD WORK_CHRONO .. COMMON); numbers are 32-bit.</summary>
+    [StructLayout(LayoutKind.Explicit, Size = 868)]
+    public unsafe struct TSpeconRecord
+    {
+    [FieldOffset(0)] public TChrono m_Chrono;
+    [FieldOffset(8)] public fixed float m_AnalogParams[64];
+    /// <summary>1680 situation bits in 54 parts.</summary>
+    [FieldOffset(264)] public fixed uint m_AvarPredSit[54];
+    [FieldOffset(480)] public uint m_SysSostNumber;
+    [FieldOffset(484)] public fixed sbyte m_SysSostString[32];
+    /// <summary>10 modules × 2 parts (36 bits used of each module's 64).</summary>
+    [FieldOffset(516)] public fixed uint m_SostInputs[20];
+    [FieldOffset(596)] public fixed uint m_SostOutputs[20];
+    /// <summary>Cause of alarm, blocked protection, operator: 64 characters each.</summary>
+    [FieldOffset(676)] public fixed sbyte m_Common[192];
     }
 }
