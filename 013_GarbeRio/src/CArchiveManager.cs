@@ -36,6 +36,19 @@ namespace GarbeRio
             }
         }
 
+        /// <summary>The bank of archive ArchiveNo (CSpeconDeviceCommon.GetArchiveNo).</summary>
+        public SpeconDevice.IArchiveRecordBank GetBank(int ArchiveNo)
+        {
+            switch (ArchiveNo)
+            {
+                case 0: return this.m_pCurrentArchive;
+                case 1: return this.m_pArchiveRegister;
+                case 2: return this.m_pArchiveChangeBd;
+                case 3: return this.m_pArchiveAdminEvent;
+                default: return this.m_pArchiveNsArray[ArchiveNo - 4];
+            }
+        }
+
         private unsafe void ReleaseArchives()
         {
             Module1.delete(this.m_pCurrentRecord);

@@ -78,14 +78,7 @@ namespace GarbeRio
 
         protected override IArchiveRecordBank GetBank(int ArchiveNo)
         {
-            switch (ArchiveNo)
-            {
-                case 0: return this.m_pArchiveManager.m_pCurrentArchive;
-                case 1: return this.m_pArchiveManager.m_pArchiveRegister;
-                case 2: return this.m_pArchiveManager.m_pArchiveChangeBd;
-                case 3: return this.m_pArchiveManager.m_pArchiveAdminEvent;
-                default: return this.m_pArchiveManager.m_pArchiveNsArray[ArchiveNo - 4];
-            }
+            return this.m_pArchiveManager.GetBank(ArchiveNo);
         }
     }
 }

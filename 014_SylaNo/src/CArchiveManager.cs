@@ -1,12 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using CGeneration8Common;
-using CMitetroArchiveTolkoCurr;
-using CMitetroRecArch;
-using CMitetroArchiveDefines;
-using MitetroDeviceSk;
-using CMitetroDevice;
-using CMitetroArchiveWorkingGroup;
+using GarbeRio;
+using TChrono = Vkt8.TChrono;
 
 namespace SylaNo
 {
@@ -48,6 +44,35 @@ namespace SylaNo
         public CArchiveChangeBdRecordBank m_pArchiveChangeBd;
         public CArchiveAdminEventRecordBank m_pArchiveAdminEvent;
         public CArchiveRecordBank[] m_pArchiveNsArray;
+        /// <summary>
+        /// The banks are the SK-264's (its records are the SK-290's), as many records as the
+        /// device's archive windows (CSylaNo.s_Map); the current record starts zeroed.
+        /// </summary>
+        public unsafe CArchiveManager()
+        {
+            m_pCurrentRecord = (TModbusDataRecord_SK290*)Module1.memset(Module1.@new(0x5e8), 0, 0x5e8);
+            m_pCurrentArchive = new CArchiveRecordBank(CSylaNo.s_Map.m_RecordCnt);
+            m_pArchiveRegister = new CArchiveRecordBank(CSylaNo.s_Map.m_RecordCnt);
+            m_pArchiveChangeBd = new CArchiveChangeBdRecordBank(CSylaNo.s_Map.m_EventCnt);
+            m_pArchiveAdminEvent = new CArchiveAdminEventRecordBank(CSylaNo.s_Map.m_EventCnt);
+            m_pArchiveNsArray = new CArchiveRecordBank[10];
+            for (int i = 0; i < 10; i++)
+            {
+                m_pArchiveNsArray[i] = new CArchiveRecordBank(CSylaNo.s_Map.m_RecordCnt);
+            }
+        }
+        /// <summary>The bank of archive ArchiveNo (CSpeconDeviceCommon.GetArchiveNo).</summary>
+        public SpeconDevice.IArchiveRecordBank GetBank(int ArchiveNo)
+        {
+            switch (ArchiveNo)
+            {
+                case 0: return m_pCurrentArchive;
+                case 1: return m_pArchiveRegister;
+                case 2: return m_pArchiveChangeBd;
+                case 3: return m_pArchiveAdminEvent;
+                default: return m_pArchiveNsArray[ArchiveNo - 4];
+            }
+        }
         private unsafe void ReleaseArchives()
         {
             // The current record is native memory, so it is released through Module1.delete rather

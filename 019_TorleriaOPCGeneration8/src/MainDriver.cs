@@ -62,6 +62,12 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK264_Device:
                     device = new Specon.Sk264.Generation8_Sk264_Device(options, this, callback, _Services, ProgTypes.SK264);
                     break;
+                case KindDevices.KindSK360_Device:
+                    device = new Specon.Sk360.Generation8_Sk360_Device(options, this, callback, _Services, ProgTypes.SK360);
+                    break;
+                case KindDevices.KindSK290_Device:
+                    device = new Specon.Sk290.Generation8_Sk290_Device(options, this, callback, _Services, ProgTypes.SK290);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -7,7 +7,7 @@ using InSAT.MasterOpc.Common;
 
 using Torleria.OPC.Generation8.Common;
 
-using Torleria.OPC.Generation8.SylaNo;
+using SylaNo;
      
 namespace Torleria.OPC.Generation8.Specon.Sk290
 {
@@ -290,7 +290,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
             _io.m_NetNum = (byte)_NetAddress;
             // The protocol is fixed to Modbus here; GetConnect overwrites it with _ProtocolType
             // before every connection attempt.
-            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.ProtMODBUS;
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
             _io.m_pService = this._Services;
             // Outgoing Modbus frames are routed through TransmitBuffer of this device.
@@ -636,25 +636,25 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                     }
 
 
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.always_current;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     iAttr._bigSourceName = BIG_SOURCE_NAME.ConnectionInfo;
                     iAttr._ItemType = (int)CONNECTION_INFO.C_STR;
                     break;
 
                 case "ModemConnected":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.always_current;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     iAttr._bigSourceName = BIG_SOURCE_NAME.ConnectionInfo;
                     iAttr._ItemType = (int)CONNECTION_INFO.C_MODEM_CONNECTED;            
                     break;
 
                 case "Ready4Disconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.always_current;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     iAttr._bigSourceName = BIG_SOURCE_NAME.ConnectionInfo;
                     iAttr._ItemType = (int)CONNECTION_INFO.C_MODEM_CONNECTED;            
                     break;
 
                 case "CanDisconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.always_current;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                     iAttr._bigSourceName = BIG_SOURCE_NAME.ConnectionInfo;
                     iAttr._ItemType = (int)CONNECTION_INFO.C_CAN_DISCONNECT;            
                     break;
@@ -683,47 +683,47 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                     if (str.StartsWith("AllVariables.DeviceInfo."))
                     {
                         str = str.Replace("AllVariables.DeviceInfo.", "");
-                        ParseDeviceInfo(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.always_current);
+                        ParseDeviceInfo(item, iAttr, str, SpeconDevice.ARCHIVE_TYPE.Bounds);
                     }
                     else
                         if (str.StartsWith("AllVariables.Record."))
                         {
-                            archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                            archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                             RecType = BIG_SOURCE_NAME.UndefinedSource;
 
                             
                             str = str.Replace("AllVariables.Record.", "");
                             if (str.StartsWith("Current."))
                             {
-                                archType = SpeconDevice.ARCHIVE_TYPE.always_current;
+                                archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                                 RecType = BIG_SOURCE_NAME.CurrentRecord;
                                 str = str.Replace("Current.", "");
                             }
                             else
                                 if (str.StartsWith("ArchiveCurrent."))
                                 {
-                                    archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                     RecType = BIG_SOURCE_NAME.ArchiveCurrent;
                                     str = str.Replace("ArchiveCurrent.", "");
                                 }
                                 else
                                     if (str.StartsWith("ArchiveRegister."))
                                     {
-                                        archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                         RecType = BIG_SOURCE_NAME.ArchiveRegister;
                                         str = str.Replace("ArchiveRegister.", "");
                                     }                                    
                                     else
                                         if (str.StartsWith("ArchiveChangeBD."))
                                         {
-                                            archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                                            archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                             RecType = BIG_SOURCE_NAME.ArchiveChangeBD;
                                             str = str.Replace("ArchiveChangeBD.", "");
                                         }
                                         else
                                             if (str.StartsWith("ArchiveAdminEvent."))
                                             {
-                                                archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                                                archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                                 RecType = BIG_SOURCE_NAME.ArchiveAdminEvent;
                                                 str = str.Replace("ArchiveAdminEvent.", "");
                                             }
@@ -733,7 +733,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                                                     int dot_indx = -1;
                                                     string file_num;
 
-                                                    archType = SpeconDevice.ARCHIVE_TYPE.from_archive;
+                                                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
                                                     RecType = BIG_SOURCE_NAME.ArchiveNS;
                                                     str = str.Replace("ArchiveNs.", "");
                                                     
@@ -793,7 +793,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
 
             // Items are split by archive type: from_archive items serve HDA requests, all others
             // are polled as current data.
-            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.from_archive)
+            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
             {
                 _attributesArrayAll_Archive.Add(iAttr);
             }
@@ -815,7 +815,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
             ItemAttributesSk290 iAttr = (ItemAttributesSk290)item._iAttr;
 
             // Only always-current items can be read directly; archive items return 0.
-            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.always_current)
+            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
             {
                 return 0;
             }

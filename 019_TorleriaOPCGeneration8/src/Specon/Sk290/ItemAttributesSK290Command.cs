@@ -1,7 +1,7 @@
 namespace Torleria.OPC.Generation8.Specon.Sk290
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_290;
+	using SpeconDevice;
+	using SylaNo;
 	using InSAT.OPC;
 	using System;
 

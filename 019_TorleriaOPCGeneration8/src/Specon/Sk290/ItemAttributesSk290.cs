@@ -1,7 +1,7 @@
 namespace Torleria.OPC.Generation8.Specon.Sk290
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_290;
+	using SpeconDevice;
+	using SylaNo;
 
 	/// <summary>
 	/// Per-item settings for one SK-290 item; the base class holds the driver item passed to the
@@ -21,10 +21,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
 		public int _ArchNsFileNum;
 
 		// Тип запрашиваемых архивных данных
-		public CSpeconDevice.SpeconDevice.ARCHIVE_TYPE _ArchType = CSpeconDevice.SpeconDevice.ARCHIVE_TYPE.TYPE_REG_CHANNEL;
+		public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
 
 		// Имя источника для параметров
-		public SylaNo.BIG_SOURCE_NAME _bigSourceName = SylaNo.BIG_SOURCE_NAME.UNKNOWN;
+		public SylaNo.BIG_SOURCE_NAME _bigSourceName = SylaNo.BIG_SOURCE_NAME.UndefinedSource;
 
 		// Возможность записи
 		public bool _WriteEnable;

@@ -2,8 +2,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
 {
 	using System.Collections;
 	using InSAT.OPC;
-	using CSpeconDevice;
-	using CSpeconDevice_SK_290;
+	using SpeconDevice;
+	using SylaNo;
 
 	///<summary> Класс для работы с массивом атрибутов параметров. </summary>
 	internal class ItemAttributesSk290Array

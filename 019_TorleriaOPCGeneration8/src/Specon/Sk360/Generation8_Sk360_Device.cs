@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using Globals.CModbusManager;
+using static Globals.CModbusManager;
 using InSAT.OPC;
 using InSAT.MasterOpc.Common;
-using MetaDataItem;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk360
 {
@@ -233,7 +233,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 		_io.m_NetNum = (byte)_NetAddress;
 		// Starts as Modbus RTU master; GetConnect overwrites the protocol, Modbus type and net
 		// address before every connect attempt.
-		_io.m_ProtocolType = TProtocolType.PROT_MODBUS_MASTER_RTU;
+		_io.m_ProtocolType = TProtocolType.MODBUS_RTU;
 		_io.m_ModbusType = _ModbusType;
 		_io.m_pService = (IServices)_Services;
 		_io.m_pSendQueryTo = new SendQueryTo(TransmitBuffer);
@@ -396,11 +396,11 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 					// A result of -1 completes the command with S_OK without sending anything to
 					// the device.
 					case -1:	/*только чтение*/
-							clientCmdWrittenArray.GetAt(p)._result_code = (int)opc_result_code.S_OK;
+							clientCmdWrittenArray.GetAt(p)._result_code = (int)OPCError.S_OK;
 							clientCmdWrittenArray.GetAt(p)._is_ready = true;
 							break;
 					case 0:		/*какая-то ошибка*/
-							clientCmdWrittenArray.GetAt(p)._result_code = (int)opc_result_code.E_FAIL;
+							clientCmdWrittenArray.GetAt(p)._result_code = (int)OPCError.E_FAIL;
 							clientCmdWrittenArray.GetAt(p)._is_ready = true;
 							break;
 					case 1:		/*все ОК*/
@@ -426,7 +426,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 						CopyStructsByType((BIG_SOURCE_NAME)i2);
 					}
 					
-					cmd_result_code = res > 0 ? (int)opc_result_code.S_OK : (int)opc_result_code.E_FAIL;
+					cmd_result_code = res > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
 					for(p = 0; p < clientCmdWrittenArray.GetCount(); p++)
 					{
 						ClientCommand cmd = clientCmdWrittenArray.GetAt(p);
@@ -444,7 +444,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 				// A single reread answers every pending direct read of this source with the same
 				// result code.
 				res = ReReadDataGroupByType((BIG_SOURCE_NAME)i2);
-				cmd_result_code = res > 0 ? (int)opc_result_code.S_OK : (int)opc_result_code.E_FAIL;
+				cmd_result_code = res > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
 				for(int p = 0; p < clientCmdReadArray.GetCount(); p++)
 				{
 					ClientCommand cmd = clientCmdReadArray.GetAt(p);
@@ -530,14 +530,14 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 				{
 					new UserException(string.Format("Некорректное значение свойства 'Сетевой адрес' переменной 'Канал связи'!"), _Services);
 				}
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = SpeconDeviceSk360.BIG_SOURCE_NAME.CONNECTION;
 				iAttr._ItemType = (int)SKV.CONNECTION_ItemType.CONNECTION_STATUS;
 				break;
 			}
 		case "ModemConnected":
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = SpeconDeviceSk360.BIG_SOURCE_NAME.CONNECTION;
 				iAttr._ItemType = (int)SKV.CONNECTION_ItemType.CONNECTED_FLAG;
 				break;
@@ -545,14 +545,14 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 		// This kind is mapped to the same CONNECTED_FLAG item type as "ModemConnected".
 		case "Ready4Disconnect":
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = SpeconDeviceSk360.BIG_SOURCE_NAME.CONNECTION;
 				iAttr._ItemType = (int)SKV.CONNECTION_ItemType.CONNECTED_FLAG;
 				break;
 			}
 		case "CanDisconnect":
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = SpeconDeviceSk360.BIG_SOURCE_NAME.CONNECTION;
 				iAttr._ItemType = (int)SKV.CONNECTION_ItemType.READY4DOWN_FLAG;
 				break;
@@ -582,50 +582,50 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 				if(kind.StartsWith("AllVariables.DeviceInfo."))
 				{
 					kind = kind.Replace("AllVariables.DeviceInfo.", "");
-					ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE);
+					ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 				}
 				else if(kind.StartsWith("AllVariables.Record."))
 				{
 					// Record items default to the archive list; only the "Current." branch
 					// switches them to the current list.
-					SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+					SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 					SpeconDeviceSk360.BIG_SOURCE_NAME type = SpeconDeviceSk360.BIG_SOURCE_NAME.NO_SOURCE;
 
 					kind = kind.Replace("AllVariables.Record.", "");
 
 					if(kind.StartsWith("Current."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_CURRENT;
 						kind = kind.Replace("Current.", "");
 					}
 					else if(kind.StartsWith("ArchiveCurrent."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_ARCHIVE;
 						kind = kind.Replace("ArchiveCurrent.", "");
 					}
 					else if(kind.StartsWith("ArchiveRegister."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_REGISTRATION;
 						kind = kind.Replace("ArchiveRegister.", "");
 					}
 					else if(kind.StartsWith("ArchiveChangeBD."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_CHANGE_BD;
 						kind = kind.Replace("ArchiveChangeBD.", "");
 					}
 					else if(kind.StartsWith("ArchiveAdminEvent."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_ADMIN_EVENT;
 						kind = kind.Replace("ArchiveAdminEvent.", "");
 					}
 					else if(kind.StartsWith("ArchiveNs."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
 						type = SpeconDeviceSk360.BIG_SOURCE_NAME.RECORD_NS;
 						kind = kind.Replace("ArchiveNs.", "");
 
@@ -669,7 +669,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 		}
 		// The archive type chosen while parsing decides which of the two lists the item joins and
 		// so whether the HDA path or the DA path serves it.
-		if(iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.IS_MODBUS_ARCHVE)
+		if(iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
 		{
 			_attributesArrayAll_Archive.Add(iAttr);
 		}
@@ -689,7 +689,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 	{  
 		ItemAttributesSk360 iAttr = (ItemAttributesSk360)item._iAttr;
 		// Archive items cannot be read directly and report 0.
-		if(iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.NO_ARCHIVE) return 0;
+		if(iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds) return 0;
 		return 1;
 	}
 	/* * * * * * * * * * * * * * * * * * * * * * * * * * * * * 
@@ -863,7 +863,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
             case BIG_SOURCE_NAME.RECORD_NS:
 				// Only the current record counts as a non-archive item; the three archive record
 				// types are marked as archive items.
-				iAttr._IsArchiveItem = (RecType == BIG_SOURCE_NAME.RECORD_CURRENT) ? 0 : 1;
+				iAttr._IsArchiveItem = (byte)((RecType == BIG_SOURCE_NAME.RECORD_CURRENT) ? 0 : 1);
 				break;
 		}
 		IProperty prop = item._options.Properties.Find("Interval");
@@ -1079,7 +1079,7 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
         item_params.m_pOPCValues = new System.Collections.ArrayList();
 		item_params.m_StartTime = cmd._startTime;
 		item_params.m_EndTime = cmd._endTime;
-		item_params.m_ArchType = 0;		
+		item_params.m_ArchType = (ushort)iAttr._bigSourceName;		
 		item_params.m_FileNo = 0;
 		item_params.m_RecNo = 0;
 		item_params.m_iType = iAttr._ItemType;

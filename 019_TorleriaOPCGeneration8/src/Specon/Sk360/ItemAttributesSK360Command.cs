@@ -1,7 +1,7 @@
 namespace Torleria.OPC.Generation8.Specon.Sk360
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_360;
+	using SpeconDevice;
+	using SpeconDeviceSk360;
 	using InSAT.OPC;
 	using System;
 

@@ -1,7 +1,7 @@
 namespace Torleria.OPC.Generation8.Specon.Sk360
 {
-	using CSpeconDevice;
-	using CSpeconDevice_SK_360;
+	using SpeconDevice;
+	using SpeconDeviceSk360;
 
 	/// <summary>
 	/// Per-item settings for one SK-360 item; the base class holds the driver item passed to the
@@ -21,7 +21,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk360
 		public int _ArchNsFileNum;
 
 		// Тип запрашиваемых архивных данных
-		public CSpeconDevice.SpeconDevice.ARCHIVE_TYPE _ArchType = CSpeconDevice.SpeconDevice.ARCHIVE_TYPE.TYPE_REG_CHANNEL;
+		public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
 
 		// Имя источника для параметров
 		public SpeconDeviceSk360.BIG_SOURCE_NAME _bigSourceName = SpeconDeviceSk360.BIG_SOURCE_NAME.UNKNOWN;

@@ -2,8 +2,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk360
 {
 	using System.Collections;
 	using InSAT.OPC;
-	using CSpeconDevice;
-	using CSpeconDevice_SK_360;
+	using SpeconDevice;
+	using SpeconDeviceSk360;
 
 	///<summary> Класс для работы с массивом атрибутов параметров. </summary>
 	internal class ItemAttributesSk360Array
