@@ -2,7 +2,7 @@ using System;
 using InSAT.OPC;
 using Globals;
 using PeripheryModule;
-// Every Specon device numbers its device-info items as the SK-264 does.
+// Every Specon device numbers its device-info items and record groups as the SK-264 does.
 using DEVICE_INFO_TYPE = GarbeRio.DEVICE_INFO_TYPE;
 using RECORD = GarbeRio.RECORD;
 using TChrono = Vkt8.TChrono;
