@@ -80,6 +80,12 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK290_Device:
                     device = new Specon.Sk290.Generation8_Sk290_Device(options, this, callback, _Services, ProgTypes.SK290);
                     break;
+                case KindDevices.KindSK124_Device:
+                    device = new Specon.Sk124.Generation8_Sk124_Device(options, this, callback, _Services, ProgTypes.SK124);
+                    break;
+                case KindDevices.KindSK244_Device:
+                    device = new Specon.Sk244.Generation8_Sk244_Device(options, this, callback, _Services, ProgTypes.SK244);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -20,7 +20,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
         public ItemAttributesSk124Array _attributesArrayAll_Current = new ItemAttributesSk124Array();
         /// <summary>
-        /// Nine slots, one per numeric value of BIG_SOURCE_NAME below COUNT. The loops in this
+        /// Nine slots, one per numeric value of BIG_SOURCE_NAME below SIZE. The loops in this
         /// class assume this fixed size.
         /// </summary>
         public ItemAttributesSK124Command[] _ItemAttributesSK124Command_Current = new ItemAttributesSK124Command[9];
@@ -258,22 +258,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
             switch (attr._bigSourceName)
             {
-                case MelleTro.BIG_SOURCE_NAME.DeviceInfo:
+                case MelleTro.BIG_SOURCE_NAME.DEVICE_INFO:
                     return GetOpcValueByItem4DeviceInfo(attr);
 
-                case MelleTro.BIG_SOURCE_NAME.ManualManage:
+                case MelleTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     return GetOpcValueByItem4ManualManage(attr);
   
-                case MelleTro.BIG_SOURCE_NAME.CurrentRecord:
-                case MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case MelleTro.BIG_SOURCE_NAME.ArchiveRegister:
-                case MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord:
+                case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     return GetOpcValueByItem4Record(attr);
 
-                 case MelleTro.BIG_SOURCE_NAME.ChangeBDRecord:
+                 case MelleTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     return GetOpcValueByItem4ChangeBdRecord(attr);
 
-                case MelleTro.BIG_SOURCE_NAME.AdminRecord:
+                case MelleTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     return GetOpcValueByItem4AdminEventRecord(attr);
             }
 
@@ -299,7 +299,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             _io.m_TxBinLen  = _poketLength;
             _io.m_IsConnected = _connectionStatus;
             _io.m_NetNum = (byte)_NetAddress;
-            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.PT_CLASSIC_MODBUS;
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
             _io.m_pService = _Services;
             _io.m_pSendQueryTo = new Globals.CModbusManager.SendQueryTo(TransmitBuffer);
@@ -337,13 +337,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
             switch (type)
             {
-                case MelleTro.BIG_SOURCE_NAME.NONE:
+                case MelleTro.BIG_SOURCE_NAME.CONNECTION_PARAMS:
                     ret = 1;
                     break;
-                case MelleTro.BIG_SOURCE_NAME.DeviceInfo:
+                case MelleTro.BIG_SOURCE_NAME.DEVICE_INFO:
                     ret = ReadVersionInfo();
                     break;
-                case MelleTro.BIG_SOURCE_NAME.CurrentRecord:
+                case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                     ret = ReadCurrentRecordClassicModbus();
                     break;
                 default:
@@ -380,7 +380,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                         // subscribers just have their timer refreshed.
                         switch ((MelleTro.BIG_SOURCE_NAME)i)
                         {
-                            case MelleTro.BIG_SOURCE_NAME.CurrentRecord:
+                            case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                                 ret = ReReadDataGroupByType((MelleTro.BIG_SOURCE_NAME)i);
                                 break;
                             default:
@@ -476,7 +476,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                         switch (del_res)
                         {
                             case -1://Значения не отличаются
-                                write_cmd_array.GetAt(j)._result_code = (int)eResultCodes.S_OK;
+                                write_cmd_array.GetAt(j)._result_code = (int)InSAT.WinApi.OPCError.S_OK;
                                 write_cmd_array.GetAt(j)._is_ready = true;
                                 break;
                             case 0://Неверное значение
@@ -506,7 +506,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
                         // All still-pending writes in the group share a single result: success
                         // only if both the write and the re-read succeeded.
-                        wrt_error = (ret > 0) ? (int)eResultCodes.S_OK : RESULT_E_FAIL;
+                        wrt_error = (ret > 0) ? (int)InSAT.WinApi.OPCError.S_OK : RESULT_E_FAIL;
 
                         for (j = 0; j < write_cmd_array.GetCount(); j++)
                         {
@@ -528,7 +528,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                     // One group read answers every pending direct read for that group with the
                     // same result code.
                     ret = ReReadDataGroupByType((MelleTro.BIG_SOURCE_NAME)i);
-                    read_error = (ret > 0) ? (int)eResultCodes.S_OK : RESULT_E_FAIL;
+                    read_error = (ret > 0) ? (int)InSAT.WinApi.OPCError.S_OK : RESULT_E_FAIL;
 
                     for (j = 0; j < read_cmd_array.GetCount(); j++)
                     {
@@ -556,6 +556,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
         public int WriteDataGroupByType(MelleTro.BIG_SOURCE_NAME type)
         {
+            if (type == MelleTro.BIG_SOURCE_NAME.MANUAL_MANAGE)
+                return WriteManualManage();
             _Services.Logger.AddMessage("Недопустимый тип группы для записи!");
             return (0);
         }
@@ -576,7 +578,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                 throw new UserException("Недопустимый аргумент в SetItemAttributese", _Services);
              
             KindOfItem kind = base.GetKindOfItem(item._options);
-            if (kind == KindOfItem.NONE)
+            if (kind == KindOfItem.UNKNOWN)
                 throw new UserException(string.Format("Несоответствие категорий! Неизвестное kind=={0}", item._options.Kind), _Services);
 
             if (kind == KindOfItem.GROUP)
@@ -604,27 +606,27 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                         new UserException(string.Format("Некорректное значение свойства 'Сетевой адрес' переменной 'Канал связи'!"), _Services);
                     else
                         _NetAddress = (int)connAddr.Value;
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.NONE;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                     iAttr._ItemType = 0;
                     return AddItemAttributesToArrays(iAttr);
 
                 case "ModemConnected":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.NONE;
-                    iAttr._ItemType = (int)MelleTro.MODEM_CTRL.READY_DATA_TRANSFER;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                    iAttr._ItemType = (int)MelleTro.CONNECTION_PARAMS_TYPE.MODEM_CONNECTED;
                     return AddItemAttributesToArrays(iAttr);
 
                 case "Ready4Disconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.NONE;
-                    iAttr._ItemType = (int)MelleTro.MODEM_CTRL.READY_DATA_TRANSFER;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                    iAttr._ItemType = (int)MelleTro.CONNECTION_PARAMS_TYPE.MODEM_CONNECTED;
                     return AddItemAttributesToArrays(iAttr);
 
                 case "CanDisconnect":
-                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.NONE;
-                    iAttr._ItemType = (int)MelleTro.MODEM_CTRL.CAN_DISCONNECT;
+                    iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                    iAttr._ItemType = (int)MelleTro.CONNECTION_PARAMS_TYPE.CAN_DISCONNECT;
                     return AddItemAttributesToArrays(iAttr);
             }
 
@@ -640,53 +642,53 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             if (kind.StartsWith("AllVariables.DeviceInfo."))//Узел 'Информация об устройстве'
             {
                 kind = kind.Replace("AllVariables.DeviceInfo.", "");
-                ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
             }
             else if (kind.StartsWith("AllVariables.ManualManage."))//Узел 'Управление вручную'
             {
                 kind = kind.Replace("AllVariables.ManualManage.", "");
-                ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+                ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
             }
             else if (kind.StartsWith("AllVariables.Record."))//Узел 'Запись'
             {
-                SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                MelleTro.BIG_SOURCE_NAME RecType = MelleTro.BIG_SOURCE_NAME.COUNT;
+                SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Unknown;
+                MelleTro.BIG_SOURCE_NAME RecType = MelleTro.BIG_SOURCE_NAME.SIZE;
   
                 kind = kind.Replace("AllVariables.Record.", "");
                 if (kind.StartsWith("Current."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-                    RecType = MelleTro.BIG_SOURCE_NAME.CurrentRecord;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                    RecType = MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD;
                     kind = kind.Replace("Current.", "");
                 }
                 else if (kind.StartsWith("ArchiveCurrent."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-                    RecType = MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    RecType = MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                     kind = kind.Replace("ArchiveCurrent.", "");
                 }
                 else if (kind.StartsWith("ArchiveRegister."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-                    RecType = MelleTro.BIG_SOURCE_NAME.ArchiveRegister;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    RecType = MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD;
                     kind = kind.Replace("ArchiveRegister.", "");
                 }
                 else if (kind.StartsWith("ArchiveChangeBD."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-                    RecType = MelleTro.BIG_SOURCE_NAME.ChangeBDRecord;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    RecType = MelleTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                     kind = kind.Replace("ArchiveChangeBD.", "");
                 }
                 else if (kind.StartsWith("ArchiveAdminEvent."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-                    RecType = MelleTro.BIG_SOURCE_NAME.AdminRecord;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    RecType = MelleTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                     kind = kind.Replace("ArchiveAdminEvent.", "");
                 }
                 else if (kind.StartsWith("ArchiveNs."))
                 {
-                    archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-                    RecType = MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord;
+                    archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    RecType = MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                     kind = kind.Replace("ArchiveNs.", "");
 
                     int n_end = kind.IndexOf(".");
@@ -706,18 +708,18 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
                 switch (RecType)
                 {
-                    case MelleTro.BIG_SOURCE_NAME.CurrentRecord:
-                    case MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                    case MelleTro.BIG_SOURCE_NAME.ArchiveRegister:
-                    case MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord:                 
+                    case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+                    case MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                    case MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                    case MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:                 
                       ParseRecord(item, iAttr, kind, archType, RecType);
                       break;
 
-                    case MelleTro.BIG_SOURCE_NAME.ChangeBDRecord:
+                    case MelleTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                         ParseChangeBdRecord(item, iAttr, kind, archType, RecType);
                         break;
 
-                    case MelleTro.BIG_SOURCE_NAME.AdminRecord:
+                    case MelleTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                         ParseAdminEventRecord(item, iAttr, kind, archType, RecType);
                         break;
 
@@ -736,7 +738,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
         {
             // An item goes to exactly one list, chosen by its archive type. The total count covers
             // both lists.
-            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCHIVE)
+            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
                 _attributesArrayAll_Archive.Add(iAttr);
             else
                 _attributesArrayAll_Current.Add(iAttr);
@@ -756,7 +758,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             ItemAttributesSk124 da_iAttr = (ItemAttributesSk124)item._iAttr;
             // Direct reads are accepted only for current items. Archive items must be read as
             // history.
-            if (da_iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.CURRENT)
+            if (da_iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
                 return (0);
 
             return (1);//OK
@@ -782,7 +784,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
         public void ParseDeviceInfo(DriverItem item, ItemAttributesSk124 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.DeviceInfo;
+            iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.DEVICE_INFO;
             IProperty propInterval = item._options.Properties.Find("Interval");
             if (propInterval != null)
                 iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)propInterval.Value;
@@ -793,30 +795,30 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             switch (kind)
             {
                 case "DeviceType": 
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.DEVICE_TYPE; 
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_DEVICE_TYPE; 
                     break;
                 case "SoftwareVersion": 
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.SOFTWARE_VERSION;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_SOFTWARE_VERSION;
                     break;
                 case "HardwareVersion": 
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.HARDWARE_VERSION;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_HARDWARE_VERSION;
                     break;
 
                 case "ByteOrder":
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.BYTE_ORDER;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_BYTE_ORDER;
                     break;
 
                 case "WordOrder":
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.WORD_ORDER;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_WORD_ORDER;
                     break;
 
                 case "ReleaseDate":
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.RELEASE_DATE;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_RELEASE_DATE;
                     break;
                     
                 // An unknown device-info name falls back to the device type instead of failing.
                 default: 
-                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO.DEVICE_TYPE;
+                    iAttr._ItemType = (int)MelleTro.DEVICE_INFO_TYPE.STR_DEVICE_TYPE;
                       break;
             } 
         }
@@ -839,10 +841,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             for (i = 0; i < arrayAll.GetCount(); i++)
             {
                 ItemAttributesSk124 iattr = arrayAll.GetAt(i);
-                if (iattr._bigSourceName != MelleTro.BIG_SOURCE_NAME.COUNT)
+                if (iattr._bigSourceName != MelleTro.BIG_SOURCE_NAME.SIZE)
                 {
                     // The command arrays hold 9 slots indexed by the numeric value of
-                    // _bigSourceName. COUNT marks an unassigned source and is never stored.
+                    // _bigSourceName. SIZE marks an unassigned source and is never stored.
                     ItemAttributesSK124Command[(int)iattr._bigSourceName]._AttributesArray.Add(iattr);
 
                     if (CheckSubscribePeriod > 0)
@@ -906,12 +908,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             iAttr._bigSourceName = RecType;
             switch (RecType)
             {
-                case MelleTro.BIG_SOURCE_NAME.CurrentRecord : 
+                case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD : 
                     iAttr._IsArchiveItem = 0; 
                     break;
-                case MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord :
-                case MelleTro.BIG_SOURCE_NAME.ArchiveRegister:
-                case MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord:
+                case MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD :
+                case MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     iAttr._IsArchiveItem = 1;
                     break;
             }
@@ -924,7 +926,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("Chrono.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.CHRONO;
+                iAttr._ItemType = (int)MelleTro.RECORD.WORK_CHRONO;
                 // Item names are 1-based and stored 0-based, so "Chrono.1" gives item number 0. A
                 // non-numeric suffix makes int.Parse throw.
                 iAttr._ItemNumber = int.Parse(kind) - 1;
@@ -937,7 +939,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("AnalogParams.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.ANALOG;
+                iAttr._ItemType = (int)MelleTro.RECORD.ANALOG_VALUES;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
 
                 return;
@@ -948,7 +950,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("AvarPredSit.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.AVAR_PRED;
+                iAttr._ItemType = (int)MelleTro.RECORD.AVAR_PRED_SIT;
                 iAttr._ItemNumber = 0;
 
                 // The "BitArray_" prefix is optional, and the number is 1-based.
@@ -966,7 +968,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("SysSost.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.SYS_SOST_CUR;
+                iAttr._ItemType = (int)MelleTro.RECORD.SYS_SOST;
                 // Only "String" and "Number" set an index. Any other name keeps the number the
                 // attributes were created with.
                 switch (kind)
@@ -994,12 +996,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                 if (kind.StartsWith("SostInputs."))
                 {
                     kind = kind.Replace("SostInputs.", "");
-                    iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.INPUTS;
+                    iAttr._ItemType = (int)MelleTro.RECORD.SOST_INPUTS;
                 }
                 else
                 {
                     kind = kind.Replace("SostOutputs.", "");
-                    iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.OUTPUTS;
+                    iAttr._ItemType = (int)MelleTro.RECORD.SOST_OUTPUTS;
                 }
 
                 // The part before the first dot is the group number and the rest is the bit
@@ -1033,7 +1035,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("Common.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.COMMON;
+                iAttr._ItemType = (int)MelleTro.RECORD.COMMON;
                 // Only the three known names set an index. Any other name keeps the number the
                 // attributes were created with.
                 switch (kind)
@@ -1060,7 +1062,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("SostK.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.SOST_CTRL;
+                iAttr._ItemType = (int)MelleTro.RECORD.SOST_K;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
 
                 return;
@@ -1071,7 +1073,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("SostReg.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.SOST_REGUL;
+                iAttr._ItemType = (int)MelleTro.RECORD.SOST_REG;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
 
                 return;
@@ -1082,7 +1084,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             {
                 kind = kind.Replace("SostMech.", "");
 
-                iAttr._ItemType = (int)MelleTro.CURRENT_RECORD.SOST_MECH;
+                iAttr._ItemType = (int)MelleTro.RECORD.SOST_MECH;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
 
                 return;
@@ -1096,19 +1098,19 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
         {
             switch (iAttr._bigSourceName)
             {
-                case MelleTro.BIG_SOURCE_NAME.CurrentRecord:
+                case MelleTro.BIG_SOURCE_NAME.CURRENT_RECORD:
                     return _Sk124.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
       
 
-                case MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord:
+                case MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
                     // Archive items have no live value. A DA read returns BadCommFailure with a
                     // hint to use the HDA interface.
                     return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, DateTime.Now);
 
-                case MelleTro.BIG_SOURCE_NAME.ArchiveRegister:
+                case MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD:
                     return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, DateTime.Now);
 
-                case MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord:
+                case MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     return new OpcValue("Use OPC HDA server", OpcQuality.BadCommFailure, DateTime.Now);
             }    
 
@@ -1235,14 +1237,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
             switch (iAttr._bigSourceName)
             {
-                case MelleTro.BIG_SOURCE_NAME.ArchiveCurrentRecord:
-                case MelleTro.BIG_SOURCE_NAME.ArchiveRegister:
-                case MelleTro.BIG_SOURCE_NAME.AdminRecord:
-                case MelleTro.BIG_SOURCE_NAME.ChangeBDRecord:
+                case MelleTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
+                case MelleTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     hda_params.m_FileNo = 0;
                     break;
                    
-                case MelleTro.BIG_SOURCE_NAME.ArchiveNsRecord:
+                case MelleTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     // NS archive items carry their own file number, 0-based as parsed in
                     // ParseItemAttributes. The other archive types always use file 0.
                     hda_params.m_FileNo = (UInt16)iAttr._ArchNsFileNum;
@@ -1508,7 +1510,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             iAttr._ArchType = archType;
             // Manual-control items always use item number 0; the field is chosen by the item type
             // alone.
-            iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.ManualManage;
+            iAttr._bigSourceName = MelleTro.BIG_SOURCE_NAME.MANUAL_MANAGE;
             IProperty propInterval = item._options.Properties.Find("Interval");
             if (propInterval != null)
                 iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)propInterval.Value;
@@ -1517,29 +1519,29 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             switch (kind)
             {
                 case "MechType":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.MECH_TYPE;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.MECH_TYPE;
                         break;
                 case "MechNo":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.MECH_NO;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.MECH_NO;
                     break;
                 case "Cmd":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.CMD;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.CMD;
                     break;
                 case "Tout":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.T_OUT;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.TOUT;
                     break;
 
                 case "Exe":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.EXE;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.EXE;
                     break;
                 case "Result":
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.RESULT;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.RESULT;
                     break;
 
                 default:
                     // An unknown manual-control name falls back to the mechanism type instead of
                     // failing.
-                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE.MECH_TYPE;
+                    iAttr._ItemType = (int)MelleTro.MANUAL_MANAGE_TYPE.MECH_TYPE;
                     break;
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using InSAT;
 using InSAT.OPC;
+using InSAT.WinApi;
 using InSAT.Library.Interop;
 using InSAT.MasterOpc;
 using InSAT.MasterOpc.Common;
@@ -9,8 +10,9 @@ using InSAT.MasterOpc.Utilities;
 using Globals;
 using Torleria.OPC.Generation8.Common;
 using SpeconDevice;
-using DalneTec;
-using SpeconDeviceVkt8;
+using Dalnetec;
+using Vkt8;
+using THDAParams = SpeconDevice.THDAParams;
 using Torleria.OPC.Generation8;
 using PeripheryModule;
 
@@ -30,7 +32,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 		public ItemAttributesSk244Array _attributesArrayAll_Current = new ItemAttributesSk244Array();
 		/// <summary>
 		/// Both command tables are indexed by the BIG_SOURCE_NAME value, so their length must cover
-		/// CMD_FOR_LAST_ITEM; the loops over that enum would otherwise go out of range.
+		/// SIZE; the loops over that enum would otherwise go out of range.
 		/// </summary>
 		public ItemAttributesSK244Command[] _ItemAttributesSK244Command_Current = new ItemAttributesSK244Command[9];
 
@@ -252,15 +254,15 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
 			switch (iAttr._bigSourceName)
 			{
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_SYSTEM_CONFIG: return GetOpcValueByItem4DeviceInfo(iAttr); // информация об устройстве
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_MANUAL_MANAGE: return GetOpcValueByItem4ManualManage(iAttr);
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD:
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD:
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER:
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD:
+				case Dalnetec.BIG_SOURCE_NAME.DEVICE_INFO: return GetOpcValueByItem4DeviceInfo(iAttr); // информация об устройстве
+				case Dalnetec.BIG_SOURCE_NAME.MANUAL_MANAGE: return GetOpcValueByItem4ManualManage(iAttr);
+				case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD:
+				case Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					return GetOpcValueByItem4Record(iAttr);
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CHANGE_BD_RECORD: return GetOpcValueByItem4ChangeBdRecord(iAttr);
-				case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_ADMIN_EVENT_RECORD: return GetOpcValueByItem4AdminEventRecord(iAttr);
+				case Dalnetec.BIG_SOURCE_NAME.CHANGE_BD_RECORD: return GetOpcValueByItem4ChangeBdRecord(iAttr);
+				case Dalnetec.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD: return GetOpcValueByItem4AdminEventRecord(iAttr);
 			}
 
 			return null;
@@ -282,7 +284,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             _io.m_TxBinLen = _poketLength;
             _io.m_IsConnected = _connectionStatus;
             _io.m_NetNum = (byte)_NetAddress;
-            _io.m_ProtocolType = CModbusManager.TProtocolType.CML_PTYPE_MODBUS_SPECON;
+            _io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
             _io.m_pService = _Services;
             _io.m_pSendQueryTo = TransmitBuffer;
@@ -310,17 +312,17 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         /// Only the device ID, system config and current record groups can be reread. Any other
         /// group is logged and returns 1, which counts as success.
         /// </summary>
-        public int ReReadDataGroupByType(CDalneTec.BIG_SOURCE_NAME type)
+        public int ReReadDataGroupByType(Dalnetec.BIG_SOURCE_NAME type)
         {
             int ret = 1;
 
             switch (type)
             {
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_DEVISE_ID: ret = 1; break;
+                case Dalnetec.BIG_SOURCE_NAME.CONNECTION_PARAMS: ret = 1; break;
 
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_SYSTEM_CONFIG: ret = ReadVersionInfo(); break;
+                case Dalnetec.BIG_SOURCE_NAME.DEVICE_INFO: ret = ReadVersionInfo(); break;
 
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD: ret = ReadCurrentRecordClassicModbus(); break;
+                case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD: ret = ReadCurrentRecordClassicModbus(); break;
 
                 default: _Services.Logger.AddMessage("Недопустимый тип группы для чтения!"); break;
             }
@@ -339,7 +341,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
             if (_Status != Status.WORK) { return 1; }
 
-            for (i = 0; i < (int)CDalneTec.BIG_SOURCE_NAME.CMD_FOR_LAST_ITEM; i++)
+            for (i = 0; i < (int)Dalnetec.BIG_SOURCE_NAME.SIZE; i++)
             {
                 if (_ItemAttributesSK244Command_Current[i]._MinInterval != TimeSpan.Zero && _ItemAttributesSK244Command_Current[i]._AttributesArray.GetCount() > 0)
                 {
@@ -347,9 +349,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                     if (timeSpan >= _ItemAttributesSK244Command_Current[i]._MinInterval)
                     {
                         int ret = 1;
-                        switch ((CDalneTec.BIG_SOURCE_NAME)i)
+                        switch ((Dalnetec.BIG_SOURCE_NAME)i)
                         {
-                            case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD: { ret = ReReadDataGroupByType((CDalneTec.BIG_SOURCE_NAME)i); } break;
+                            case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD: { ret = ReReadDataGroupByType((Dalnetec.BIG_SOURCE_NAME)i); } break;
                         }
 
                         // A read failure drops the link to SKIP and stops the loop, so later
@@ -384,7 +386,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
             if (_Status != Status.WORK) { return 1; }
 
-            for (i = 0; i < (int)CDalneTec.BIG_SOURCE_NAME.CMD_FOR_LAST_ITEM; i++)
+            for (i = 0; i < (int)Dalnetec.BIG_SOURCE_NAME.SIZE; i++)
             {
                 ClientCommandArray clientCmdWrite = new ClientCommandArray();
                 ClientCommandArray clientCmdRead = new ClientCommandArray();
@@ -429,8 +431,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                         writeItemStatus = PrepareAndControlWriteItem(iAttrCmdWrite.GetAt(s), cmd._writing_value);
                         switch (writeItemStatus)
                         {
-                            case -1: { clientCmdWrite.GetAt(s)._result_code = (int)OpcResultCodes.S_OK; clientCmdWrite.GetAt(s)._is_ready = true; break; }
-                            case 0: { clientCmdWrite.GetAt(s)._result_code = (int)OpcResultCodes.E_FAIL; clientCmdWrite.GetAt(s)._is_ready = true; break; }
+                            case -1: { clientCmdWrite.GetAt(s)._result_code = (int)OPCError.S_OK; clientCmdWrite.GetAt(s)._is_ready = true; break; }
+                            case 0: { clientCmdWrite.GetAt(s)._result_code = (int)OPCError.E_FAIL; clientCmdWrite.GetAt(s)._is_ready = true; break; }
                             case 1: { q++; break; }
                             default: { break; }
                         }
@@ -443,12 +445,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                         // A successful write is followed by a reread of the group and a copy of
                         // its structures, so clients see the values read back from the device.
                         ret = 1;
-                        ret = WriteDataGroupByType((CDalneTec.BIG_SOURCE_NAME)i);
-                        if (ret > 0) { ret = ReReadDataGroupByType((CDalneTec.BIG_SOURCE_NAME)i); CopyStructsByType((CDalneTec.BIG_SOURCE_NAME)i); }
+                        ret = WriteDataGroupByType((Dalnetec.BIG_SOURCE_NAME)i);
+                        if (ret > 0) { ret = ReReadDataGroupByType((Dalnetec.BIG_SOURCE_NAME)i); CopyStructsByType((Dalnetec.BIG_SOURCE_NAME)i); }
 
                         // Every queued write still pending gets the same result code, because the
                         // whole group is written as one unit.
-                        res_code = ret > 0 ? (int)OpcResultCodes.S_OK : (int)OpcResultCodes.E_FAIL;
+                        res_code = ret > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
 
                         for (s = 0; s < clientCmdWrite.GetCount(); s++)
                         {
@@ -466,8 +468,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                     int res_code = 0;
 
                     ret = 1;
-                    ret = ReReadDataGroupByType((CDalneTec.BIG_SOURCE_NAME)i);
-                    res_code = ret > 0 ? (int)OpcResultCodes.S_OK : (int)OpcResultCodes.E_FAIL;
+                    ret = ReReadDataGroupByType((Dalnetec.BIG_SOURCE_NAME)i);
+                    res_code = ret > 0 ? (int)OPCError.S_OK : (int)OPCError.E_FAIL;
 
                     int s = 0;
                     for (s = 0; s < clientCmdRead.GetCount(); s++)
@@ -491,14 +493,15 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             return _Sk244.PrepareAndControlWriteItem(write_value, iAttr._bigSourceName, iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
         }
 
-        public int WriteDataGroupByType(CDalneTec.BIG_SOURCE_NAME type)
+        public int WriteDataGroupByType(Dalnetec.BIG_SOURCE_NAME type)
         {
+            if (type == Dalnetec.BIG_SOURCE_NAME.MANUAL_MANAGE) { return WriteManualManage(); }
             _Services.Logger.AddMessage("Недопустимый тип группы для записи!");
 
             return 0;
         }
 
-        public int CopyStructsByType(CDalneTec.BIG_SOURCE_NAME type)
+        public int CopyStructsByType(Dalnetec.BIG_SOURCE_NAME type)
         {
             return _Sk244.CopyStructsByType(type);
         }
@@ -511,7 +514,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             if (item == null) { throw new UserException("Недопустимый аргумент в SetItemAttributese", _Services); }
 
             Common.KindOfItem kind = GetKindOfItem(item._options);
-            if (kind == Common.KindOfItem.NONE) { throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", item._options.Kind), _Services); }
+            if (kind == Common.KindOfItem.UNKNOWN) { throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", item._options.Kind), _Services); }
             if (kind == Common.KindOfItem.GROUP) { throw new UserException(String.Format("Недопустимый kind элемента {0}", item._options.Kind), _Services); }
 
             if (kind == Common.KindOfItem.ITEM)
@@ -551,27 +554,27 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                 {
                     _NetAddress = (int)p1.Value;
                 }
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_DEVISE_ID;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 iAttr._ItemType = 0;
             }
             else if (kind == "ModemConnected")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_DEVISE_ID;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 // ModemConnected and Ready4Disconnect both get item type 1.
                 iAttr._ItemType = 1;
             }
             else if (kind == "Ready4Disconnect")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_DEVISE_ID;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 iAttr._ItemType = 1;
             }
             else if (kind == "CanDisconnect")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_DEVISE_ID;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 iAttr._ItemType = 3;
             }
             // Параметры узла "Устройство"
@@ -586,52 +589,52 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                 if (kind.StartsWith("AllVariables.DeviceInfo."))
                 {
                     kind = kind.Replace("AllVariables.DeviceInfo.", "");
-                    ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.NONE);
+                    ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if (kind.StartsWith("AllVariables.ManualManage."))
                 {
                     kind = kind.Replace("AllVariables.ManualManage.", "");
-                    ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.NONE);
+                    ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if (kind.StartsWith("AllVariables.Record."))
                 {
-                    SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.CURRENT_RECORD;
-                    CDalneTec.BIG_SOURCE_NAME RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_NONE_INIT;
+                    SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Unknown;
+                    Dalnetec.BIG_SOURCE_NAME RecType = Dalnetec.BIG_SOURCE_NAME.SIZE;
                     kind = kind.Replace("AllVariables.Record.", "");
                     if (kind.StartsWith("Current."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.NONE;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD;
                         kind = kind.Replace("Current.", "");
                     }
                     else if (kind.StartsWith("ArchiveCurrent."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                         kind = kind.Replace("ArchiveCurrent.", "");
                     }
                     else if (kind.StartsWith("ArchiveRegister."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD;
                         kind = kind.Replace("ArchiveRegister.", "");
                     }
                     else if (kind.StartsWith("ArchiveChangeBD."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CHANGE_BD_RECORD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                         kind = kind.Replace("ArchiveChangeBD.", "");
                     }
                     else if (kind.StartsWith("ArchiveAdminEvent."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_ADMIN_EVENT_RECORD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                         kind = kind.Replace("ArchiveAdminEvent.", "");
                     }
                     else if (kind.StartsWith("ArchiveNs."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD;
-                        RecType = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        RecType = Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                         kind = kind.Replace("ArchiveNs.", "");
                         // ArchiveNs names take the form <fileNo>.<rest>, with a 1-based file
                         // number; for example "3.Chrono.1" gives _ArchNsFileNum 2, and "Chrono.1"
@@ -648,18 +651,18 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
                     switch (RecType)
                     {
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD:
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD:
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER:
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                             ParseRecord(item, iAttr, kind, archType, RecType);
                             break;
 
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CHANGE_BD_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                             ParseChangeBdRecord(item, iAttr, kind, archType, RecType);
                             break;
 
-                        case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_ADMIN_EVENT_RECORD:
+                        case Dalnetec.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                             ParseAdminEventRecord(item, iAttr, kind, archType, RecType);
                             break;
 
@@ -674,7 +677,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
             // Archive items get only HDA service. Everything else, including the connection items,
             // goes to the current list.
-            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCHIVE_RECORD)
+            if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
                 _attributesArrayAll_Archive.Add(iAttr);
             else
                 _attributesArrayAll_Current.Add(iAttr);
@@ -690,7 +693,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             // Returns 0 for archive items, since these are read only through HDA.
             ItemAttributesSk244 iAttr = (ItemAttributesSk244)item._iAttr;
 
-            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.NONE) { return 0; }
+            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds) { return 0; }
 
             return 1;
         }
@@ -707,7 +710,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         public void ParseDeviceInfo(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_SYSTEM_CONFIG;
+            iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.DEVICE_INFO;
 
             IProperty cs_Interval = item._options.Properties.Find("Interval");
             if (cs_Interval != null) { iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)cs_Interval.Value; }
@@ -731,7 +734,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         public void SortItemAttributesByCommand(ItemAttributesSk244Array arrayAll, ItemAttributesSK244Command[] ItemAttributesSK244Command, int CheckSubscribePeriod)
         {
             int i = 0;
-            int j = (int)CDalneTec.BIG_SOURCE_NAME.CMD_FOR_LAST_ITEM;
+            int j = (int)Dalnetec.BIG_SOURCE_NAME.SIZE;
             // Clear is expected to reset _MinInterval too; otherwise the minimum could only fall,
             // never rise, after items are removed.
             for (i = 0; i < j; i++) { ItemAttributesSK244Command[i].Clear(); }
@@ -743,8 +746,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             {
                 ItemAttributesSk244 iAttr = arrayAll.GetAt(i);
 
-                // Items still set to CMD_FOR_NONE_INIT are left out of every group.
-                if (iAttr._bigSourceName == CDalneTec.BIG_SOURCE_NAME.CMD_FOR_NONE_INIT) { continue; }
+                // Items still set to SIZE (no source) are left out of every group.
+                if (iAttr._bigSourceName == Dalnetec.BIG_SOURCE_NAME.SIZE) { continue; }
 
                 ItemAttributesSK244Command[(int)iAttr._bigSourceName]._AttributesArray.Add(iAttr);
 
@@ -809,17 +812,17 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         /// Item numbers in names are 1-based and stored 0-based. A name without the expected
         /// numeric part makes Int32.Parse throw.
         /// </summary>
-        public void ParseRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, CDalneTec.BIG_SOURCE_NAME RecType)
+        public void ParseRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Dalnetec.BIG_SOURCE_NAME RecType)
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
 
             switch (RecType)
             {
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD: iAttr._IsArchiveItem = 0; break;
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD: iAttr._IsArchiveItem = 1; break;
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER: iAttr._IsArchiveItem = 1; break;
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD: iAttr._IsArchiveItem = 1; break;
+                case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD: iAttr._IsArchiveItem = 0; break;
+                case Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD: iAttr._IsArchiveItem = 1; break;
+                case Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD: iAttr._IsArchiveItem = 1; break;
+                case Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD: iAttr._IsArchiveItem = 1; break;
             }
 
             IProperty cs_Interval = item._options.Properties.Find("Interval");
@@ -962,14 +965,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         {
             switch (iAttr._bigSourceName)
             {
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_CURRENT_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.CURRENT_RECORD:
                     return _Sk244.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
 
                 // Archive groups return no live DA value; clients are pointed to the HDA server,
                 // with CommFailure quality.
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
+                case Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
+                case Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
+                case Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
             }
             return new OpcValue(0, OpcQuality.Bad, DateTime.Now);
         }
@@ -1029,7 +1032,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             hda_params.m_FileNo = 0;
             hda_params.m_RecNo = 0;
 
-            for (i = 0; i < (int)CDalneTec.BIG_SOURCE_NAME.CMD_FOR_LAST_ITEM; i++)
+            for (i = 0; i < (int)Dalnetec.BIG_SOURCE_NAME.SIZE; i++)
             {
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                 {
@@ -1087,13 +1090,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
             switch (iAttr._bigSourceName)
             {
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CURRENT_RECORD:
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_REGISTER:
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_CHANGE_BD_RECORD:
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_ADMIN_EVENT_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     hda_params.m_FileNo = 0;
                     break;
-                case CDalneTec.BIG_SOURCE_NAME.CMD_FOR_ARCHIVE_NS_RECORD:
+                case Dalnetec.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     // Only the NS archive uses the file number taken from the item name.
                     hda_params.m_FileNo = (ushort)iAttr._ArchNsFileNum;
                     break;
@@ -1160,7 +1163,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             return _Sk244.ReadArchiveRecordClassicModbus(hda_params);
         }
 
-        public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, CDalneTec.BIG_SOURCE_NAME RecType)
+        public void ParseChangeBdRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Dalnetec.BIG_SOURCE_NAME RecType)
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
@@ -1181,17 +1184,17 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
         public OpcValue GetOpcValueByItem4ChangeBdRecord(ItemAttributesSk244 iAttr)
         {
-            CDalneTec.CHANGE_BD_RECORD ItemType = (CDalneTec.CHANGE_BD_RECORD)iAttr._ItemType;
+            Dalnetec.CHANGE_BD_RECORD ItemType = (Dalnetec.CHANGE_BD_RECORD)iAttr._ItemType;
 
             switch (ItemType)
             {
-                case CDalneTec.CHANGE_BD_RECORD.CHANGE_BD_RECORD_OPC_HDA_VALUES: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
+                case Dalnetec.CHANGE_BD_RECORD.TEXT: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
             }
 
             return new OpcValue(0, OpcQuality.Bad, DateTime.Now);
         }
 
-        public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, CDalneTec.BIG_SOURCE_NAME RecType)
+        public void ParseAdminEventRecord(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType, Dalnetec.BIG_SOURCE_NAME RecType)
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
@@ -1212,11 +1215,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 
         public OpcValue GetOpcValueByItem4AdminEventRecord(ItemAttributesSk244 iAttr)
         {
-            CDalneTec.ADMIN_RECORD ItemType = (CDalneTec.ADMIN_RECORD)iAttr._ItemType;
+            Dalnetec.ADMIN_RECORD ItemType = (Dalnetec.ADMIN_RECORD)iAttr._ItemType;
 
             switch (ItemType)
             {
-                case CDalneTec.ADMIN_RECORD.ADMIN_RECORD_OPC_HDA_VALUES: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
+                case Dalnetec.ADMIN_RECORD.TEXT: return new OpcValue("Use OPC HDA server", OpcQuality.CommFailure, DateTime.Now);
             }
 
             return new OpcValue(0, OpcQuality.Bad, DateTime.Now);
@@ -1238,7 +1241,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
             _need_read_hda_cmd_immediatelly_cnt = 0;
             _hda_cmd_cnt = 0;
 
-            for (i = 0; i < (int)CDalneTec.BIG_SOURCE_NAME.CMD_FOR_LAST_ITEM; i++)
+            for (i = 0; i < (int)Dalnetec.BIG_SOURCE_NAME.SIZE; i++)
             {
                 _cmd_array_hda[i].Clear();
 
@@ -1323,7 +1326,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         public void ParseManualManage(DriverItem item, ItemAttributesSk244 iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = CDalneTec.BIG_SOURCE_NAME.CMD_FOR_MANUAL_MANAGE;
+            iAttr._bigSourceName = Dalnetec.BIG_SOURCE_NAME.MANUAL_MANAGE;
 
             IProperty cs_Interval = item._options.Properties.Find("Interval");
             if (cs_Interval != null) { iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)cs_Interval.Value; }

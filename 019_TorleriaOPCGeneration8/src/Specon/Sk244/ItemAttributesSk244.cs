@@ -13,10 +13,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
         /// <summary>
         /// Archive type defaults to hourly until it is set.
         /// </summary>
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.AT_HOUR;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public int _ItemType;
         public int _ItemNumber;
-        public DalneTec.BIG_SOURCE_NAME _bigSourceName = DalneTec.BIG_SOURCE_NAME.SN_Sk244;
+        public Dalnetec.BIG_SOURCE_NAME _bigSourceName = Dalnetec.BIG_SOURCE_NAME.SIZE;
         public int _ArchNsFileNum;			// Номер расходного файла для опроса текущего буфера или для прочтения сети
         public bool _WriteEnable;
         public object _value;
