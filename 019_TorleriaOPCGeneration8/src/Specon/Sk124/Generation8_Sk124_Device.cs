@@ -328,7 +328,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
         #region --Функции опроса/записи/циклического чтения--
 
         /// <summary>
-        /// Only device info and the current record can be re-read. NONE counts as success with no
+        /// Only device info and the current record can be re-read. CONNECTION_PARAMS counts as success with no
         /// exchange.
         /// </summary>
         public int ReReadDataGroupByType(MelleTro.BIG_SOURCE_NAME type)
@@ -881,7 +881,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                     //Проверим наличие переменной
                     bool bFind = false;
                     // Only current items are searched. The modem control items are always parsed
-                    // as CURRENT.
+                    // as Bounds.
                     for (int j = 0; j < _attributesArrayAll_Current.GetCount(); j++)
                     {
                         if (_attributesArrayAll_Current.GetAt(j)._DriverItem._options.Kind == attrNames[i])

@@ -9,7 +9,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 	internal class ItemAttributesSk124 : ItemAttributes
 	{
 		/// <summary>
-		/// Archive type defaults to Register and the source name to UNKNOWN until the item is
+		/// Archive type defaults to Arch_3600 and the source name to SIZE until the item is
 		/// configured.
 		/// </summary>
 		public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
