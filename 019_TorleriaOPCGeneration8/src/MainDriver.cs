@@ -80,6 +80,12 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK290_Device:
                     device = new Specon.Sk290.Generation8_Sk290_Device(options, this, callback, _Services, ProgTypes.SK290);
                     break;
+                case KindDevices.KindSK244BKZ_Device:
+                    device = new Specon.Sk244BKZ.Generation8_Sk244BKZ_Device(options, this, callback, _Services, ProgTypes.SK244BKZ);
+                    break;
+                case KindDevices.KindSK296_Device:
+                    device = new Specon.Sk296.Generation8_Sk296_Device(options, this, callback, _Services, ProgTypes.SK296);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Torleria.OPC.Generation7;
+using InSAT.MasterOpc.Common;
 
 namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 {
@@ -8,9 +8,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
     {
         //Аттрибуты итема зависящие от его типа
         public int _ItemType;
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.RAM;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public int _ArchNsFileNum;                             
-        public DalsaTor.BIG_SOURCE_NAME _bigSourceName = DalsaTor.BIG_SOURCE_NAME.System;
+        public DalsaTor.BIG_SOURCE_NAME _bigSourceName = DalsaTor.BIG_SOURCE_NAME.SIZE;
         public int _ItemNumber;
         public bool _WriteEnable;
         public Object _value;

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Windows.Forms;
 using InSAT.MasterOpc.Common;
 using InSAT.OPC;
+using InSAT.WinApi;
 using Torleria.OPC.Generation8.Common;
 using Globals;
 using SpeconDevice;
@@ -16,10 +17,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         public CDalsaTor _Sk244BKZ = null;
 
         public ItemAttributesSk244BKZArray _attributesArrayAll_Current = new ItemAttributesSk244BKZArray();
-        public ItemAttributesSK244BKZCommand[] _ItemAttributesSK244BKZCommand_Current = new ItemAttributesSK244BKZCommand[(int)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT];
+        public ItemAttributesSK244BKZCommand[] _ItemAttributesSK244BKZCommand_Current = new ItemAttributesSK244BKZCommand[(int)DalsaTor.BIG_SOURCE_NAME.SIZE];
 
         public ItemAttributesSk244BKZArray _attributesArrayAll_Archive = new ItemAttributesSk244BKZArray();
-        public ItemAttributesSK244BKZCommand[] _ItemAttributesSK244BKZCommand_Archive = new ItemAttributesSK244BKZCommand[(int)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT];
+        public ItemAttributesSK244BKZCommand[] _ItemAttributesSK244BKZCommand_Archive = new ItemAttributesSK244BKZCommand[(int)DalsaTor.BIG_SOURCE_NAME.SIZE];
 
         private int _SuccessConnectCnt;
 
@@ -27,7 +28,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         public ulong _hda_cmd_cnt;
         public ulong _HDACommandsInUse;
         public ulong _subscribed_da_cnt;
-        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT];
+        public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(int)DalsaTor.BIG_SOURCE_NAME.SIZE];
 
         public Generation8_Sk244BKZ_Device(IElementOptions options, MainDriver driver, IItemCallback callback, IServices Services, MainDriver.ProgTypes DriverType)
             : base(options, driver, callback, Services, DriverType)
@@ -215,18 +216,18 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             switch(iAttr._bigSourceName)
             {
-                case DalsaTor.BIG_SOURCE_NAME.DEVICEINFO:
+                case DalsaTor.BIG_SOURCE_NAME.DEVICE_INFO:
                     return this.GetOpcValueByItem4DeviceInfo(iAttr);
                 case DalsaTor.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     return this.GetOpcValueByItem4ManualManage(iAttr);
                 case DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
+                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD:
                     return this.GetOpcValueByItem4Record(iAttr);
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
+                case DalsaTor.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     return this.GetOpcValueByItem4ChangeBdRecord(iAttr);
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT:
+                case DalsaTor.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     return this.GetOpcValueByItem4AdminEventRecord(iAttr);
             }
 
@@ -246,7 +247,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             this._io.m_TxBinLen = this._poketLength;
             this._io.m_IsConnected = this._connectionStatus;
             this._io.m_NetNum = (byte)this._NetAddress;
-            this._io.m_ProtocolType = CModbusManager.TProtocolType.PROTOCOL_SPECON;
+            this._io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_RTU;
             this._io.m_ModbusType = this._ModbusType;
             this._io.m_pService = this._Services;
             this._io.m_pSendQueryTo = new CModbusManager.SendQueryTo(this.TransmitBuffer);
@@ -276,12 +277,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             switch(type)
             {
-                case DalsaTor.BIG_SOURCE_NAME.ZERO_ITEMS:
+                case DalsaTor.BIG_SOURCE_NAME.CONNECTION_PARAMS:
                     {
                         retVal = 1;
                         break;
                     }
-                case DalsaTor.BIG_SOURCE_NAME.DEVICEINFO:
+                case DalsaTor.BIG_SOURCE_NAME.DEVICE_INFO:
                     {
                         retVal = this.ReadVersionInfo();
                         break;
@@ -310,7 +311,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             if(_Status != Generation8_Specon_Device.Status.WORK) return 1;
 
-            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT; i++)
+            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.SIZE; i++)
             {
                 // A zero _MinInterval means no item in the group has a subscription period, so the
                 // group is never polled here.
@@ -368,7 +369,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             if(_Status != Generation8_Specon_Device.Status.WORK) return 1;
 
-            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT; i++)
+            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.SIZE; i++)
             {
                 ClientCommandArray read_cmd_array = new ClientCommandArray();
                 ClientCommandArray write_cmd_array = new ClientCommandArray();
@@ -426,11 +427,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                         switch(irv_prep)
                         {
                             case -1:
-                                write_cmd_array.GetAt(m)._result_code = (int)ResultCodes.S_OK;
+                                write_cmd_array.GetAt(m)._result_code = (int)OPCError.S_OK;
                                 write_cmd_array.GetAt(m)._is_ready = true;
                                 break;
                             case 0:
-                                write_cmd_array.GetAt(m)._result_code = (int)ResultCodes.E_FAIL;
+                                write_cmd_array.GetAt(m)._result_code = (int)OPCError.E_FAIL;
                                 write_cmd_array.GetAt(m)._is_ready = true;
                                 break;
                             case 1:
@@ -457,7 +458,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                             this.CopyStructsByType((DalsaTor.BIG_SOURCE_NAME)i);
                         }
 
-                        result_code = retVal > 0 ? (Int32)ResultCodes.S_OK : (Int32)ResultCodes.E_FAIL;
+                        result_code = retVal > 0 ? (Int32)OPCError.S_OK : (Int32)OPCError.E_FAIL;
 
                         // Commands already finished as -1 or 0 above keep their own result code;
                         // only the staged ones get the group result.
@@ -482,7 +483,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                     // All read commands of a group are served by a single re-read, and they all
                     // get the same result code.
                     retVal = this.ReReadDataGroupByType((DalsaTor.BIG_SOURCE_NAME)i);
-                    result_code = (retVal > 0) ? (Int32)ResultCodes.S_OK : (Int32)ResultCodes.E_FAIL;
+                    result_code = (retVal > 0) ? (Int32)OPCError.S_OK : (Int32)OPCError.E_FAIL;
 
                     for(m = 0; m < read_cmd_array.GetCount(); m++)
                     {
@@ -504,10 +505,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         }
 
         /// <summary>
-        /// Always logs and returns 0, so every staged write ends with E_FAIL.
+        /// Sends the staged manual-manage command; any other group is logged and returns 0, so its
+        /// staged writes end with E_FAIL.
         /// </summary>
         public int WriteDataGroupByType(DalsaTor.BIG_SOURCE_NAME type)
         {
+            if(type == DalsaTor.BIG_SOURCE_NAME.MANUAL_MANAGE)
+                return this.WriteManualManage();
             this._Services.Logger.AddMessage("Недопустимый тип группы для записи!");
             return 0;
         }
@@ -567,19 +571,19 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 }
 
                 newIAttr._ArchType = 0;
-                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.ZERO_ITEMS;
+                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 newIAttr._ItemType = 0;
             }
             else if(strkind == "ModemConnected" || strkind == "Ready4Disconnect")
             {
                 newIAttr._ArchType = 0;
-                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.ZERO_ITEMS;
+                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 newIAttr._ItemType = 1;
             }
             else if(strkind == "CanDisconnect")
             {
                 newIAttr._ArchType = 0;
-                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.ZERO_ITEMS;
+                newIAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.CONNECTION_PARAMS;
                 newIAttr._ItemType = 3;
             }
             else
@@ -597,50 +601,50 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 if(strkind.StartsWith("AllVariables.DeviceInfo."))
                 {
                     strkind = strkind.Replace("AllVariables.DeviceInfo.", "");
-                    this.ParseDeviceInfo(item, newIAttr, strkind, SpeconDevice.ARCHIVE_TYPE.CURRENT_ARCHIVE);
+                    this.ParseDeviceInfo(item, newIAttr, strkind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if(strkind.StartsWith("AllVariables.ManualManage."))
                 {
                     strkind = strkind.Replace("AllVariables.ManualManage.", "");
-                    this.ParseManualManage(item, newIAttr, strkind, SpeconDevice.ARCHIVE_TYPE.CURRENT_ARCHIVE);
+                    this.ParseManualManage(item, newIAttr, strkind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if(strkind.StartsWith("AllVariables.Record."))
                 {
                     // These starting values are only placeholders; every branch below either sets
                     // them or throws.
-                    SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_NS;
-                    DalsaTor.BIG_SOURCE_NAME recordType = DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT;
+                    SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    DalsaTor.BIG_SOURCE_NAME recordType = DalsaTor.BIG_SOURCE_NAME.SIZE;
 
                     strkind = strkind.Replace("AllVariables.Record.", "");
 
                     if(strkind.StartsWith("Current."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.CURRENT_ARCHIVE;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
                         recordType = DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD;
                         strkind = strkind.Replace("Current.", "");
                     }
                     else if(strkind.StartsWith("ArchiveCurrent."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE;
-                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                         strkind = strkind.Replace("ArchiveCurrent.", "");
                     }
                     else if(strkind.StartsWith("ArchiveRegister."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE;
-                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        recordType = DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD;
                         strkind = strkind.Replace("ArchiveRegister.", "");
                     }
                     else if(strkind.StartsWith("ArchiveChangeBD."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE;
-                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        recordType = DalsaTor.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                         strkind = strkind.Replace("ArchiveChangeBD.", "");
                     }
                     else if(strkind.StartsWith("ArchiveAdminEvent."))
                     {
-                        archType = SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE;
-                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        recordType = DalsaTor.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                         strkind = strkind.Replace("ArchiveAdminEvent.", "");
                     }
                     else if(strkind.StartsWith("ArchiveNs."))
@@ -648,8 +652,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                         int subStringIndex = -1;
                         string subStringStrFileNum;
 
-                        archType = SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE;
-                        recordType = DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS;
+                        archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        recordType = DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                         strkind = strkind.Replace("ArchiveNs.", "");
 
                         subStringIndex = strkind.IndexOf(".");
@@ -678,15 +682,15 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                     switch(recordType)
                     {
                         case DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD:
-                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS:
+                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                        case DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD:
+                        case DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                             this.ParseRecord(item, newIAttr, strkind, archType, recordType);
                             break;
-                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
+                        case DalsaTor.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                             this.ParseChangeBdRecord(item, newIAttr, strkind, archType, recordType);
                             break;
-                        case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT:
+                        case DalsaTor.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                             this.ParseAdminEventRecord(item, newIAttr, strkind, archType, recordType);
                             break;
 
@@ -703,7 +707,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             // Only LONG_TERM_ARCHIVE items go to the archive list, and the archive list is what
             // drives the HDA path; all other items take the DA and subscription path.
-            if(newIAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.LONG_TERM_ARCHIVE) this._attributesArrayAll_Archive.Add(newIAttr);
+            if(newIAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono) this._attributesArrayAll_Archive.Add(newIAttr);
             else this._attributesArrayAll_Current.Add(newIAttr);
             this._all_items_cnt = this._attributesArrayAll_Current.GetCount() + this._attributesArrayAll_Archive.GetCount();
 
@@ -715,7 +719,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             ItemAttributesSk244BKZ iAttr = (ItemAttributesSk244BKZ)item._iAttr;
 
             // Only current-archive items can be read directly; archive items return 0 here.
-            if(iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.CURRENT_ARCHIVE) return 0;
+            if(iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds) return 0;
 
             return 1;
         }
@@ -732,7 +736,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         public void ParseDeviceInfo(DriverItem item, ItemAttributesSk244BKZ iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.DEVICEINFO;
+            iAttr._bigSourceName = DalsaTor.BIG_SOURCE_NAME.DEVICE_INFO;
 
             IProperty intervalProp = ((IOptions)item._options).Properties.Find("Interval");
             if(intervalProp != null)
@@ -742,14 +746,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             switch(kind)
             {
-                case "DeviceType": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.DEVICE_TYPE; break;
-                case "SoftwareVersion": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.SOFTWARE_VERSION; break;
-                case "HardwareVersion": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.HARDWARE_VERSION; break;
-                case "ByteOrder": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.BYTE_ORDER; break;
-                case "WordOrder": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.WORD_ORDER; break;
-                case "ReleaseDate": iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.RELEASE_DATE; break;
+                case "DeviceType": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_DEVICE_TYPE; break;
+                case "SoftwareVersion": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_SOFTWARE_VERSION; break;
+                case "HardwareVersion": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_HARDWARE_VERSION; break;
+                case "ByteOrder": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_BYTE_ORDER; break;
+                case "WordOrder": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_WORD_ORDER; break;
+                case "ReleaseDate": iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_RELEASE_DATE; break;
                 // An unknown name falls back to DEVICE_TYPE instead of throwing.
-                default: iAttr._ItemType = (sbyte)DalsaTor.DEVICEINFO.DEVICE_TYPE; break;
+                default: iAttr._ItemType = (sbyte)DalsaTor.DEVICE_INFO_TYPE.STR_DEVICE_TYPE; break;
             }
         }
 
@@ -761,7 +765,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         public void SortItemAttributesByCommand(ItemAttributesSk244BKZArray arrayAll, ItemAttributesSK244BKZCommand[] ItemAttributesSK244BKZCommand, int CheckSubscribePeriod)
         {
             int i = 0;
-            int j = (int)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT;
+            int j = (int)DalsaTor.BIG_SOURCE_NAME.SIZE;
 
             for(i = 0; i < j; i++)
             {
@@ -775,7 +779,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
                 // BASE_ITEMS_CNT marks an item with no source group; it is also one past the end
                 // of the group array, so using it as an index would go out of bounds.
-                if(iAttr._bigSourceName != DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT)
+                if(iAttr._bigSourceName != DalsaTor.BIG_SOURCE_NAME.SIZE)
                 {
                     ItemAttributesSK244BKZCommand[(Int32)iAttr._bigSourceName]._AttributesArray.Add(iAttr);
 
@@ -843,10 +847,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             iAttr._bigSourceName = RecType;
             switch(RecType)
             {
-                case DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD: iAttr._IsArchiveItem = (sbyte)DalsaTor.IS_ARCHIVE_ITEM.NO; break;
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS: iAttr._IsArchiveItem = (sbyte)DalsaTor.IS_ARCHIVE_ITEM.YES; break;
+                case DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD: iAttr._IsArchiveItem = 0; break;
+                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD: iAttr._IsArchiveItem = 1; break;
             }
 
             IProperty intervalProp = ((IOptions)item._options).Properties.Find("Interval");
@@ -856,7 +860,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             if(kind.StartsWith("Chrono."))
             {
                 kind = kind.Replace("Chrono.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.CHRONO;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.WORK_CHRONO;
                 // Numbers in the path count from 1 and are stored counting from 0, as in the rest
                 // of this method. Example: "Chrono.4" gives 3.
                 iAttr._ItemNumber = Int32.Parse(kind); iAttr._ItemNumber--;
@@ -864,14 +868,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             else if(kind.StartsWith("AnalogParams."))
             {
                 kind = kind.Replace("AnalogParams.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.ANALOGPARAMS;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.ANALOG_VALUES;
                 iAttr._ItemNumber = Int32.Parse(kind); iAttr._ItemNumber--;
             }
 
             else if(kind.StartsWith("AvarPredSit."))
             {
                 kind = kind.Replace("AvarPredSit.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.AVARPREDSIT;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.AVAR_PRED_SIT;
                 iAttr._ItemNumber = 0;
                 if(kind.StartsWith("BitArray_")) kind = kind.Replace("BitArray_", "");
                 iAttr._ItemNumber += Int32.Parse(kind); iAttr._ItemNumber--;
@@ -880,14 +884,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             else if(kind.StartsWith("SysSost."))
             {
                 kind = kind.Replace("SysSost.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SYSSOST;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SYS_SOST;
 
                 switch(kind)
                 {
                     // An unknown SysSost or Common name leaves _ItemNumber as it was, without
                     // throwing.
-                    case "String": iAttr._ItemNumber = (sbyte)DalsaTor.SYSSOST.STRING; break;
-                    case "Number": iAttr._ItemNumber = (sbyte)DalsaTor.SYSSOST.NUMBER; break;
+                    case "String": iAttr._ItemNumber = (sbyte)DalsaTor.RECORD_SYS_SOST.STRING; break;
+                    case "Number": iAttr._ItemNumber = (sbyte)DalsaTor.RECORD_SYS_SOST.NUMBER; break;
                 }
             }
             else if(kind.StartsWith("SostInputs.") || kind.StartsWith("SostOutputs."))
@@ -899,12 +903,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 if(kind.StartsWith("SostInputs."))
                 {
                     kind = kind.Replace("SostInputs.", "");
-                    iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOSTINPUTS;
+                    iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_INPUTS;
                 }
                 else
                 {
                     kind = kind.Replace("SostOutputs.", "");
-                    iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOSTOUTPUTS;
+                    iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_OUTPUTS;
                 }
 
                 subStringIndex = kind.IndexOf(".");
@@ -932,28 +936,28 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
                 switch(kind)
                 {
-                    case "CauseOfAvar": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON.CAUSE_OF_AVAR; break;
-                    case "BlockedZno": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON.BLOCKED_ZNO; break;
-                    case "CurrentOper": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON.CURRENT_OPER; break;
+                    case "CauseOfAvar": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON_TYPE.CAUSE_OF_AVAR; break;
+                    case "BlockedZno": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON_TYPE.BLOCKED_Z_NO; break;
+                    case "CurrentOper": iAttr._ItemNumber = (sbyte)DalsaTor.COMMON_TYPE.CURRENT_OPER; break;
                 }
             }
 
             else if(kind.StartsWith("SostK."))
             {
                 kind = kind.Replace("SostK.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOSTK;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_K;
                 iAttr._ItemNumber = Int32.Parse(kind) - 1;
             }
             else if(kind.StartsWith("SostReg."))
             {
                 kind = kind.Replace("SostReg.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOSTREG;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_REG;
                 iAttr._ItemNumber = Int32.Parse(kind) - 1;
             }
             else if(kind.StartsWith("SostMech."))
             {
                 kind = kind.Replace("SostMech.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOSTMECH;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_MECH;
                 iAttr._ItemNumber = Int32.Parse(kind) - 1;
             }
 
@@ -962,7 +966,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 int subStringIndex = -1;
 
                 kind = kind.Replace("NasosSost.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.NASOSSOST;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_NASOS;
                 // If there is no '.' here, subStringIndex is -1 and Substring throws. The field
                 // name after the dot is only checked against the allowed list and is not stored.
                 subStringIndex = kind.IndexOf(".");
@@ -985,7 +989,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             else if(kind.StartsWith("NasosGrSost."))
             {
                 kind = kind.Replace("NasosGrSost.", "");
-                iAttr._ItemType = (sbyte)DalsaTor.RECORD.NASOSGRSOST;
+                iAttr._ItemType = (sbyte)DalsaTor.RECORD.SOST_NASOS_GR;
                 iAttr._ItemNumber = Int32.Parse(kind) - 1;
             }
 
@@ -1001,9 +1005,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 case DalsaTor.BIG_SOURCE_NAME.CURRENT_RECORD:
                     return this._Sk244BKZ.GetOpcValueByItem4CurrentRecord(iAttr._ItemType,
                                                                               iAttr._ItemNumber, ((IOptions)iAttr._DriverItem._options).Kind);
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS:
+                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     // Archive items carry no live value; DA reads of them get a text value marked
                     // BAD_COMM_FAILURE.
                     return new OpcValue("Use OPC HDA server", OpcQuality.BAD_COMM_FAILURE, System.DateTime.Now);
@@ -1065,7 +1069,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             currentHDAParams.m_FileNo = 0;
             currentHDAParams.m_RecNo = 0;
 
-            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT; i++)
+            for(i = 0; i < (Int32)DalsaTor.BIG_SOURCE_NAME.SIZE; i++)
             {
                 for(j = 0; j < this._cmd_array_hda[i].GetCount(); j++)
                 {
@@ -1120,11 +1124,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             switch(iAttr._bigSourceName)
             {
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CURRENT:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_REGISTER:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_CHANGE_BD:
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_ADMIN_EVENT: hda_params.m_FileNo = 0; break;
-                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_NS: hda_params.m_FileNo = (UInt16)iAttr._ArchNsFileNum; break;
+                case DalsaTor.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+                case DalsaTor.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD: hda_params.m_FileNo = 0; break;
+                case DalsaTor.BIG_SOURCE_NAME.NS_ARCH_RECORD: hda_params.m_FileNo = (UInt16)iAttr._ArchNsFileNum; break;
                 default: hda_params.m_IsMustRead = 0; hda_params.m_IsMustUpdate = 0; return hda_params;
             }
 
@@ -1187,7 +1191,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
-            iAttr._IsArchiveItem = (sbyte)DalsaTor.IS_ARCHIVE_ITEM.YES;
+            iAttr._IsArchiveItem = 1;
 
             IProperty intervalProp = ((IOptions)item._options).Properties.Find("Interval");
             if(intervalProp != null)
@@ -1217,7 +1221,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         {
             iAttr._ArchType = archType;
             iAttr._bigSourceName = RecType;
-            iAttr._IsArchiveItem = (sbyte)DalsaTor.IS_ARCHIVE_ITEM.YES;
+            iAttr._IsArchiveItem = 1;
 
             IProperty intervalProp = ((IOptions)item._options).Properties.Find("Interval");
             if(intervalProp != null)
@@ -1250,7 +1254,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
         public void SortHDAItems()
         {
             int i = 0;
-            int j = (int)DalsaTor.BIG_SOURCE_NAME.BASE_ITEMS_CNT;
+            int j = (int)DalsaTor.BIG_SOURCE_NAME.SIZE;
             int k = 0;
             UInt64 cnt_hda_cmds_in_proc = 0;
 
@@ -1284,9 +1288,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                                     {
                                         // A command that is not yet finished, or is only starting
                                         // to advise, forces a catalogue read on the next HDA pass.
-                                        if(cmd._IsHDAMandatoryFinished == (byte)CHDAParams.MANDATORY_FINISH.NO || cmd._IsAdvisingNow == (byte)CHDAParams.ADVISING_INIT.YES)
+                                        if(cmd._IsHDAMandatoryFinished == 0 || cmd._IsAdvisingNow == 1)
                                             this._need_read_hda_cmd_immediatelly_cnt++;
-                                        if(cmd._IsHDAMandatoryFinished == (byte)CHDAParams.MANDATORY_FINISH.NO)
+                                        if(cmd._IsHDAMandatoryFinished == 0)
                                             cnt_hda_cmds_in_proc++;
 
                                         this._cmd_array_hda[i].Add(cmd);
@@ -1364,14 +1368,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
 
             switch(kind)
             {
-                case "MechType": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.MECH_TYPE; break;
-                case "MechNo": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.MECH_NO; break;
-                case "Cmd": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.CMD; break;
-                case "Tout": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.TOUT; break;
-                case "Exe": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.EXE; break;
-                case "Result": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.RESULT; break;
+                case "MechType": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.MECH_TYPE; break;
+                case "MechNo": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.MECH_NO; break;
+                case "Cmd": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.CMD; break;
+                case "Tout": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.TOUT; break;
+                case "Exe": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.EXE; break;
+                case "Result": iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.RESULT; break;
                 // An unknown name falls back to MECH_TYPE instead of throwing.
-                default: iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE.MECH_TYPE; break;
+                default: iAttr._ItemType = (sbyte)DalsaTor.MANUAL_MANAGE_TYPE.MECH_TYPE; break;
             }
         }
 

@@ -206,22 +206,22 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch (bigSourceName)
 			{
-				case BIG_SOURCE_NAME.BSN_DEVICE_INFO:
+				case BIG_SOURCE_NAME.DEVICE_INFO:
 					return GetOpcValueByItem4DeviceInfo(iAttr);
 
-				case BIG_SOURCE_NAME.BSN_MANUAL_MANAGE:
+				case BIG_SOURCE_NAME.MANUAL_MANAGE:
 					return GetOpcValueByItem4ManualManage(iAttr);
 
-				case BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
-				case BIG_SOURCE_NAME.BSN_RECORD_AC:
-				case BIG_SOURCE_NAME.BSN_RECORD_AR:
-				case BIG_SOURCE_NAME.BSN_RECORD_NS:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 				    return GetOpcValueByItem4Record(iAttr );
 
-				case BIG_SOURCE_NAME.BSN_RECORD_CBD:
+				case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 				    return GetOpcValueByItem4ChangeBdRecord(iAttr );
 
-				case BIG_SOURCE_NAME.BSN_RECORD_AE:
+				case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 				    return GetOpcValueByItem4AdminEventRecord(iAttr );
 			}
 
@@ -246,7 +246,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			_io.m_TxBinLen = _poketLength;
 			_io.m_IsConnected = _connectionStatus;
 			_io.m_NetNum = (byte)(_NetAddress);
-			_io.m_ProtocolType = CModbusManager.TProtocolType.ptSpecon;
+			_io.m_ProtocolType = CModbusManager.TProtocolType.MODBUS_RTU;
 			_io.m_ModbusType = _ModbusType;
 			_io.m_pService= _Services;
 			// Every query the device object builds is sent through TransmitBuffer of this class.
@@ -282,16 +282,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch(type)
 			{
-				case VelmeVik.BIG_SOURCE_NAME.BSN_CONNECTION:
+				case VelmeVik.BIG_SOURCE_NAME.CONNECTION_PARAMS:
 					rc = 1; break;
 
-				case VelmeVik.BIG_SOURCE_NAME.BSN_MANUAL_MANAGE:
+				case VelmeVik.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					rc = 1; break;
 
-				case VelmeVik.BIG_SOURCE_NAME.BSN_DEVICE_INFO:
+				case VelmeVik.BIG_SOURCE_NAME.DEVICE_INFO:
 					rc = ReadVersionInfo(); break;
 
-				case VelmeVik.BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
+				case VelmeVik.BIG_SOURCE_NAME.CURRENT_RECORD:
 					rc = ReadCurrentRecordClassicModbus(); break;
 
 				default:
@@ -313,7 +313,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			if (_Status != Status.WORK)
 				return 1;
 
-			for (rc = 0; rc < (int)VelmeVik.BIG_SOURCE_NAME.BSN_COUNT; rc++)
+			for (rc = 0; rc < (int)VelmeVik.BIG_SOURCE_NAME.SIZE; rc++)
 			{
 				// A zero _MinInterval means no item in the group has a subscription period, so the
 				// group is never polled here.
@@ -326,7 +326,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 						int readed = 1;
 						switch ((VelmeVik.BIG_SOURCE_NAME)rc)
 						{
-							case VelmeVik.BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
+							case VelmeVik.BIG_SOURCE_NAME.CURRENT_RECORD:
 								readed = ReReadDataGroupByType((VelmeVik.BIG_SOURCE_NAME)rc);
 								break;
 						}
@@ -366,7 +366,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 				return 1;
 
 			//цикл по группам
-			for (i = 0; i < (int)VelmeVik.BIG_SOURCE_NAME.BSN_COUNT; i++)
+			for (i = 0; i < (int)VelmeVik.BIG_SOURCE_NAME.SIZE; i++)
 			{
 				ClientCommandArray ccAll = new ClientCommandArray();
 				ClientCommandArray ccWrite = new ClientCommandArray();
@@ -517,7 +517,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch(type)
 			{
-				case VelmeVik.BIG_SOURCE_NAME.BSN_MANUAL_MANAGE:
+				case VelmeVik.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     rc = WriteManualManage(); break;
 
 				default:
@@ -579,27 +579,27 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 					else
 						_NetAddress = (int)netaddress.Value;
 
-					iAttr._ArchType = ARCHIVE_TYPE.AT_CURRENT;
-					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_CONNECTION;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 0;
 					break;
 
 				case "ModemConnected":
-					iAttr._ArchType = ARCHIVE_TYPE.AT_CURRENT;
-					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_CONNECTION;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 1;
 					break;
 
 				case "Ready4Disconnect":
-					iAttr._ArchType = ARCHIVE_TYPE.AT_CURRENT;
-					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_CONNECTION;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					// Ready4Disconnect and ModemConnected share item type 1.
 					iAttr._ItemType = 1;
 					break;
 
 				case "CanDisconnect":
-					iAttr._ArchType = ARCHIVE_TYPE.AT_CURRENT;
-					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_CONNECTION;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 3;
 					break;
 
@@ -623,55 +623,55 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 					{
 						kind = kind.Replace("AllVariables.DeviceInfo.", "");
 
-						ParseDeviceInfo(item, iAttr, kind, ARCHIVE_TYPE.AT_CURRENT);
+						ParseDeviceInfo(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					else if (kind.StartsWith("AllVariables.ManualManage."))
 					{
 						kind = kind.Replace("AllVariables.ManualManage.", "");
 
-						ParseManualManage(item, iAttr, kind, ARCHIVE_TYPE.AT_CURRENT);
+						ParseManualManage(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					else if (kind.StartsWith("AllVariables.Record."))
 					{
-						BIG_SOURCE_NAME RecType = BIG_SOURCE_NAME.BSN_COUNT;
-						ARCHIVE_TYPE archive_type = ARCHIVE_TYPE.AT_COUNT;
+						BIG_SOURCE_NAME RecType = BIG_SOURCE_NAME.SIZE;
+						ARCHIVE_TYPE archive_type = ARCHIVE_TYPE.Unknown;
 
 						kind = kind.Replace("AllVariables.Record.", "");
 
 						if (kind.StartsWith("Current."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_CURRENT;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_CURRENT;
+							archive_type = ARCHIVE_TYPE.Bounds;
+							RecType = BIG_SOURCE_NAME.CURRENT_RECORD;
 							kind = kind.Replace("Current.", "");
 						}
 						else if (kind.StartsWith("ArchiveCurrent."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_ARCHIVE;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_AC;
+							archive_type = ARCHIVE_TYPE.Chrono;
+							RecType = BIG_SOURCE_NAME.ARCHIVE_RECORD;
 							kind = kind.Replace("ArchiveCurrent.", "");
 						}
 						else if (kind.StartsWith("ArchiveRegister."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_ARCHIVE;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_AR;
+							archive_type = ARCHIVE_TYPE.Chrono;
+							RecType = BIG_SOURCE_NAME.REGISTER_RECORD;
 							kind = kind.Replace("ArchiveRegister.", "");
 						}
 						else if (kind.StartsWith("ArchiveChangeBD."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_ARCHIVE;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_CBD;
+							archive_type = ARCHIVE_TYPE.Chrono;
+							RecType = BIG_SOURCE_NAME.CHANGE_BD_RECORD;
 							kind = kind.Replace("ArchiveChangeBD.", "");
 						}
 						else if (kind.StartsWith("ArchiveAdminEvent."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_ARCHIVE;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_AE;
+							archive_type = ARCHIVE_TYPE.Chrono;
+							RecType = BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
 							kind = kind.Replace("ArchiveAdminEvent.", "");
 						}
 						else if (kind.StartsWith("ArchiveNs."))
 						{
-							archive_type = ARCHIVE_TYPE.AT_ARCHIVE;
-							RecType = BIG_SOURCE_NAME.BSN_RECORD_NS;
+							archive_type = ARCHIVE_TYPE.Chrono;
+							RecType = BIG_SOURCE_NAME.NS_ARCH_RECORD;
 							kind = kind.Replace("ArchiveNs.", "");
 
 							// ArchiveNs names carry a 1-based file number before the next dot;
@@ -694,16 +694,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 						switch (RecType)
 						{
-							case BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
-							case BIG_SOURCE_NAME.BSN_RECORD_AC:
-							case BIG_SOURCE_NAME.BSN_RECORD_AR:
-							case BIG_SOURCE_NAME.BSN_RECORD_NS:
+							case BIG_SOURCE_NAME.CURRENT_RECORD:
+							case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+							case BIG_SOURCE_NAME.REGISTER_RECORD:
+							case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 								ParseRecord(item, iAttr, kind, archive_type, RecType); break;
 
-							case BIG_SOURCE_NAME.BSN_RECORD_CBD:
+							case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 								ParseChangeBdRecord(item, iAttr, kind, archive_type, RecType); break;
 
-							case BIG_SOURCE_NAME.BSN_RECORD_AE:
+							case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 								ParseAdminEventRecord(item, iAttr, kind, archive_type, RecType); break;
 
 							default:
@@ -721,7 +721,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			// Items go to exactly one of the two lists, selected by archive type; _all_items_cnt
 			// is their sum.
-			if (iAttr._ArchType == ARCHIVE_TYPE.AT_ARCHIVE)
+			if (iAttr._ArchType == ARCHIVE_TYPE.Chrono)
 				_attributesArrayAll_Archive.Add(iAttr);
 			else
 				_attributesArrayAll_Current.Add(iAttr);
@@ -736,7 +736,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			ItemAttributesSk296 iAttr = (ItemAttributesSk296)item._iAttr;
 
 			// Only current items can be read directly; archive items return 0.
-			if (iAttr._ArchType != ARCHIVE_TYPE.AT_CURRENT)
+			if (iAttr._ArchType != ARCHIVE_TYPE.Bounds)
 				return 0;
 
 			return 1;
@@ -754,7 +754,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 		public void ParseDeviceInfo(DriverItem item, ItemAttributesSk296 iAttr, string kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_DEVICE_INFO;
+			iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.DEVICE_INFO;
 
 			IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)
@@ -796,7 +796,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 		public void SortItemAttributesByCommand(ItemAttributesSk296Array arrayAll, ItemAttributesSK296Command[] ItemAttributesSK296Command, int CheckSubscribePeriod)
 		{
 			int i = 0;
-			int max_count = (int)VelmeVik.BIG_SOURCE_NAME.BSN_COUNT;
+			int max_count = (int)VelmeVik.BIG_SOURCE_NAME.SIZE;
 
 			for (i = 0; i < max_count; i++)
 				ItemAttributesSK296Command[i].Clear();
@@ -811,7 +811,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 				ItemAttributesSk296 iAttr = arrayAll.GetAt(i);
 				// BSN_COUNT marks an attribute with no group and is skipped, which also keeps the
 				// array index in range.
-				if (iAttr._bigSourceName != BIG_SOURCE_NAME.BSN_COUNT)
+				if (iAttr._bigSourceName != BIG_SOURCE_NAME.SIZE)
 				{
 					ItemAttributesSK296Command[(int)iAttr._bigSourceName]._AttributesArray.Add(iAttr);
 					if (CheckSubscribePeriod > 0 && iAttr._DriverItem._ParentSubscribePeriod != TimeSpan.Zero)
@@ -877,12 +877,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch (RecType)
 			{
-				case BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
 					iAttr._IsArchiveItem = 0; break;
 
-				case BIG_SOURCE_NAME.BSN_RECORD_AC:
-				case BIG_SOURCE_NAME.BSN_RECORD_AR:
-				case BIG_SOURCE_NAME.BSN_RECORD_NS:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					iAttr._IsArchiveItem = 1; break;
 
 			}
@@ -1047,13 +1047,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 		{
 			switch (iAttr._bigSourceName)
 			{
-				case BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
 					return _Sk296.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber
 						, iAttr._DriverItem._options.Kind);
 
-				case BIG_SOURCE_NAME.BSN_RECORD_AC:
-				case BIG_SOURCE_NAME.BSN_RECORD_AR:
-				case BIG_SOURCE_NAME.BSN_RECORD_NS:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					// Archive values are served only through history reads; a direct read gets a
 					// text value with COMM_FAILURE quality.
 					return new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now);
@@ -1118,7 +1118,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			hda_params.m_FileNo = 0;
 			hda_params.m_RecNo = 0;
 
-			for (i = 0; i < (int)VelmeVik.BIG_SOURCE_NAME.BSN_COUNT; i++)
+			for (i = 0; i < (int)VelmeVik.BIG_SOURCE_NAME.SIZE; i++)
 			{
 				for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
 				{
@@ -1171,15 +1171,15 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch (iAttr._bigSourceName)
 			{
-				case BIG_SOURCE_NAME.BSN_RECORD_CURRENT:
-				case BIG_SOURCE_NAME.BSN_RECORD_AC:
-				case BIG_SOURCE_NAME.BSN_RECORD_AR:
-				case BIG_SOURCE_NAME.BSN_RECORD_CBD:
-				case BIG_SOURCE_NAME.BSN_RECORD_AE:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+				case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					Res.m_FileNo = 0;
 					break;
 
-				case BIG_SOURCE_NAME.BSN_RECORD_NS:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					Res.m_FileNo = (ushort)iAttr._ArchNsFileNum;
 					break;
 
@@ -1272,7 +1272,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch (cbd)
 			{
-				case CHANGE_BD_RECORD.CBD_TEXT:
+				case CHANGE_BD_RECORD.TEXT:
 					return new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now);
 			}
 
@@ -1307,7 +1307,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 			switch (ar)
 			{
-				case ADMIN_RECORD.AR_TEXT:
+				case ADMIN_RECORD.TEXT:
 					return new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now);
 			}
 
@@ -1330,7 +1330,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			_need_read_hda_cmd_immediatelly_cnt = 0;
 			_hda_cmd_cnt = 0;
 
-			int max_count = (int)VelmeVik.BIG_SOURCE_NAME.BSN_COUNT;
+			int max_count = (int)VelmeVik.BIG_SOURCE_NAME.SIZE;
 			for (i = 0; i < max_count; i++)
 			{
 				_cmd_array_hda[i].Clear();
@@ -1425,7 +1425,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 		public void ParseManualManage(DriverItem item, ItemAttributesSk296 iAttr, string kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.BSN_MANUAL_MANAGE;
+			iAttr._bigSourceName = VelmeVik.BIG_SOURCE_NAME.MANUAL_MANAGE;
 
 			IProperty prop = item._options.Properties.Find("Interval");
             if (prop != null)

@@ -13,8 +13,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
         /// Archive type defaults to Register and the source name to UNKNOWN until the item is
         /// configured.
         /// </summary>
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Register;
-        public VelmeVik.BIG_SOURCE_NAME _bigSourceName = VelmeVik.BIG_SOURCE_NAME.UNKNOWN;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
+        public VelmeVik.BIG_SOURCE_NAME _bigSourceName = VelmeVik.BIG_SOURCE_NAME.SIZE;
         public Int32 _ItemType;
         public Int32 _ItemNumber;
         public Int32 _ArchNsFileNum;
