@@ -62,7 +62,7 @@ namespace VelmeVik
         SOST_NASOS_GR,// состояния насосных групп 2
 
         /// <summary>
-        /// SIZE equals 11, the count of record fields above.
+        /// SIZE equals 12, the count of record fields above.
         /// </summary>
         SIZE
     }
