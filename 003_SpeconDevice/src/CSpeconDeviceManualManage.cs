@@ -2,54 +2,43 @@ using System;
 using InSAT.OPC;
 using Globals;
 using PeripheryModule;
-// Every Specon device numbers its manual-manage items as the SK-321 does.
-using MANUAL_MANAGE_TYPE = Syroto.MANUAL_MANAGE_TYPE;
 
 namespace SpeconDevice
 {
     /// <summary>
-    /// A CSpeconDeviceImage with manual manage (SK-124, SK-244), kept as the SK-321 keeps it: the
-    /// staged command, its values, and the command sent through the map's m_ManualManage block.
+    /// A CSpeconDeviceImage with the manual-manage command (items MechType, MechNo, Cmd, Tout, Exe,
+    /// Result in the order of every MANUAL_MANAGE_TYPE), sent in its map's m_ManualManage block as
+    /// the SK-321 sends it.
     /// </summary>
     public abstract class CSpeconDeviceManualManage<TAll> : CSpeconDeviceImage<TAll> where TAll : unmanaged
     {
         public Syroto.CManualManage m_pManualManage = new Syroto.CManualManage();
-        public COPCValueArray[] m_pManualManageValues = new COPCValueArray[(int)MANUAL_MANAGE_TYPE.SIZE];
+        public COPCValueArray[] m_pManualManageValues = { new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1),
+                                                          new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1) };
 
         protected CSpeconDeviceManualManage(CModbusManager.TIOParameters pIo) : base(pIo)
         {
-            for (int i = 0; i < m_pManualManageValues.Length; i++)
-                m_pManualManageValues[i] = new COPCValueArray(1);
         }
 
         /// <summary>
-        /// Stages a written manual-manage item (IsManualManage: the item is one): -1 taken, 1 taken
-        /// and the command is due to be sent (Exe); 0 refused: any other item, a mechanism type
-        /// from 16 or a command from 7 (logged), or no link (not logged).
+        /// Keeps a manual-manage field's new value: 1 for Exe (the command is to be sent), -1 for
+        /// the others (nothing to send); 0 while the link is down.
         /// </summary>
-        protected int PrepareManualManage(object write_value, bool IsManualManage, int iType)
+        protected int PrepareManualManage(object write_value, int iType)
         {
             if (m_pIoParameters.m_IsConnected.m_Value == 0)
                 return 0;
             Syroto.CManualManage m = m_pManualManage;
-            int res = 0;
-            switch (IsManualManage ? (MANUAL_MANAGE_TYPE)iType : MANUAL_MANAGE_TYPE.SIZE)
+            switch (iType)
             {
-                case MANUAL_MANAGE_TYPE.MECH_TYPE:
-                    uint type = Convert.ToUInt32(write_value);
-                    if (type < 16) { m.m_MechType = type; res = -1; }
-                    break;
-                case MANUAL_MANAGE_TYPE.MECH_NO: m.m_MechNo = Convert.ToUInt32(write_value); res = -1; break;
-                case MANUAL_MANAGE_TYPE.CMD:
-                    uint cmd = Convert.ToUInt32(write_value);
-                    if (cmd < 7) { m.m_Cmd = cmd; res = -1; }
-                    break;
-                case MANUAL_MANAGE_TYPE.TOUT: m.m_Tout = Convert.ToSingle(write_value); res = -1; break;
-                case MANUAL_MANAGE_TYPE.EXE: m.m_Exe = Convert.ToUInt32(write_value); res = 1; break;
+                case 0: m.m_MechType = Convert.ToUInt32(write_value); break;
+                case 1: m.m_MechNo = Convert.ToUInt32(write_value); break;
+                case 2: m.m_Cmd = Convert.ToUInt32(write_value); break;
+                case 3: m.m_Tout = Convert.ToSingle(write_value); break;
+                case 4: m.m_Exe = Convert.ToUInt32(write_value); return Known(1, m_pManualManageValues);
+                default: return PrepareAndControlWriteItem(write_value, null, iType, 0, "");
             }
-            if (res == 0)
-                CGlobals.AddLogMessage("Запрос на запись отклонен. Запись в устройство не производилась!", m_pIoParameters.m_pService);
-            return Known(res, m_pManualManageValues);
+            return Known(-1, m_pManualManageValues);
         }
 
         public OpcValue GetOpcValueByItem4ManualManage(int iType, int ItemNumber, string pKind)
@@ -58,7 +47,7 @@ namespace SpeconDevice
             return GetOpcValueByItem(param, CalcOpcValueByItem4ManualManage);
         }
 
-        /// <summary>The staged value (Result: the device's last answer); without a link empty (0, "") and BAD_COMM_FAILURE.</summary>
+        /// <summary>The field's value as last written or answered; without the link empty and BAD_COMM_FAILURE.</summary>
         public OpcValue CalcOpcValueByItem4ManualManage(CCalcOpcValueParam pParam)
         {
             Syroto.CManualManage m = m_pManualManage;

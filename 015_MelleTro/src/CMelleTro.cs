@@ -47,10 +47,12 @@ namespace MelleTro
         protected override IArchiveRecordBank GetBank(int ArchiveNo) { return m_pArchiveManager.GetBank(ArchiveNo); }
         protected override void ClearArchives() { m_pArchiveManager.Clear(); }
 
-        /// <summary>Only the manual-manage items are written (PrepareManualManage).</summary>
+        /// <summary>Only the manual-manage items are written (PrepareManualManage); any other write is refused.</summary>
         public int PrepareAndControlWriteItem(object write_value, BIG_SOURCE_NAME bigSourceName, int iType, int ItemNumber, string pKind)
         {
-            return PrepareManualManage(write_value, bigSourceName == BIG_SOURCE_NAME.MANUAL_MANAGE, iType);
+            if (bigSourceName == BIG_SOURCE_NAME.MANUAL_MANAGE)
+                return PrepareManualManage(write_value, iType);
+            return PrepareAndControlWriteItem(write_value, (System.Enum)bigSourceName, iType, ItemNumber, pKind);
         }
     }
 }
