@@ -19,8 +19,7 @@ namespace Torleria.Tests
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             Process.Start(start).WaitForExit();
             string log = Path.Combine(folder, "ShowGui.log");
-            for (int i = 0; i < 100 && !File.Exists(log); i++) System.Threading.Thread.Sleep(100);
-            Assert.Contains("MasterOpc.ShowGui started", File.ReadAllText(log));
+            Assert.True(Harness.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("MasterOpc.ShowGui started"), 10));
         }
     }
 }
