@@ -1235,6 +1235,9 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     ClientCommand cmd = _cmd_array_hda[i].GetAt(j); //{38.0.1.17}
                     THDAParams hda_params_temp = null; //40.0.1.18
                     Vkt8.ARCHIVE_TYPE arch_type = ((ItemAttributesVkt8)cmd._iAttr)._ArchType; //{41.0.1.19}
+                    // The command's progress and values are taken under its lock, which ControlClientCommand
+                    // holds on the timer thread while it answers the command.
+                    lock (cmd) {
                                                                                                     switch (arch_type)
                     {//{42.0.1.20}
                         case Vkt8.ARCHIVE_TYPE.ARCHIVE_HOUR: //{44.0.1.21}
@@ -1258,6 +1261,7 @@ namespace Torleria.OPC.Generation8.Vkt8Device
                     if (hda_params_temp.m_IsMustUpdate != 0) //{64.0.1.36}
                     {//{65.0.1.37}
                         UpdateHDAItemClientCmdValue(cmd, hda_params_temp); //{67.0.1.38}
+                    }
                     }
                             // Only the first command that asks for a read is kept. Later ones are
                             // asked again on a later pass.
