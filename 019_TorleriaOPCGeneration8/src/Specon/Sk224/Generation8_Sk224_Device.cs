@@ -1085,6 +1085,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                 for (num2 = 0; num2 < _cmd_array_hda[num].GetCount(); num2++)
                 {
                     ClientCommand at = _cmd_array_hda[num].GetAt(num2);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (at)
+                    {
                     SpeconDevice.THDAParams tHDAParams = GetItemRequiredOperation(at);
                     if (tHDAParams.m_IsMustUpdate != 0)
                     {
@@ -1093,6 +1096,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                     if (tHDAParams.m_IsMustRead != 0 && thdaParams.m_IsMustRead == 0)
                     {
                         thdaParams = tHDAParams;
+                    }
                     }
                 }
             }

@@ -1074,12 +1074,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
                 for(j = 0; j < this._cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand cmd = this._cmd_array_hda[i].GetAt(j);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (cmd)
+                    {
                     SpeconDevice.THDAParams newHDAParams = this.GetItemRequiredOperation(cmd);
                     if(newHDAParams.m_IsMustUpdate != 0) this.UpdateHDAItemClientCmdValue(cmd, newHDAParams);
 
                     // Only the first command that needs a read is served in this cycle; the others
                     // wait for later cycles.
                     if(newHDAParams.m_IsMustRead != 0 && currentHDAParams.m_IsMustRead == 0) currentHDAParams = newHDAParams;
+                    }
                 }
             }
 

@@ -1158,6 +1158,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                 for (j = 0; j < this._cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand cmd = this._cmd_array_hda[i].GetAt(j);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (cmd)
+                    {
                     SpeconDevice.THDAParams iteh_hda_params = this.GetItemRequiredOperation(cmd);
                     if (iteh_hda_params.m_IsMustUpdate != 0)
                         this.UpdateHDAItemClientCmdValue(cmd, iteh_hda_params);
@@ -1166,6 +1169,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                     // wait for later loops.
                     if ((iteh_hda_params.m_IsMustRead != 0) && (0 == hda_params.m_IsMustRead))
                         hda_params = iteh_hda_params;
+                    }
                 }
             }
 

@@ -1321,6 +1321,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                 for (; j < _cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand ioc = _cmd_array_hda[i].GetAt(j);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (ioc)
+                    {
                     hda_params = GetItemRequiredOperation(ioc);
 
 
@@ -1334,6 +1337,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                     if (hda_params.m_IsMustRead != 0 && do_read.m_IsMustRead == 0)
                     {
                         do_read = hda_params;                                                
+                    }
                     }
                 }
             }

@@ -1233,6 +1233,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
         for (j = 0; j < _cmd_array_hda[i].GetCount(); ++j)
         {
           ClientCommand cmd = _cmd_array_hda[i].GetAt(j);
+          // The step runs under the command's lock, which the timer thread holds while it answers it.
+          lock (cmd)
+          {
           SpeconDevice.THDAParams cmd_params = GetItemRequiredOperation(cmd);
 
           if (cmd_params.m_IsMustUpdate != 0)
@@ -1241,6 +1244,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
           if (cmd_params.m_IsMustRead != 0)
             if (result_params.m_IsMustRead == 0)
               result_params = cmd_params;
+          }
         }
 
       // A failed archive read returns 0 without changing the connection status, unlike a failed

@@ -1126,6 +1126,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 					// Every pending HDA command gets its values updated, but only the first
 					// command that needs a device read is read in this pass; others wait for later
 					// passes.
+					// The step runs under the command's lock, which the timer thread holds while it answers it.
+					lock (cmd)
+					{
 					THDAParams hda_params1 = GetItemRequiredOperation(cmd);
 
 					if (hda_params1.m_IsMustUpdate != 0)
@@ -1133,6 +1136,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 					if (hda_params1.m_IsMustRead != 0 && hda_params.m_IsMustRead == 0)
 						hda_params = hda_params1;
+					}
 				}
 			}
 

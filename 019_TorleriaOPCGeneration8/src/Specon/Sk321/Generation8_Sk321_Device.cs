@@ -1241,10 +1241,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 				for (j = 0; j < _cmd_array_hda[i].GetCount(); ++j)
 				{
 					ClientCommand cmd = _cmd_array_hda[i].GetAt(j);
+					// The step runs under the command's lock, which the timer thread holds while it answers it.
+					lock (cmd)
+					{
 					SpeconDevice.THDAParams my_params = GetItemRequiredOperation(cmd);
 					if (my_params.m_IsMustUpdate != 0)
 						UpdateHDAItemClientCmdValue(cmd, my_params);
 					if (my_params.m_IsMustRead != 0 && params_to_read.m_IsMustRead == 0) params_to_read = my_params;
+					}
 				}
 			}
 

@@ -1046,11 +1046,15 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 			for(k = 0; k < _cmd_array_hda[j].GetCount(); k++)
 			{
 				ClientCommand cmd = _cmd_array_hda[j].GetAt(k);
+				// The step runs under the command's lock, which the timer thread holds while it answers it.
+				lock (cmd)
+				{
 				SpeconDevice.THDAParams cmd_params = GetItemRequiredOperation(cmd);
 				if(cmd_params.m_IsMustUpdate != 0) UpdateHDAItemClientCmdValue(cmd, cmd_params);
 				// Only the first command needing a device read is served per pass; others wait for
 				// later passes.
 				if(cmd_params.m_IsMustRead != 0 && read_params.m_IsMustRead == 0) read_params = cmd_params;
+				}
 			}
 		}
 		

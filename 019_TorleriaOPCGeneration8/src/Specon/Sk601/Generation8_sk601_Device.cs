@@ -1126,6 +1126,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand item_clientCmd = _cmd_array_hda[i].GetAt(j);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (item_clientCmd)
+                    {
                     SpeconDevice.THDAParams THDA_Params = GetItemRequiredOperation(item_clientCmd); // m_IsMustRead, m_IsMustUpdate, m_pOPCValues, m_ArchType, m_FileNo, m_RecNo, m_ItemNumber, m_pKind, m_IsHDAMandatoryFinished=1 etc.
 
                     // Values already available are handed to the client in this pass, whether or
@@ -1138,6 +1141,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                     // next loop.
                     if (THDA_Params.m_IsMustRead != 0 && HDAParamsResult.m_IsMustRead == 0)
                         HDAParamsResult = THDA_Params;    // Результирующий елемент с атрибутами, по которым БУДЕТ вычитываться архив
+                    }
                 }
             }
 
