@@ -1181,6 +1181,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand hda_cmd = _cmd_array_hda[i].GetAt(j);
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (hda_cmd)
+                    {
                     SpeconDevice.THDAParams item_hda_params = GetItemRequiredOperation(hda_cmd);
 
                     // Values already gathered for this command are handed to it before any new
@@ -1194,6 +1197,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                     // wait for later passes.
                     if (item_hda_params.m_IsMustRead != 0 && hda_params.m_IsMustRead == 0)
                         hda_params = item_hda_params;
+                    }
                 }
             }
 

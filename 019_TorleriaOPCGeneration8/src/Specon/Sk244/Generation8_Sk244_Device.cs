@@ -1037,7 +1037,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                 for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
                 {
                     ClientCommand cmd = _cmd_array_hda[i].GetAt(j);
-
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (cmd)
+                    {
                     THDAParams cur_params = GetItemRequiredOperation(cmd);
 
                     if (cur_params.m_IsMustUpdate != 0)
@@ -1047,6 +1049,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
                     // Only the first command that needs a read decides which record is fetched;
                     // the other commands wait for later passes.
                     if ((cur_params.m_IsMustRead != 0) && (hda_params.m_IsMustRead == 0)) { hda_params = cur_params; }
+                    }
                 }
             }
 
