@@ -80,6 +80,15 @@ namespace Torleria.OPC.Generation8
                 case KindDevices.KindSK290_Device:
                     device = new Specon.Sk290.Generation8_Sk290_Device(options, this, callback, _Services, ProgTypes.SK290);
                     break;
+                case KindDevices.KindSK321RTP_Device:
+                    device = new Specon.Sk321RTP.Generation8_Sk321RTP_Device(options, this, callback, _Services, ProgTypes.SK321RTP);
+                    break;
+                case KindDevices.KindSK411_Device:
+                    device = new Specon.Sk411.Generation8_Sk411_Device(options, this, callback, _Services, ProgTypes.SK411);
+                    break;
+                case KindDevices.KindSK601_RD_Device:
+                    device = new Specon.Sk601_RD.Generation8_Sk601_RD_Device(options, this, callback, _Services, ProgTypes.SK601_RD);
+                    break;
                 default:
                     throw new UserException(String.Format("Несоответствие категорий! Неизвестное kind=={0}", options.Kind), _Services);
             }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using InSAT.MasterOpc.Common;
 using InSAT.OPC;
-using DriverServer.Collections;
 using Torleria.OPC.Generation8;
-using Torleria.OPC.Generation.Specon.SpeconDevice;
+using SpeconDevice;
+using TorriRo;
 
 namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 {
@@ -225,23 +225,23 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             switch (iAttr._bigSourceName)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_DEVICEINFO:
+                case TorriRo.BIG_SOURCE_NAME.DEVICE_INFO:
                     value = GetOpcValueByItem4DeviceInfo(iAttr);
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_MANUALMANAGE:
+                case TorriRo.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     value = GetOpcValueByItem4ManualManage(iAttr);
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS:
+                case TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     value = GetOpcValueByItem4Record(iAttr);
                     break;
                 //---------------------------------------------------------
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CHANGEBDRECORD:
+                case TorriRo.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                     value = GetOpcValueByItem4ChangeBdRecord(iAttr);
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ADMINEVENTRECORD:
+                case TorriRo.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     value = GetOpcValueByItem4AdminEventRecord(iAttr);
                     break;
                 //---------------------------------------------------------
@@ -269,8 +269,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             // Заполняем сетевые данные
             _io.m_IsConnected = _connectionStatus;
             _io.m_NetNum = (byte)_NetAddress;
-            // IP is only the initial protocol; GetConnect replaces it with _ProtocolType.
-            _io.m_ProtocolType = Torleria.OPC.Generation8.Specon.Globals.CModbusManager.TProtocolType.mptIP;
+            // Modbus RTU is only the initial protocol; GetConnect replaces it with _ProtocolType.
+            _io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
             _io.m_ModbusType = _ModbusType;
 
             // Общее
@@ -297,16 +297,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             int iReturn = 1;
             switch (type)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE:
+                case TorriRo.BIG_SOURCE_NAME.CONNECTION_PARAMS:
                     iReturn = 1;
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_MANUALMANAGE:
+                case TorriRo.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     iReturn = 1;
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_DEVICEINFO:
+                case TorriRo.BIG_SOURCE_NAME.DEVICE_INFO:
                     iReturn = ReadVersionInfo();
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD:
+                case TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD:
                     iReturn = ReadCurrentRecordClassicModbus();
                     break;
                 default:
@@ -338,7 +338,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                         TorriRo.BIG_SOURCE_NAME bigType = (TorriRo.BIG_SOURCE_NAME)i;
                         // Only the current record is read from the device here. Other subscribed
                         // groups just have their timestamp advanced.
-                        if (bigType == TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD)
+                        if (bigType == TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD)
                         {
                             readValGroupByType_RetVal = ReReadDataGroupByType((TorriRo.BIG_SOURCE_NAME)i);
                         }
@@ -502,7 +502,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             int writeIsNeed = 0;
             switch (type)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_MANUALMANAGE:
+                case TorriRo.BIG_SOURCE_NAME.MANUAL_MANAGE:
                     writeIsNeed = WriteManualManage();
                     break;
                 default:
@@ -550,27 +550,27 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                     new UserException(string.Format("Некорректное значение свойства 'Сетевой адрес' переменной 'Канал связи'!"), _Services);
                 else _NetAddress = (int)prop.Value;
 
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT;
-                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE;
-                iAttr._ItemType = (int)BS_NONE_CHILD_TYPE.BS_NONE_CHILD_TYPE__CONNECTION;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                iAttr._ItemType = (int)CONNECTION_PARAMS_TYPE.CONNECTION_STATE;
             }
             else if (item._options.Kind == "ModemConnected")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT;
-                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE;
-                iAttr._ItemType = (int)BS_NONE_CHILD_TYPE.BS_NONE_CHILD_TYPE__CONNECTION_OK;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                iAttr._ItemType = (int)CONNECTION_PARAMS_TYPE.MODEM_CONNECTED;
             }
             else if (item._options.Kind == "Ready4Disconnect")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT;
-                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE;
-                iAttr._ItemType = (int)BS_NONE_CHILD_TYPE.BS_NONE_CHILD_TYPE__CONNECTION_OK;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                iAttr._ItemType = (int)CONNECTION_PARAMS_TYPE.MODEM_CONNECTED;
             }
             else if (item._options.Kind == "CanDisconnect")
             {
-                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT;
-                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE;
-                iAttr._ItemType = (int)BS_NONE_CHILD_TYPE.BS_NONE_CHILD_TYPE__CONMMAND4DISCONNECT;
+                iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.CONNECTION_PARAMS;
+                iAttr._ItemType = (int)CONNECTION_PARAMS_TYPE.CAN_DISCONNECT;
             }
             else
             {
@@ -588,54 +588,54 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                 if (kind.StartsWith("AllVariables.DeviceInfo."))
                 {
                     kind = kind.Replace("AllVariables.DeviceInfo.", "");
-                    ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT);
+                    ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if (kind.StartsWith("AllVariables.ManualManage."))
                 {
                     kind = kind.Replace("AllVariables.ManualManage.", "");
-                    ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT);
+                    ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
                 }
                 else if (kind.StartsWith("AllVariables.Record."))
                 {
-                    SpeconDevice.ARCHIVE_TYPE as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                    TorriRo.BIG_SOURCE_NAME bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE_RECORD;
+                    SpeconDevice.ARCHIVE_TYPE as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                    TorriRo.BIG_SOURCE_NAME bs_type = TorriRo.BIG_SOURCE_NAME.SIZE;
 
                     kind = kind.Replace("AllVariables.Record.", "");
 
                     if (kind.StartsWith("Current."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Bounds;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD;
                         kind = kind.Replace("Current.", "");
                     }
                     else if (kind.StartsWith("ArchiveCurrent."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD;
                         kind = kind.Replace("ArchiveCurrent.", "");
                     }
                     else if (kind.StartsWith("ArchiveRegister."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD;
                         kind = kind.Replace("ArchiveRegister.", "");
                     }
                     else if (kind.StartsWith("ArchiveChangeBD."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CHANGEBDRECORD;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
                         kind = kind.Replace("ArchiveChangeBD.", "");
                     }
                     else if (kind.StartsWith("ArchiveAdminEvent."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ADMINEVENTRECORD;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
                         kind = kind.Replace("ArchiveAdminEvent.", "");
                     }
                     else if (kind.StartsWith("ArchiveNs."))
                     {
-                        as_type = SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA;
-                        bs_type = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS;
+                        as_type = SpeconDevice.ARCHIVE_TYPE.Chrono;
+                        bs_type = TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD;
                         kind = kind.Replace("ArchiveNs.", "");
 
                         int n_pos = kind.IndexOf(".");
@@ -654,17 +654,17 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
                     switch (bs_type)
                     {
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD:
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD:
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register:
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS:
+                        case TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD:
+                        case TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                        case TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD:
+                        case TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                             ParseRecord(item, iAttr, kind, as_type, bs_type);
                             break;
                         //-------------------------------------------------------------------
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CHANGEBDRECORD:
+                        case TorriRo.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
                             ParseChangeBdRecord(item, iAttr, kind, as_type, bs_type);
                             break;
-                        case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ADMINEVENTRECORD:
+                        case TorriRo.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                             ParseAdminEventRecord(item, iAttr, kind, as_type, bs_type);
                             break;
                         //-------------------------------------------------------------------
@@ -678,7 +678,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             }
 
             // Добавим в массив атрибутов
-            if(iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCHIVE_DATA)
+            if(iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
                 _attributesArrayAll_Archive.Add(iAttr);
             else
                 _attributesArrayAll_Current.Add(iAttr);
@@ -691,7 +691,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
         public override int Read(DriverItem item)
         {
             ItemAttributesSk321RTP iAttr = (ItemAttributesSk321RTP)item._iAttr;
-            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.ARCHIVE_CURRENT)
+            if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
             {
                 return 0;
             }
@@ -712,7 +712,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
         public void ParseDeviceInfo(DriverItem item, ItemAttributesSk321RTP iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_DEVICEINFO;
+            iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.DEVICE_INFO;
             IProperty pPeriod = item._options.Properties.Find("Interval");
             // The cast expects the Interval property to hold a TimeSpan.
             if (pPeriod != null) iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)pPeriod.Value;
@@ -720,12 +720,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             switch (kind)
             {
-                case "DeviceType": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_DEVICETYPE; break;
-                case "SoftwareVersion": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_SOFTWAREVERSION; break;
-                case "HardwareVersion": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_HARDWAREVERSION; break;
-                case "ByteOrder": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_BYTEORDER; break;
-                case "WordOrder": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_WORDORDER; break;
-                case "ReleaseDate": iAttr._ItemType = (int)DEVICEINFO_TYPE.DEVICEINFO_TYPE_RELEASEDATE; break;
+                case "DeviceType": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_DEVICE_TYPE; break;
+                case "SoftwareVersion": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_SOFTWARE_VERSION; break;
+                case "HardwareVersion": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_HARDWARE_VERSION; break;
+                case "ByteOrder": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_BYTE_ORDER; break;
+                case "WordOrder": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_WORD_ORDER; break;
+                case "ReleaseDate": iAttr._ItemType = (int)DEVICE_INFO_TYPE.STR_RELEASE_DATE; break;
                 // Unknown names get type 0 and are still accepted.
                 default: iAttr._ItemType = 0; break;
             }
@@ -752,7 +752,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
                 // Records with no specific source are kept in the full list but belong to no
                 // group.
-                if (iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_NONE_RECORD)
+                if (iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.SIZE)
                 {
                     continue;
                 }
@@ -822,13 +822,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             iAttr._bigSourceName = RecType;
             switch (RecType)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD:
+                case TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD:
                     iAttr._IsArchiveItem = 0;
                     break;
                 //-----------------------------------------------------------
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS:
+                case TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     iAttr._IsArchiveItem = 1;
                     break;
                 //-----------------------------------------------------------
@@ -839,7 +839,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             if (kind.StartsWith("Chrono."))
             {
                 kind = kind.Replace("Chrono.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_CHRONO;
+                iAttr._ItemType = (int)RECORD.WORK_CHRONO;
                 // Numbers in item names are 1-based and stored 0-based. int.Parse throws on
                 // non-numeric text, which rejects the item.
                 iAttr._ItemNumber = int.Parse(kind) - 1;
@@ -847,13 +847,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             else if (kind.StartsWith("AnalogParams."))
             {
                 kind = kind.Replace("AnalogParams.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_ANALOGPARAMS;
+                iAttr._ItemType = (int)RECORD.ANALOG_VALUES;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else if (kind.StartsWith("AvarPredSit."))
             {
                 kind = kind.Replace("AvarPredSit.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_AVARPREDSIT;
+                iAttr._ItemType = (int)RECORD.AVAR_PRED_SIT;
                 iAttr._ItemNumber = 0;
 
                 if (kind.StartsWith("BitArray_"))
@@ -867,7 +867,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             else if (kind.StartsWith("SysSost."))
             {
                 kind = kind.Replace("SysSost.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_SYSSOST;
+                iAttr._ItemType = (int)RECORD.SYS_SOST;
 
                 switch (kind)
                 {
@@ -884,12 +884,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                 if (kind.StartsWith("SostInputs."))
                 {
                     kind = kind.Replace("SostInputs.", "");
-                    iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_SOSTINPUTS;
+                    iAttr._ItemType = (int)RECORD.SOST_INPUTS;
                 }
                 else
                 {
                     kind = kind.Replace("SostOutputs.", "");
-                    iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_SOSTOUTPUTS;
+                    iAttr._ItemType = (int)RECORD.SOST_OUTPUTS;
                 }
                 n_pos = kind.IndexOf(".");
                 if (n_pos == -1)
@@ -910,7 +910,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             else if (kind.StartsWith("Common."))
             {
                 kind = kind.Replace("Common.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_COMMON;
+                iAttr._ItemType = (int)RECORD.COMMON;
 
                 switch (kind)
                 {
@@ -923,31 +923,31 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             else if (kind.StartsWith("SostReg."))
             {
                 kind = kind.Replace("SostReg.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_SOSTREG;
+                iAttr._ItemType = (int)RECORD.SOST_REG;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else if (kind.StartsWith("Valve."))
             {
                 kind = kind.Replace("Valve.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_VALVE;
+                iAttr._ItemType = (int)RECORD.SOST_VALVE;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else if (kind.StartsWith("Fun."))
             {
                 kind = kind.Replace("Fun.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_FUN;
+                iAttr._ItemType = (int)RECORD.SOST_FUN;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else if (kind.StartsWith("Clapper."))
             {
                 kind = kind.Replace("Clapper.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_CLAPPER;
+                iAttr._ItemType = (int)RECORD.SOST_CLAPPER;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else if (kind.StartsWith("NasosSost."))
             {
                 kind = kind.Replace("NasosSost.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_NASOS_SOST;
+                iAttr._ItemType = (int)RECORD.SOST_NASOS;
 
                 int n_pos = kind.IndexOf(".");
                 // The pump number comes before the first dot, and the field name after it must be
@@ -970,7 +970,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             else if (kind.StartsWith("NasosGrSost."))
             {
                 kind = kind.Replace("NasosGrSost.", "");
-                iAttr._ItemType = (int)CURRENT_RECORD_TYPE.CURRENT_RECORD_TYPE_NASOSGR_SOST;
+                iAttr._ItemType = (int)RECORD.SOST_NASOS_GR;
                 iAttr._ItemNumber = int.Parse(kind) - 1;
             }
             else
@@ -984,14 +984,14 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             OpcValue res = null;
             switch (iAttr._bigSourceName)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CURRENTRECORD:
+                case TorriRo.BIG_SOURCE_NAME.CURRENT_RECORD:
                     {
                         res = _Sk321RTP.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
                     }
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS:
+                case TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     {
                         // Archive items have no DA value. DA clients get this text with
                         // comm-failure quality.
@@ -1122,41 +1122,19 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             switch (iAttr._bigSourceName)
             {
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_Register:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CHANGEBDRECORD:
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ADMINEVENTRECORD:
+                case TorriRo.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.REGISTER_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+                case TorriRo.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
                     hdap.m_FileNo = 0;
                     break;
-                case TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ARCHIVERECORD_NS:
+                case TorriRo.BIG_SOURCE_NAME.NS_ARCH_RECORD:
                     hdap.m_FileNo = (ushort)iAttr._ArchNsFileNum;
                     break;
                 default:
                     hdap.m_IsMustRead = 0;
                     hdap.m_IsMustUpdate = 0;
                     return hdap;
-            }
-
-            // В рздела Архив. подразделы ВРАЗ, ИЗВ и СА есть записи с одним и тем же названием, поэтому определение подраздела для раздела "Архив" 
-            // может произойти неверно, если значение isAdvisingNow установленное для предыдущего запроса затерлось и не установилось для нового (для подобных записей это не определяется)
-            if (cmd._type == ClientCommand.TType.HistoryRead && (iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_CHANGEBDRECORD ||
-                iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_ADMINEVENTRECORD))
-            {
-                // При воследующих запросах с такими же подразделом и разделом не востанавливаем характеристику IsAdvisingNow, 
-                // а при запросе с раздела "Архив", где прошлый подраздел отличается от текущего, востанавливаем
-                if (cmd._IsAdvisingNow == 1 && cmd._LastRequest != null &&
-                    cmd._LastRequest._ArcType == cmd._arcType && cmd._LastRequest._Rec == cmd._rec && cmd._LastRequest._File == cmd._file)
-                {
-                    hdap.m_AnotherRecordWSameStructId = 1;
-                }
-                else
-                {
-                    hdap.m_AnotherRecordWSameStructId = 0;
-                }
-            }
-            else
-            {
-                hdap.m_AnotherRecordWSameStructId = 0;
             }
 
             // The value is kept so a change made by the device layer can be detected after the
@@ -1229,7 +1207,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             if (kind == "Text")
             {
-                iAttr._ItemType = (int)TorriRo.CHANGE_BD_RECORD.CHANGE_BD_RECORD_TEXT;
+                iAttr._ItemType = (int)TorriRo.CHANGE_BD_RECORD.TEXT;
                 iAttr._ItemNumber = 0;
             }
             else
@@ -1240,7 +1218,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
         {
             switch ((TorriRo.CHANGE_BD_RECORD)iAttr._ItemType)
             {
-                case TorriRo.CHANGE_BD_RECORD.CHANGE_BD_RECORD_TEXT:
+                case TorriRo.CHANGE_BD_RECORD.TEXT:
                     return new OpcValue("Use OPC HDA server", OpcQuality.OPC_QUALITY_COMM_FAILURE, DateTime.Now);
                 default:
                     return new OpcValue(0, OpcQuality.OPC_QUALITY_BAD, DateTime.Now);
@@ -1258,7 +1236,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             if (kind == "Text")
             {
-                iAttr._ItemType = (int)TorriRo.ADMIN_RECORD.ADMIN_RECORD_TEXT;
+                iAttr._ItemType = (int)TorriRo.ADMIN_RECORD.TEXT;
                 iAttr._ItemNumber = 0;
             }
             else
@@ -1269,7 +1247,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
         {
             switch ((TorriRo.ADMIN_RECORD)iAttr._ItemType)
             {
-                case TorriRo.ADMIN_RECORD.ADMIN_RECORD_TEXT:
+                case TorriRo.ADMIN_RECORD.TEXT:
                     return new OpcValue("Use OPC HDA server", OpcQuality.OPC_QUALITY_COMM_FAILURE, DateTime.Now);
                 default:
                     break;
@@ -1373,19 +1351,19 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
         public void ParseManualManage(DriverItem item, ItemAttributesSk321RTP iAttr, string kind, SpeconDevice.ARCHIVE_TYPE archType)
         {
             iAttr._ArchType = archType;
-            iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.BIG_SOURCE_MANUALMANAGE;
+            iAttr._bigSourceName = TorriRo.BIG_SOURCE_NAME.MANUAL_MANAGE;
             IProperty pPeriod = item._options.Properties.Find("Interval");
             if (pPeriod != null) iAttr._DriverItem._ParentSubscribePeriod = (TimeSpan)pPeriod.Value;
             iAttr._ItemNumber = 0;
 
             switch (kind)
             {
-                case "MechType": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_MECHTYYPE; break;
-                case "MechNo": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_MECHNO; break;
-                case "Cmd": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_CMD; break;
-                case "Tout": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_TOUT; break;
-                case "Exe": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_EXE; break;
-                case "Result": iAttr._ItemType = (int)MANUALMANAGE_TYPE.MANUALMANAGE_TYPE_RESULT; break;
+                case "MechType": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.MECH_TYPE; break;
+                case "MechNo": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.MECH_NO; break;
+                case "Cmd": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.CMD; break;
+                case "Tout": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.TOUT; break;
+                case "Exe": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.EXE; break;
+                case "Result": iAttr._ItemType = (int)MANUAL_MANAGE_TYPE.RESULT; break;
                 // Unknown names get type 0 and are still accepted.
                 default: iAttr._ItemType = 0; break;
             }

@@ -1,9 +1,7 @@
 using System;
 using InSAT.OPC;
 using Insat.Opc;
-using Torleria.OPC.Interfaces;
 using InSAT.MasterOPC;
-using Torleria.OPC.Protocols.Specon;
 
 using Torleria.OPC.Generation8.Specon;
 using Torleria.OPC.Generation8.Specon.Sk321RTP;
@@ -17,7 +15,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
     class ItemAttributesSk321RTP : ItemAttributes
     {
         public SpeconDevice.ARCHIVE_TYPE _ArchType = (SpeconDevice.ARCHIVE_TYPE)(2);
-        public TorriRo.BIG_SOURCE_NAME _bigSourceName = TorriRo.BIG_SOURCE_NAME.NULL;
+        public TorriRo.BIG_SOURCE_NAME _bigSourceName = TorriRo.BIG_SOURCE_NAME.SIZE;
 
         public Int32 _ItemType = 0;                           /// Тип переменной
         public Int32 _ItemNumber = 0;                           /// Номер элемента

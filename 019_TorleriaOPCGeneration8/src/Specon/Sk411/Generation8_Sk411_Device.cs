@@ -7,10 +7,10 @@ using Insat.Opc;
 using InSAT.OPC;
 
 using Torleria.OPC.Generation8.Common;
-using Torleria.OPC.Generation8.Manager;
 
 using InSAT.MasterOpc.Common;
 
+using SpeconDevice;
 using TalleRex;
 
 namespace Torleria.OPC.Generation8.Specon.Sk411
@@ -33,10 +33,10 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public UInt64 _HDACommandsInUse;
 		public UInt64 _subscribed_da_cnt;
 		public ItemAttributesSk411Array _attributesArrayAll_Current = new ItemAttributesSk411Array();
-		public ItemAttributesSK411Command[] _ItemAttributesSK411Command_Current = new ItemAttributesSK411Command[(Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL];
+		public ItemAttributesSK411Command[] _ItemAttributesSK411Command_Current = new ItemAttributesSK411Command[(Int32)BIG_SOURCE_NAME.SIZE];
 		public ItemAttributesSk411Array _attributesArrayAll_Archive = new ItemAttributesSk411Array();
-		public ItemAttributesSK411Command[] _ItemAttributesSK411Command_Archive = new ItemAttributesSK411Command[(Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL];
-		public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL];
+		public ItemAttributesSK411Command[] _ItemAttributesSK411Command_Archive = new ItemAttributesSK411Command[(Int32)BIG_SOURCE_NAME.SIZE];
+		public ClientCommandArray[] _cmd_array_hda = new ClientCommandArray[(Int32)BIG_SOURCE_NAME.SIZE];
 		private Int32 is_da_write = 1;
 		private Int32 is_hda_write = 1;
 		private Int32 is_subscribe = 1;
@@ -263,23 +263,23 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			/* Обработка запроса */
 			switch (iAttr._bigSourceName)
 			{
-				case BIG_SOURCE_NAME.SKDEV_VERSION_INFO: //Версия прибора
+				case BIG_SOURCE_NAME.DEVICE_INFO: //Версия прибора
 					return (GetOpcValueByItem4DeviceInfo(iAttr));
-				case BIG_SOURCE_NAME.SKDEV_MANUAL_MANAGE: //Структура ручного управления
+				case BIG_SOURCE_NAME.MANUAL_MANAGE: //Структура ручного управления
 					return (GetOpcValueByItem4ManualManage(iAttr));
-				case BIG_SOURCE_NAME.SKDEV_PUSK_OSTANOV_MANAGE: // Структура пуск/останов
+				case BIG_SOURCE_NAME.PUSK_STOP_MANAGE: // Структура пуск/останов
 					return (GetOpcValueByItem4PuskOstanovManage(iAttr));
-				case BIG_SOURCE_NAME.SKDEV_ABSTRACT_PARAMS: //Структура абстрактных параметров
+				case BIG_SOURCE_NAME.ABSTRACT_PARAMS: //Структура абстрактных параметров
 					return (GetOpcValueByItem4AbstractParams(iAttr));
 				//
-				case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					return (GetOpcValueByItem4Record(iAttr));
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_CHANGEBD:
+				case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 					return (GetOpcValueByItem4ChangeBdRecord(iAttr));
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_ADMIN:
+				case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					return (GetOpcValueByItem4AdminEventRecord(iAttr));
 				default:
 					return null;
@@ -301,7 +301,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			_io.m_TxBinLen = _poketLength;
 			_io.m_IsConnected = _connectionStatus;
 			_io.m_NetNum = (Byte)_NetAddress;
-			_io.m_ProtocolType = Globals.CModbusManager.TProtocolType.ptModbus;
+			_io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;
 			_io.m_ModbusType = _ModbusType;
 			_io.m_pService = _Services;
 			_io.m_pSendQueryTo = TransmitBuffer;
@@ -336,16 +336,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			switch (type)
 			{
-				case BIG_SOURCE_NAME.SKDEV_CUR_CONN:
-				case BIG_SOURCE_NAME.SKDEV_MANUAL_MANAGE:
-				case BIG_SOURCE_NAME.SKDEV_PUSK_OSTANOV_MANAGE:
-				case BIG_SOURCE_NAME.SKDEV_ABSTRACT_PARAMS:
+				case BIG_SOURCE_NAME.CONNECTION_PARAMS:
+				case BIG_SOURCE_NAME.MANUAL_MANAGE:
+				case BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
+				case BIG_SOURCE_NAME.ABSTRACT_PARAMS:
 					success = 1;
 					break;
-				case BIG_SOURCE_NAME.SKDEV_VERSION_INFO: //Версия прибора
+				case BIG_SOURCE_NAME.DEVICE_INFO: //Версия прибора
 					success = ReadVersionInfo();
 					break;
-				case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
 					success = ReadCurrentRecordClassicModbus();
 					break;
 				default:
@@ -369,7 +369,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			// Every group is walked, but only the current-work-record group is actually re-read;
 			// the other groups just get their timer restarted.
-			for (i = 0; i < (Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL; i++) //Только данные текущей конфигурации
+			for (i = 0; i < (Int32)BIG_SOURCE_NAME.SIZE; i++) //Только данные текущей конфигурации
 			{
 				TimeSpan t;
 				/* attributesArray */
@@ -393,7 +393,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 					switch ((BIG_SOURCE_NAME)i)
 					{
-						case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD: //Структура текущей рабочей записи 
+						case BIG_SOURCE_NAME.CURRENT_RECORD: //Структура текущей рабочей записи 
 							success = ReReadDataGroupByType((BIG_SOURCE_NAME)i);
 							break;
 						default:
@@ -435,7 +435,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 				return (1);
 			}
 
-			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL; n++) //Только данные текущей конфигурации
+			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SIZE; n++) //Только данные текущей конфигурации
 			{
 				/* Разделяем команды по типу на запись/чтение */
 				write_cmd_array.Clear();
@@ -578,13 +578,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			switch (type)
 			{
-				case BIG_SOURCE_NAME.SKDEV_MANUAL_MANAGE: //Структура ручного управления
+				case BIG_SOURCE_NAME.MANUAL_MANAGE: //Структура ручного управления
 					success = WriteManualManage();
 					break;
-				case BIG_SOURCE_NAME.SKDEV_PUSK_OSTANOV_MANAGE: // Структура пуск/останов
+				case BIG_SOURCE_NAME.PUSK_STOP_MANAGE: // Структура пуск/останов
 					success = WritePuskOstanovManage();
 					break;
-				case BIG_SOURCE_NAME.SKDEV_ABSTRACT_PARAMS: //Структура абстрактных параметров
+				case BIG_SOURCE_NAME.ABSTRACT_PARAMS: //Структура абстрактных параметров
 					success = WriteAbstractParams();
 					break;
 				default:
@@ -613,7 +613,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 				throw new UserException("Недопустимый аргумент в SetItemAttributese", _Services);
 			}
 			KindOfItem kind = GetKindOfItem(item._options);
-			if(kind == KindOfItem.NONE)
+			if(kind == KindOfItem.UNKNOWN)
 			{
 				throw new UserException(System.String.Format("Несоответствие категорий! Неизвестное kind=={0}", item._options.Kind), _Services);
 			}
@@ -652,24 +652,24 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 					{
 						_NetAddress = (Int32)prop.Value;
 					}
-					iAttr._ArchType = ARCHIVE_TYPE.SK_CURRENT;
-					iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_CUR_CONN;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 0;
 					break;
 #endregion
 				case "ModemConnected": //Связь
-					iAttr._ArchType = ARCHIVE_TYPE.SK_CURRENT;
-					iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_CUR_CONN;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 1;
 					break;
 				case "Ready4Disconnect": //Связь
-					iAttr._ArchType = ARCHIVE_TYPE.SK_CURRENT;
-					iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_CUR_CONN;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 1;
 					break;
 				case "CanDisconnect": //Связь
-					iAttr._ArchType = ARCHIVE_TYPE.SK_CURRENT;
-					iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_CUR_CONN;
+					iAttr._ArchType = ARCHIVE_TYPE.Bounds;
+					iAttr._bigSourceName = BIG_SOURCE_NAME.CONNECTION_PARAMS;
 					iAttr._ItemType = 3;
 					break;
 				default:
@@ -693,67 +693,67 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 					if (kind.StartsWith("AllVariables.DeviceInfo.")) //Информация о приборе
 					{
 						kind = kind.Replace("AllVariables.DeviceInfo.", "");
-						ParseDeviceInfo(item, iAttr, kind, ARCHIVE_TYPE.SK_CURRENT);
+						ParseDeviceInfo(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					else if(kind.StartsWith("AllVariables.ManualManage.")) //Структура ручного управления
 					{
 						kind = kind.Replace("AllVariables.ManualManage.", "");
-						ParseManualManage(item, iAttr, kind, ARCHIVE_TYPE.SK_CURRENT);
+						ParseManualManage(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					else if(kind.StartsWith("AllVariables.PuskOstanovManage.")) // Структура пуск/останов
 					{
 						kind = kind.Replace("AllVariables.PuskOstanovManage.", "");
-						ParsePuskOstanovManage(item, iAttr, kind, ARCHIVE_TYPE.SK_CURRENT);
+						ParsePuskOstanovManage(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					else if(kind.StartsWith("AllVariables.AbstractParams.")) //Структура абстрактных параметров
 					{
 						kind = kind.Replace("AllVariables.AbstractParams.", "");
-						ParseAbstractParams(item, iAttr, kind, ARCHIVE_TYPE.SK_CURRENT);
+						ParseAbstractParams(item, iAttr, kind, ARCHIVE_TYPE.Bounds);
 					}
 					//Записи
 					else if(kind.StartsWith("AllVariables.Record."))
 					{
-						ARCHIVE_TYPE archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-						BIG_SOURCE_NAME recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL;
+						ARCHIVE_TYPE archTyp = ARCHIVE_TYPE.Chrono;
+						BIG_SOURCE_NAME recTyp = BIG_SOURCE_NAME.SIZE;
 
 						kind = kind.Replace("AllVariables.Record.", "");
 
 						if (kind.StartsWith("Current."))
 						{
-							archTyp = ARCHIVE_TYPE.SK_CURRENT;
-							recTyp = BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD;
+							archTyp = ARCHIVE_TYPE.Bounds;
+							recTyp = BIG_SOURCE_NAME.CURRENT_RECORD;
 							kind = kind.Replace("Current.", "");
 						}
 						else if (kind.StartsWith("ArchiveCurrent."))
 						{
-							archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-							recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR;
+							archTyp = ARCHIVE_TYPE.Chrono;
+							recTyp = BIG_SOURCE_NAME.ARCHIVE_RECORD;
 							kind = kind.Replace("ArchiveCurrent.", "");
 						}
 						else if (kind.StartsWith("ArchiveRegister."))
 						{
-							archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-							recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY;
+							archTyp = ARCHIVE_TYPE.Chrono;
+							recTyp = BIG_SOURCE_NAME.REGISTER_RECORD;
 							kind = kind.Replace("ArchiveRegister.", "");
 						}
 						else if (kind.StartsWith("ArchiveChangeBD."))
 						{
-							archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-							recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_CHANGEBD;
+							archTyp = ARCHIVE_TYPE.Chrono;
+							recTyp = BIG_SOURCE_NAME.CHANGE_BD_RECORD;
 							kind = kind.Replace("ArchiveChangeBD.", "");
 						}
 						else if (kind.StartsWith("ArchiveAdminEvent."))
 						{
-							archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-							recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_ADMIN;
+							archTyp = ARCHIVE_TYPE.Chrono;
+							recTyp = BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
 							kind = kind.Replace("ArchiveAdminEvent.", "");
 						}
 						else if (kind.StartsWith("ArchiveNs."))
 						{
 							Int32 m;
 							String sTmp;
-							archTyp = ARCHIVE_TYPE.SK_ARCHIVE;
-							recTyp = BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS;
+							archTyp = ARCHIVE_TYPE.Chrono;
+							recTyp = BIG_SOURCE_NAME.NS_ARCH_RECORD;
 							kind = kind.Replace("ArchiveNs.", "");
 							m = kind.IndexOf(".");
 							if (m == -1)
@@ -774,16 +774,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 						switch (recTyp)
 						{
-							case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD:
-							case BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR:
-							case BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY:
-							case BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS:
+							case BIG_SOURCE_NAME.CURRENT_RECORD:
+							case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+							case BIG_SOURCE_NAME.REGISTER_RECORD:
+							case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 								ParseRecord(item, iAttr, kind, archTyp, recTyp);
 								break;
-							case BIG_SOURCE_NAME.SKDEV_ARCHIVE_CHANGEBD:
+							case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 								ParseChangeBdRecord(item, iAttr, kind, archTyp, recTyp);
 								break;
-							case BIG_SOURCE_NAME.SKDEV_ARCHIVE_ADMIN:
+							case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 								ParseAdminEventRecord(item, iAttr, kind, archTyp, recTyp);
 								break;
 							default:
@@ -799,7 +799,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			}
 			// Each item goes to either the archive list or the current list depending on its
 			// archive type, and the total item count is recalculated after every addition.
-			if (iAttr._ArchType == ARCHIVE_TYPE.SK_ARCHIVE)
+			if (iAttr._ArchType == ARCHIVE_TYPE.Chrono)
 			{
 				_attributesArrayAll_Archive.Add(iAttr);
 			}
@@ -821,7 +821,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			ItemAttributesSk411 iAttr = (ItemAttributesSk411)item._iAttr;
 			// Only current items ask for a synchronous read; archive items are served through
 			// history commands.
-			if(iAttr._ArchType != ARCHIVE_TYPE.SK_CURRENT)
+			if(iAttr._ArchType != ARCHIVE_TYPE.Bounds)
 			{
 				return(0);
 			}
@@ -851,7 +851,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public void ParseDeviceInfo(DriverItem item, ItemAttributesSk411 iAttr, String kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_VERSION_INFO;
+			iAttr._bigSourceName = BIG_SOURCE_NAME.DEVICE_INFO;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -861,25 +861,25 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			switch(kind)
 			{
 				case "DeviceType":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_DEVICE_TYPE;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_DEVICE_TYPE;
 					break;
 				case "SoftwareVersion":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_SOFTWARE_VERSION;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_SOFTWARE_VERSION;
 					break;
 				case "HardwareVersion":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_HARDWARE_VERSION;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_HARDWARE_VERSION;
 					break;
 				case "ByteOrder":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_BYTE_ORDER;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_BYTE_ORDER;
 					break;
 				case "WordOrder":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_WORD_ORDER;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_WORD_ORDER;
 					break;
 				case "ReleaseDate":
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_RELEASE_YEAR;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_RELEASE_DATE;
 					break;
 				default:
-					iAttr._ItemType = (Int32)DEVINFO_ITEM.SKDEV_DEVICE_TYPE;
+					iAttr._ItemType = (Int32)DEVICE_INFO_TYPE.STR_DEVICE_TYPE;
 					break;
 			}
 		}
@@ -890,7 +890,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public void SortItemAttributesByCommand(ItemAttributesSk411Array arrayAll, ItemAttributesSK411Command[] ItemAttributesSK411Command, Int32 CheckSubscribePeriod)
 		{
 			Int32 n;
-			Int32 count = (Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL;
+			Int32 count = (Int32)BIG_SOURCE_NAME.SIZE;
 
 			for (n = 0; n < count; n++)
 			{
@@ -906,9 +906,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			for (n = 0; n < arrayAll.GetCount(); ++n)
 			{
 				ItemAttributesSk411 iAttr = arrayAll.GetAt(n);
-				// SKDEV_ARCHIVE_MAXVAL means the record type was never assigned and is also the
+				// SIZE means the record type was never assigned and is also the
 				// array size, so such items are skipped to stay in bounds.
-				if (iAttr._bigSourceName == BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL)
+				if (iAttr._bigSourceName == BIG_SOURCE_NAME.SIZE)
 				{
 					continue;
 				}
@@ -987,12 +987,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			iAttr._bigSourceName = RecType;
 			switch (RecType)
 			{
-				case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
 					iAttr._IsArchiveItem = 0;
 					break;
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					iAttr._IsArchiveItem = 1;
 					break;
 			}
@@ -1008,7 +1008,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("Chrono."))
             {
 				kind = kind.Replace("Chrono.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_MARKER;
+				iAttr._ItemType = (Int32)RECORD.WORK_CHRONO;
 				// Names in item kinds are numbered from 1; the stored numbers are counted from
 				// zero.
 				iAttr._ItemNumber = Int32.Parse(kind) - 1;
@@ -1019,7 +1019,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if (kind.StartsWith("AnalogParams."))
 			{
 				kind = kind.Replace("AnalogParams.", "");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_ANA_PARAMS;
+				iAttr._ItemType = (Int32)RECORD.ANALOG_VALUES;
 				iAttr._ItemNumber = Int32.Parse(kind) - 1;
 				return;
 			}
@@ -1028,7 +1028,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("AvarPredSit."))
 			{
 				kind = kind.Replace("AvarPredSit.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_AVAR_PERED;
+				iAttr._ItemType = (Int32)RECORD.AVAR_PRED_SIT;
 				iAttr._ItemNumber = 0;
 				if(kind.StartsWith("BitArray_"))
 				{
@@ -1044,15 +1044,15 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("SysSost."))
 			{
 				kind = kind.Replace("SysSost.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_SYSTEM_STATE;
+				iAttr._ItemType = (Int32)RECORD.SYS_SOST;
 				// Unknown sub-names keep whatever item number the attribute already had.
 				switch(kind)
 				{
 					case "String":
-						iAttr._ItemNumber = (Int32)CURRENT_REC_SYSTEM_STATE.SKDEV_CUR_WORK_SYSTEM_STATE_STRING;
+						iAttr._ItemNumber = (Int32)RECORD_SYS_SOST.STRING;
 						break;
 					case "Number":
-						iAttr._ItemNumber = (Int32)CURRENT_REC_SYSTEM_STATE.SKDEV_CUR_WORK_SYSTEM_STATE_NUMBER;
+						iAttr._ItemNumber = (Int32)RECORD_SYS_SOST.NUMBER;
 						break;
 					default:
 						break;
@@ -1071,12 +1071,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 				if(kind.StartsWith("SostInputs."))
 				{
 					kind = kind.Replace("SostInputs.","");
-					iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_INPUT_STATE;
+					iAttr._ItemType = (Int32)RECORD.SOST_INPUTS;
 				}
 				else
 				{
 					kind = kind.Replace("SostOutputs.","");
-					iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_OUTPUT_STATE;
+					iAttr._ItemType = (Int32)RECORD.SOST_OUTPUTS;
 				}
 				mInd = kind.IndexOf(".");
 				if(mInd == -1)
@@ -1103,17 +1103,17 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if (kind.StartsWith("Common."))
 			{
 				kind = kind.Replace("Common.", "");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_GLOBAL_STATE;
+				iAttr._ItemType = (Int32)RECORD.COMMON;
 				switch(kind)
 				{
 					case "CauseOfAvar":
-						iAttr._ItemNumber = (Int32)CURRENT_REC_GLOBAL_STATE.SKDEV_CUR_WORK_GLOBAL_CAUSE_OF_AVAR;
+						iAttr._ItemNumber = (Int32)COMMON_TYPE.CAUSE_OF_AVAR;
 						break;
 					case "BlockedZno":
-						iAttr._ItemNumber = (Int32)CURRENT_REC_GLOBAL_STATE.SKDEV_CUR_WORK_GLOBAL_BLOCKED_ZNO;
+						iAttr._ItemNumber = (Int32)COMMON_TYPE.BLOCKED_Z_NO;
 						break;
 					case "CurrentOper":
-						iAttr._ItemNumber = (Int32)CURRENT_REC_GLOBAL_STATE.SKDEV_CUR_WORK_GLOBAL_CURRENT_OPER;
+						iAttr._ItemNumber = (Int32)COMMON_TYPE.CURRENT_OPER;
 						break;
 					default:
 						break;
@@ -1125,7 +1125,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("SostReg."))
 			{
 				kind = kind.Replace("SostReg.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_REGULATOR_STATE;
+				iAttr._ItemType = (Int32)RECORD.SOST_REG;
 				iAttr._ItemNumber = Int32.Parse(kind) - 1;
 				return;
 			}
@@ -1134,7 +1134,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("Valve."))
 			{
 				kind = kind.Replace("Valve.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_VALVE_STATE;
+				iAttr._ItemType = (Int32)RECORD.SOST_VALVE;
 				iAttr._ItemNumber = Int32.Parse(kind) - 1;
 				return;
 			}
@@ -1143,7 +1143,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			if(kind.StartsWith("Latch."))
 			{
 				kind = kind.Replace("Latch.","");
-				iAttr._ItemType = (Int32)CURRENT_REC_WORK_SOURCE_MARK.SKDEV_CUR_WORK_LATCH_STATE;
+				iAttr._ItemType = (Int32)RECORD.SOST_LATCH;
 				iAttr._ItemNumber = Int32.Parse(kind) - 1;
 				return;
 			}
@@ -1157,11 +1157,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		{
 			switch (iAttr._bigSourceName)
 			{
-				case BIG_SOURCE_NAME.SKDEV_CURRENT_WORK_RECORD:
+				case BIG_SOURCE_NAME.CURRENT_RECORD:
 					return (_Sk411.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind));
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					// Archive values are not available as current data; clients get a COMM_FAILURE
 					// placeholder that points them to HDA.
 					return (new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now));
@@ -1244,7 +1244,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			hda_params.m_ArchType = 0;
 			hda_params.m_FileNo = 0;
 			hda_params.m_RecNo = 0;
-			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL; n++)
+			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SIZE; n++)
 			{
 				for (i = 0; i < _cmd_array_hda[n].GetCount(); i++)
 				{
@@ -1314,13 +1314,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			}
 			switch (iAttr._bigSourceName)
 			{
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_NS:
+				case BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					returnVal.m_FileNo = (UInt16)iAttr._ArchNsFileNum;
 					break;
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_HOUR:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_DAY:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_CHANGEBD:
-				case BIG_SOURCE_NAME.SKDEV_ARCHIVE_ADMIN:
+				case BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case BIG_SOURCE_NAME.REGISTER_RECORD:
+				case BIG_SOURCE_NAME.CHANGE_BD_RECORD:
+				case BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					returnVal.m_FileNo = 0;
 					break;
 				default:
@@ -1411,7 +1411,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			if(kind == "Text")
 			{
-				iAttr._ItemType = (Int32)CHANGE_BD_RECORD.SKDEV_CHANGEBD_TEXT;
+				iAttr._ItemType = (Int32)CHANGE_BD_RECORD.TEXT;
 				iAttr._ItemNumber = 0;
 				return;
 			}
@@ -1425,7 +1425,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public OpcValue GetOpcValueByItem4ChangeBdRecord(ItemAttributesSk411 iAttr)
 		{
 			CHANGE_BD_RECORD type = (CHANGE_BD_RECORD)iAttr._ItemType;
-			if (type == CHANGE_BD_RECORD.SKDEV_CHANGEBD_TEXT)
+			if (type == CHANGE_BD_RECORD.TEXT)
 			{
 				return new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now);
 			}
@@ -1455,7 +1455,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			if(kind == "Text")
 			{
-				iAttr._ItemType = (Int32)ADMIN_RECORD.SKDEV_ADMIN_EVENT;
+				iAttr._ItemType = (Int32)ADMIN_RECORD.TEXT;
 				iAttr._ItemNumber = 0;
 				return;
 			}
@@ -1469,7 +1469,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public OpcValue GetOpcValueByItem4AdminEventRecord(ItemAttributesSk411 iAttr)
 		{
 			ADMIN_RECORD type = (ADMIN_RECORD)iAttr._ItemType;
-			if (type == ADMIN_RECORD.SKDEV_ADMIN_EVENT)
+			if (type == ADMIN_RECORD.TEXT)
 			{
 				return new OpcValue("Use OPC HDA server", OpcQuality.COMM_FAILURE, DateTime.Now);
 			}
@@ -1495,7 +1495,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			_hda_cmd_cnt = 0;
 
 			/* Команды архивных записей */
-			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SKDEV_ARCHIVE_MAXVAL; n++)
+			for (n = 0; n < (Int32)BIG_SOURCE_NAME.SIZE; n++)
 			{
 				_cmd_array_hda[n].Clear();
 				for (i = 0; i < _ItemAttributesSK411Command_Archive[n]._AttributesArray.GetCount(); i++)
@@ -1597,7 +1597,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public void ParseManualManage(DriverItem item, ItemAttributesSk411 iAttr, String kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_MANUAL_MANAGE;
+			iAttr._bigSourceName = BIG_SOURCE_NAME.MANUAL_MANAGE;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -1607,25 +1607,25 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			switch(kind)
 			{
 				case "MechType":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_MECH_TYPE;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.MECH_TYPE;
 					break;
 				case "MechNo":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_MECH_NUMBER;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.MECH_NO;
 					break;
 				case "Cmd":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_CMD;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.CMD;
 					break;
 				case "Tout":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_TOUT;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.TOUT;
 					break;
 				case "Exe":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_EXE;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.EXE;
 					break;
 				case "Result":
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_RESULT;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.RESULT;
 					break;
 				default:
-					iAttr._ItemType = (Int32)MANUAL_MANAGE_ITEM.SKDEV_MECH_TYPE;
+					iAttr._ItemType = (Int32)MANUAL_MANAGE_TYPE.MECH_TYPE;
 					break;
 			}
 		}
@@ -1652,7 +1652,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public void ParsePuskOstanovManage(DriverItem item, ItemAttributesSk411 iAttr, String kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_PUSK_OSTANOV_MANAGE;
+			iAttr._bigSourceName = BIG_SOURCE_NAME.PUSK_STOP_MANAGE;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -1662,16 +1662,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			switch(kind)
 			{
 				case "Password":
-					iAttr._ItemType = (Int32)PUSK_OSTANOV_MANAGE_ITEM.SKDEV_PUSK_OSTANOV_PASSWORD;
+					iAttr._ItemType = (Int32)PUSK_STOP_TYPE.PASSWORD;
 					break;
 				case "Cmd":
-					iAttr._ItemType = (Int32)PUSK_OSTANOV_MANAGE_ITEM.SKDEV_PUSK_OSTANOV_CMD;
+					iAttr._ItemType = (Int32)PUSK_STOP_TYPE.CMD;
 					break;
 				case "Result":
-					iAttr._ItemType = (Int32)PUSK_OSTANOV_MANAGE_ITEM.SKDEV_PUSK_OSTANOV_RESULT;
+					iAttr._ItemType = (Int32)PUSK_STOP_TYPE.RESULT;
 					break;
 				default:
-					iAttr._ItemType = (Int32)PUSK_OSTANOV_MANAGE_ITEM.SKDEV_PUSK_OSTANOV_RESULT;
+					iAttr._ItemType = (Int32)PUSK_STOP_TYPE.RESULT;
 					break;
 			}
 		}
@@ -1698,7 +1698,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		public void ParseAbstractParams(DriverItem item, ItemAttributesSk411 iAttr, String kind, ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = BIG_SOURCE_NAME.SKDEV_ABSTRACT_PARAMS;
+			iAttr._bigSourceName = BIG_SOURCE_NAME.ABSTRACT_PARAMS;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -1708,25 +1708,25 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			switch(kind)
 			{
 				case "ParNo":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_PARAM_NO;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.PAR_NO;
 					break;
 				case "Value":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_VALUE;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.VALUE;
 					break;
 				case "ExtValue":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_EXTENDED_VALUE;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.EXT_VALUE;
 					break;
 				case "Password":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_PASSWORD;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.PASSWORD;
 					break;
 				case "Exe":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_EXECUTE;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.EXE;
 					break;
 				case "Result":
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_RESULT;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.RESULT;
 					break;
 				default:
-					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_ITEM.SKDEV_ABSTRACT_PARAMS_PARAM_NO;
+					iAttr._ItemType = (Int32)ABSTRACT_PARAMS_TYPE.PAR_NO;
 					break;
 			}
 		}

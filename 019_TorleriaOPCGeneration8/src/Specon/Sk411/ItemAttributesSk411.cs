@@ -10,11 +10,11 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 	internal class ItemAttributesSk411 : ItemAttributes
 	{
        /// <summary>
-       /// Archive type defaults to Register and the source name to UNKNOWN until the item is
+       /// Archive type defaults to Arch_3600 and the source name to SIZE until the item is
        /// configured.
        /// </summary>
-       public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Register;
-        public TalleRex.BIG_SOURCE_NAME _bigSourceName = TalleRex.BIG_SOURCE_NAME.UNKNOWN;
+       public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
+        public TalleRex.BIG_SOURCE_NAME _bigSourceName = TalleRex.BIG_SOURCE_NAME.SIZE;
         public Int32 _ItemType;
         public Int32 _ItemNumber;
         public Int32 _ArchNsFileNum;

@@ -246,28 +246,28 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			// text items.
 			switch (iAttr._bigSourceName)
 			{
-				case ObtaTro.BIG_SOURCE_NAME.NAME_DEVICE_INFO:
+				case ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO:
 					return GetOpcValueByItem4DeviceInfo(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_MANUAL_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					return GetOpcValueByItem4ManualManage(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_PUSK_OSTANOV_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
 					return GetOpcValueByItem4PuskOstanovManage(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ABSTRACT_PARAMS:
+				case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
 					return GetOpcValueByItem4AbstractParams(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS:
+				case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					return GetOpcValueByItem4Record(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CHANGE_BD:
+				case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 					return GetOpcValueByItem4ChangeBdRecord(iAttr);
 
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_ADMIN_EVENT:
+				case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 					return GetOpcValueByItem4AdminEventRecord(iAttr);
 
 				default:
@@ -288,7 +288,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			_io.m_IsConnected = _connectionStatus;
 			_io.m_NetNum = (byte)_NetAddress;
 			// RTU is the default; GetConnect overwrites it with the configured protocol.
-			_io.m_ProtocolType = Globals.CModbusManager.TProtocolType.PT_MODBUS_R_TU;   //default  
+			_io.m_ProtocolType = Globals.CModbusManager.TProtocolType.MODBUS_RTU;   //default  
 			_io.m_ModbusType = _ModbusType;
 			_io.m_pService = _Services;
 			_io.m_pSendQueryTo = new Globals.CModbusManager.SendQueryTo(TransmitBuffer);
@@ -320,19 +320,19 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 					break;
 				// The control and parameter groups have no read of their own here and always
 				// report success.
-				case ObtaTro.BIG_SOURCE_NAME.NAME_MANUAL_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					res = 1;
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_PUSK_OSTANOV_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
 					res = 1;
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ABSTRACT_PARAMS:
+				case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
 					res = 1;
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_DEVICE_INFO:
+				case ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO:
 					res = ReadVersionInfo();
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
+				case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
 					res = ReadCurrentRecordClassicModbus();
 					break;
 				// An unknown group is logged but still returns 1.
@@ -350,7 +350,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 				return 1;
 			}
 
-			for (int i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.NAME_MAX;  i++)
+			for (int i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE;  i++)
 			{
 				// A group is polled only when at least one of its items has a subscription
 				// interval; _MinInterval is the shortest interval among them.
@@ -366,7 +366,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 						// groups just have their timestamp advanced.
 						switch (name)
 						{
-							case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
+							case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
 								read_res = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
 								break;
 							default:
@@ -403,7 +403,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 				return 1;
 			}
 
-			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.NAME_MAX; i++)
+			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
 			{
 				//Формируем массивы для чтения параметров (через инд. устройство) и записи параметров (через инд. устройство)
 				ClientCommandArray cmd_array = new ClientCommandArray();
@@ -537,13 +537,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			int res = 0;
 			switch (type)
 			{
-				case ObtaTro.BIG_SOURCE_NAME.NAME_MANUAL_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE:
 					res = WriteManualManage();
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_PUSK_OSTANOV_MANAGE:
+				case ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE:
 					res = WritePuskOstanovManage();
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ABSTRACT_PARAMS:
+				case ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS:
 					res = WriteAbstractParams();
 					break;
 				// Only the three control and parameter groups accept writes; anything else fails
@@ -607,25 +607,25 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 				{
 					_NetAddress = (int)prop.Value;
 				}
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = 0;
 				iAttr._ItemType = 0;
 			}
 			else if (kind == "ModemConnected")
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = 0;
 				iAttr._ItemType = 1;
 			}
 			else if (kind == "Ready4Disconnect")
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = 0;
 				iAttr._ItemType = 1;
 			}
 			else if (kind == "CanDisconnect")
 			{
-				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
+				iAttr._ArchType = SpeconDevice.ARCHIVE_TYPE.Bounds;
 				iAttr._bigSourceName = 0;
 				iAttr._ItemType = 3;
 			}
@@ -649,63 +649,63 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 				if (kind.StartsWith("AllVariables.DeviceInfo."))
 				{
 					kind = kind.Replace("AllVariables.DeviceInfo.", "");
-					ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+					ParseDeviceInfo(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 				}
 				else if (kind.StartsWith("AllVariables.ManualManage."))
 				{
 					kind = kind.Replace("AllVariables.ManualManage.", "");
-					ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+					ParseManualManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 				}
 				else if (kind.StartsWith("AllVariables.PuskOstanovManage."))
 				{
 					kind = kind.Replace("AllVariables.PuskOstanovManage.", "");
-					ParsePuskOstanovManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+					ParsePuskOstanovManage(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 				}
 				else if (kind.StartsWith("AllVariables.AbstractParams."))
 				{
 					kind = kind.Replace("AllVariables.AbstractParams.", "");
-					ParseAbstractParams(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.CURRENT);
+					ParseAbstractParams(item, iAttr, kind, SpeconDevice.ARCHIVE_TYPE.Bounds);
 				}
 				else if (kind.StartsWith("AllVariables.Record."))
 				{
-					SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.UNKNOWN_ARCHIVE;
-					ObtaTro.BIG_SOURCE_NAME RecType = ObtaTro.BIG_SOURCE_NAME.BAD_SOURCE_NAME; 
+					SpeconDevice.ARCHIVE_TYPE archType = SpeconDevice.ARCHIVE_TYPE.Unknown;
+					ObtaTro.BIG_SOURCE_NAME RecType = ObtaTro.BIG_SOURCE_NAME.SIZE; 
 
 					kind = kind.Replace("AllVariables.Record.", "");
 					if (kind.StartsWith("Current."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.CURRENT;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT;
+						archType = SpeconDevice.ARCHIVE_TYPE.Bounds;
+						RecType = ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD;
 						kind = kind.Replace("Current.", "");
 					}
 					else if (kind.StartsWith("ArchiveCurrent."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+						RecType = ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD;
 						kind = kind.Replace("ArchiveCurrent.", "");
 					}
 					else if (kind.StartsWith("ArchiveRegister."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+						RecType = ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD;
 						kind = kind.Replace("ArchiveRegister.", "");
 					}
 					else if (kind.StartsWith("ArchiveChangeBD."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CHANGE_BD;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+						RecType = ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD;
 						kind = kind.Replace("ArchiveChangeBD.", "");
 					}
 					else if (kind.StartsWith("ArchiveAdminEvent."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_ADMIN_EVENT;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+						RecType = ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD;
 						kind = kind.Replace("ArchiveAdminEvent.", "");
 					}
 					else if (kind.StartsWith("ArchiveNs."))
 					{
-						archType = SpeconDevice.ARCHIVE_TYPE.ARCHIVE;
-						RecType = ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS;
+						archType = SpeconDevice.ARCHIVE_TYPE.Chrono;
+						RecType = ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD;
 						kind = kind.Replace("ArchiveNs.", "");
 						// An NS archive Kind has the form "N.rest"; the 1-based file number N is
 						// stored 0-based, so "3.Chrono.1" gives file 2.
@@ -726,16 +726,16 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 
 					switch (RecType)
 					{
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT:
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER:
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS:
+						case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
+						case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+						case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+						case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 							ParseRecord(item, iAttr, kind, archType, RecType);
 							break;
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CHANGE_BD:
+						case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD:
 							ParseChangeBdRecord(item, iAttr, kind, archType, RecType);
 							break;
-						case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_ADMIN_EVENT:
+						case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD:
 							ParseAdminEventRecord(item, iAttr, kind, archType, RecType);
 							break;
 						default:
@@ -750,7 +750,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 
 			// The list chosen here decides whether the item is served by direct reads or by the
 			// HDA path.
-			if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.ARCHIVE)
+			if (iAttr._ArchType == SpeconDevice.ARCHIVE_TYPE.Chrono)
 			{
 				_attributesArrayAll_Archive.Add(iAttr);
 			}
@@ -769,7 +769,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			ItemAttributesSk601_RD iAttr = (ItemAttributesSk601_RD)item._iAttr;
 			
 			//Пока запретим чтение архивных данных
-			if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.CURRENT)
+			if (iAttr._ArchType != SpeconDevice.ARCHIVE_TYPE.Bounds)
 			{
 				return 0;
 			}
@@ -792,7 +792,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 		public void ParseDeviceInfo(DriverItem item, ItemAttributesSk601_RD iAttr, String kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.NAME_DEVICE_INFO;
+			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.DEVICE_INFO;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -829,12 +829,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 
 		/// <summary>
 		/// Rebuilds the per-group item lists from the flat list, indexed by BIG_SOURCE_NAME; items
-		/// with BAD_SOURCE_NAME are left out.
+		/// with SIZE (no group) are left out.
 		/// </summary>
 		public void SortItemAttributesByCommand(ItemAttributesSk601_RD_Array arrayAll, ItemAttributesSk601_RD_Command[] ItemAttributesSk601_RD_Command, int CheckSubscribePeriod)
 		{
 			int i = 0;
-			int length = (int)ObtaTro.BIG_SOURCE_NAME.NAME_MAX;
+			int length = (int)ObtaTro.BIG_SOURCE_NAME.SIZE;
 
 			for (i = 0; i < length; i++)
 			{
@@ -851,7 +851,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			for (i = 0; i < arrayAll.GetCount(); i++)
 			{
 				ItemAttributesSk601_RD iAttr = arrayAll.GetAt(i);
-				if (iAttr._bigSourceName != ObtaTro.BIG_SOURCE_NAME.BAD_SOURCE_NAME)
+				if (iAttr._bigSourceName != ObtaTro.BIG_SOURCE_NAME.SIZE)
 				{
 					ItemAttributesSk601_RD_Command[(int)(iAttr._bigSourceName)]._AttributesArray.Add(iAttr);
 					if (CheckSubscribePeriod > 0 && iAttr._DriverItem._ParentSubscribePeriod != TimeSpan.Zero)
@@ -926,12 +926,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			iAttr._bigSourceName = RecType;
 			switch (RecType)
 			{
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
+				case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
 					iAttr._IsArchiveItem = 0;
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS:
+				case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					iAttr._IsArchiveItem = 1;
 					break;
 			}
@@ -1084,12 +1084,12 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 							
 			switch (iAttr._bigSourceName)
 			{
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_CURRENT:
+				case ObtaTro.BIG_SOURCE_NAME.CURRENT_RECORD:
 					res = _Sk601.GetOpcValueByItem4CurrentRecord(iAttr._ItemType, iAttr._ItemNumber, iAttr._DriverItem._options.Kind);
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER:
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS:
+				case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD:
+				case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:
 					// Archive records are not served as live values; clients get this marker
 					// string with NotFound quality.
 					res = new OpcValue("Use OPC HDA server", OpcQuality.NotFound, DateTime.Now);
@@ -1166,7 +1166,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			// Every command gets its pending values delivered, but only the first command that
 			// needs a device read chooses the single archive read made in this pass, so one record
 			// is fetched per WorkLoop.
-			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.NAME_MAX; i++)
+			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
 			{
 				for (j = 0; j < _cmd_array_hda[i].GetCount(); j++)
 				{
@@ -1227,13 +1227,13 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			// neither read nor update requested.
 			switch (iAttr._bigSourceName)
 			{
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CURRENT: //(3)
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_REGISTER: //(4)
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_CHANGE_BD: //(5)
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_ADMIN_EVENT: //(6)
+				case ObtaTro.BIG_SOURCE_NAME.ARCHIVE_RECORD: //(3)
+				case ObtaTro.BIG_SOURCE_NAME.REGISTER_RECORD: //(4)
+				case ObtaTro.BIG_SOURCE_NAME.CHANGE_BD_RECORD: //(5)
+				case ObtaTro.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD: //(6)
 					hda_params.m_FileNo = 0;
 					break;
-				case ObtaTro.BIG_SOURCE_NAME.NAME_ALL_RECORD_ARCH_NS:  //(7)
+				case ObtaTro.BIG_SOURCE_NAME.NS_ARCH_RECORD:  //(7)
 					// NS archive uses the 0-based file number parsed from the Kind; other archives
 					// use file 0.
 					hda_params.m_FileNo = (ushort)iAttr._ArchNsFileNum;
@@ -1336,7 +1336,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 
 			switch (type)
 			{
-				case ObtaTro.CHANGE_BD_RECORD.CHANGE_BD_REC_TEXT:
+				case ObtaTro.CHANGE_BD_RECORD.TEXT:
 					res = new OpcValue("Use OPC HDA server", OpcQuality.NotFound, DateTime.Now);
 					break;
 				default:
@@ -1376,7 +1376,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			
 			switch (type)
 			{
-				case ObtaTro.ADMIN_RECORD.ADMIN_RECORD_TEXT:
+				case ObtaTro.ADMIN_RECORD.TEXT:
 					res = new OpcValue("Use OPC HDA server", OpcQuality.NotFound, DateTime.Now);
 					break;
 				default:
@@ -1397,7 +1397,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			_need_read_hda_cmd_immediatelly_cnt = 0;
 
 			_hda_cmd_cnt = 0;
-			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.NAME_MAX; i++)
+			for (i = 0; i < (int)ObtaTro.BIG_SOURCE_NAME.SIZE; i++)
 			{
 				_cmd_array_hda[i].Clear();
 			
@@ -1501,7 +1501,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
         public void ParseManualManage(DriverItem item, ItemAttributesSk601_RD iAttr, String kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.NAME_MANUAL_MANAGE;
+			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.MANUAL_MANAGE;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -1549,7 +1549,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 		public void ParsePuskOstanovManage(DriverItem item, ItemAttributesSk601_RD iAttr, String kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.NAME_PUSK_OSTANOV_MANAGE;
+			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.PUSK_STOP_MANAGE;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{
@@ -1589,7 +1589,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 		public void ParseAbstractParams(DriverItem item, ItemAttributesSk601_RD iAttr, String kind, SpeconDevice.ARCHIVE_TYPE archType)
 		{
 			iAttr._ArchType = archType;
-			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.NAME_ABSTRACT_PARAMS;
+			iAttr._bigSourceName = ObtaTro.BIG_SOURCE_NAME.ABSTRACT_PARAMS;
 			IProperty prop = item._options.Properties.Find("Interval");
 			if (prop != null)
 			{

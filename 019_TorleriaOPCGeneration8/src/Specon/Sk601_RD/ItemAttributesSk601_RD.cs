@@ -10,7 +10,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 	/// </summary>
 	internal class ItemAttributesSk601_RD : ItemAttributes
 	{
-        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.AT_HOUR;
+        public SpeconDevice.ARCHIVE_TYPE _ArchType = SpeconDevice.ARCHIVE_TYPE.Arch_3600;
         public int    _ItemType;
         public int    _ItemNumber;
         public ObtaTro.BIG_SOURCE_NAME _bigSourceName = (ObtaTro.BIG_SOURCE_NAME)0xB;
