@@ -17,7 +17,7 @@ namespace Torleria.Tests
         static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0);
 
         /// <summary>An image of AllSize bytes and its archive windows, with a header and the current record's date; fill puts big-endian numbers and texts.</summary>
-        static byte[] Image(int type, int allSize, int record, int records, Action<Action<int, object>> fill)
+        internal static byte[] Image(int type, int allSize, int record, int records, Action<Action<int, object>> fill)
         {
             byte[] b = new byte[allSize + 12 * records * record + 2 * 64 * 92];
             Action<int, object> put = (at, v) =>
@@ -33,7 +33,7 @@ namespace Torleria.Tests
         }
 
         /// <summary>Registers read straight from the stand-in (0x03 over TCP).</summary>
-        static byte[] Registers(int port, int start, int count)
+        internal static byte[] Registers(int port, int start, int count)
         {
             byte[] q = { 1, 3, (byte)(start >> 8), (byte)start, 0, (byte)count, 0, 0 };
             ushort crc = Service.Crc16(q, 6);
@@ -48,7 +48,7 @@ namespace Torleria.Tests
         }
 
         /// <summary>The device with its link and the items (kinds after DriverItem___AllVariables.), polled every 0.1 s.</summary>
-        static (IDriverElement device, Dictionary<string, Callback> values, Dictionary<string, IRuntimeElement> items) Start(
+        internal static (IDriverElement device, Dictionary<string, Callback> values, Dictionary<string, IRuntimeElement> items) Start(
             MainDriver driver, string kind, int port, params string[] kinds)
         {
             IDriverElement device = driver.AddChild(new Options(kind), new Callback(kind, TimeSpan.Zero));
@@ -63,7 +63,7 @@ namespace Torleria.Tests
             return (device, values, items);
         }
 
-        static int Write(IRuntimeElement item, object value)
+        internal static int Write(IRuntimeElement item, object value)
         {
             Answer a = new Answer("write");
             item.Write(value, a);
