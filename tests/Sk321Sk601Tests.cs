@@ -17,7 +17,7 @@ namespace Torleria.Tests
         static readonly DateTime T0 = new DateTime(2024, 5, 1, 10, 0, 0);
 
         /// <summary>An image of AllSize bytes and its archive windows, with a header and the current record's date; fill puts big-endian numbers and texts.</summary>
-        static byte[] Image(int type, int allSize, int record, int records, Action<Action<int, object>> fill)
+        internal static byte[] Image(int type, int allSize, int record, int records, Action<Action<int, object>> fill)
         {
             byte[] b = new byte[allSize + 12 * records * record + 2 * 64 * 92];
             Action<int, object> put = (at, v) =>
