@@ -34,6 +34,8 @@ namespace SpeconDevice
         public byte m_IsAdvisingNow;
         public int m_LastHDAIdxOfRec;
         public DateTime m_LastHDATime;
+        /// <summary>1: a settings-change or admin-event request on the same record as the one before (SK-321RTP).</summary>
+        public byte m_AnotherRecordWSameStructId;
     }
 
     /// <summary>

@@ -39,6 +39,16 @@ namespace Torleria.OPC.Generation8
         public Int32 _IsAdvisingNow;
         public DateTime _LastHDATime;
         public Int32 _LastUpdateValCnt;
+        /// <summary>
+        /// The archive, record and file of this request and of the one before it (the SK-321RTP's
+        /// history path compares them); nothing records them yet, so there is no request before.
+        /// </summary>
+        public Int32 _arcType, _rec, _file;
+        public TRequest _LastRequest;
+        public class TRequest
+        {
+            public Int32 _ArcType, _Rec, _File;
+        }
         public ClientCommand(ItemAttributes iAttr)
         {
             _iAttr = iAttr;

@@ -1069,6 +1069,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                     ClientCommand cmd = _cmd_array_hda[i].GetAt(k);
                     // Every pending archive command is examined each pass, so its values and state
                     // advance even when no device read follows.
+                    // The step runs under the command's lock, which the timer thread holds while it answers it.
+                    lock (cmd)
+                    {
                     SpeconDevice.THDAParams thdap = GetItemRequiredOperation(cmd);
                     // Values already available are handed to the command before any new read.
                     if (thdap.m_IsMustUpdate != 0)
@@ -1081,6 +1084,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                     if (thdap.m_IsMustRead != 0 && hdaParams.m_IsMustRead == 0)
                     {
                         hdaParams = thdap;
+                    }
                     }
                 }
             }
@@ -1135,6 +1139,28 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                     hdap.m_IsMustRead = 0;
                     hdap.m_IsMustUpdate = 0;
                     return hdap;
+            }
+
+            // В рздела Архив. подразделы ВРАЗ, ИЗВ и СА есть записи с одним и тем же названием, поэтому определение подраздела для раздела "Архив" 
+            // может произойти неверно, если значение isAdvisingNow установленное для предыдущего запроса затерлось и не установилось для нового (для подобных записей это не определяется)
+            if (cmd._type == ClientCommand.TType.HistoryRead && (iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.CHANGE_BD_RECORD ||
+                iAttr._bigSourceName == TorriRo.BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD))
+            {
+                // При воследующих запросах с такими же подразделом и разделом не востанавливаем характеристику IsAdvisingNow, 
+                // а при запросе с раздела "Архив", где прошлый подраздел отличается от текущего, востанавливаем
+                if (cmd._IsAdvisingNow == 1 && cmd._LastRequest != null &&
+                    cmd._LastRequest._ArcType == cmd._arcType && cmd._LastRequest._Rec == cmd._rec && cmd._LastRequest._File == cmd._file)
+                {
+                    hdap.m_AnotherRecordWSameStructId = 1;
+                }
+                else
+                {
+                    hdap.m_AnotherRecordWSameStructId = 0;
+                }
+            }
+            else
+            {
+                hdap.m_AnotherRecordWSameStructId = 0;
             }
 
             // The value is kept so a change made by the device layer can be detected after the

@@ -1249,6 +1249,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 				for (i = 0; i < _cmd_array_hda[n].GetCount(); i++)
 				{
 					ClientCommand cmd = _cmd_array_hda[n].GetAt(i);
+					// The step runs under the command's lock, which the timer thread holds while it answers it.
+					lock (cmd)
+					{
 					SpeconDevice.THDAParams current_params = GetItemRequiredOperation(cmd);
 					if (current_params.m_IsMustUpdate != 0)
 					{
@@ -1261,6 +1264,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 						&& (hda_params.m_IsMustRead == 0))
 					{
 						hda_params = current_params;
+					}
 					}
 				}
 			}

@@ -1172,6 +1172,9 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 				{
 					ClientCommand cmd = _cmd_array_hda[i].GetAt(j);
 
+					// The step runs under the command's lock, which the timer thread holds while it answers it.
+					lock (cmd)
+					{
 					SpeconDevice.THDAParams tmp_hda_params = GetItemRequiredOperation(cmd);
 
 					if (tmp_hda_params.m_IsMustUpdate != 0)
@@ -1183,6 +1186,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 					if (tmp_hda_params.m_IsMustRead != 0 && hda_params.m_IsMustRead == 0)
 					{
 						hda_params = tmp_hda_params;
+					}
 					}
 				}
 			}
