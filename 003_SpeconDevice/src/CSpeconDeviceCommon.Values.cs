@@ -265,6 +265,12 @@ namespace SpeconDevice
             if ((uint)p.m_iType >= values.Length || (uint)p.m_ItemNumber >= values[p.m_iType].m_pOPCValueWithProp.Length)
                 return new OpcValue(0, OpcQuality.BAD, DateTime.Now);
             CCalcOpcValueParam param = new CCalcOpcValueParam { m_iType = p.m_iType, m_ItemNumber = p.m_ItemNumber, m_pKind = p.m_pKind };
+            return CalcOpcValueByItem4ArchiveRecord(param, pRecord);
+        }
+
+        /// <summary>An item's value in a data-archive record; a device with records of its own layout decodes them here.</summary>
+        protected virtual OpcValue CalcOpcValueByItem4ArchiveRecord(CCalcOpcValueParam param, byte* pRecord)
+        {
             return this.CalcAndGetOpcValueByItem4Record(param, pRecord, true);
         }
 

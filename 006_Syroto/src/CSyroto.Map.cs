@@ -85,18 +85,8 @@ namespace Syroto
 			}
 		}
 
-		/// <summary>
-		/// Settings-change and admin-event records give their text; the other archives hold
-		/// records like the current one.
-		/// </summary>
-		protected override unsafe OpcValue CalcOpcValueByItem4Archive(THDAParams p, byte* pRecord)
+		protected override unsafe OpcValue CalcOpcValueByItem4ArchiveRecord(CCalcOpcValueParam param, byte* pRecord)
 		{
-			if (p.m_ArchType == (ushort)BIG_SOURCE_NAME.CHANGE_BD_RECORD || p.m_ArchType == (ushort)BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD)
-				return new OpcValue(Text((sbyte*)pRecord + 6, 86), OpcQuality.GOOD, DateTime.Now);
-			COPCValueArray[] values = m_pOPCValuesCollection.m_pCurrentRecord;
-			if ((uint)p.m_iType >= values.Length || (uint)p.m_ItemNumber >= values[p.m_iType].m_pOPCValueWithProp.Length)
-				return new OpcValue(0, OpcQuality.BAD, DateTime.Now);
-			CCalcOpcValueParam param = new CCalcOpcValueParam { m_iType = p.m_iType, m_ItemNumber = p.m_ItemNumber, m_pKind = p.m_pKind };
 			return CalcAndGetOpcValueByItem4Record(param, (TModbusDataRecord_SK321*)pRecord, true);
 		}
 

@@ -66,14 +66,8 @@ namespace ObtaTro
 				p.m_pOPCValueArray[p.m_iType].m_pOPCValueWithProp[p.m_ItemNumber].m_IsUnknown == 0 && m_pIoParameters.m_IsConnected.m_Value != 0));
 		}
 
-		protected override OpcValue CalcOpcValueByItem4Archive(THDAParams p, byte* pRecord)
+		protected override unsafe OpcValue CalcOpcValueByItem4ArchiveRecord(CCalcOpcValueParam param, byte* pRecord)
 		{
-			COPCValueArray[] values = m_pOPCValuesCollection.m_pCurrentRecord;
-			if (p.m_ArchType == (ushort)BIG_SOURCE_NAME.CHANGE_BD_RECORD || p.m_ArchType == (ushort)BIG_SOURCE_NAME.ADMIN_EVENTS_RECORD)
-				return base.CalcOpcValueByItem4Archive(p, pRecord);
-			if ((uint)p.m_iType >= values.Length || (uint)p.m_ItemNumber >= values[p.m_iType].m_pOPCValueWithProp.Length)
-				return new OpcValue(0, OpcQuality.BAD, DateTime.Now);
-			CCalcOpcValueParam param = new CCalcOpcValueParam { m_iType = p.m_iType, m_ItemNumber = p.m_ItemNumber, m_pKind = p.m_pKind };
 			return CalcAndGetOpcValueByItem4Record(param, (TModbusDataRecord_SK601_RD*)pRecord, true);
 		}
 
