@@ -15,21 +15,7 @@ namespace DalsaTor
     /// <summary>СПЕКОН СК-244 БКЗ: the SK-264's records, groups and archive banks, with manual manage.</summary>
     public class CDalsaTor : CSpeconDeviceManualManage<TAllModbusDataSlave_SK244BKZ>
     {
-        public static readonly TSpeconMap s_Map = new TSpeconMap
-        {
-            m_AllSize = 0x54bc + 64,
-            m_Header = new int[] { 0, 40, 0, 2, 3 },
-            m_CheckSums = new int[] { 40, 4, 0, 2, 2 },
-            m_ArchInfo = new int[] { 44, 0xac, 0, 4, 42 },
-            m_CurrentRecord = new int[] { 216, 0x5e8, 8, 4, 119, 516, 4, 40, 868, 4, 57 },
-            m_ExtDevices = new int[] { 1728, 1024 },
-            m_PhysMeans = new int[] { 2752, 18940 },
-            m_EventRecord = new int[] { 0, 92 },
-            m_RecordCnt = 5,
-            m_EventCnt = 64,
-            m_ManualManage = new int[] { 0x54bc, 64 },
-            m_Groups = new int[] { 6, 20, 28, 2, 1 }
-        };
+        public static readonly TSpeconMap s_Map = GarbeRio.CGarbeRio.FamilyMap(new int[] { 6, 20, 28, 2, 1 }, true);
 
         public GarbeRio.CArchiveManager m_pArchiveManager = new GarbeRio.CArchiveManager();
 

@@ -53,20 +53,33 @@ namespace GarbeRio
 
     public partial class CGarbeRio
     {
-        public static readonly TSpeconMap s_Map = new TSpeconMap
+        public static readonly TSpeconMap s_Map = FamilyMap(new int[] { 6, 20, 28, 2, 1 }, false);
+
+        /// <summary>
+        /// The SK-264's map for a device of its family: the record's own u32 groups after Common,
+        /// and with manual manage its 64-byte command block after the image.
+        /// </summary>
+        public static TSpeconMap FamilyMap(int[] Groups, bool ManualManage)
         {
-            m_AllSize = 0x54bc,
-            m_Header = new int[] { 0, 40, 0, 2, 3 },
-            m_CheckSums = new int[] { 40, 4, 0, 2, 2 },
-            m_ArchInfo = new int[] { 44, 0xac, 0, 4, 42 },
-            m_CurrentRecord = new int[] { 216, 0x5e8, 8, 4, 119, 516, 4, 40, 868, 4, 57 },
-            m_ExtDevices = new int[] { 1728, 1024 },
-            m_PhysMeans = new int[] { 2752, 18940 },
-            m_EventRecord = new int[] { 0, 92 },
-            m_RecordCnt = 5,
-            m_EventCnt = 64,
-            m_Groups = new int[] { 6, 20, 28, 2, 1 }
-        };
+            int words = 0;
+            foreach (int g in Groups)
+                words += g;
+            return new TSpeconMap
+            {
+                m_AllSize = 0x54bc + (ManualManage ? 64 : 0),
+                m_Header = new int[] { 0, 40, 0, 2, 3 },
+                m_CheckSums = new int[] { 40, 4, 0, 2, 2 },
+                m_ArchInfo = new int[] { 44, 0xac, 0, 4, 42 },
+                m_CurrentRecord = new int[] { 216, 0x5e8, 8, 4, 119, 516, 4, 40, 868, 4, words },
+                m_ExtDevices = new int[] { 1728, 1024 },
+                m_PhysMeans = new int[] { 2752, 18940 },
+                m_EventRecord = new int[] { 0, 92 },
+                m_RecordCnt = 5,
+                m_EventCnt = 64,
+                m_ManualManage = ManualManage ? new int[] { 0x54bc, 64 } : null,
+                m_Groups = Groups
+            };
+        }
 
         protected override TSpeconMap Map { get { return s_Map; } }
         protected override unsafe byte* All { get { return (byte*)this.m_pAll; } }
