@@ -71,6 +71,7 @@ namespace Torleria.Tests
                 Assert.Contains("Connection", items[e.Key]);
                 Assert.Contains("DriverItem___" + e.Value, items[e.Key]);
             }
+            Assert.Contains("DriverItem___AllVariables.Common.CurrentDateTime", items["Vkt8_Device"]);
             Assert.Contains("DriverItem___AllVariables.Record.Current.Noria.3", items["Specon_SK601_Device"]);
             Assert.DoesNotContain("DriverItem___AllVariables.Record.Current.NasosSost.1.Purpose", items["Specon_SK124_Device"]);
             Assert.DoesNotContain("DriverItem___AllVariables.ManualManage.Exe", items["Specon_SK360_Device"]);

@@ -765,6 +765,7 @@ namespace Vkt8
       // Device info is substituted first. Its marker is distinct from the group markers, so the
       // order does not affect the result.
       pSrc = CreateCommonAllVariables(pSrc);
+      pSrc = CreateAllVariables_Common(pSrc);
 
       // Index 0 builds the Warm tree and index 1 the Gas tree. Marker names and paths depend on
       // this value.
