@@ -204,6 +204,20 @@ namespace Torleria.Tests
         }
 
         [Fact]
+        public void SecondValuesStayBadUntilTheirBlockIsRead()
+        {
+            CPeripheryModule m = Module(Image());
+            m.ReadLogicConfig_IM();
+            OpcValue use = m.GetOpcValueByItem4AnalogPartSecondValues((int)ANALOG_PART_SECOND_VALUE_TYPE.USE, 0, "");
+            Assert.Equal(("P", OpcQuality.Good), ((string)use.Value, use.Quality));
+            foreach (ANALOG_PART_SECOND_VALUE_TYPE t in new[] { ANALOG_PART_SECOND_VALUE_TYPE.VALUE, ANALOG_PART_SECOND_VALUE_TYPE.V, ANALOG_PART_SECOND_VALUE_TYPE.NS })
+                Assert.Equal(OpcQuality.Bad_CommFailure, m.GetOpcValueByItem4AnalogPartSecondValues((int)t, 0, "").Quality);
+            m.ReadSecondVals_IM(0);
+            OpcValue v = m.GetOpcValueByItem4AnalogPartSecondValues((int)ANALOG_PART_SECOND_VALUE_TYPE.VALUE, 0, "");
+            Assert.Equal((101.325f, OpcQuality.Good), ((float)v.Value, v.Quality));
+        }
+
+        [Fact]
         public void ChannelModesAndPinCountsDecideTheValues()
         {
             CPeripheryModule m = Module(Image());

@@ -158,7 +158,8 @@ namespace PeripheryModule
         public int ReadTechParams_IM() => this.Read(BIG_SOURCE_NAME.ANALOG_PART_TECH_VALUES, this.m_pOPCValuesCollection.m_pAnalogPartTechValues);
         public int ReadFirstVals_IM() => this.Read(BIG_SOURCE_NAME.ANALOG_PART_FIRST_VALUES, this.m_pOPCValuesCollection.m_pAnalogPartFirstValues);
         public int ReadNs_IM() => this.Read(BIG_SOURCE_NAME.ANALOG_PART_NS, this.m_pOPCValuesCollection.m_pAnalogPartNs);
-        public int ReadLogicConfig_IM() => this.ReadBlock(LogicConfigBlock) == 0 ? 0 : this.Updated(this.m_pOPCValuesCollection.m_pAnalogPartSecondValues);
+        /// <summary>The channel records hold only the Use items; the values come with ReadSecondVals_IM.</summary>
+        public int ReadLogicConfig_IM() => this.ReadBlock(LogicConfigBlock) == 0 ? 0 : this.Updated(new[] { this.m_pOPCValuesCollection.m_pAnalogPartSecondValues[(int) ANALOG_PART_SECOND_VALUE_TYPE.USE] });
 
         /// <summary>enable_update (1 for a client read, 0 for polling) changes nothing here: the values refresh either way.</summary>
         public int ReadSecondVals_IM(int enable_update) => this.Read(BIG_SOURCE_NAME.ANALOG_PART_SECOND_VALUES, this.m_pOPCValuesCollection.m_pAnalogPartSecondValues);
