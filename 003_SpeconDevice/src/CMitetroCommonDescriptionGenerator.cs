@@ -60,14 +60,19 @@ namespace SpeconDevice
         }
 
         /// <summary>
-        /// Name of the situation with the 0-based index. The names are the devices' own tables
-        /// (the SK-264, SK-321 and SK-602 RD generators declare a native FormStrNameNs for them,
-        /// which this base cannot reach): it names none, and the callers show an unnamed situation
-        /// as "Резерв k".
+        /// Name of the situation with the 0-based index, as the generator's FormStrNameNs writes it
+        /// from the device's table (SK-264, SK-321 and SK-602 RD, in the native SKWriteExecutors.dll;
+        /// where that fails the callers name it "ERROR NS k"). A generator without one names none,
+        /// and the callers show an unnamed situation as "Резерв k".
         /// </summary>
-        public string GetStrAvarPredSitName(int index)
+        public unsafe string GetStrAvarPredSitName(int index)
         {
-            return "";
+            IFormStrNameNs generator = this as IFormStrNameNs;
+            if (generator == null)
+                return "";
+            sbyte* name = stackalloc sbyte[256];
+            generator.FormStrNameNs(name, (ushort) index);
+            return new string(name);
         }
 
         /// <summary>
@@ -254,6 +259,13 @@ namespace SpeconDevice
               .Append("<Property standartKind=\"ValueType\" displayName=\"Тип данных\" defaultValue=\"").Append(valueType)
               .Append("\" isReadOnly=\"true\" isRuntime=\"false\">\r\n<Type valueType=\"System.String\" />\r\n</Property>\r\n</Element>\r\n");
         }
+    }
+
+    /// <summary>A generator that names situations from its device's table (GetStrAvarPredSitName).</summary>
+    public interface IFormStrNameNs
+    {
+        /// <summary>Writes the NUL-terminated name of situation Num into ptrStr.</summary>
+        unsafe void FormStrNameNs(sbyte* ptrStr, ushort Num);
     }
 }
 

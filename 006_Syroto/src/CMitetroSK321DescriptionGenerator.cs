@@ -12,7 +12,7 @@ namespace Syroto
     /// &lt;!--***...***--&gt; markers. Substituted values go in as raw text, so names and paths
     /// must already be valid inside an XML attribute.
     /// </summary>
-    public class CMitetroSK321DescriptionGenerator : CMitetroCommonDescriptionGenerator
+    public class CMitetroSK321DescriptionGenerator : CMitetroCommonDescriptionGenerator, IFormStrNameNs
     {
         #region Функции для создания описания переменных
 

@@ -11,7 +11,7 @@ namespace ObtaTro
     /// controller type. Each item carries its kind path, display name, value type, write flag and
     /// archive flag. Each group it builds appends its own closing tag.
     /// </summary>
-    public class CMitetroSK601_RD_DescriptionGenerator : CMitetroCommonDescriptionGenerator
+    public class CMitetroSK601_RD_DescriptionGenerator : CMitetroCommonDescriptionGenerator, IFormStrNameNs
     {
         /// <summary>
         /// Each Enable argument is zero to leave its marker untouched. For the current, archive,

@@ -9,7 +9,7 @@ namespace GarbeRio
     /// the template, and this class adds the record, archive and event-log groups in place of the
     /// markers.
     /// </summary>
-    public class CMitetroSK264DescriptionGenerator : SpeconDevice.CMitetroCommonDescriptionGenerator
+    public class CMitetroSK264DescriptionGenerator : SpeconDevice.CMitetroCommonDescriptionGenerator, SpeconDevice.IFormStrNameNs
     {
         /// <summary>
         /// Fills the base template one section at a time. Each Enable argument is a flag where zero
