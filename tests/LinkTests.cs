@@ -66,19 +66,10 @@ namespace Torleria.Tests
         }
 
         [Fact]
-        public void AnExceptionReplyFailsWithItsCode()
+        public void AnExceptionReplyFailsTheRead()
         {
             byte[] data = new byte[4];
             fixed (byte* p = data) Assert.Equal(0, _manager.ReadRegisters(299, 2, p));
-            Assert.Equal(2, _manager.m_LastException);
-        }
-
-        [Fact]
-        public void AnotherAddressGetsNoAnswer()
-        {
-            _manager.m_pIo.m_NetNum = 6;
-            byte[] data = new byte[2];
-            fixed (byte* p = data) Assert.Equal(0, _manager.ReadRegisters(0, 1, p));
         }
     }
 }

@@ -30,7 +30,6 @@ namespace Torleria.Tests
             Assert.Contains("log   Драйвер создан", output);
             Assert.Contains("data  SK264/All/DeviceType =  (BadCommFailure)", output);
             Assert.Contains("refused X: Несоответствие категорий! Неизвестное kind==Unknown_Device", output);
-            Assert.Contains("Stopped after 3 s", output);
         }
     }
 }

@@ -287,6 +287,21 @@ namespace SpeconDevice
             return 1;
         }
 
+        /// <summary>The manual-manage command and its items' values; a device that has the command sets both.</summary>
+        public Syroto.CManualManage m_pManualManage;
+        public COPCValueArray[] m_pManualManageValues;
+
+        /// <summary>
+        /// Sends the manual-manage command (mechanism type and number, command, time, execute) in the
+        /// map's m_ManualManage block and takes the device's answer as its Result.
+        /// </summary>
+        public int WriteManualManage()
+        {
+            Syroto.CManualManage m = m_pManualManage;
+            return Known(WriteCommandBlock(Map.m_ManualManage, ref m.m_Result, m.m_MechType, m.m_MechNo, m.m_Cmd, m.m_Tout, m.m_Exe),
+                m_pManualManageValues);
+        }
+
         /// <summary>Item n of a group of BitCnt bits in 32-bit parts: bit n, or past the bits the part n - BitCnt.</summary>
         protected static object BitOrPart(uint* pParts, int n, int BitCnt)
         {

@@ -7,17 +7,16 @@ namespace SpeconDevice
 {
     /// <summary>
     /// A CSpeconDeviceImage with the manual-manage command (items MechType, MechNo, Cmd, Tout, Exe,
-    /// Result in the order of every MANUAL_MANAGE_TYPE), sent in its map's m_ManualManage block as
+    /// Result in the order of every MANUAL_MANAGE_TYPE), sent by the base's WriteManualManage as
     /// the SK-321 sends it.
     /// </summary>
     public abstract class CSpeconDeviceManualManage<TAll> : CSpeconDeviceImage<TAll> where TAll : unmanaged
     {
-        public Syroto.CManualManage m_pManualManage = new Syroto.CManualManage();
-        public COPCValueArray[] m_pManualManageValues = { new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1),
-                                                          new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1) };
-
         protected CSpeconDeviceManualManage(CModbusManager.TIOParameters pIo) : base(pIo)
         {
+            m_pManualManage = new Syroto.CManualManage();
+            m_pManualManageValues = new[] { new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1),
+                                            new COPCValueArray(1), new COPCValueArray(1), new COPCValueArray(1) };
         }
 
         /// <summary>
@@ -53,17 +52,6 @@ namespace SpeconDevice
             Syroto.CManualManage m = m_pManualManage;
             object[] values = { m.m_MechType, m.m_MechNo, m.m_Cmd, m.m_Tout, m.m_Exe, m.m_Result };
             return RecordValue(values[pParam.m_iType], m_pIoParameters.m_IsConnected.m_Value != 0);
-        }
-
-        /// <summary>
-        /// Sends the manual-manage command (mechanism type and number, command, time, execute) and
-        /// takes the device's answer as its Result.
-        /// </summary>
-        public int WriteManualManage()
-        {
-            Syroto.CManualManage m = m_pManualManage;
-            return Known(WriteCommandBlock(Map.m_ManualManage, ref m.m_Result, m.m_MechType, m.m_MechNo, m.m_Cmd, m.m_Tout, m.m_Exe),
-                m_pManualManageValues);
         }
     }
 }

@@ -121,16 +121,5 @@ namespace Syroto
 			}
 			return RecordValue(value, allowConvert);
 		}
-
-		/// <summary>
-		/// Sends the manual-manage command (mechanism type and number, command, time, execute) and
-		/// takes the device's answer as its Result.
-		/// </summary>
-		public int WriteManualManage()
-		{
-			CManualManage m = m_pManualManage;
-			return Known(WriteCommandBlock(s_Map.m_ManualManage, ref m.m_Result, m.m_MechType, m.m_MechNo, m.m_Cmd, m.m_Tout, m.m_Exe),
-				m_pOPCValuesCollection.m_pManualManage);
-		}
 	}
 }

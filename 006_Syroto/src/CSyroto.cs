@@ -19,8 +19,6 @@ namespace Syroto
 		/// </summary>
 		private const OpcQuality OpcQualityCommFailure = (OpcQuality)24;
 
-		//Менеджер ручного управления (не сохраняется в архиве) переменные корректируются при записи в ОРС значении из параметра Exe
-		public CManualManage m_pManualManage;
 		public unsafe TAllModbusDataSlave_SK321* m_pAll = null;				// постоянно читаемые Modbus-регистры для Modbus-потока
 		public unsafe TAllModbusDataSlave_SK321* m_pAll4Write = null;			// временная область для Modbus-регистров для записи в Modbus-поток
 		/// <summary>
@@ -46,9 +44,11 @@ namespace Syroto
 			var Success = false;
 			try
 			{
+				//Менеджер ручного управления (не сохраняется в архиве) переменные корректируются при записи в ОРС значении из параметра Exe
 				m_pManualManage = new CManualManage();
 
 				m_pOPCValuesCollection = new COPCValuesCollection();
+				m_pManualManageValues = m_pOPCValuesCollection.m_pManualManage;
 				// Both register blocks are 31116 bytes, and ClearData zeroes exactly that many.
 				// The size here and in ClearData must change together.
 				m_pAll = (TAllModbusDataSlave_SK321*)Marshal.AllocHGlobal(31116).ToPointer();

@@ -140,17 +140,6 @@ namespace Jalvivia
 			return RecordValue(value, allowConvert);
 		}
 
-		/// <summary>
-		/// Sends the manual-manage command (mechanism type and number, command, time, execute) and
-		/// takes the device's answer as its Result.
-		/// </summary>
-		public int WriteManualManage()
-		{
-			CManualManage m = m_pManualManage;
-			return Known(WriteCommandBlock(s_Map.m_ManualManage, ref m.m_Result, m.m_MechType, m.m_MechNo, m.m_Cmd, m.m_Tout, m.m_Exe),
-				m_pOPCValuesCollection.m_pManualManage);
-		}
-
 		/// <summary>Sends the start/stop command with its password and takes the device's answer as its Result.</summary>
 		public int WritePuskOstanovManage()
 		{

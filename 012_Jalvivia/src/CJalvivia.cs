@@ -20,7 +20,6 @@ namespace Jalvivia
         /// </summary>
         new public static int m_MaxInOutItemsCnt = 38;
 
-        public CManualManage m_pManualManage = null;
         public CPuskOstanovManage m_pPuskOstanovManage = null;
         public CAbstractParams m_pAbstractParams = null;
         /// <summary>
@@ -46,10 +45,11 @@ namespace Jalvivia
             try
             {
 
-                m_pManualManage = new CManualManage();
+                m_pManualManage = new Syroto.CManualManage();
                 m_pPuskOstanovManage = new CPuskOstanovManage();
                 m_pAbstractParams = new CAbstractParams();
                 m_pOPCValuesCollection = new COPCValuesCollection();
+                m_pManualManageValues = m_pOPCValuesCollection.m_pManualManage;
 
                 m_pAll = (TAllModbusDataSlave_SK601*)Module1.@new((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));
                 m_pAll4Write = (TAllModbusDataSlave_SK601*)Module1.@new((UInt32)Marshal.SizeOf(typeof(TAllModbusDataSlave_SK601)));

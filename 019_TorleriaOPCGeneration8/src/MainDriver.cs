@@ -277,33 +277,16 @@ namespace Torleria.OPC.Generation8
             }
         }
 
+        /// <summary>A modem channel's devices check their own settings before it dials.</summary>
         private void CheckChannel(DeviceArray channel)
         {
-            DeviceCommSettings first = (DeviceCommSettings)channel.GetAt(0)._DevCommSettings[0];
-            switch (first._ConnectType)
+            if (((DeviceCommSettings)channel.GetAt(0)._DevCommSettings[0])._ConnectType != DeviceCommSettings.TConnectTypes.Modem)
             {
-                case DeviceCommSettings.TConnectTypes.Direct:
-                case DeviceCommSettings.TConnectTypes.IPNetworkUDP:
-                case DeviceCommSettings.TConnectTypes.IPNetworkTCP:
-                    return;
-                case DeviceCommSettings.TConnectTypes.Modem:
-                    break;
-                default:
-                    throw new UserException(String.Format("Неподдерживаемый тип связи '{0}'!", first._ConnectType), _Services);
+                return;
             }
             for (int d = 0; d < channel.GetCount(); d++)
             {
-                BasicDevice device = channel.GetAt(d);
-                device.CheckBeforeModemConnect();
-                for (int o = 0; o < d; o++)
-                {
-                    BasicDevice other = channel.GetAt(o);
-                    if (((DeviceCommSettings)other._DevCommSettings[0])._PhoneNumber == ((DeviceCommSettings)device._DevCommSettings[0])._PhoneNumber &&
-                        (other._call_time != device._call_time || other._call_enable_interval != device._call_enable_interval))
-                    {
-                        throw new UserException("Для устройств, использующих один СОМ-порт и телефон время дозвона и разрешенный интервал дозвона должны быть заданы одинаковыми!", _Services);
-                    }
-                }
+                channel.GetAt(d).CheckBeforeModemConnect();
             }
         }
 

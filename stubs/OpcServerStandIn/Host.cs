@@ -94,7 +94,7 @@ namespace OpcServerStandIn
         public void OnRead(OpcValue value) { Values.Add(value); Result = 0; Report(); }
         public void OnRead(int hresult) { Result = hresult; Report(); }
         public void OnWrite(int hresult) { Result = hresult; Report(); }
-        public void OnRead(OpcValue[] values) { Values.AddRange(values); Result = 0; Report(); }
+        public void OnRead(OpcValue[] values) { OnRead(values, false); }
 
         public void OnRead(OpcValue[] values, bool moreFollows)
         {

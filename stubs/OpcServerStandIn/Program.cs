@@ -1,7 +1,8 @@
 // Stand-in for the OPC server (not on this machine): loads the driver assembly, creates its
 // IDriverFactory, sets Services, asks the generator for its Description, creates the driver, builds
 // the element tree from a configuration file, prints every value the items hand on, performs the
-// reads, writes and historical reads the file lists, and stops after the given time.
+// reads, writes, historical reads and historic subscriptions the file lists, and stops after the
+// given time.
 // Usage: OpcServerStandIn <configuration.xml> [seconds]
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace OpcServerStandIn
             int seconds = args.Length > 1 ? int.Parse(args[1]) : int.Parse(Attr(root, "seconds") ?? "30");
 
             string folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
-            Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, Attr(root, "driver") ?? "Torleria.OPC.Generation8.dll"));
+            Assembly assembly = Assembly.LoadFrom(Path.Combine(folder, "Torleria.OPC.Generation8.dll"));
             Type factoryType = assembly.GetTypes().First(t => typeof(IDriverFactory).IsAssignableFrom(t) && !t.IsAbstract);
             IDriverFactory factory = (IDriverFactory)Activator.CreateInstance(factoryType, true);
             Services services = new Services();
@@ -106,7 +107,7 @@ namespace OpcServerStandIn
             }
         }
 
-        /// <summary>Read, Write (type and value) or HistoryRead (start, end) of the named item.</summary>
+        /// <summary>Read, Write (type and value), HistoryRead (start, end) or Advise (start) of the named item.</summary>
         public static Answer Perform(XmlElement action, Dictionary<string, IDriverElement> elements)
         {
             string item = Attr(action, "item");
@@ -126,6 +127,9 @@ namespace OpcServerStandIn
                     break;
                 case "HistoryRead":
                     ((IHistoricRuntimeElement)element).Read(DateTime.Parse(Attr(action, "start")), DateTime.Parse(Attr(action, "end")), answer);
+                    break;
+                case "Advise":
+                    ((IHistoricRuntimeElement)element).Advise(DateTime.Parse(Attr(action, "start")), answer);
                     break;
                 default:
                     Console.WriteLine("Unknown action {0}", action.Name);

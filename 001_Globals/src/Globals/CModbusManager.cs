@@ -61,9 +61,6 @@ public unsafe class CModbusManager
 
     public TIOParameters m_pIo;
 
-    /// <summary>Exception code of the last answer (0: none).</summary>
-    public int m_LastException;
-
     public CModbusManager(TIOParameters pIo)
     {
         m_pIo = pIo;
@@ -169,7 +166,6 @@ public unsafe class CModbusManager
         tx[Length] = (byte)crc;
         tx[Length + 1] = (byte)(crc >> 8);
         m_pIo.m_TxBinLen.m_Value = Length + 2;
-        m_LastException = 0;
         m_pIo.m_RxBinLen.m_Value = 0;
         if (m_pIo.m_pSendQueryTo() != 1)
         {
@@ -183,7 +179,6 @@ public unsafe class CModbusManager
         }
         if (rx[1] == (Function | 0x80))
         {
-            m_LastException = rx[2];
             CGlobals.AddLogMessage(string.Format("Устройство №{0} ответило исключением {1} на функцию 0x{2:X2}", m_pIo.m_NetNum, rx[2], Function), m_pIo.m_pService);
             return -1;
         }
