@@ -114,6 +114,7 @@ public partial class CCommPort : IDisposable
 				Module1.CloseHandle(*(int*)((IntPtr)m_pCommHandles + 40));
 			}
 			Module1.delete(m_pCommHandles);
+			m_pCommHandles = null;
 		}
 	}
 
@@ -496,6 +497,7 @@ public partial class CCommPort : IDisposable
 	{
 		if (disposing)
 		{
+			Close();
 			ReleaseCommHandles();
 		}
 	}
