@@ -67,14 +67,14 @@ namespace SpeconDevice
             if(Minuend > IdxToWrite)
                 FirstIdx = Minuend - IdxToWrite;
             else
-                FirstIdx = MaxRecCnt - Minuend + IdxToWrite + 1;
+                FirstIdx = MaxRecCnt + Minuend - IdxToWrite + 1;
 
             Result = FirstIdx;
 
             if(Subtrahend > IdxToWrite)
                 SecondIdx = Subtrahend - IdxToWrite;
             else
-                SecondIdx = MaxRecCnt - Subtrahend + IdxToWrite + 1;
+                SecondIdx = MaxRecCnt + Subtrahend - IdxToWrite + 1;
 
             ToJournal = SecondIdx;
             Delta = Result - ToJournal;
