@@ -227,8 +227,8 @@ namespace Syroto
         }
 
         /// <summary>
-        /// Frees the current-record buffer, then clears the first ten banks of m_pArchiveNsArray
-        /// without freeing them.
+        /// Frees the current-record buffer, then disposes the first ten banks of m_pArchiveNsArray
+        /// and the four named banks.
         /// </summary>
         unsafe void adv()
         {
@@ -236,8 +236,16 @@ namespace Syroto
             for (int i = 0; i < 10; i++)
             {
                 if (m_pArchiveNsArray[i] != null)
-                    m_pArchiveNsArray[i].Clear();
+                    m_pArchiveNsArray[i].Dispose();
             }
+            if (m_pCurrentArchive != null)
+                m_pCurrentArchive.Dispose();
+            if (m_pArchiveRegister != null)
+                m_pArchiveRegister.Dispose();
+            if (m_pArchiveChangeBd != null)
+                m_pArchiveChangeBd.Dispose();
+            if (m_pArchiveAdminEvent != null)
+                m_pArchiveAdminEvent.Dispose();
         }
         /// <summary>
         /// Clears only the four named banks; m_pArchiveNsArray and m_pCurrentRecord are left
