@@ -141,7 +141,7 @@ namespace ObtaTro
             }
 
 
-            if (EnableArchiveEvents != 0)
+            if (EnableArchiveAdmin != 0)
             {
 
                 strArchiveAdminEvent = "";
