@@ -1503,7 +1503,10 @@ internal partial class Module1
 		{
 			SwapWords((byte*)pStruct + num * 4, 2);
 		}
-		SwapWordsTFreqFirstValMeasModule((TFreqFirstValMeasModule*)((byte*)pStruct + 64));
+		for (ushort num3 = 0; num3 < 8; num3 = (ushort)(num3 + 1))
+		{
+			SwapWordsTFreqFirstValMeasModule((TFreqFirstValMeasModule*)((byte*)pStruct + 64 + num3 * 16));
+		}
 		for (ushort num2 = 0; num2 < 8; num2 = (ushort)(num2 + 1))
 		{
 			SwapWords((byte*)pStruct + 192 + num2 * 4, 2);
@@ -1727,8 +1730,8 @@ internal partial class Module1
 		}
 		for (byte b3 = 0; b3 < 8; b3 = (byte)(b3 + 1))
 		{
-			// This swaps 16 words, that is 32 bytes, starting at each 4-byte step.
-			SwapWords((byte*)pStruct + 528 + b3 * 4, 16);
+			// This swaps 2 words, that is 4 bytes, at each 4-byte step.
+			SwapWords((byte*)pStruct + 528 + b3 * 4, 2);
 		}
 		for (byte b4 = 0; b4 < 8; b4 = (byte)(b4 + 1))
 		{
@@ -1777,7 +1780,7 @@ internal partial class Module1
 		}
 		for (byte b2 = 0; b2 < 8; b2 = (byte)(b2 + 1))
 		{
-			SwapWords((byte*)pStruct + 264 + b2 * 4, 16);
+			SwapWords((byte*)pStruct + 264 + b2 * 4, 2);
 		}
 		for (byte b3 = 0; b3 < 4; b3 = (byte)(b3 + 1))
 		{
@@ -1806,6 +1809,7 @@ internal partial class Module1
 		SwapWords(pStruct, 4);
 		SwapWords((byte*)pStruct + 8, 4);
 		SwapWords((byte*)pStruct + 16, 4);
+		SwapWords((byte*)pStruct + 24, 4);
 	}
 
 	internal unsafe static void SwapWordsTBarPressurInfo(TBarPressurInfo* pStruct)
