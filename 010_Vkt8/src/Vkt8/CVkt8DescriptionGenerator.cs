@@ -798,18 +798,26 @@ namespace Vkt8
           switch (cntGroup)
           {
             case 0:
+              if (EnableCurrent == 0)
+                continue;
               sName = "Current";
               sDispname = "Текущие";
               break;
             case 1:
+              if (EnableHourArchive == 0)
+                continue;
               sName = "ArchHour";
               sDispname = "Архив часовой";
               break;
             case 2:
+              if (EnableDailyArchive == 0)
+                continue;
               sName = "ArchDaily";
               sDispname = "Архив суточный";
               break;
             case 3:
+              if (EnableMonthArchive == 0)
+                continue;
               sName = "ArchMonth";
               sDispname = "Архив месячный";
               break;
@@ -819,10 +827,14 @@ namespace Vkt8
               // template untouched.
               if (uiGroupCnt == 0)
                 continue;
+              if (EnableDecArchive == 0)
+                continue;
               sName = "ArchDec";
               sDispname = "Архив декадный";
               break;
             case 5:
+              if (EnableRegisterArch == 0)
+                continue;
               sName = "ArchRegister";
               sDispname = "Архив регистратор";
               break;
