@@ -932,8 +932,16 @@ namespace Vkt8
         private unsafe void  FreeCurrentRecords()
         {
             this.Clear();
-            Module1.delete(this.m_pCurrentRecordW);
-            Module1.delete(this.m_pCurrentRecordG);
+            if (this.m_pCurrentRecordW != null)
+            {
+                Module1.delete(this.m_pCurrentRecordW);
+                this.m_pCurrentRecordW = null;
+            }
+            if (this.m_pCurrentRecordG != null)
+            {
+                Module1.delete(this.m_pCurrentRecordG);
+                this.m_pCurrentRecordG = null;
+            }
         }
         /// <summary>
         /// Every member is null-checked, so Clear works on a manager whose buffers are only partly
