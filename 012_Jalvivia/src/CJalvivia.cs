@@ -160,13 +160,13 @@ namespace Jalvivia
                         case MANUAL_MANAGE_TYPE.MECH_TYPE:
                             // Convert.ToUInt32 throws for negative or non-numeric input, and that
                             // exception leaves this method without the rejection log. The range
-                            // check below is made on the int result.
-                            int tmp1 = (int)Convert.ToUInt32(write_value);
+                            // check below is made on the unsigned result.
+                            uint tmp1 = Convert.ToUInt32(write_value);
                             // Only values under 16 pass. A rejected value leaves m_MechType
                             // unchanged.
                             if (tmp1 < 16)
                             {
-                                m_pManualManage.m_MechType = (uint)tmp1;
+                                m_pManualManage.m_MechType = tmp1;
                                 isWrite = -1;
                             }
                             else
@@ -181,12 +181,12 @@ namespace Jalvivia
                             break;
 
                         case MANUAL_MANAGE_TYPE.CMD:
-                            int tmp3 = (int)Convert.ToUInt32(write_value);
+                            uint tmp3 = Convert.ToUInt32(write_value);
                             // The manual command passes only when it is under 7. Otherwise m_Cmd
                             // keeps its old value.
                             if (tmp3 < 7)
                             {
-                                m_pManualManage.m_Cmd = (uint)tmp3;
+                                m_pManualManage.m_Cmd = tmp3;
                                 isWrite = -1;
                             }
                             else
@@ -234,12 +234,12 @@ namespace Jalvivia
                             break;
 
                         case PUSK_STOP_TYPE.CMD:
-                            int tmp4 = (int)Convert.ToUInt32(write_value);
+                            uint tmp4 = Convert.ToUInt32(write_value);
                             // The start/stop command passes only when it is under 4. Unlike most
                             // fields, an accepted command returns 1.
                             if (tmp4 < 4)
                             {
-                                m_pPuskOstanovManage.m_Cmd = (uint)tmp4;
+                                m_pPuskOstanovManage.m_Cmd = tmp4;
                                 isWrite = 1;
                             }
                             else
