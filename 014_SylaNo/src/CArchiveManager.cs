@@ -78,6 +78,7 @@ namespace SylaNo
             // The current record is native memory, so it is released through Module1.delete rather
             // than left to the garbage collector.
             Module1.delete((void*)m_pCurrentRecord);
+            m_pCurrentRecord = null;
             int t = 0;
             // Visits slots 0 to 9, so the array must exist and hold at least ten entries or
             // indexing throws; empty slots are skipped.
