@@ -607,6 +607,7 @@ namespace Torleria.OPC.Generation8
 											this.SendTextMessageToUser("Необрабатывамый ответ от модема: " + response_in);
 											return 0;
 										}
+										successRepeatsCount++;
 									}
 								}
 							} //else из сравнения с Busy
