@@ -117,13 +117,14 @@ namespace Torleria.OPC.Generation8
         }
 
         /// <summary>
-        /// The item is not removed from _driverItems here, so a removed item still gets OnTimer
+        /// The item is removed from _driverItems here, so a removed item no longer gets OnTimer
         /// calls from this group.
         /// </summary>
         public override void RemoveChild(IDriverElement element)
         {
             base.RemoveChild(element);
             _device.RemoveChildByDevice(element);
+            _driverItems.Remove(element);
             // Incremented on removal as well, so a comparison with _PrevChildrenCnt sees every add
             // and remove as a change.
             _device._ChildrenCnt++;
