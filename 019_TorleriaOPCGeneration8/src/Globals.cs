@@ -139,13 +139,13 @@ namespace Torleria.OPC.Generation8
 		public  class TDialMode
 		{
 			/// <summary>
-			/// тональный 
-			/// </summary>
-			public const string Impulse = "Тональный";
-			/// <summary>
 			/// импульсный 
 			/// </summary>
-			public const string Tone = "Импульсный";
+			public const string Impulse = "Импульсный";
+			/// <summary>
+			/// тональный 
+			/// </summary>
+			public const string Tone = "Тональный";
 		}
 
 		/// <summary>
