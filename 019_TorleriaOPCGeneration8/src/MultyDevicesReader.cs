@@ -71,7 +71,7 @@ namespace Torleria.OPC.Generation8
 		}
 		~MultyDevicesReader()
 		{
-			StopAll(); 
+			if (_Socket != null) { StopAll(); }
 		}
 
 		public void StopAll()
@@ -454,9 +454,13 @@ namespace Torleria.OPC.Generation8
 						// are re-armed all at once after each successful slot match below.
 						if ( curDate.Day != System.DateTime.Now.Day ) 
 						{	// начался новый день
-							if ( date_arr.GetCount() == 1 ) 
+							for (int g = 0; g < date_arrays.Count; g++) 
 							{
-								date_arr.GetAt(0)._isUnknown = true;
+								DateArray4ReglamentArray g_date_arr = (DateArray4ReglamentArray)date_arrays[g];
+								if ( g_date_arr.GetCount() == 1 ) 
+								{
+									g_date_arr.GetAt(0)._isUnknown = true;
+								}
 							}
 							curDate = System.DateTime.Now;
 						}
