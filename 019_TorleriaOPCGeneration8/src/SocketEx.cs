@@ -56,7 +56,13 @@ namespace Torleria.OPC.Generation8
         /// </summary>
         ~SocketEx()
         {// деструктор
-            CloseSocket();
+            try
+            {
+                CloseSocket();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
@@ -343,6 +349,11 @@ namespace Torleria.OPC.Generation8
                                     // bytes match the CRC of all bytes before them, the frame is
                                     // treated as complete. Otherwise the loop waits for more
                                     // parts.
+                                    if (recv_pos < 2)
+                                    {
+                                        // Сообщение приняли неполным, нужно принимать дальше
+                                        continue;
+                                    }
                                     ushort checksum = Service.Crc16(recvdata, (ulong)recv_pos - 2);
                                     ushort received_checksum = BitConverter.ToUInt16(recvdata, recv_pos - 2);
                                     if (checksum != received_checksum)
