@@ -173,6 +173,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 			// it during this pass, it still differs from the stored previous value, and the
 			// re-sort happens on the next pass.
 			UInt64	hda_cmd_change_cnt = _HDACommandChangeCnt;
+			var on_change_cnt = _OnChangeCnt;
+			var children_cnt = _ChildrenCnt;
 
 			/* Сортировка данных */
 			if ((_OnChangeCnt != _PrevOnChangeCnt)
@@ -200,8 +202,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 
 			// The previous counters are updated only after all three sorts, so a counter that
 			// changes between the checks and here is picked up on the next loop.
-			_PrevOnChangeCnt = _OnChangeCnt;
-			_PrevChildrenCnt = _ChildrenCnt;
+			_PrevOnChangeCnt = on_change_cnt;
+			_PrevChildrenCnt = children_cnt;
 			_PrevHDACommandChangeCnt = hda_cmd_change_cnt;
 
 			/* Запись ТС/ТИ */
