@@ -636,6 +636,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
             _CurrentRecordWasRead_G = 0; //{5.0.1.2}
             // HDA
             ulong prev_HDA_Change_Cnt = _HDACommandChangeCnt; //{6.0.1.3}
+            ulong on_change_cnt = _OnChangeCnt;
+            ulong children_cnt = _ChildrenCnt;
 
             // Current items are regrouped by source when either counter moved. After GetConnect
             // the previous values are UInt32.MaxValue, so the first working cycle always regroups.
@@ -668,8 +670,8 @@ namespace Torleria.OPC.Generation8.Vkt8Device
 
             // The previous values are taken only now, after every regrouping decision of this
             // cycle has used them.
-            _PrevOnChangeCnt = _OnChangeCnt;//{30.0.1.17}
-            _PrevChildrenCnt = _ChildrenCnt; //{31.0.1.18}
+            _PrevOnChangeCnt = on_change_cnt;//{30.0.1.17}
+            _PrevChildrenCnt = children_cnt; //{31.0.1.18}
             // The snapshot taken before regrouping is stored here, not the live counter.
             // GetItemRequiredOperation can raise _HDACommandChangeCnt later in this same cycle,
             // and that rise must still differ from the stored value next cycle so the HDA lists

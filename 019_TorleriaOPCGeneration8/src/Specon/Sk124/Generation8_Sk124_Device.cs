@@ -181,6 +181,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
             // as the previous count means such a raise still differs next time, so SortHDAItems
             // runs again on the next loop.
             UInt64 _mySaveHDACommandChangeCnt = _HDACommandChangeCnt;
+            UInt64 on_change_cnt = _OnChangeCnt;
+            UInt64 children_cnt = _ChildrenCnt;
             if (_OnChangeCnt != _PrevOnChangeCnt ||
                 _ChildrenCnt != _PrevChildrenCnt)
             {
@@ -206,8 +208,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
                 SortHDAItems();
             }
 
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = _mySaveHDACommandChangeCnt;
 
             

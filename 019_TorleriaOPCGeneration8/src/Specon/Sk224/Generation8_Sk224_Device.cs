@@ -152,6 +152,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
             // GetItemRequiredOperation can bump _HDACommandChangeCnt during this pass, and the
             // snapshot makes sure that bump still differs from Prev on the next pass.
             ulong hDACommandChangeCnt = _HDACommandChangeCnt;
+            ulong on_change_cnt = _OnChangeCnt;
+            ulong children_cnt = _ChildrenCnt;
             // A change to the children count resorts both the current and the archive groups. An
             // OnChange alone resorts only the current group, which also holds the subscription
             // intervals.
@@ -176,8 +178,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
             {
                 SortHDAItems();
             }
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = hDACommandChangeCnt;
             if (_executeDaCommands > 0)
             {

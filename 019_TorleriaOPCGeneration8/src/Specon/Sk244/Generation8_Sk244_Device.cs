@@ -198,6 +198,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 			// increment _HDACommandChangeCnt; storing only the snapshot makes the next pass see
 			// that change.
 			UInt64 PrevHDACommandChangeCnt = _HDACommandChangeCnt;
+			UInt64 on_change_cnt = _OnChangeCnt;
+			UInt64 children_cnt = _ChildrenCnt;
 			// The current list is re-sorted when options or children change. The archive list is
 			// re-sorted only when children change.
 			if (_OnChangeCnt != _PrevOnChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
@@ -217,8 +219,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244
 				SortHDAItems();
 			}
 
-			_PrevOnChangeCnt = _OnChangeCnt;
-			_PrevChildrenCnt = _ChildrenCnt;
+			_PrevOnChangeCnt = on_change_cnt;
+			_PrevChildrenCnt = children_cnt;
 			_PrevHDACommandChangeCnt = PrevHDACommandChangeCnt;
 
 			if (DA_READ_DATA > 0) { Execute_DA_ClientCommand(); }

@@ -150,6 +150,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             // during the cycle therefore still differs from the stored previous value next cycle
             // and triggers a new sort.
             currHDACommandChangeCnt = _HDACommandChangeCnt;
+            UInt64 on_change_cnt = _OnChangeCnt;
+            UInt64 children_cnt = _ChildrenCnt;
 
             // Current items are regrouped when either the change counter or the child count has
             // moved, but archive items only when the child count has moved. Subscription intervals
@@ -176,8 +178,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk244BKZ
             if(currHDACommandChangeCnt != _PrevHDACommandChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
                 SortHDAItems();
 
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = currHDACommandChangeCnt;
 
             if(_DA_CommandsEnabled > 0)

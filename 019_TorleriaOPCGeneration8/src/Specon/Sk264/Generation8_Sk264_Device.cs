@@ -184,6 +184,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             // _HDACommandChangeCnt during this pass, and storing the snapshot (not the live value)
             // as "previous" makes that change trigger a rebuild on the next loop.
             ulong hda_command_change_cnt = this._HDACommandChangeCnt;
+            ulong on_change_cnt = this._OnChangeCnt;
+            ulong children_cnt = this._ChildrenCnt;
             // The current list depends on both subscription changes and added or removed children.
             // The archive list depends only on children.
             if ((this._OnChangeCnt != this._PrevOnChangeCnt) || (this._ChildrenCnt != this._PrevChildrenCnt))
@@ -205,8 +207,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
             // change.
             if ((hda_command_change_cnt != this._PrevHDACommandChangeCnt) || (this._ChildrenCnt != this._PrevChildrenCnt))
                 this.SortHDAItems();
-            this._PrevOnChangeCnt = this._OnChangeCnt;
-            this._PrevChildrenCnt = this._ChildrenCnt;
+            this._PrevOnChangeCnt = on_change_cnt;
+            this._PrevChildrenCnt = children_cnt;
             this._PrevHDACommandChangeCnt = hda_command_change_cnt;
 
             if (_DA_Writing_Enable > 0)

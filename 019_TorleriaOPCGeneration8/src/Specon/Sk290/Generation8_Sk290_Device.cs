@@ -171,6 +171,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
             // increment it during this cycle; storing the captured value below makes such a change
             // trigger a re-sort on the next cycle instead of being lost.
             ulong HDACommandChangeCnt_local = _HDACommandChangeCnt;
+            ulong on_change_cnt = _OnChangeCnt;
+            ulong children_cnt = _ChildrenCnt;
 
             // сортировка переменных по ModbusCommand группам для текущих данных
             // сортировка переменных по ModbusCommand группам для архивных данных
@@ -199,8 +201,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
 
             // The previous-value counters are updated only after all sorts, so one pass consumes
             // every pending change at once.
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = HDACommandChangeCnt_local;
 
             

@@ -154,6 +154,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
       // raise it later in this same pass; that later change is then seen as new on the next cycle
       // instead of being lost.
       UInt64 prev_HDACommand_ChangeCnt = _HDACommandChangeCnt;
+      UInt64 on_change_cnt = _OnChangeCnt;
+      UInt64 children_cnt = _ChildrenCnt;
 
       // Current items are regrouped when items were added or removed or on a change counter step,
       // archive items only when the child count changed.
@@ -178,8 +180,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
       // The previous-value counters are updated only after all regrouping, since each test above
       // compares against the old values.
-      _PrevOnChangeCnt = _OnChangeCnt;
-      _PrevChildrenCnt = _ChildrenCnt;
+      _PrevOnChangeCnt = on_change_cnt;
+      _PrevChildrenCnt = children_cnt;
       _PrevHDACommandChangeCnt = prev_HDACommand_ChangeCnt;
 
       if (_DaCommandsEnabled > 0)

@@ -149,6 +149,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			// The HDA change counter is captured once so that an increment made during this pass
 			// is compared against the old value on the next pass, not lost.
 			UInt64 CurrentHDACommandChangeCnt = _HDACommandChangeCnt;
+			UInt64 on_change_cnt = _OnChangeCnt;
+			UInt64 children_cnt = _ChildrenCnt;
 
 			// Current items are re-sorted when either their change counter or the child count
 			// moved; archive items only when the child count moved.
@@ -163,8 +165,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 			if (CurrentHDACommandChangeCnt != _PrevHDACommandChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
 				SortHDAItems();
 
-			_PrevOnChangeCnt = _OnChangeCnt;
-			_PrevChildrenCnt = _ChildrenCnt;
+			_PrevOnChangeCnt = on_change_cnt;
+			_PrevChildrenCnt = children_cnt;
 			_PrevHDACommandChangeCnt = CurrentHDACommandChangeCnt;
 
 			if (_executeDaEnabled > 0) {

@@ -229,6 +229,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 			}
 
 			UInt64 HDACommandChangeCnt = _HDACommandChangeCnt;
+			UInt64 on_change_cnt = _OnChangeCnt;
+			UInt64 children_cnt = _ChildrenCnt;
 
 			if (_OnChangeCnt != _PrevOnChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
 			{
@@ -251,8 +253,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 				SortHDAItems();
 			}
 
-			_PrevOnChangeCnt = _OnChangeCnt;
-			_PrevChildrenCnt = _ChildrenCnt;
+			_PrevOnChangeCnt = on_change_cnt;
+			_PrevChildrenCnt = children_cnt;
 			_PrevHDACommandChangeCnt = HDACommandChangeCnt;
 
 			//Чтение меняющихся переменных

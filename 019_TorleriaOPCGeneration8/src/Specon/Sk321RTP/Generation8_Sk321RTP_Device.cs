@@ -163,6 +163,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 
             // Подготовка структур опроса по времени ОРС-запроса
             ulong LocalHDACommandChangeCnt = _HDACommandChangeCnt;
+            ulong on_change_cnt = _OnChangeCnt;
+            ulong children_cnt = _ChildrenCnt;
             // Current items are regrouped when an item's value changes or the child count changes.
             // Archive items below are regrouped only when the child count changes.
             if (_OnChangeCnt != _PrevOnChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
@@ -186,8 +188,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
             {
                 SortHDAItems();
             }
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = LocalHDACommandChangeCnt;
 
             // Обработка ОРС-запросов

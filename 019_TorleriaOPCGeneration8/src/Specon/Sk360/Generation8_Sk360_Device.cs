@@ -132,6 +132,8 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 		// raise it during this same pass; storing the captured value (not the live one) as
 		// "previous" makes such a change trigger a resort on the next pass instead of being lost.
 		ulong hda_command_prev_change_cnt = _HDACommandChangeCnt;
+		ulong on_change_cnt = _OnChangeCnt;
+		ulong children_cnt = _ChildrenCnt;
 		// The current items are regrouped when either a value-change or a child-count change is
 		// seen; the archive items only when children change, because their grouping depends only
 		// on the item set.
@@ -158,8 +160,8 @@ class Generation8_Sk360_Device : Generation8_Specon_Device
 			SortHDAItems();
 		}
 
-		_PrevOnChangeCnt = _OnChangeCnt;
-		_PrevChildrenCnt = _ChildrenCnt;
+		_PrevOnChangeCnt = on_change_cnt;
+		_PrevChildrenCnt = children_cnt;
 		_PrevHDACommandChangeCnt = hda_command_prev_change_cnt;
 
 		if(_ExecuteDaEnabled > 0)

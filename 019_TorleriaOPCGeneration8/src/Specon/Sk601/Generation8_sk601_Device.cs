@@ -152,6 +152,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             // В этот момент в processMessage могут вызываться функции AddItemToDev(), Execute_DA_ClientCommand(), Execute_HDA_ClientCommand()
             // и установлены счётчики:
             ulong new_HDA_Cnt = _HDACommandChangeCnt;
+            ulong on_change_cnt = _OnChangeCnt;
+            ulong children_cnt = _ChildrenCnt;
 
            // Executes only if items changed
             if (_OnChangeCnt != _PrevOnChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
@@ -178,8 +180,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
             if (new_HDA_Cnt != _PrevHDACommandChangeCnt || _ChildrenCnt != _PrevChildrenCnt)
                 SortHDAItems();
 
-            _PrevOnChangeCnt = _OnChangeCnt;
-            _PrevChildrenCnt = _ChildrenCnt;
+            _PrevOnChangeCnt = on_change_cnt;
+            _PrevChildrenCnt = children_cnt;
             _PrevHDACommandChangeCnt = new_HDA_Cnt;
 
             // Обработка DA-запросов

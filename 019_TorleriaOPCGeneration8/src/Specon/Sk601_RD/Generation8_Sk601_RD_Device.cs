@@ -168,6 +168,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			//Полагаем, что это происходит только при создании/удалении группы переменных объекта.
 			
 			ulong cur_hda_cmd_change_cnt = _HDACommandChangeCnt;
+			ulong on_change_cnt = _OnChangeCnt;
+			ulong children_cnt = _ChildrenCnt;
 			
 			// Current items are regrouped when either their own change counter or the child count
 			// moves; archive items below only when the child count moves.
@@ -196,8 +198,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 			
 			// Saving the previous counters must come after all three regroupings, otherwise the
 			// later conditions would see no change.
-			_PrevOnChangeCnt = _OnChangeCnt;
-			_PrevChildrenCnt = _ChildrenCnt;
+			_PrevOnChangeCnt = on_change_cnt;
+			_PrevChildrenCnt = children_cnt;
 			_PrevHDACommandChangeCnt = cur_hda_cmd_change_cnt;
 
 			if (_is_enable_dac > 0)
