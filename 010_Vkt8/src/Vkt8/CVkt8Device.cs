@@ -654,7 +654,7 @@ namespace Vkt8
         /// <summary>
         /// With IsLoop 0 this is a plain subtraction. Otherwise each index is measured as its
         /// distance past IndexToWrite on a ring. For example, with MaxRecCnt 100 and IndexToWrite
-        /// 10, Minuend 15 gives 5, Subtrahend 95 gives (100-95)+10+1 = 16, and the result is -11.
+        /// 10, Minuend 15 gives 5, Subtrahend 5 gives 100+5-10+1 = 96, and the result is -91.
         /// </summary>
         public int GetIdxDifference(int Minuend, int Subtrahend, int MaxRecCnt, int IndexToWrite, int IsLoop)
         {
@@ -677,7 +677,7 @@ namespace Vkt8
             {
                 // An index equal to startIdx falls in this branch and gets distance MaxRecCnt+1,
                 // which is larger than that of any index ahead of it.
-                distance = (MaxRecCnt - Minuend) + startIdx + 1;
+                distance = (MaxRecCnt + Minuend) - startIdx + 1;
             }
             minuendDistance = distance;
             if (Subtrahend > startIdx)
@@ -686,7 +686,7 @@ namespace Vkt8
             }
             else
             {
-                distance = (MaxRecCnt - Subtrahend) + startIdx + 1;
+                distance = (MaxRecCnt + Subtrahend) - startIdx + 1;
             }
             subtrahendDistance = distance;
             difference = minuendDistance - subtrahendDistance;
