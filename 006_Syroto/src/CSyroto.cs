@@ -165,12 +165,12 @@ namespace Syroto
 						case MANUAL_MANAGE_TYPE.MECH_TYPE:
 							// Convert.ToUInt32 throws on negative or non-numeric input, so such
 							// writes end in an exception instead of a 0 return.
-							var intMechType = (int)Convert.ToUInt32(write_value);
+							var mechType = Convert.ToUInt32(write_value);
 							// Only mechanism types below 16 are stored, and any other value leaves
 							// the previous one in place.
-							if (intMechType < 16)
+							if (mechType < 16)
 							{
-								m_pManualManage.m_MechType = (uint)intMechType;
+								m_pManualManage.m_MechType = mechType;
 								@bool = -1;
 							}
 							else
@@ -186,11 +186,11 @@ namespace Syroto
 							break;
 
 						case MANUAL_MANAGE_TYPE.CMD:
-							var intCmd = (int)Convert.ToUInt32(write_value);
+							var cmd = Convert.ToUInt32(write_value);
 							// Only commands below 7 are stored.
-							if (intCmd < 7)
+							if (cmd < 7)
 							{
-								m_pManualManage.m_Cmd = (uint)intCmd;
+								m_pManualManage.m_Cmd = cmd;
 								@bool = -1;
 							}
 							else
