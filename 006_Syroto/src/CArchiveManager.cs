@@ -233,6 +233,7 @@ namespace Syroto
         unsafe void adv()
         {
             Marshal.FreeHGlobal(new IntPtr(m_pCurrentRecord));
+            m_pCurrentRecord = null;
             for (int i = 0; i < 10; i++)
             {
                 if (m_pArchiveNsArray[i] != null)

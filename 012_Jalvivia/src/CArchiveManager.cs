@@ -40,15 +40,32 @@ namespace Jalvivia
 
 		private unsafe void dtr_rec()
 		{
-			// Frees the current record, while the ten Ns banks are only zeroed. The array must
-			// exist with at least ten entries.
+			// Frees the current record and disposes the banks. The array must exist with at least
+			// ten entries.
 			Module1.delete(m_pCurrentRecord);
+			m_pCurrentRecord = null;
 			for (int i = 0; i < 10; i++)
 			{
 				if (m_pArchiveNsArray[i] != null)
 				{
-					m_pArchiveNsArray[i].Clear();
+					m_pArchiveNsArray[i].Dispose();
 				}
+			}
+			if (m_pCurrentArchive != null)
+			{
+				m_pCurrentArchive.Dispose();
+			}
+			if (m_pArchiveRegister != null)
+			{
+				m_pArchiveRegister.Dispose();
+			}
+			if (m_pArchiveChangeBd != null)
+			{
+				m_pArchiveChangeBd.Dispose();
+			}
+			if (m_pArchiveAdminEvent != null)
+			{
+				m_pArchiveAdminEvent.Dispose();
 			}
 		}
 

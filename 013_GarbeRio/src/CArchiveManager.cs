@@ -7,7 +7,7 @@ namespace GarbeRio
 
     /// <summary>
     /// Owns the current record pointer and the archive banks. Dispose(true) frees the current
-    /// record and clears the Ns banks.
+    /// record and disposes every bank.
     /// </summary>
     public unsafe class CArchiveManager : IDisposable
     {
@@ -52,14 +52,31 @@ namespace GarbeRio
         private unsafe void ReleaseArchives()
         {
             Module1.delete(this.m_pCurrentRecord);
+            this.m_pCurrentRecord = null;
             // Null entries of the Ns array are skipped. The loop takes the array to hold at least
             // ten entries.
             for (int i = 0; i < 10; i++)
             {
                 if (this.m_pArchiveNsArray[i] != null)
                 {
-                    this.m_pArchiveNsArray[i].Clear();
+                    this.m_pArchiveNsArray[i].Dispose();
                 }
+            }
+            if (this.m_pCurrentArchive != null)
+            {
+                this.m_pCurrentArchive.Dispose();
+            }
+            if (this.m_pArchiveRegister != null)
+            {
+                this.m_pArchiveRegister.Dispose();
+            }
+            if (this.m_pArchiveChangeBd != null)
+            {
+                this.m_pArchiveChangeBd.Dispose();
+            }
+            if (this.m_pArchiveAdminEvent != null)
+            {
+                this.m_pArchiveAdminEvent.Dispose();
             }
         }
 

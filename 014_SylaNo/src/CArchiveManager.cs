@@ -86,9 +86,25 @@ namespace SylaNo
             {
                 if (this.m_pArchiveNsArray[t] != null)
                 {
-                    this.m_pArchiveNsArray[t].Clear();
+                    this.m_pArchiveNsArray[t].Dispose();
                 }
                 t++;
+            }
+            if (m_pCurrentArchive != null)
+            {
+                m_pCurrentArchive.Dispose();
+            }
+            if (m_pArchiveRegister != null)
+            {
+                m_pArchiveRegister.Dispose();
+            }
+            if (m_pArchiveChangeBd != null)
+            {
+                m_pArchiveChangeBd.Dispose();
+            }
+            if (m_pArchiveAdminEvent != null)
+            {
+                m_pArchiveAdminEvent.Dispose();
             }
         }
         /// <summary>
