@@ -77,14 +77,15 @@ namespace Torleria.Tests
             Assert.DoesNotContain("DriverItem___AllVariables.ManualManage.Exe", items["Specon_SK360_Device"]);
         }
 
-        /// <summary>Only SK-411 enabled, with its enable file.</summary>
-        static string Sk411Description(string enables)
+        /// <summary>Only the named device enabled, with its enable file.</summary>
+        static string Description(string device, string enableFile, string enables)
         {
             string folder = ProgramFolder();
-            File.WriteAllText(Path.Combine(folder, "DeviceConfig.txt"), "Периферийный модуль=0\r\nВКТ-8=0\r\nСПЕКОН СК-360=0\r\nСПЕКОН СК-224=0\r\n"
+            File.WriteAllText(Path.Combine(folder, "DeviceConfig.txt"), ("Периферийный модуль=0\r\nВКТ-8=0\r\nСПЕКОН СК-360=0\r\nСПЕКОН СК-224=0\r\n"
                 + "СПЕКОН СК-602 ДСП=0\r\nСПЕКОН СК-321=0\r\nСПЕКОН СК-124=0\r\nСПЕКОН СК-244=0\r\nСПЕКОН СК-290=0\r\nСПЕКОН СК-602 РД=0\r\n"
-                + "СПЕКОН СК-264=0\r\nСПЕКОН СК-321 РТП=0\r\nСПЕКОН СК-244 БКЗ=0\r\nСПЕКОН СК-295=0\r\nСПЕКОН СК-296=0\r\n", Encoding.GetEncoding(1251));
-            File.WriteAllText(Path.Combine(folder, "SK_411_ConfigDataEnable.txt"), enables);
+                + "СПЕКОН СК-264=0\r\nСПЕКОН СК-411=0\r\nСПЕКОН СК-321 РТП=0\r\nСПЕКОН СК-244 БКЗ=0\r\nСПЕКОН СК-295=0\r\nСПЕКОН СК-296=0\r\n")
+                .Replace(device + "=0", device + "=1"), Encoding.GetEncoding(1251));
+            File.WriteAllText(Path.Combine(folder, enableFile), enables);
             string description = new Torleria.OPC.Generation8.DescriptionGenerator(folder).CreateDescription();
             Directory.Delete(folder, true);
             return description;
@@ -93,7 +94,7 @@ namespace Torleria.Tests
         [Fact]
         public void EnableFlagsDropSectionsAndFromTwoAddOneItemPerSituation()
         {
-            string s = Sk411Description("CURRENT_RECORD_ENABLE=2\r\nARCHIVE_CURRENT_ENABLE=0\r\nARCHIVE_NS_ENABLE=0\r\n");
+            string s = Description("СПЕКОН СК-411", "SK_411_ConfigDataEnable.txt", "CURRENT_RECORD_ENABLE=2\r\nARCHIVE_CURRENT_ENABLE=0\r\nARCHIVE_NS_ENABLE=0\r\n");
 
             Assert.DoesNotContain("kind=\"Specon_SK244_Device\"", s);
             Assert.DoesNotContain(".Record.ArchiveCurrent.", s);
@@ -105,9 +106,19 @@ namespace Torleria.Tests
         }
 
         [Fact]
+        public void AVkt8ArchiveSwitchedOffIsLeftOutOfBothTrees()
+        {
+            string s = Description("ВКТ-8", "VKT8_ConfigDataEnable.txt", "ARCHIVE_HOUR=0\r\n");
+
+            Assert.DoesNotContain(".Warm.ArchHour", s);
+            Assert.DoesNotContain(".Gas.ArchHour", s);
+            Assert.Contains("\"Group___AllVariables.Gas.ArchDaily\"", s);
+        }
+
+        [Fact]
         public void DotsInDisplayNamesBecomeSpaces()
         {
-            string s = Sk411Description("");
+            string s = Description("СПЕКОН СК-411", "SK_411_ConfigDataEnable.txt", "");
 
             Assert.Contains("kind=\"DriverItem___AllVariables.DeviceInfo.SoftwareVersion\" displayName=\"Прогр  версия\"", s);
             Assert.Contains("displayName=\"Время вкл (сек )\"", s);

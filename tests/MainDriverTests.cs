@@ -21,6 +21,14 @@ namespace Torleria.Tests
             }
         }
 
+        [Fact]
+        public void AReaderRefusedForWantOfDevicesLeavesAFinalizerThatDoesNotFail()
+        {
+            Assert.Throws<ArgumentNullException>(() => new MultyDevicesReader(new DeviceArray(), "Channel", new Services()));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
         /// <summary>An SK-264 with its link and one polled current-record item.</summary>
         static IDriverElement Device(MainDriver driver, int port, int address)
         {

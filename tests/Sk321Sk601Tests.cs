@@ -106,6 +106,7 @@ namespace Torleria.Tests
                 Assert.Equal(new byte[] { 0, 0, 0, 2, 0, 0, 0, 5, 0, 0, 0, 1, 0x3f, 0xc0, 0, 0, 0, 0, 0, 1 }, Registers(standIn.Port, 15526, 10));
                 Assert.True(Harness.WaitFor(() => "Done".Equals(values["ManualManage.Result"].Last.Value)));
                 Assert.Equal(unchecked((int)0x80004005), Write(items["ManualManage.Cmd"], 7));   // out of range: refused, nothing sent
+                Assert.Equal(unchecked((int)0x80004005), Write(items["ManualManage.MechType"], uint.MaxValue));
             }
         }
 
@@ -135,6 +136,7 @@ namespace Torleria.Tests
                 Assert.Equal(0, Write(items["PuskOstanovManage.Cmd"], 2));
                 Assert.Equal(Encoding.ASCII.GetBytes("1234").Concat(new byte[12]).Concat(new byte[] { 0, 0, 0, 2 }), Registers(standIn.Port, 10836, 10));
                 Assert.True(Harness.WaitFor(() => "Started".Equals(values["PuskOstanovManage.Result"].Last.Value)));
+                Assert.Equal(unchecked((int)0x80004005), Write(items["PuskOstanovManage.Cmd"], uint.MaxValue));
 
                 Assert.Equal(0, Write(items["AbstractParams.ParNo"], 7));
                 Assert.Equal(0, Write(items["AbstractParams.Value"], 2.5f));
