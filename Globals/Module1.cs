@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 
 /// <summary>
-/// The C runtime and Win32 calls the code makes through Module1 (whose original, 010_Vkt8's
-/// Module1.cs, is the native start-up part of a mixed-mode assembly and stays out of the build).
+/// The C runtime and Win32 calls the code makes through Module1 (whose original, Vkt8/Module1.cs,
+/// is the native start-up part of a mixed-mode assembly and stays out of the build).
 /// Memory and events are managed, so they work on every system; the serial-port and file-mapping
 /// calls go to kernel32 and run on Windows only.
 /// </summary>
