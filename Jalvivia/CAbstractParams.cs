@@ -30,7 +30,7 @@ namespace Jalvivia
 			m_Result = "";
 		}
 
-		private void dtr_rec()
+		private void ReleaseResources()
 		{
 		}
 
@@ -38,7 +38,7 @@ namespace Jalvivia
 		{
 			if (t)
 			{
-				dtr_rec();
+				ReleaseResources();
 			}
 		}
 

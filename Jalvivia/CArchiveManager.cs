@@ -38,7 +38,7 @@ namespace Jalvivia
 			}
 		}
 
-		private unsafe void dtr_rec()
+		private unsafe void ReleaseArchives()
 		{
 			// Frees the current record and disposes the banks. The array must exist with at least
 			// ten entries.
@@ -96,7 +96,7 @@ namespace Jalvivia
 		{
 			if (t)
 			{
-				dtr_rec();
+				ReleaseArchives();
 			}
 		}
 

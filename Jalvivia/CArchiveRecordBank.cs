@@ -65,7 +65,7 @@ namespace Jalvivia
 			}
 		}
 
-		private unsafe void dtr_rec()
+		private unsafe void ReleaseBuffers()
 		{
 			// Pointers are set to null after release, so a second release skips them and the
 			// accessors return their empty results.
@@ -150,7 +150,7 @@ namespace Jalvivia
 			{
 				try
 				{
-					dtr_rec();
+					ReleaseBuffers();
 				}
 				finally
 				{

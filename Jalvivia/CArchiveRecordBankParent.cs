@@ -22,7 +22,7 @@ namespace Jalvivia
 		{
 		}
 
-		private void dtr_rec()
+		private void ReleaseResources()
 		{
 		}
 
@@ -30,7 +30,7 @@ namespace Jalvivia
 		{
 			if (t)
 			{
-				dtr_rec();
+				ReleaseResources();
 			}
 		}
 

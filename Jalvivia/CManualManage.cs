@@ -29,7 +29,7 @@ namespace Jalvivia
 			m_Result = "";
 		}
 
-		private void dtr_rec()
+		private void ReleaseResources()
 		{
 		}
 
@@ -37,7 +37,7 @@ namespace Jalvivia
 		{
 			if (t)
 			{
-				dtr_rec();
+				ReleaseResources();
 			}
 		}
 

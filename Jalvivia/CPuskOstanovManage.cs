@@ -20,7 +20,7 @@ namespace Jalvivia
 			m_Result = "";
 		}
 
-		private void dtr_rec()
+		private void ReleaseResources()
 		{
 		}
 
@@ -28,7 +28,7 @@ namespace Jalvivia
 		{
 			if (t)
 			{
-				dtr_rec();
+				ReleaseResources();
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace PeripheryModule
         /// values read from the device and feeds every CalcOpcValueByItem4* method.
         /// m_pModbusMeasModule4Write is the buffer the PrepareAndControlWriteItem_* methods fill.
         /// Every field is reached by a fixed byte offset, so the offsets used here must stay in
-        /// step with the layout of TAll. cz releases both blocks.
+        /// step with the layout of TAll. ReleaseImages releases both blocks.
         /// </summary>
         public unsafe TAll* m_pModbusMeasModule;
         /// <summary>
@@ -63,7 +63,7 @@ namespace PeripheryModule
         /// Frees both unmanaged images and sets the pointers to null. A second call, for example a
         /// repeated Dispose, then does nothing.
         /// </summary>
-        private unsafe void cz()
+        private unsafe void ReleaseImages()
         {
             if (this.m_pModbusMeasModule != null)
             {
@@ -144,7 +144,7 @@ namespace PeripheryModule
         {
             if (disposing)
             {
-                this.cz();
+                this.ReleaseImages();
             }
         }
 

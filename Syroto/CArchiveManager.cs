@@ -9,7 +9,7 @@ using CArchiveAdminEventRecordBank = GarbeRio.CArchiveAdminEventRecordBank;
 namespace Syroto
 {
     /// <summary>
-    /// Base for archive banks addressed by record number. Dispose(true) runs adr, which does
+    /// Base for archive banks addressed by record number. Dispose(true) runs ReleaseResources, which does
     /// nothing here, so subclasses free their own memory by overriding Dispose(bool).
     /// </summary>
     public abstract class CArchiveRecordBankParent : IDisposable, IArchiveRecordBank
@@ -24,14 +24,14 @@ namespace Syroto
 
         public CArchiveRecordBankParent() { }
 
-        unsafe void adr()
+        unsafe void ReleaseResources()
         {
         }
 
         protected virtual void Dispose(Boolean t)
         {
             if (t == true)
-                adr();
+                ReleaseResources();
         }
 
         public void Dispose()
@@ -91,7 +91,7 @@ namespace Syroto
         /// Frees each buffer once and nulls its pointer, so repeated calls free nothing twice and
         /// the other members then treat the bank as empty.
         /// </summary>
-        unsafe void ads()
+        unsafe void ReleaseBuffers()
         {
             if (m_pRecord != null)
             {
@@ -180,7 +180,7 @@ namespace Syroto
             m_pDate[No] = *pDate;
         }
         /// <summary>
-        /// ads runs inside try so the base Dispose still runs if freeing throws.
+        /// ReleaseBuffers runs inside try so the base Dispose still runs if freeing throws.
         /// </summary>
         protected override void Dispose(Boolean t)
         {
@@ -188,7 +188,7 @@ namespace Syroto
             {
                 try
                 {
-                    ads();
+                    ReleaseBuffers();
                 }
                 finally
                 {
@@ -230,7 +230,7 @@ namespace Syroto
         /// Frees the current-record buffer, then disposes the first ten banks of m_pArchiveNsArray
         /// and the four named banks.
         /// </summary>
-        unsafe void adv()
+        unsafe void ReleaseArchives()
         {
             Marshal.FreeHGlobal(new IntPtr(m_pCurrentRecord));
             m_pCurrentRecord = null;
@@ -267,7 +267,7 @@ namespace Syroto
         protected virtual void Dispose(Boolean t)
         {
             if (t == true)
-                adv();
+                ReleaseArchives();
         }
 
         public void Dispose()
@@ -295,13 +295,13 @@ namespace Syroto
             m_Result = "";
         }
 
-        void adw()
+        void ReleaseResources()
         { }
 
         protected virtual void Dispose(Boolean t)
         {
             if (t == true)
-                adw();
+                ReleaseResources();
         }
 
         public void Dispose()

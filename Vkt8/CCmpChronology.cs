@@ -458,7 +458,7 @@ namespace Vkt8
         {
             if (b)
             {
-                dt();
+                ReleaseResources();
             }
         }
 
@@ -468,7 +468,7 @@ namespace Vkt8
             GC.SuppressFinalize(this);
         }
 
-        private void dt()
+        private void ReleaseResources()
         {
         }
 
