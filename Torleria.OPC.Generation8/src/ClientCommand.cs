@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using InSAT.MasterOpc.Common;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8
 {
@@ -64,7 +65,7 @@ namespace Torleria.OPC.Generation8
             _writing_value = null;
             // The result starts as a failure code, so a command that never completes does not
             // report success.
-            _result_code = -2147467259;
+            _result_code = (int)OPCError.E_FAIL;
             _is_ready = false;
             _is_cancelled = false;
             _OPC_HDA_Values = new ArrayList();

@@ -3,6 +3,7 @@ using System;
 using Torleria.OPC.Generation8.Common;
 using InSAT.OPC;
 using InSAT.MasterOpc.Common;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.IM
 {
@@ -500,7 +501,7 @@ namespace Torleria.OPC.Generation8.IM
                                 clientCmdWrite.GetAt(j)._is_ready = true;
                                 break;
                             case 0: //в функции проверки can_write (PrepareAndControlWriteItem)
-                                clientCmdWrite.GetAt(j)._result_code = unchecked((int)0x80004005); //E_FAIL;
+                                clientCmdWrite.GetAt(j)._result_code = (int)OPCError.E_FAIL;
                                 clientCmdWrite.GetAt(j)._is_ready = true;
                                 break;
                             // Return codes other than -1, 0 and 1 leave the command pending for a
@@ -532,7 +533,7 @@ namespace Torleria.OPC.Generation8.IM
                         }
                         // Every write still pending gets the re-read outcome, or the write outcome
                         // if the write itself failed.
-                        code_return = code_reread_ret > 0 ? 0 : unchecked((int)0x80004005);
+                        code_return = code_reread_ret > 0 ? 0 : (int)OPCError.E_FAIL;
                         //Установка результата выполнения записи всей временной группы команды (группы, полученной в процессе job заданий записи) равной результату чтения
 
                         for (j = 0; j < clientCmdWrite.GetCount(); j++)
@@ -557,7 +558,7 @@ namespace Torleria.OPC.Generation8.IM
                     // One re-read serves every pending read in the slot. false selects the
                     // client-read path, which gives enable_update 1 for second values.
                     code_reread = ReReadDataGroupByType((PeripheryModule.BIG_SOURCE_NAME)i, false);
-                    code_return = code_reread > 0 ? 0 : unchecked((int)0x80004005);
+                    code_return = code_reread > 0 ? 0 : (int)OPCError.E_FAIL;
 
                     for (tmpi3 = 0; tmpi3 < clientCmdRead.GetCount(); tmpi3++)
                     {

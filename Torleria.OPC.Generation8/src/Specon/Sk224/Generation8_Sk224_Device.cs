@@ -10,6 +10,7 @@ using Globals;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk224
 {
@@ -391,9 +392,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                         switch (num7)
                         {
                             case 0:
-                                // -2147467259 is the HRESULT E_FAIL (0x80004005). It is also used
-                                // below for failed group writes and reads.
-                                clientCommandArray2.GetAt((int)num5)._result_code = -2147467259;
+                                // E_FAIL is also used below for failed group writes and reads.
+                                clientCommandArray2.GetAt((int)num5)._result_code = (int)OPCError.E_FAIL;
                                 clientCommandArray2.GetAt((int)num5)._is_ready = true;
                                 break;
                             case 1:
@@ -420,7 +420,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                             num = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
                             CopyStructsByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
                         }
-                        num8 = ((num <= 0) ? (-2147467259) : 0);
+                        num8 = ((num <= 0) ? (int)OPCError.E_FAIL : 0);
                         num5 = 0u;
                         // Only commands that the check loop did not already finish get the group
                         // result.
@@ -445,7 +445,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                 // A single reread answers every pending read in the group. All of them get the
                 // same result code.
                 num = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
-                num9 = ((num <= 0) ? (-2147467259) : 0);
+                num9 = ((num <= 0) ? (int)OPCError.E_FAIL : 0);
                 for (int i = 0; i < clientCommandArray.GetCount(); i++)
                 {
                     clientCommandArray.GetAt(i)._result_code = num9;

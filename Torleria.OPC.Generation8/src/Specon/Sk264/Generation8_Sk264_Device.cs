@@ -4,6 +4,7 @@ using InSAT.OPC;
 
 using Globals;
 using GarbeRio;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk264
 {
@@ -459,9 +460,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                                 cmd_array_direct_write.GetAt(j)._is_ready = true;
                                 break;
                             case 0: // write controling cause error 
-                                // -2147467259 is 0x80004005, the COM E_FAIL code, the same value
-                                // used below for failed group operations.
-                                cmd_array_direct_write.GetAt(j)._result_code = -2147467259;
+                                // E_FAIL is also used below for failed group operations.
+                                cmd_array_direct_write.GetAt(j)._result_code = (int)OPCError.E_FAIL;
                                 cmd_array_direct_write.GetAt(j)._is_ready = true;
                                 break;
                             case 1: // write
@@ -492,7 +492,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                         if (res > 0) 
                             cmode_result_code_1 = 0;
                         else
-                            cmode_result_code_1 = unchecked((int)0x80004005);
+                            cmode_result_code_1 = (int)OPCError.E_FAIL;
 
                         // Commands already finished during preparation keep their own result code.
                         // Only the ones still open get the group outcome.
@@ -518,7 +518,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk264
                     if (res > 0) 
                         cmode_result_code_1 = 0;
                     else
-                        cmode_result_code_1 = unchecked((int)0x80004005);
+                        cmode_result_code_1 = (int)OPCError.E_FAIL;
                     for (j = 0; j < cmd_array_direct_read.GetCount(); j++)
                     {
                         cmd_array_direct_read.GetAt(j);

@@ -8,6 +8,7 @@ using InSAT.MasterOpc.Common;
 using Torleria.OPC.Generation8.Common;
 
 using SylaNo;
+using InSAT.WinApi;
      
 namespace Torleria.OPC.Generation8.Specon.Sk290
 {
@@ -481,7 +482,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                                 continue;
                                 
                             case 0:
-                                WriteClientCmds.GetAt(j)._result_code = unchecked((int)0x80004005);
+                                WriteClientCmds.GetAt(j)._result_code = (int)OPCError.E_FAIL;
                                 WriteClientCmds.GetAt(j)._is_ready = true;
                                 continue;
 
@@ -512,7 +513,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                             ret = ReReadDataGroupByType((BIG_SOURCE_NAME)i);
                             CopyStructsByType((BIG_SOURCE_NAME)i);
                         }
-                        ret_code = ( (ret > 0) ? 0 : unchecked((int)0x80004005) );
+                        ret_code = ( (ret > 0) ? 0 : (int)OPCError.E_FAIL );
                         
 
                         j = 0;
@@ -541,7 +542,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk290
                     // One device read answers every DirectRead command pending in the group with
                     // the same result code.
                     ret = ReReadDataGroupByType((BIG_SOURCE_NAME)i);
-                    ret_code = ((ret > 0) ? 0 : unchecked((int)0x80004005));
+                    ret_code = ((ret > 0) ? 0 : (int)OPCError.E_FAIL);
 
                     for (int m = 0; m < ReadClientCmds.GetCount(); m++)
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using InSAT.MasterOpc.Common;
 using Torleria.OPC.Generation8.Common;
+using InSAT.WinApi;
 
 
 namespace Torleria.OPC.Generation8.Specon.Sk295
@@ -467,7 +468,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
 
               case 0: //ошибка - нет подходящего значения
                 {
-                  write_cmd_array.GetAt(l)._result_code = unchecked((int)0x80004005);
+                  write_cmd_array.GetAt(l)._result_code = (int)OPCError.E_FAIL;
                   write_cmd_array.GetAt(l)._is_ready = true;
                   continue;
                 }
@@ -498,7 +499,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
               CopyStructsByType((SpeconDeviceSk295.BIG_SOURCE_NAME)i);
             }
 
-            result_code = ((result > 0) ? 0 : unchecked((int)0x80004005));
+            result_code = ((result > 0) ? 0 : (int)OPCError.E_FAIL);
 
             // Only commands not already finished by the checks above receive the shared group
             // result.
@@ -523,7 +524,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk295
           // Every direct read in the group shares the result of one group re-read.
           result = ReReadDataGroupByType((SpeconDeviceSk295.BIG_SOURCE_NAME)i);
 
-          result_code = ((result > 0) ? 0 : unchecked((int)0x80004005));
+          result_code = ((result > 0) ? 0 : (int)OPCError.E_FAIL);
 
           for (l = 0; l < read_cmd_array.GetCount(); ++l)
           {

@@ -6,6 +6,7 @@ using InSAT.OPC;
 using Torleria.OPC.Generation8;
 using SpeconDevice;
 using TorriRo;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk321RTP
 {
@@ -424,7 +425,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                                 cmdWriteArray.GetAt(j)._is_ready = true;
                                 break;
                             case 0:
-                                cmdWriteArray.GetAt(j)._result_code = unchecked((int)0x80004005) /*E_FAIL*/;
+                                cmdWriteArray.GetAt(j)._result_code = (int)OPCError.E_FAIL;
                                 cmdWriteArray.GetAt(j)._is_ready = true;
                                 break;
                             case 1:
@@ -453,7 +454,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                         }
                         // When the write succeeded, the final code comes from the re-read. A
                         // failed re-read reports E_FAIL even though the write itself went through.
-                        wResult = nRetVal > 0 ? 0 : unchecked((int)0x80004005) /*E_FAIL*/;
+                        wResult = nRetVal > 0 ? 0 : (int)OPCError.E_FAIL;
 
                         for (j = 0; j < cmdWriteArray.GetCount(); ++j)
                         {
@@ -478,7 +479,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321RTP
                     // that ReReadDataGroupByType does not handle return 1 without I/O, so those
                     // reads succeed.
                     nRetVal = ReReadDataGroupByType((TorriRo.BIG_SOURCE_NAME)i);
-                    rResult = nRetVal > 0 ? 0 : unchecked((int)0x80004005) /*E_FAIL*/;
+                    rResult = nRetVal > 0 ? 0 : (int)OPCError.E_FAIL;
                     
                     // Обработка массива ожидающих обработки и произведение получения для каждого элемента
                     for (j = 0; j < cmdReadArray.GetCount(); ++j)

@@ -5,6 +5,7 @@ using Torleria.OPC;
 using Globals;
 using System.Collections.Generic;
 using Torleria.OPC.Generation8.Common;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk601
 {
@@ -451,8 +452,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                                 write_cmd_array.GetAt(cmd)._is_ready = true;
                                 break;
                             case 0: // ошибка
-                                // 0x80004005 is the COM E_FAIL code returned to the client.
-                                write_cmd_array.GetAt(cmd)._result_code = unchecked((int)0x80004005);
+                                write_cmd_array.GetAt(cmd)._result_code = (int)OPCError.E_FAIL;
                                 write_cmd_array.GetAt(cmd)._is_ready = true;
                                 break;
                             default:
@@ -477,7 +477,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
 
                         // Every staged command in the group gets one shared result from the group
                         // write and read-back.
-                        val_wrong_code = lResult > 0 ? 0 : unchecked((int)0x80004005);
+                        val_wrong_code = lResult > 0 ? 0 : (int)OPCError.E_FAIL;
                         for (int cmd = 0; cmd < write_cmd_array.GetCount(); cmd++)
                         {
                             ClientCommand now_cmd = write_cmd_array.GetAt(cmd);
@@ -497,7 +497,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601
                     lResult = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
                     // One device read answers every pending read command of the group with the
                     // same result.
-                    my_result_code = lResult > 0 ? 0 : unchecked((int)0x80004005);
+                    my_result_code = lResult > 0 ? 0 : (int)OPCError.E_FAIL;
                     for (int cmd = 0; cmd < read_cmd_array.GetCount(); cmd++)
                     {
                         read_cmd_array.GetAt(cmd)._result_code = my_result_code;

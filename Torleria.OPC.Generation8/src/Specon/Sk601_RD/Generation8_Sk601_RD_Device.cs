@@ -5,6 +5,7 @@ using InSAT.OPC;
 using InSAT.MasterOpc.Common;
 
 using Torleria.OPC.Generation8.Common;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 {
@@ -468,7 +469,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 								cmd_array_write.GetAt(cmd_write_index)._is_ready = true;
 								break;
 							case 0:
-								cmd_array_write.GetAt(cmd_write_index)._result_code = unchecked((int)0x80004005);
+								cmd_array_write.GetAt(cmd_write_index)._result_code = (int)OPCError.E_FAIL;
 								cmd_array_write.GetAt(cmd_write_index)._is_ready = true;
 								break;
 							case 1:
@@ -489,9 +490,8 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 							ok = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
 							CopyStructsByType((ObtaTro.BIG_SOURCE_NAME)i);
 						}
-						// 0 is success and 0x80004005 is the general COM failure code returned to
-						// clients.
-						write_res = (ok > 0) ? 0 : unchecked((int)0x80004005);
+						// 0 is success and E_FAIL the general COM failure code returned to clients.
+						write_res = (ok > 0) ? 0 : (int)OPCError.E_FAIL;
 						//Выставляем результат записи для тех заданий, для которых еще не задан результат записи
 						for (cmd_write_index = 0; cmd_write_index < cmd_array_write.GetCount(); cmd_write_index++)
 						{
@@ -515,7 +515,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk601_RD
 					int read_res = 0;
 					ok = 1;
 					ok = ReReadDataGroupByType((ObtaTro.BIG_SOURCE_NAME)i);
-					read_res = (ok > 0) ? 0 : unchecked((int)0x80004005);
+					read_res = (ok > 0) ? 0 : (int)OPCError.E_FAIL;
 					for (cmd_read_index = 0; cmd_read_index < cmd_array.GetCount(); cmd_read_index++)
 					{
 						//Выставляем результат чтения для всех заданий
