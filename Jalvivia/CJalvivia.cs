@@ -269,8 +269,7 @@ namespace Jalvivia
                     switch (param4)
                     {
                         case ABSTRACT_PARAMS_TYPE.PAR_NO:
-                            int tmp5 = (int)Convert.ToUInt32(write_value);
-                            m_pAbstractParams.m_ParNo = (uint)tmp5;
+                            m_pAbstractParams.m_ParNo = Convert.ToUInt32(write_value);
                             isWrite = -1;
                             break;
 
@@ -281,8 +280,7 @@ namespace Jalvivia
 
                         case ABSTRACT_PARAMS_TYPE.EXT_VALUE:
                             // Convert.ToUInt16 throws for values outside 0..65535.
-                            UInt16 tmp6 = Convert.ToUInt16(write_value);
-                            m_pAbstractParams.m_ExtValue = tmp6;
+                            m_pAbstractParams.m_ExtValue = Convert.ToUInt16(write_value);
                             isWrite = -1;
                             break;
 
