@@ -263,23 +263,23 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
         /// </summary>
         public int ReReadDataGroupByType(SpeconDeviceSk224.BIG_SOURCE_NAME type)
         {
-            int num = 1;
+            int result = 1;
             switch (type)
             {
                 case SpeconDeviceSk224.BIG_SOURCE_NAME.BigNone:
-                    num = 1;
+                    result = 1;
                     break;
                 case SpeconDeviceSk224.BIG_SOURCE_NAME.DeviceInfo:
-                    num = ReadVersionInfo();
+                    result = ReadVersionInfo();
                     break;
                 case SpeconDeviceSk224.BIG_SOURCE_NAME.Current:
-                    num = ReadCurrentRecordClassicModbus();
+                    result = ReadCurrentRecordClassicModbus();
                     break;
                 default:
                     _Services.Logger.AddMessage("Недопустимый тип группы для чтения!");
                     break;
             }
-            return num;
+            return result;
         }
 
         public int ReadSubscribeValues()
@@ -296,18 +296,18 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                 // and that interval has passed since its last read.
                 if (_ItemAttributesSK224Command_Current[i]._MinInterval != TimeSpan.Zero && _ItemAttributesSK224Command_Current[i]._AttributesArray.GetCount() > 0 && DateTime.Now - _ItemAttributesSK224Command_Current[i]._LastTime >= _ItemAttributesSK224Command_Current[i]._MinInterval)
                 {
-                    int num = 1;
-                    // Only the Current group is read here. Other groups keep num == 1 and just get
+                    int result = 1;
+                    // Only the Current group is read here. Other groups keep result == 1 and just get
                     // their timestamp refreshed.
                     switch ((SpeconDeviceSk224.BIG_SOURCE_NAME)i)
                     {
                         case SpeconDeviceSk224.BIG_SOURCE_NAME.Current:
-                            num = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)i);
+                            result = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)i);
                             break;
                     }
                     // A failed read drops the link to SKIP and stops polling the remaining groups.
                     // The method still returns 1.
-                    if (num == 0)
+                    if (result == 0)
                     {
                         _connectionStatus.m_Value = 0;
                         _Status = Status.SKIP;
@@ -329,42 +329,42 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
         /// </summary>
         public int Execute_DA_ClientCommand()
         {
-            int num = 1;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
+            int result = 1;
+            int group = 0;
+            int item = 0;
+            int k = 0;
             if (_Status != Status.WORK)
             {
                 return 1;
             }
-            for (num2 = 0; num2 < 8; num2++)
+            for (group = 0; group < 8; group++)
             {
-                ClientCommandArray clientCommandArray = new ClientCommandArray();
-                // clientCommandArray2 and itemAttributesSk224Array are filled in step, so index n
+                ClientCommandArray read_cmds = new ClientCommandArray();
+                // write_cmds and write_attrs are filled in step, so index n
                 // of one matches index n of the other.
-                ClientCommandArray clientCommandArray2 = new ClientCommandArray();
-                ItemAttributesSk224Array itemAttributesSk224Array = new ItemAttributesSk224Array();
-                for (num3 = 0; num3 < _ItemAttributesSK224Command_Current[num2]._AttributesArray.GetCount(); num3++)
+                ClientCommandArray write_cmds = new ClientCommandArray();
+                ItemAttributesSk224Array write_attrs = new ItemAttributesSk224Array();
+                for (item = 0; item < _ItemAttributesSK224Command_Current[group]._AttributesArray.GetCount(); item++)
                 {
-                    ItemAttributesSk224 at = _ItemAttributesSK224Command_Current[num2]._AttributesArray.GetAt(num3);
-                    lock (at._DriverItem._clienCmd)
+                    ItemAttributesSk224 attr = _ItemAttributesSK224Command_Current[group]._AttributesArray.GetAt(item);
+                    lock (attr._DriverItem._clienCmd)
                     {
-                        for (num4 = 0; num4 < at._DriverItem._clienCmd.GetCount(); num4++)
+                        for (k = 0; k < attr._DriverItem._clienCmd.GetCount(); k++)
                         {
-                            ClientCommand at2 = at._DriverItem._clienCmd.GetAt(num4);
+                            ClientCommand cmd = attr._DriverItem._clienCmd.GetAt(k);
                             // Commands already answered stay in the list and are skipped.
-                            if (at2._is_ready)
+                            if (cmd._is_ready)
                             {
                                 continue;
                             }
-                            switch (at2._type)
+                            switch (cmd._type)
                             {
                                 case ClientCommand.TType.DirectWrite:
-                                    clientCommandArray2.Add(at2);
-                                    itemAttributesSk224Array.Add(at);
+                                    write_cmds.Add(cmd);
+                                    write_attrs.Add(attr);
                                     break;
                                 case ClientCommand.TType.DirectRead:
-                                    clientCommandArray.Add(at2);
+                                    read_cmds.Add(cmd);
                                     break;
                                 // Advise and HistoryRead commands belong to the HDA path in
                                 // SortHDAItems.
@@ -379,77 +379,77 @@ namespace Torleria.OPC.Generation8.Specon.Sk224
                         }
                     }
                 }
-                if (clientCommandArray2.GetCount() != 0)
+                if (write_cmds.GetCount() != 0)
                 {
-                    uint num5 = 0u;
-                    uint num6 = 0u;
-                    for (num5 = 0u; num5 < clientCommandArray2.GetCount(); num5++)
+                    uint j = 0u;
+                    uint write_cnt = 0u;
+                    for (j = 0u; j < write_cmds.GetCount(); j++)
                     {
                         // A return of 0 rejects the value, 1 means it is queued for the group
                         // write, and -1 finishes it as a success without writing. Any other value
                         // leaves the command pending so the final loop handles it.
-                        int num7 = PrepareAndControlWriteItem(itemAttributesSk224Array.GetAt((int)num5), clientCommandArray2.GetAt((int)num5)._writing_value);
-                        switch (num7)
+                        int prepare_result = PrepareAndControlWriteItem(write_attrs.GetAt((int)j), write_cmds.GetAt((int)j)._writing_value);
+                        switch (prepare_result)
                         {
                             case 0:
                                 // E_FAIL is also used below for failed group writes and reads.
-                                clientCommandArray2.GetAt((int)num5)._result_code = (int)OPCError.E_FAIL;
-                                clientCommandArray2.GetAt((int)num5)._is_ready = true;
+                                write_cmds.GetAt((int)j)._result_code = (int)OPCError.E_FAIL;
+                                write_cmds.GetAt((int)j)._is_ready = true;
                                 break;
                             case 1:
-                                num6++;
+                                write_cnt++;
                                 break;
                             case -1:
-                                clientCommandArray2.GetAt((int)num5)._result_code = 0;
-                                clientCommandArray2.GetAt((int)num5)._is_ready = true;
+                                write_cmds.GetAt((int)j)._result_code = 0;
+                                write_cmds.GetAt((int)j)._is_ready = true;
                                 break;
                         }
                     }
                     // The device is written only if at least one value was queued, and there is
                     // one write per group, not one per item.
-                    if (num6 > 0)
+                    if (write_cnt > 0)
                     {
-                        int num8 = 0;
-                        num = 1;
-                        num = WriteDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
-                        if (num > 0)
+                        int write_result = 0;
+                        result = 1;
+                        result = WriteDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)group);
+                        if (result > 0)
                         {
                             // After a good write the group is reread and copied, so clients see
                             // what the device now holds. The result of that reread becomes the
                             // result reported to the waiting writes.
-                            num = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
-                            CopyStructsByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
+                            result = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)group);
+                            CopyStructsByType((SpeconDeviceSk224.BIG_SOURCE_NAME)group);
                         }
-                        num8 = ((num <= 0) ? (int)OPCError.E_FAIL : 0);
-                        num5 = 0u;
+                        write_result = ((result <= 0) ? (int)OPCError.E_FAIL : 0);
+                        j = 0u;
                         // Only commands that the check loop did not already finish get the group
                         // result.
-                        while (num5 < clientCommandArray2.GetCount())
+                        while (j < write_cmds.GetCount())
                         {
-                            ClientCommand at3 = clientCommandArray2.GetAt((int)num5);
-                            if (!at3._is_ready)
+                            ClientCommand cmd = write_cmds.GetAt((int)j);
+                            if (!cmd._is_ready)
                             {
-                                clientCommandArray2.GetAt((int)num5)._result_code = num8;
-                                clientCommandArray2.GetAt((int)num5)._is_ready = true;
+                                write_cmds.GetAt((int)j)._result_code = write_result;
+                                write_cmds.GetAt((int)j)._is_ready = true;
                             }
-                            num5++;
+                            j++;
                         }
                     }
                 }
-                if (clientCommandArray.GetCount() == 0)
+                if (read_cmds.GetCount() == 0)
                 {
                     continue;
                 }
-                int num9 = 0;
-                num = 1;
+                int read_result = 0;
+                result = 1;
                 // A single reread answers every pending read in the group. All of them get the
                 // same result code.
-                num = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)num2);
-                num9 = ((num <= 0) ? (int)OPCError.E_FAIL : 0);
-                for (int i = 0; i < clientCommandArray.GetCount(); i++)
+                result = ReReadDataGroupByType((SpeconDeviceSk224.BIG_SOURCE_NAME)group);
+                read_result = ((result <= 0) ? (int)OPCError.E_FAIL : 0);
+                for (int i = 0; i < read_cmds.GetCount(); i++)
                 {
-                    clientCommandArray.GetAt(i)._result_code = num9;
-                    clientCommandArray.GetAt(i)._is_ready = true;
+                    read_cmds.GetAt(i)._result_code = read_result;
+                    read_cmds.GetAt(i)._is_ready = true;
                 }
             }
             return 1;
