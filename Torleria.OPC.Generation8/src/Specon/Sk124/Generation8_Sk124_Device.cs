@@ -3,6 +3,7 @@ using Torleria.OPC.Generation8.Common;
 using Torleria.OPC.Generation8.Specon;
 using InSAT.MasterOpc.Common;
 using InSAT.OPC;
+using InSAT.WinApi;
 
 
 namespace Torleria.OPC.Generation8.Specon.Sk124
@@ -13,7 +14,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk124
 
         //=========================================================================================
 
-        const int RESULT_E_FAIL = unchecked((int)0x80004005);
+        const int RESULT_E_FAIL = (int)OPCError.E_FAIL;
 
         public MelleTro.CMelleTro _Sk124;
         int _SuccessConnectCnt;

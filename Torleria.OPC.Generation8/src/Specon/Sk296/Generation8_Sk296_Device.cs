@@ -7,6 +7,7 @@ using Torleria.OPC.Generation8.Common;
 using SpeconDevice;
 using VelmeVik;
 using Globals;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk296
 {
@@ -19,7 +20,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk296
 
 		private int _SuccessConnectCnt = 0;
 
-		private const int E_FAIL = unchecked((int)0x80004005);
+		private const int E_FAIL = (int)OPCError.E_FAIL;
 
 		public UInt64 _need_read_hda_cmd_immediatelly_cnt = 0;	//количество команд, которые требуется прочитать в первую очередь (те, для которых ещё не было мгновенного слепка параметров)
 		public UInt64 _hda_cmd_cnt = 0;                         //количество команд, необходимых для чтения

@@ -5,6 +5,7 @@ using InSAT.OPC;
 using InSAT.MasterOpc.Common;
 using Torleria.OPC.Generation8.Common;
 using Globals;
+using InSAT.WinApi;
 
 #if PERIPHERYMODULE
 using PeripheryModule;
@@ -81,7 +82,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk321
 	//
 	internal class Generation8_Sk321_Device : Generation8_Specon_Device
 	{
-		private const int E_FAIL = unchecked((int)0x80004005);
+		private const int E_FAIL = (int)OPCError.E_FAIL;
 		private const int BigSourceCount = 9;
 
 		public Syroto.CSyroto _Sk321;

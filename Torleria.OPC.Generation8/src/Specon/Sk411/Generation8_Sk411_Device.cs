@@ -12,6 +12,7 @@ using InSAT.MasterOpc.Common;
 
 using SpeconDevice;
 using TalleRex;
+using InSAT.WinApi;
 
 namespace Torleria.OPC.Generation8.Specon.Sk411
 {
@@ -24,7 +25,7 @@ namespace Torleria.OPC.Generation8.Specon.Sk411
 		/// <summary>
 		/// The general failure HRESULT, given to clients as the result of a failed write or read.
 		/// </summary>
-		private const Int32 E_FAIL_RESULT = unchecked((Int32)0x80004005);
+		private const Int32 E_FAIL_RESULT = (Int32)OPCError.E_FAIL;
 
 		public CTalleRex _Sk411;
 		private Int32 _SuccessConnectCnt;
